@@ -1,0 +1,52 @@
+using System;
+using System.Linq;
+using Persistence.SourceSerializer;
+using Plugins.ProcessCommunication;
+using Interfaces;
+using PlayList.UI;
+using System.ServiceModel;
+using PlayList.SourceCreation;
+
+namespace PlayList.ProcessCommunication
+{
+    /// <summary>
+    /// One instance serving one call at a time, so commands from the controller are handled in
+    /// order.
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single, IncludeExceptionDetailInFaults = true)]
+    public class VideoProcessCommunicationController : PluginProcessCommunicateController
+    {
+        protected override ISourceCreator CreateSourceCreator()
+        {
+            return new VideoSourceCreator();
+        }
+
+        public bool flag = true;
+
+        /// <summary>
+        /// Ignored after a form error. A loop change is applied alone; state, position and aspect
+        /// ratio from the same message are then skipped.
+        /// </summary>
+        protected override void SourceChange(ISourceMeta sourceMeta)
+        {
+            base.SourceChange(sourceMeta);
+            VideoSourceMeta video = (VideoSourceMeta)sourceMeta;
+            BaseVideoForm videooo = (BaseVideoForm)form;
+            if (!videooo.WasError())
+            {
+                if (video.Loop.HasValue)
+                    videooo.IsLoop = video.Loop.Value;
+                else
+                {
+                    if (video.State.HasValue)
+                        videooo.State = (VideoSourceMeta.StateType)video.State;
+                    if (video.CurretPlayPosition.HasValue)
+                        videooo.Position = (int)video.CurretPlayPosition;
+
+                    if (video.AspectRatio != null)
+                        videooo.AspectRatio = video.AspectRatio;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Interfaces;
+using Plugins;
+using Plugins.ImplImport;
+
+namespace ApplicationPlugin
+{
+    public class ApplicationVisualizatorModule : VisualizatorModule
+    {
+    }
+}

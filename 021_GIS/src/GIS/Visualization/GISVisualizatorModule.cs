@@ -1,0 +1,11 @@
+using Plugins.ImplImport;
+
+namespace GIS.Visualization
+{
+    /// <summary>
+    /// All behaviour comes from the base class.
+    /// </summary>
+    class GISVisualizatorModule : VisualizatorModule
+    {
+    }
+}

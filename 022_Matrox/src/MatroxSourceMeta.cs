@@ -1,0 +1,25 @@
+using System.Runtime.Serialization;
+using NLog;
+using Plugins;
+
+namespace Matrox
+{
+    [DataContract]
+    public class MatroxSourceMeta : SourceMeta
+    {
+        /// <summary>
+        /// Always false: this source type has nothing for the plugin to download.
+        /// </summary>
+        public override bool PluginNeedDownload()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Both ids are nullable, so null means no value has been set.
+        /// </summary>
+        public int? MetaInputId { get; set; }
+
+        public int? InputId { get; set; }
+    }
+}

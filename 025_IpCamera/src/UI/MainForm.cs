@@ -1,0 +1,238 @@
+using System;
+using System.Windows.Forms;
+using VLCLib;
+using System.Threading;
+using Plugins.SourceCreation;
+using System.Drawing;
+using Plugins.UI;
+using Interfaces;
+using IpCamera.SourceCreation;
+
+
+namespace IpCamera.UI
+{
+	public class MainForm : BasePluginForm
+	{
+		private Vlc.DotNet.Forms.VlcControl _vlcControl;
+		private Vlc.DotNet.Core.Medias.LocationMedia _pathMedia;
+
+		private Mutex _videoMutex;
+		private string _pathToDownloadedFile;
+
+		private string _aspectRatio;
+		private string _url;
+
+		private bool _loop = false;
+		private IpCameraSourceMeta.StateType _state = IpCameraSourceMeta.StateType.initial;
+		bool played = false;
+
+		private System.ComponentModel.IContainer components = null;
+		
+		public MainForm(Mutex videoMutex) 
+		{
+			_videoMutex = videoMutex;
+			InitializeComponent();
+		}
+		
+		private void _vlcControl_EncounteredError(Vlc.DotNet.Forms.VlcControl sender, Vlc.DotNet.Core.VlcEventArgs<EventArgs> e)
+		{
+			Error("Error in VLC.", null);
+		}
+		
+		protected override void Error(String message, Exception ex)
+		{
+			base.Error(message, ex);
+			try
+			{
+				// The lock is released on error so other processes are not left waiting; if this
+				// thread does not hold it, the exception is ignored.
+				_videoMutex.ReleaseMutex();
+			}
+			catch
+			{
+			}
+			// A fresh player is built after every error, which also subscribes
+			// MainForm_FormClosing to FormClosing once more.
+			InitializeVlcControl();
+		}
+		
+		void InitializeVlcControl()
+		{
+			_vlcControl = new Vlc.DotNet.Forms.VlcControl();
+			_vlcControl.Dock = DockStyle.Fill;
+			
+			FormClosing += new FormClosingEventHandler(MainForm_FormClosing);
+	
+			_vlcControl.EncounteredError += _vlcControl_EncounteredError;
+
+			try
+			{
+				//setting crop geometry "WIDTHxHEIGHT+POSITION_X+POSITION_Y"
+				var cropGeometry = RgbSize.X+"x"+RgbSize.Y+"+"+RgbPosition.X+"+"+RgbPosition.Y;
+				_vlcControl.SetCropGeometry (cropGeometry);
+			}
+			catch (Exception ex)
+			{
+				logger.ErrorException ("Error setting crop geometry in video plugin.", ex);
+			}
+			_vlcControl.Playing += _vlcControl_Playing;
+			
+			_pathMedia = new Vlc.DotNet.Core.Medias.LocationMedia(_url);
+			
+			_vlcControl.Media = _pathMedia;
+			Controls.Add(_vlcControl);
+
+			// This calls the base handler directly, so the OnInited override is not entered again
+			// and VLC is not initialised twice.
+			base.OnInited(_pathToDownloadedFile);
+		}
+
+		void MainForm_FormClosing (object sender, FormClosingEventArgs e)
+		{
+			// Stop the video since attempting to access native resources from Dispose
+			// may fail when HWND has been de-sited.
+			// See: https://bz.apache.org/ooo/show_bug.cgi?id=124741
+			try
+			{
+				_vlcControl.Stop();
+				_vlcControl.Media = null;
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		protected override void Dispose (bool disposing)
+		{
+			if (disposing && (components != null))
+			{
+				components.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+
+		private void InitializeComponent()
+		{
+			this.components = new System.ComponentModel.Container();
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+		}
+
+		#region ISourceInit impl
+		public override void Init (ISourceMeta source)
+		{
+			var videoSourceMeta = (IpCameraSourceMeta)source;
+			_url = source.ContentURL;
+			if(videoSourceMeta.AspectRatio != null)
+				_aspectRatio = videoSourceMeta.AspectRatio;
+
+			base.Init(source);
+		}
+		#endregion
+
+		protected override SourceCreator CreateSourceCreator()
+		{
+			return new IpCameraSourceCreator();
+		}
+
+		protected override void OnInited(String pathToDownloadedFile)
+		{
+			try
+			{
+				// VLC must be initialised before the first VlcControl is created in
+				// InitializeVlcControl.
+				VLCLib.VLCInterop.Init();
+				_pathToDownloadedFile = pathToDownloadedFile;
+				
+				InitializeVlcControl();
+				
+				base.OnInited(pathToDownloadedFile);
+			}
+			catch (Exception e)
+			{
+				Error("Error in initing image.", e);
+			}
+		}
+
+		void _vlcControl_Playing(Vlc.DotNet.Forms.VlcControl sender, Vlc.DotNet.Core.VlcEventArgs<EventArgs> e)
+		{
+			// Playing can be raised more than once; the flag keeps the lock release and size
+			// report to the first time.
+			if (!played)
+			{
+				// After an error rebuild, the older player is at index 0, so it is removed once
+				// the new one plays.
+				if (Controls.Count > 1)
+				{
+					Controls.RemoveAt(0);
+				}
+
+				try
+				{
+					_videoMutex.ReleaseMutex();
+				}
+				catch
+				{
+				}
+				
+				try
+				{
+					// Reading the video size may fail before it is known; then nothing is sent to
+					// the host.
+					MediaSize = _vlcControl.VideoProperties.Size;
+					this.SendSourceChangeCommand (new IpCameraSourceMeta { MediaSize = MediaSize });
+				}
+				catch (Exception)
+				{
+				}
+				
+				played = true;
+			}
+		}
+		
+		public string AspectRatio
+		{
+			get
+			{
+				return _aspectRatio;
+			}
+			set
+			{
+				_aspectRatio = value;
+			}
+		}
+		
+		public virtual String Url
+		{
+			get
+			{
+				return _url;
+			}
+		}
+
+		public override Point RgbPosition
+		{
+			get
+			{
+				return base.RgbPosition;
+			}
+			set
+			{
+				base.RgbPosition = value;
+			}
+		}
+
+		public override Point RgbSize
+		{
+			get
+			{
+				return base.RgbSize;
+			}
+			set
+			{
+				base.RgbSize = value;
+			}
+		}
+
+		static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
+	}
+}

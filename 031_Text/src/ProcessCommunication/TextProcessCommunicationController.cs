@@ -1,0 +1,36 @@
+using Interfaces;
+using Plugins.ProcessCommunication;
+using System;
+using System.Linq;
+using System.ServiceModel;
+using Interfaces.ProcessCommunication;
+using NLog;
+using System.Windows.Forms;
+
+namespace Text.ProcessCommunication
+{
+    /// <summary>
+    /// A single instance with single concurrency means host calls are handled one at a time against
+    /// the same form.
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single, IncludeExceptionDetailInFaults = true)]
+    public class TextProcessCommunicationController : PluginProcessCommunicateController
+    {
+        protected override ISourceCreator CreateSourceCreator()
+        {
+            return new Text.SourceCreation.TextSourceCreator() as ISourceCreator;
+        }
+
+        /// <summary>
+        /// Only the base handling has an effect here; the cast fails with an exception if the meta
+        /// is not a TextSourceMeta.
+        /// </summary>
+        protected override void SourceChange(Interfaces.ISourceMeta sourceMeta)
+        {
+            base.SourceChange(sourceMeta);
+            var textSource = (TextSourceMeta)sourceMeta;
+            UI.TextForm textForm = (UI.TextForm)this.form;
+        }
+
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ServerGUI
+{
+    public partial class App : Application
+    {
+    }
+}

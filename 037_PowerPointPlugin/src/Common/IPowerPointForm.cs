@@ -1,0 +1,11 @@
+namespace PowerPointPlugin.Common
+{
+    interface IPowerPointForm
+    {
+        void PrevSlide();
+
+        void NextSlide();
+
+        int CurrentSlide { get; set; }
+    }
+}

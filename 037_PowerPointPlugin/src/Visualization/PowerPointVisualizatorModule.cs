@@ -1,0 +1,15 @@
+using Configuration;
+using Plugins;
+using Plugins.ImplImport;
+using Plugins.Metadata;
+using UITools.Utility;
+using NLog;
+using PowerPointPlugin.SourceCreation;
+
+namespace PowerPointPlugin.Visualization
+{
+    public class PowerPointVisualizatorModule : VisualizatorModule
+    {
+        private static Logger logger = LogManager.GetCurrentClassLogger();
+    }
+}
