@@ -40,6 +40,10 @@ namespace HTTPTools
                 tmp = tmp.Substring(0, tmp.IndexOf('?'));
             }
 
+            // On Linux the first part names no drive: "C\tmp\a.png" -> "/tmp/a.png".
+            if (Path.DirectorySeparatorChar == '/')
+                return tmp.Substring(tmp.IndexOf('\\')).Replace('\\', '/');
+
             // The text before the first backslash becomes the drive, "C\Program Files" ->
             // "C:\Program Files"; a path with no backslash makes IndexOf return -1 and Substring
             // throw.

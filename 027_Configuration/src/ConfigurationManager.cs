@@ -72,7 +72,7 @@ namespace Configuration
         /// </summary>
         private Configuration LoadConfiguration()
         {
-            var appPath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+            var appPath = AppDomain.CurrentDomain.BaseDirectory;
             var configPath = Path.Combine(appPath, "Configuration.xml");
             
             XmlSerializer s = new XmlSerializer(typeof(Configuration));

@@ -18,7 +18,7 @@ namespace Plugins {
 
         private PluginManager() {
             // Plugins are resolved next to the running executable, not the working directory.
-            var dir = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
             var imagePath = Path.Combine(dir, "Image.exe");
             var videoPath = Path.Combine(dir, "Video.exe");
             var pdfPath = Path.Combine(dir, "PDF.exe");
@@ -152,7 +152,7 @@ namespace Plugins {
         [DllImport("kernel32", SetLastError = true)]
         static extern IntPtr LoadLibrary(string lpFileName);
         [DllImport("kernel32.dll")]
-        static extern bool FreeLibrary(int hModule);
+        static extern bool FreeLibrary(IntPtr hModule);
         /// <summary>
         /// Detected when mtxvwd.dll can be loaded; the handle is released right away.
         /// </summary>
@@ -161,7 +161,7 @@ namespace Plugins {
             if (!hDll.Equals(IntPtr.Zero)) {
                 try {
                     // Free the library
-                    FreeLibrary(hDll.ToInt32());
+                    FreeLibrary(hDll);
                 } catch {
                 }
                 return true;

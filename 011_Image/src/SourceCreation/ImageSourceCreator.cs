@@ -3,7 +3,6 @@ using Persistence.XSD;
 using Interfaces;
 using NLog;
 using Plugins.ProcessCommunication;
-using Plugins.ProcessCommunication.Helper;
 using System.ServiceModel;
 using Plugins.UI;
 using Plugins;

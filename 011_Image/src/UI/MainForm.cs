@@ -8,7 +8,6 @@ using Plugins.UI;
 using Plugins.ProcessCommunication;
 using Plugins;
 using Interfaces;
-using Plugins.ProcessCommunication.Helper;
 using Image.ProcessCommunication;
 using PluginsSourceCreation = Plugins.SourceCreation;
 
@@ -104,9 +103,9 @@ namespace Image.UI
         {
             try
             {
-                // A null ratio makes Equals throw here, which lands in the catch below.
+                // A null ratio keeps the aspect, as any value other than "no" does.
                 UITools.CropController.Crop(MediaSize, new Size(_controlWrapper.Width, _controlWrapper.Height),
-                    RgbPosition, RgbSize, _viewFrame, contentImageBox, !_aspectRatio.Equals("no"));
+                    RgbPosition, RgbSize, _viewFrame, contentImageBox, !"no".Equals(_aspectRatio));
             }
             catch (Exception ex)
             {

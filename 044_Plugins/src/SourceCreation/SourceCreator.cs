@@ -17,6 +17,25 @@ namespace Plugins.SourceCreation
     public abstract class SourceCreator : ISourceCreator
     {
         protected static Logger logger = LogManager.GetCurrentClassLogger();
+
+        /// <summary>
+        /// Names of the parameters this class reads.
+        /// </summary>
+        public static class SOURCE_PARAMETERS_NAMES
+        {
+            public const string MEDIA_SIZE = "media-size";
+            public const string ICON = "icon";
+            public const string PREVIEW = "preview";
+            public const string COMMENT = "comment";
+            public const string HEADER_TEXT = "headerText";
+            public const string SHOW_HEADER = "showHeader";
+            public const string ZINDEX = "zindex";
+            public const string SIZE = "size";
+            public const string XY_POSITION = "xy-position";
+            public const string ASPECT_RATIO = "aspect-ratio";
+            public const string RGB_SIZE = "rgb-size";
+            public const string RGB_XY_POSITION = "rgb-xy-position";
+        }
         /// <summary>
         /// Объект предоставляющий возможность синхронизированного с ним доступа.
         /// </summary>

@@ -559,13 +559,13 @@ namespace Plugins.UI {
 		/// If the channel cannot be created or the ping fails, LongPollClient stays null.
 		/// </summary>
 		protected virtual void CreateLongPollClient() {
-			var netNamedPipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
-			netNamedPipeBinding.ReaderQuotas.MaxStringContentLength = 300000;
+			var netTcpBinding = new NetTcpBinding(SecurityMode.None);
+			netTcpBinding.ReaderQuotas.MaxStringContentLength = 300000;
 			ILongPollClient client = null;
 			try {
 				var channelFactory = new ChannelFactory<ILongPollClient>(
-							netNamedPipeBinding,
-							new EndpointAddress("net.pipe://localhost/visualizer/longpollclient"));
+							netTcpBinding,
+							new EndpointAddress(LocalEndpoint.Address("net.pipe://localhost/visualizer/longpollclient")));
 
 				client = channelFactory.CreateChannel();
 				client.Ping(); // Ping to make sure the connection is valid

@@ -54,7 +54,9 @@ namespace Plugins.UI.Crop
                 if (controlAspectRatio < cropAspectRatio)
                 {
                     percentageWidth = controlWidth / cropWidth;
-                    percentageHeight = controlHeight / cropHeight;
+                    // Letterboxed, both axes scale alike; without aspect the selection fills the
+                    // window.
+                    percentageHeight = aspect ? percentageWidth : controlHeight / cropHeight;
                     double displayWidth = percentageWidth * videoWidth;
                     double displayHeight = percentageHeight * videoHeight;
 
@@ -71,13 +73,13 @@ namespace Plugins.UI.Crop
 
                     //Новые параметры отображения видео
                     control.Width = (int)controlWidth;
-                    control.Height = (int)((double)controlWidth * cropHeight / cropWidth);
+                    control.Height = aspect ? (int)((double)controlWidth * cropHeight / cropWidth) : (int)controlHeight;
                     control.Top = (int)(((double)controlHeight - (double)control.Height) / 2);
                 }
                 else
                 {
-                    percentageWidth = controlWidth / cropWidth;
                     percentageHeight = controlHeight / cropHeight;
+                    percentageWidth = aspect ? percentageHeight : controlWidth / cropWidth;
                     double displayWidth = percentageWidth * videoWidth;
                     double displayHeight = percentageHeight * videoHeight;
 
@@ -90,7 +92,7 @@ namespace Plugins.UI.Crop
                     cropControl.Top = -(int)(displayY);
                     // Here the height is filled, and the remaining width is split evenly to the
                     // left and right.
-                    control.Width = (int)((double)controlHeight * cropWidth / cropHeight);
+                    control.Width = aspect ? (int)((double)controlHeight * cropWidth / cropHeight) : (int)controlWidth;
                     control.Height = (int)controlHeight;
                     control.Left = (int)(((double)controlWidth - (double)control.Width) / 2);
                 }

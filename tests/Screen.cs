@@ -1,0 +1,66 @@
+using System;
+using System.Drawing;
+using System.Threading;
+
+namespace Tests
+{
+    /// <summary>
+    /// Reads what the X server shows.
+    /// </summary>
+    public static class Screen
+    {
+        public static Color PixelAt(int x, int y)
+        {
+            using (var bitmap = new Bitmap(1, 1))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                    graphics.CopyFromScreen(x, y, 0, 0, new Size(1, 1));
+                return bitmap.GetPixel(0, 0);
+            }
+        }
+
+        /// <summary>
+        /// Waits until the pixel is mostly red, green, blue or black, as named, and returns the
+        /// name seen last.
+        /// </summary>
+        public static string WaitForColor(int x, int y, string expected, int timeoutMs = 15000)
+        {
+            var end = DateTime.Now.AddMilliseconds(timeoutMs);
+            string seen;
+            do
+            {
+                seen = Name(PixelAt(x, y));
+                if (seen == expected) break;
+                Thread.Sleep(100);
+            } while (DateTime.Now < end);
+            return seen;
+        }
+
+        private static string Name(Color c)
+        {
+            if (c.R < 40 && c.G < 40 && c.B < 40) return "black";
+            if (c.R > 150 && c.G < 80 && c.B < 80) return "red";
+            if (c.G > 150 && c.R < 80 && c.B < 80) return "green";
+            if (c.B > 150 && c.R < 80 && c.G < 80) return "blue";
+            return c.ToString();
+        }
+
+        /// <summary>
+        /// A PNG of the given size whose left half is red and right half blue.
+        /// </summary>
+        public static string RedBluePicture(int width, int height)
+        {
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".png");
+            using (var bitmap = new Bitmap(width, height))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                {
+                    graphics.FillRectangle(Brushes.Red, 0, 0, width / 2, height);
+                    graphics.FillRectangle(Brushes.Blue, width / 2, 0, width - width / 2, height);
+                }
+                bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+            }
+            return path;
+        }
+    }
+}
