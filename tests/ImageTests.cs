@@ -87,6 +87,67 @@ namespace Tests
             Assert.NotEqual("blue", Screen.WaitForColor(100 + 350, 300 + 50, "black"));
         }
 
+        [Fact]
+        public void ImagePluginDownloadsAPictureOrShowsTheErrorPicture()
+        {
+            var picture = System.IO.File.ReadAllBytes(Screen.RedBluePicture(200, 100));
+            var port = FreePort();
+            var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (listener.IsListening)
+                    {
+                        var context = listener.GetContext();
+                        if (context.Request.Url.AbsolutePath == "/pictures.zip/picture.png")
+                            context.Response.OutputStream.Write(picture, 0, picture.Length);
+                        else
+                            context.Response.StatusCode = 404;
+                        context.Response.Close();
+                    }
+                }
+                catch (System.Net.HttpListenerException)
+                {
+                }
+            }) { IsBackground = true }.Start();
+            var plugin = new ImagePlugin();
+            var module = plugin.VisualizatorModule;
+            try
+            {
+                // An address inside a zip is not read from disk but downloaded.
+                var url = "http://127.0.0.1:" + port + "/pictures.zip/picture.png";
+                module.ShowSource(Source("img2", "image", url, Configuration.ConfigurationManager.Instance.GeneratePathToTempFile(url),
+                    "size", "200x100", "xy-position", "0x0"), plugin.SourceCreator);
+                Assert.Equal("red", Screen.WaitForColor(50, 50, "red"));
+                Assert.Equal("blue", Screen.WaitForColor(150, 50, "blue"));
+
+                url = "http://127.0.0.1:" + port + "/pictures.zip/missing.png";
+                module.ShowSource(Source("img3", "image", url, Configuration.ConfigurationManager.Instance.GeneratePathToTempFile(url),
+                    "size", "240x240", "xy-position", "300x0"), plugin.SourceCreator);
+                // The error picture, centred.
+                Assert.Equal("red", Screen.WaitForColor(300 + 120, 120, "red"));
+                Assert.Equal("black", Screen.WaitForColor(300 + 20, 120, "black"));
+            }
+            finally
+            {
+                listener.Close();
+                foreach (var id in new[] { "img2", "img3" })
+                    try { module.CloseSource(id); } catch (Plugins.Exceptions.CloseSourceException) { }
+            }
+        }
+
+        public static int FreePort()
+        {
+            var socket = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            socket.Start();
+            var port = ((System.Net.IPEndPoint)socket.LocalEndpoint).Port;
+            socket.Stop();
+            return port;
+        }
+
         public void Dispose()
         {
             _host.Dispose();

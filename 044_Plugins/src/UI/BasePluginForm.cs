@@ -256,6 +256,8 @@ namespace Plugins.UI {
 				Controls.Clear();
 				errorPictureBox.Visible = true;
 				Controls.Add(errorPictureBox);
+				// A form parked while loading comes back to show the error.
+				ShowForm();
 			}
 		}
 
