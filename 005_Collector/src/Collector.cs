@@ -13,7 +13,6 @@ namespace Collector
     using System.Linq;
     using System.Globalization;
     using System.Runtime.InteropServices;
-    using Microsoft.WindowsAPICodePack.Shell;
     using System.Windows;
     using System.Security;
 
@@ -488,6 +487,8 @@ namespace Collector
 
         public static String FilePathToUrlString(String fullname)
         {
+            // On Linux a rooted path is on drive C: "/tmp/a.png" -> "C/tmp/a.png".
+            if (Path.DirectorySeparatorChar == '/' && fullname.StartsWith("/")) fullname = "C" + fullname;
             return HttpUtility.UrlEncode(fullname.Replace(":", "").Replace('\\', '/')).Replace("%2f", "/").Replace("+", "%20").Replace("(", "%28").Replace(")", "%29").Replace("'", "%27").Replace(" ", "%20");
         }
 
@@ -510,6 +511,9 @@ namespace Collector
                 {
                     result = result.Substring(0, result.IndexOf('?'));
                 }
+                // On Linux the first part names no drive: "C\tmp\a.png" -> "/tmp/a.png".
+                if (Path.DirectorySeparatorChar == '/')
+                    return result.Substring(result.IndexOf('\\')).Replace('\\', '/');
                 if (result.Length != 0)
                 {
                     string letter = result.Substring(0, result.IndexOf('\\'));

@@ -913,7 +913,7 @@ namespace Worker
                             {
                                 path = MetaDataCollector.UrlToFilepath(context.Request.Url);
 
-                                if (path.EndsWith("\\"))
+                                if (path.EndsWith(Path.DirectorySeparatorChar.ToString()))
                                     path = path.Substring(0, path.Length - 1);
 
                                 try
@@ -946,7 +946,7 @@ namespace Worker
                             {
                                 string zipPath = MetaDataCollector.UrlToFilepath(context.Request.Url);
 
-                                var fileName = zipPath.Split('\\').Last();
+                                var fileName = zipPath.Split(Path.DirectorySeparatorChar).Last();
 
                                 if (DirectoryIsArchive(zipPath))
                                 {
@@ -1175,7 +1175,7 @@ namespace Worker
                                 {
                                     try
                                     {
-                                        var fileName = path.Split('\\').Last();
+                                        var fileName = path.Split(Path.DirectorySeparatorChar).Last();
                                         var zipPath = path.Substring(0, path.Length - fileName.Length - 1);
                                         var readOptions = new ReadOptions {Encoding = System.Text.Encoding.UTF8};
                                         using (var zip = ZipFile.Read(zipPath, readOptions))
@@ -1299,8 +1299,8 @@ namespace Worker
                 if (isZipArch)
                     return true;
 
-                var path = fullPath.Split('\\').Last();
-                var dir = fullPath.Replace("\\" + path, "");
+                var path = fullPath.Split(Path.DirectorySeparatorChar).Last();
+                var dir = fullPath.Replace(Path.DirectorySeparatorChar + path, "");
                 using (var zip = new ZipFile(dir, Encoding.UTF8))
                 {
                     if (zip.EntryFileNames.Contains(path))
@@ -1341,8 +1341,8 @@ namespace Worker
         {
             try
             {
-                var path = fullPath.Split('\\').Last();
-                var dir = fullPath.Replace("\\" + path, "");
+                var path = fullPath.Split(Path.DirectorySeparatorChar).Last();
+                var dir = fullPath.Replace(Path.DirectorySeparatorChar + path, "");
                 var fileInfo = new FileInfo(dir);
                 if (fileInfo.Exists && fileInfo.Extension.Equals(".zip"))
                     return true;
@@ -1382,26 +1382,8 @@ namespace Worker
                 return false;
             string directory = fileInfo.Directory.ToString();
 
-            bool writeAllow = false;
-            bool writeDeny = false;
-
-            DirectorySecurity dSecurity = Directory.GetAccessControl(directory);
-            AuthorizationRuleCollection acl = dSecurity.GetAccessRules(true, true, typeof(SecurityIdentifier));
-
-            foreach (FileSystemAccessRule ace in acl)
-            {
-                if ((FileSystemRights.Write & ace.FileSystemRights) != FileSystemRights.Write)
-                {
-                    continue;
-                }
-
-                if (ace.AccessControlType == AccessControlType.Allow)
-                    writeAllow = true;
-                else if (ace.AccessControlType == AccessControlType.Deny)
-                    writeDeny = true;
-            }
-
-            return writeAllow && !writeDeny;
+            // Mono has no ACLs (GetAccessControl throws): ask the system whether this process may write there.
+            return Mono.Unix.Native.Syscall.access(directory, Mono.Unix.Native.AccessModes.W_OK) == 0;
         }
 
         private void Listen()

@@ -430,7 +430,7 @@ namespace Plugins.UI {
 
 			WebRequest.DefaultWebProxy = new WebProxy();
 			var webRequest = WebRequest.Create(contentUrl) as HttpWebRequest;
-			webRequest.Headers.Add("Token", Convert.ToBase64String(Encoding.UTF8.GetBytes("TOKEN_PLACEHOLDER")));
+			webRequest.Headers.Add("Token", Convert.ToBase64String(Encoding.UTF8.GetBytes("ACCESS_TOKEN_PLACEHOLDER")));
 			var webResponse = webRequest.GetResponse() as HttpWebResponse;
 
 			var stream = webResponse.GetResponseStream();
