@@ -72,7 +72,8 @@ namespace Tests
 
         public static bool Stop(Process worker)
         {
-            Process.Start("kill", "-TERM " + worker.Id).WaitForExit();
+            // The shell's own kill: no procps needed.
+            Process.Start("sh", "-c \"kill -TERM " + worker.Id + "\"").WaitForExit();
             return worker.WaitForExit(10000);
         }
 
