@@ -132,7 +132,7 @@ namespace Tests
         private string WaitForSave(string zipUrl)
         {
             string progress = null;
-            for (var i = 0; i < 100 && (progress == null || progress.Contains("value=\"0\"")); i++, Thread.Sleep(100))
+            for (var i = 0; i < 100 && (progress == null || !progress.Contains("value=\"100\"") && !progress.Contains("value=\"101\"")); i++, Thread.Sleep(100))
                 progress = Save("scenarioprogress", "<progress url=\"" + zipUrl + "\"/>");
             return progress;
         }
@@ -162,7 +162,8 @@ namespace Tests
 
             var root = _w.Url.Substring(0, _w.Url.IndexOf("/C/"));
             Assert.Contains(root + "/C/", Entries(Http("GET", root + "/?dirlist=1").Body).Select(e => (string)e.Attribute("content-url")));
-            var inputs = Entries(Http("GET", root + "/$Inputs?dirlist=1").Body);
+            // The folder's index.vmf may already be listed as well.
+            var inputs = Entries(Http("GET", root + "/$Inputs?dirlist=1").Body).Where(e => (string)e.Attribute("displayname") != "index.vmf");
             Assert.Equal("in1.vmfu", (string)inputs.Single().Attribute("displayname"));
             Assert.Equal("source", (string)inputs.Single().Attribute("type"));
         }

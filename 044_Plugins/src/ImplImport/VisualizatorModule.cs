@@ -214,7 +214,7 @@ namespace Plugins.ImplImport
             wrapper.formHandle = wrapper.communicateChannel.GetFormHandle();
             RaiseFormShownEvent(source.id, new IntPtr(wrapper.formHandle));
 
-            new Thread(() => WatchProcess(wrapper)) { IsBackground = true }.Start();
+            new Thread(() => WatchProcess(wrapper, address)) { IsBackground = true }.Start();
         }
 
         protected virtual void _SourceChange(sourceType source, Wrapper wrapper)
@@ -264,16 +264,17 @@ namespace Plugins.ImplImport
         }
 
         /// <summary>
-        /// Pings the plugin process every 2 s; when it has gone without being closed, its source is
-        /// dropped and reported closed.
+        /// Pings the plugin process every 2 s on a channel of its own; when the process has gone
+        /// without being closed, its source is dropped and reported closed.
         /// </summary>
-        private void WatchProcess(Wrapper wrapper)
+        private void WatchProcess(Wrapper wrapper, EndpointAddress address)
         {
             try
             {
+                var channel = ChannelFactory<PluginProcessContract>.CreateChannel(Program.CreateBinding(), address);
                 while (!wrapper.process.HasExited)
                 {
-                    wrapper.communicateChannel.Ping();
+                    channel.Ping();
                     Thread.Sleep(2000);
                 }
             }
