@@ -6,6 +6,7 @@ using ServerGUI.View;
 using ServerGUI.ViewModel;
 using TorviVan;
 using TorviVan.Impl;
+using VisualizerConfigurator.View;
 
 namespace ServerGUI
 {

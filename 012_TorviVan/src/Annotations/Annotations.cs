@@ -226,4 +226,22 @@ namespace TorviVan.Annotations{
     /// </summary>
     [AttributeUsage(AttributeTargets.Parameter)]
     public sealed class AspMvcDisplayTemplateAttribute : Attribute { }
+
+    /// <summary>
+    /// Indicates that the marked symbol is used implicitly (e.g. via reflection or binding).
+    /// </summary>
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = false, Inherited = true)]
+    public sealed class UsedImplicitlyAttribute : Attribute { }
+
+    /// <summary>
+    /// Indicates that an element marked with this attribute is treated as used.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
+    public sealed class MeansImplicitUseAttribute : Attribute { }
+
+    /// <summary>
+    /// Indicates that the marked parameter or method is a path to a file or folder.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Parameter)]
+    public class PathReferenceAttribute : Attribute { }
 }

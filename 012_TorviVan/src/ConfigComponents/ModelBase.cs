@@ -25,6 +25,11 @@ namespace TorviVan.ConfigComponents
         /// </summary>
         protected IEnumerable<ModelBase> AllModels;
 
+        /// <summary>
+        /// Nodes on the same level, checked for duplicate ids and names.
+        /// </summary>
+        protected IEnumerable<ModelBase> _siblings;
+
         private string _id;
 
         private string _name;

@@ -3,6 +3,7 @@ using TorviVan;
 using Microsoft.Win32;
 using ServerGUI.Events.ConfigsImported;
 using ServerGUI.ViewModel;
+using VisualizerConfigurator.View;
 
 namespace ServerGUI.View
 {

@@ -630,7 +630,7 @@ namespace ConfigurationWizard.Tools
 				// The shortcut goes on the all-users desktop, which needs administrator rights.
 				if (File.Exists(shortcutFile)) File.Delete(shortcutFile);
 
-				var shell = new IWshRuntimeLibrary.WshShell();
+				dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
 				dynamic shortcut = shell.CreateShortcut(shortcutFile);
 				shortcut.Description = ShortcutName;
 				var server = GetServerFoder();

@@ -11,7 +11,7 @@ using System.Windows.Input;
 using SystemInformation = System.Windows.Forms.SystemInformation;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace ConfigurationWizard.ViewModel
 {

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml.Linq;
-using TorviVan.ConfigComponents.Model;
 using System;
 using TorviVan.Exceptions;
 using TorviVan.Tools;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
-using TorviVan.ConfigComponents.Model;
 using System;
 using TorviVan.ConfigComponents.Rooms;
 using TorviVan.Exceptions;

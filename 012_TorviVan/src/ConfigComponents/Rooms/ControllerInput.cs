@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Xml.Linq;
-using TorviVan.ConfigComponents.Model;
 using TorviVan.Exceptions;
 using TorviVan.Validation;
 
@@ -61,7 +60,7 @@ namespace TorviVan.ConfigComponents.Rooms
 
             // Set after the properties are assigned; IsValid must not be called before the
             // constructor finishes.
-            _validationFunction = ValidationMethods.NotNegativeNumberValidation;
+            IsValidMethod = ValidationMethods.NotNegativeNumberValidation;
             _siblings = siblings;
         }
 
@@ -72,7 +71,7 @@ namespace TorviVan.ConfigComponents.Rooms
                 // All three identifiers must pass the non-negative number check, so a non-numeric
                 // MatrixId makes the input invalid although its own error text only asks for a
                 // non-empty value.
-                if (_validationFunction(MatrixOutputId) && _validationFunction(MatrixId) && _validationFunction(Id))
+                if (IsValidMethod(MatrixOutputId) && IsValidMethod(MatrixId) && IsValidMethod(Id))
                     return true;
                 return false;
             }

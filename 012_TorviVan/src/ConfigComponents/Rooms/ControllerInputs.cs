@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml.Linq;
-using TorviVan.ConfigComponents.Model;
 using TorviVan.Exceptions;
 
 namespace TorviVan.ConfigComponents.Rooms

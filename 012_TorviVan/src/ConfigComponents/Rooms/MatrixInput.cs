@@ -46,7 +46,7 @@ namespace TorviVan.ConfigComponents.Rooms
             // all three are blank. Example: "" + "" + " " is whitespace, but "" + "A" + "" is not.
             if (string.IsNullOrWhiteSpace(Id + Name + MatrixId))
             {
-                _validationMethod = ValidationMethods.EmptyStringValidation;
+                IsValidMethod = ValidationMethods.EmptyStringValidation;
                 _tooltip = "This field must not be empty";
             }
 

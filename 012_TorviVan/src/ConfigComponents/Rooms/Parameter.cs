@@ -60,7 +60,7 @@ namespace TorviVan.ConfigComponents.Rooms
             Name = parameterNode.Attribute("name").Value;
             _value = parameterNode.Value;
             ParameterProperties pp = ParameterProperties.ParametersDiactionary[Name];
-            ValidationMethod = pp.Validation;
+            IsValidMethod = pp.Validation;
             _tooltip = pp.ToolTip;
             IsHidden = pp.IsHidden;
         }
@@ -71,7 +71,7 @@ namespace TorviVan.ConfigComponents.Rooms
             Name = parameterNode.Attribute("name").Value;
             _value = parameterNode.Value;
             ParameterProperties pp = ParameterProperties.ParametersDiactionary[Name];
-            ValidationMethod = pp.Validation;
+            IsValidMethod = pp.Validation;
             _tooltip = pp.ToolTip;
             IsHidden = pp.IsHidden;
         }
@@ -92,11 +92,11 @@ namespace TorviVan.ConfigComponents.Rooms
                 {
                     return false;
                 }
-                if (ValidationMethod == null)
+                if (IsValidMethod == null)
                 {
                     return true;
                 }
-                return ValidationMethod(Value);
+                return IsValidMethod(Value);
             }
         }
 

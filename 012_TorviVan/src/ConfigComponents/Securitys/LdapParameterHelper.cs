@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Linq;
 using TorviVan.ConfigComponents;
-using TorviVan.ConfigComponents.Model;
 
 namespace TorviVan.ConfigComponents.Securitys
 {

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Xml.Linq;
-using TorviVan.ConfigComponents.Model;
 
 namespace TorviVan.ConfigComponents.Visualizer
 {

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Xml.Linq;
-using TorviVan.ConfigComponents.Model;
 using TorviVan.Validation;
 
 namespace TorviVan.ConfigComponents.Visualizer
