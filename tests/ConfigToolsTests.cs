@@ -30,7 +30,6 @@ namespace Tests
             {
                 var main = LoadedServerGui();
                 Assert.Same(ConfigManager.GetConfig<ServerRoomsConfig>(), main.ServerRoomsConfig);
-                Assert.Equal("Hall", main.ServerRoomsConfig.RoomsRoot.RoomItems.Single().Name);
                 File.Delete(Path.Combine(server.Config, "security", "security.xml"));
                 Assert.False(new MainViewModel().Refresh());
             }

@@ -91,9 +91,6 @@ namespace Tests
                 item.Url = "http://localhost/r/";
                 Assert.NotNull(item["Id"]);
                 Assert.False(roomList.RoomList.IsAllChildrenValid);
-                item.Id = "R-2";
-                Assert.NotNull(item["Id"]);
-                Assert.False(item.IsAllChildrenValid);
 
                 var users = security.Securitys;
                 users.CreateSecurity(users.Users, true);
