@@ -192,6 +192,8 @@ namespace Plugins.UI {
 				CloseAppDelegate d = CloseApp;
 				Invoke(d);
 			} else {
+				// Closed first: Mono's Application.Exit raises FormClosing but not FormClosed.
+				Close();
 				Application.Exit();
 			}
 		}
