@@ -139,7 +139,7 @@ namespace PDF.UI
                     // instead of showing a password prompt from Word.
                     object passwordDocument = readOnly;
                     object passwordTemplate = "wrongpassword";
-                    object missing = Type.Missing;
+                    object missing = System.Type.Missing;
                     doc = docs.OpenNoRepairDialog(ref path, 
                         ref missing, 
                         ref passwordDocument, 
@@ -184,10 +184,10 @@ namespace PDF.UI
                     // Closed without saving, and every COM object is released before Quit so the
                     // Word process can exit.
                     doc.Close(ref saveChanges, ref originalFormat, ref routeDocument);
-                    Marshal.FinalReleaseComObject(doc);
+                    if (Marshal.IsComObject(doc)) Marshal.FinalReleaseComObject(doc);
                 }
 
-                if (docs != null) Marshal.FinalReleaseComObject(docs);
+                if (docs != null && Marshal.IsComObject(docs)) Marshal.FinalReleaseComObject(docs);
                 object save = System.Reflection.Missing.Value;
                 object originalFormat2 = System.Reflection.Missing.Value;
                 object routeDocument2 = System.Reflection.Missing.Value;
@@ -260,13 +260,13 @@ namespace PDF.UI
 
         private void GenerateConvertedFilePath()
         {
-            if (!Directory.Exists(@"C:\vidd2\visualizer\temp\"))
+            if (!Directory.Exists(Configuration.ConfigurationManager.Instance.GetPathToTempFolder()))
             {
-                Directory.CreateDirectory(@"C:\vidd2\visualizer\temp\");
+                Directory.CreateDirectory(Configuration.ConfigurationManager.Instance.GetPathToTempFolder());
             }
             // A unique name per form, so several viewers do not overwrite each other's converted
             // file.
-            _convertedFilPath = @"C:\vidd2\visualizer\temp\" + Guid.NewGuid() + ".pdf";
+            _convertedFilPath = Configuration.ConfigurationManager.Instance.GetPathToTempFolder() + Guid.NewGuid() + ".pdf";
         }
 
         public override void Init(ISourceMeta source)

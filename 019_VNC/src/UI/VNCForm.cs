@@ -186,8 +186,8 @@ namespace VNC.UI
             }
             set
             {
-                // A null value throws here, so callers must pass a string.
-                if(!value.Equals("no"))
+                // A null value keeps the aspect, as any value other than "no" does.
+                if(!"no".Equals(value))
                     _aspectRatio = ((double)(RgbSize.X - RgbPosition.X) / (double)(RgbSize.Y - RgbPosition.Y)).ToString();
                 else
                     _aspectRatio = "no";

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using Interfaces;
 using Plugins.ImplImport;
-using VisualConfig;
 using NLog;
 
 using PARAMETERS = Plugins.SourceCreation.SourceCreator.SOURCE_PARAMETERS_NAMES;
