@@ -20,8 +20,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// Waits until the pixel is mostly red, green, blue or black, as named, and returns the
-        /// name seen last.
+        /// Waits until the pixel is mostly red, green, blue, black or white, as named, and returns
+        /// the name seen last.
         /// </summary>
         public static string WaitForColor(int x, int y, string expected, int timeoutMs = 15000)
         {
@@ -42,6 +42,7 @@ namespace Tests
             if (c.R > 150 && c.G < 80 && c.B < 80) return "red";
             if (c.G > 150 && c.R < 80 && c.B < 80) return "green";
             if (c.B > 150 && c.R < 80 && c.G < 80) return "blue";
+            if (c.R > 200 && c.G > 200 && c.B > 200) return "white";
             return c.ToString();
         }
 

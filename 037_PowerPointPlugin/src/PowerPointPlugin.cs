@@ -3,8 +3,8 @@ namespace PowerPointPlugin
     using Interfaces;
     using System.ComponentModel.Composition;
     using Plugins.Metadata;
-    using PowerPointPlugin.SourceCreation;
-    using PowerPointPlugin.Visualization;
+    using global::PowerPointPlugin.SourceCreation;
+    using global::PowerPointPlugin.Visualization;
 
     [Export(typeof(IPlugin))]
     [PluginMetadata("ms-powerpoint", "1.0.0.0", "MS PowerPoint Plugin")]

@@ -217,11 +217,11 @@ namespace ExcelPlugin.UI {
 
                 string range = "A1";
 
-                var oRng = t4.InvokeMember("Range", System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.IgnoreCase, null,
+                var oRng = t4.InvokeMember("Range", System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public, null,
                                            ActiveSheet, new object[]
                                                             	{
                                                             		range,
-                                                            		Type.Missing
+                                                            		System.Type.Missing
                                                             	}
                     );
 
@@ -337,10 +337,20 @@ namespace ExcelPlugin.UI {
             {                
                 return _currentList;
             }
-            // Only stores the number; the shown sheet is not changed here.
+            // The number is kept only after the viewer has shown that sheet; on failure the
+            // previous value is sent back.
             set
             {
-                _currentList = value;
+                try
+                {
+                    ((_Worksheet)_sheets[value]).Activate();
+                    _currentList = value;
+                }
+                catch (Exception ex)
+                {
+                    this.SendSourceChangeCommand(new ExcelSourceMeta {CurrentList = _currentList});
+                    logger.ErrorException("Error while changing current Excel sheet.", ex);
+                }
             }
         }
 

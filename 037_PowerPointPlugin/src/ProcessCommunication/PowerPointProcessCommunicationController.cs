@@ -6,8 +6,8 @@ namespace PowerPointPlugin.ProcessCommunication
 {
     using System.ServiceModel;
 
-    using PowerPointPlugin.Common;
-    using PowerPointPlugin.SourceCreation;
+    using global::PowerPointPlugin.Common;
+    using global::PowerPointPlugin.SourceCreation;
 
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single, IncludeExceptionDetailInFaults = true)]
     public class PowerPointProcessCommunicationController : PluginProcessCommunicateController

@@ -102,6 +102,20 @@ namespace PowerPointPlugin.UI
             _slideShowWindow.Left = 0;
         }
 
+        /// <summary>
+        /// Opens the presentation read-only and without a window; the slide show starts from the
+        /// open event and is taken into the form when it begins.
+        /// </summary>
+        private void OpenPresentation(string path)
+        {
+            var application = new Microsoft.Office.Interop.PowerPoint.Application();
+            application.AfterPresentationOpen += OnPresentationSlideShowBegin;
+            application.SlideShowBegin += OnPresentationSlideShowBegin;
+            application.Presentations.Open(path, Microsoft.Office.Core.MsoTriState.msoTrue,
+                Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse);
+            _opened = true;
+        }
+
         #endregion
 
         #region Overrides

@@ -2,7 +2,6 @@ using Configuration;
 using Plugins;
 using Plugins.ImplImport;
 using Plugins.Metadata;
-using UITools.Utility;
 using NLog;
 using PowerPointPlugin.SourceCreation;
 

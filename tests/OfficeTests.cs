@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Persistence.XSD;
+using Persistence.XSD.Command;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The Office plugins show documents made here, each through its own module and exe, in the
+    /// Office stand-ins.
+    /// </summary>
+    public class OfficeTests : IDisposable
+    {
+        private readonly MainProcessHost _host = new MainProcessHost();
+
+        public OfficeTests()
+        {
+            // Mono's registry with the machine keys an Office installation makes (PowerPoint edits them).
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "registry"));
+        }
+
+        /// <summary>
+        /// An Office package holding the named parts, each followed by its text.
+        /// </summary>
+        private static string Document(string extension, params string[] parts)
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
+            using (var package = ZipFile.Open(path, ZipArchiveMode.Create))
+                for (var i = 0; i < parts.Length; i += 2)
+                    using (var writer = new StreamWriter(package.CreateEntry(parts[i]).Open()))
+                        writer.Write(parts[i + 1]);
+            return path;
+        }
+
+        private static sourceType Source(string id, string type, string path, string[] metaInfo, params string[] workParameters)
+        {
+            var url = "http://localhost/C" + path;
+            var source = ImageTests.Source(id, type, url, HTTPTools.HTTPTools.UrlToFilepath(new Uri(url)), workParameters);
+            for (var i = 0; i < metaInfo.Length; i += 2)
+                source.metainfo.parameter.Add(new parameterType { name = metaInfo[i], Value = metaInfo[i + 1] });
+            return source;
+        }
+
+        private static string Parameter(List<parameterType> parameters, string name)
+        {
+            var parameter = parameters == null ? null : parameters.FirstOrDefault(p => p.name == name);
+            return parameter == null ? null : parameter.Value;
+        }
+
+        /// <summary>
+        /// The first command for id, after the first `after` ones, that carries name = value.
+        /// </summary>
+        private commandType Reported(int after, string id, string name, string value)
+        {
+            return _host.WaitForCommand(c => _host.Commands.IndexOf(c) >= after && c.source.id == id &&
+                (Parameter(c.source.workparameters, name) ?? Parameter(c.source.metainfo.parameter, name)) == value);
+        }
+
+        [Fact]
+        public void ExcelPluginShowsTheWorkbookOnItsStartSheetAndHandsChangesToTheViewer()
+        {
+            var workbook = Document(".xlsx", "xl/worksheets/sheet1.xml", "", "xl/worksheets/sheet2.xml", "", "xl/worksheets/sheet3.xml", "");
+            var plugin = new ExcelPlugin.ExcelPlugin();
+            var module = plugin.VisualizatorModule;
+            module.ShowSource(Source("xl1", "ms-excel", workbook, new[] { "start-list", "2" },
+                "size", "300x200", "xy-position", "50x60", "current-page", "1", "current-zoom", "150"), plugin.SourceCreator);
+
+            // The sheet count comes back with the start sheet, which beats the saved page.
+            var report = Reported(0, "xl1", "lists-count", "3");
+            Assert.NotNull(report);
+            Assert.Equal("2", Parameter(report.source.workparameters, "current-page"));
+            Assert.Equal("white", Screen.WaitForColor(50 + 290, 60 + 190, "white"));
+
+            // Scroll, zoom and sheet reach the viewer: values it refuses bring back those it took.
+            var count = _host.Commands.Count;
+            module.SourceChange(Source("xl1", "ms-excel", workbook, new string[0], "scroll-position", "20x130", "current-zoom", "200", "current-page", "3"));
+            module.SourceChange(Source("xl1", "ms-excel", workbook, new string[0], "current-zoom", "1000", "current-page", "9"));
+            Assert.NotNull(Reported(count, "xl1", "current-zoom", "200"));
+            Assert.NotNull(Reported(count, "xl1", "current-page", "3"));
+            module.CloseSource("xl1");
+        }
+
+        [Fact]
+        public void OfficeViewerShowsTheErrorPictureForAMissingDocument()
+        {
+            var plugin = new ExcelPlugin.ExcelPlugin();
+            plugin.VisualizatorModule.ShowSource(Source("xl2", "ms-excel", "/tmp/" + Guid.NewGuid() + ".xlsx", new string[0],
+                "size", "300x200", "xy-position", "50x60"), plugin.SourceCreator);
+            Assert.Equal("red", Screen.WaitForColor(50 + 150, 60 + 100, "red"));
+            plugin.VisualizatorModule.CloseSource("xl2");
+        }
+
+        [Fact]
+        public void PowerPointPluginRunsALoopingShowInTheSourceWindowAndFollowsPlayback()
+        {
+            var presentation = Document(".pptx", "ppt/slides/slide1.xml", "", "ppt/slides/slide2.xml", "", "ppt/slides/slide3.xml", "");
+            var plugin = new PowerPointPlugin.PowerPointPlugin();
+            var module = plugin.VisualizatorModule;
+            module.ShowSource(Source("pp1", "ms-powerpoint", presentation, new[] { "start-slide", "9" },
+                "size", "300x200", "xy-position", "0x60", "current-slide", "2"), plugin.SourceCreator);
+
+            // The start slide beats the saved one and is clamped to the last; the count comes with it.
+            var report = Reported(0, "pp1", "slides-count", "3");
+            Assert.NotNull(report);
+            Assert.Equal("3", Parameter(report.source.workparameters, "current-slide"));
+            Assert.Equal("white", Screen.WaitForColor(290, 60 + 190, "white"));
+
+            // The show loops: next from the last slide is the first, and previous goes back to it.
+            var count = _host.Commands.Count;
+            module.SourceChange(Source("pp1", "ms-powerpoint", presentation, new string[0], "playback", "next"));
+            Assert.NotNull(Reported(count, "pp1", "current-slide", "1"));
+            count = _host.Commands.Count;
+            module.SourceChange(Source("pp1", "ms-powerpoint", presentation, new string[0], "playback", "prev"));
+            Assert.NotNull(Reported(count, "pp1", "current-slide", "3"));
+            count = _host.Commands.Count;
+            module.SourceChange(Source("pp1", "ms-powerpoint", presentation, new string[0], "current-slide", "0"));
+            Assert.NotNull(Reported(count, "pp1", "current-slide", "1"));
+            module.CloseSource("pp1");
+        }
+
+        public void Dispose()
+        {
+            _host.Dispose();
+        }
+    }
+}
