@@ -85,13 +85,58 @@ namespace Tests
         }
 
         [Fact]
+        public void WordPluginFitsTheDocumentThenGoesToItsPageAndReportsThePageCount()
+        {
+            var document = Document(".docx", "word/document.xml",
+                "<w:document><w:body><w:p><w:r><w:br w:type=\"page\"/><w:br w:type=\"page\"/></w:r></w:p></w:body></w:document>");
+            var plugin = new WordPlugin.WordPlugin();
+            var module = plugin.VisualizatorModule;
+            module.ShowSource(Source("wd1", "ms-word", document, new[] { "start-page", "9" },
+                "size", "300x200", "xy-position", "50x60", "current-page", "2", "current-zoom", "50", "scroll-position", "0x40"), plugin.SourceCreator);
+
+            // The page count comes back at once. Once the document is drawn, the start page, which
+            // beats the saved one, is clamped to the last page, and the page is shown from its top.
+            Assert.NotNull(Reported(0, "wd1", "pages-count", "3"));
+            Assert.NotNull(Reported(0, "wd1", "current-page", "3"));
+            Assert.NotNull(Reported(0, "wd1", "scroll-position", "0x0"));
+            Assert.Equal("white", Screen.WaitForColor(50 + 290, 60 + 190, "white"));
+
+            var count = _host.Commands.Count;
+            module.SourceChange(Source("wd1", "ms-word", document, new string[0], "current-page", "0"));
+            Assert.NotNull(Reported(count, "wd1", "current-page", "1"));
+            module.CloseSource("wd1");
+        }
+
+        [Fact]
         public void OfficeViewerShowsTheErrorPictureForAMissingDocument()
         {
-            var plugin = new ExcelPlugin.ExcelPlugin();
-            plugin.VisualizatorModule.ShowSource(Source("xl2", "ms-excel", "/tmp/" + Guid.NewGuid() + ".xlsx", new string[0],
-                "size", "300x200", "xy-position", "50x60"), plugin.SourceCreator);
+            var excel = new ExcelPlugin.ExcelPlugin();
+            excel.VisualizatorModule.ShowSource(Source("xl2", "ms-excel", "/tmp/" + Guid.NewGuid() + ".xlsx", new string[0],
+                "size", "300x200", "xy-position", "50x60"), excel.SourceCreator);
+            var word = new WordPlugin.WordPlugin();
+            word.VisualizatorModule.ShowSource(Source("wd2", "ms-word", "/tmp/" + Guid.NewGuid() + ".docx", new string[0],
+                "size", "300x200", "xy-position", "400x60"), word.SourceCreator);
             Assert.Equal("red", Screen.WaitForColor(50 + 150, 60 + 100, "red"));
-            plugin.VisualizatorModule.CloseSource("xl2");
+            Assert.Equal("red", Screen.WaitForColor(400 + 150, 60 + 100, "red"));
+            excel.VisualizatorModule.CloseSource("xl2");
+            word.VisualizatorModule.CloseSource("wd2");
+        }
+
+        [Fact]
+        public void OfficeSourceCreatorsFallBackToTheSavedPageAndDropAMalformedScroll()
+        {
+            // A start sheet or page that is not positive leaves the saved one.
+            var excel = (ExcelPlugin.ExcelSourceMeta)new ExcelPlugin.SourceCreation.ExcelSourceCreator().CreateSource(
+                Source("xl3", "ms-excel", "/tmp/a.xlsx", new[] { "start-list", "0" }, "current-page", "4", "scroll-position", "30x120"));
+            Assert.Equal(4, excel.CurrentList);
+            Assert.Equal(30, excel.ScrollPosition1.X);
+            Assert.Equal(120, excel.ScrollPosition1.Y);
+
+            var word = (WordPlugin.WordSourceMeta)new WordPlugin.SourceCreation.WordSourceCreator().CreateSource(
+                Source("wd3", "ms-word", "/tmp/a.docx", new[] { "start-page", "-1" }, "current-page", "4", "scroll-position", "30", "current-zoom", "150"));
+            Assert.Equal(4, word.CurrentPage);
+            Assert.Null(word.ScrollPosition1);
+            Assert.Equal(150, word.CurrentZoom);
         }
 
         [Fact]

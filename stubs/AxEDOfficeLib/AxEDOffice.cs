@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using Microsoft.Office.Interop.Word;
 
 namespace EDOfficeLib
 {
@@ -29,6 +30,9 @@ namespace AxEDOfficeLib
         private object _document;
         private int? _zoom;
         private bool _menubar = true;
+        private bool _revisions = true;
+        private bool _printPreview;
+        private int _page;
 
         public AxEDOffice()
         {
@@ -66,6 +70,23 @@ namespace AxEDOfficeLib
             Opened(path, excel);
         }
 
+        public void WordShowRevisions(bool show)
+        {
+            _revisions = show;
+        }
+
+        /// <summary>
+        /// Opens the document in Word, on its first page; DocumentOpened follows once it is open.
+        /// </summary>
+        public void OpenWord(string path)
+        {
+            var word = new DocumentClass(path);
+            word.ActiveWindow.Width = Width * 72f / 96;
+            word.Changed += (sender, e) => Invalidate();
+            _page = 1;
+            Opened(path, word);
+        }
+
         private void Opened(string path, object document)
         {
             _path = path;
@@ -99,14 +120,51 @@ namespace AxEDOfficeLib
         {
             _path = null;
             _document = null;
+            _printPreview = false;
             Invalidate();
+        }
+
+        public void PrintPreview()
+        {
+            _printPreview = true;
+            Invalidate();
+        }
+
+        public int WordGetPageCount()
+        {
+            return ((DocumentClass)_document).ComputeStatistics(WdStatistic.wdStatisticPages);
+        }
+
+        public int WordGetCurrentPageIndex()
+        {
+            return _page;
+        }
+
+        /// <summary>
+        /// Goes to a page of the Word document (the only item and direction the viewer knows).
+        /// </summary>
+        public void WordGotoItem(EDOfficeLib.WdGoToItem item, EDOfficeLib.WdGoToDirection direction, int count, object name)
+        {
+            if (count < 1 || count > WordGetPageCount()) throw new ArgumentOutOfRangeException("count");
+            _page = count;
+            Invalidate();
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            var word = _document as DocumentClass;
+            if (word != null) word.ActiveWindow.Width = Width * 72f / 96;
         }
 
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
             if (_document == null) return;
-            var text = Path.GetFileName(_path) + "\n" + _document + (_zoom != null ? "\nZoom " + _zoom + "%" : "");
+            var text = Path.GetFileName(_path);
+            if (_document is DocumentClass)
+                text += "\nPage " + _page + " of " + WordGetPageCount() + (_printPreview ? ", print preview" : "");
+            text += "\n" + _document + (_zoom != null ? "\nZoom " + _zoom + "%" : "");
             e.Graphics.DrawString(text, Font, Brushes.Black, 10, 10);
         }
     }

@@ -20,6 +20,10 @@ namespace Microsoft.Office.Interop.Word
         }
 
         public Documents Documents { get; private set; }
+        public bool DisplayScrollBars { get; set; }
+        public bool DisplayStatusBar { get; set; }
+        public bool DisplayScreenTips { get; set; }
+        public WdAlertLevel DisplayAlerts { get; set; }
 
         public void Quit(ref object saveChanges, ref object originalFormat, ref object routeDocument)
         {

@@ -94,10 +94,9 @@ namespace WordPlugin.SourceCreation
             {
                 _scrollPosition = source.workparameters.First(a => a.name == "scroll-position").Value;
                 string[] position = _scrollPosition.Split(new char[] { 'x' });
-                // A malformed value is only logged; with fewer than two parts, indexing
-                // position[1] throws and ScrollPosition1 stays null.
+                // A malformed value is only logged, and ScrollPosition1 stays null.
                 if (position.Length != 2) logger.Error("Параметр scroll-position неверно сформирован. (" + _scrollPosition + ")");
-                _sourcemeta.ScrollPosition1 = new WordSourceMeta.ScrollPosition { X = ConvertingTools.StringToInt.ConvertStringToInt(position[0].Trim()), Y = ConvertingTools.StringToInt.ConvertStringToInt(position[1].Trim()) };
+                else _sourcemeta.ScrollPosition1 = new WordSourceMeta.ScrollPosition { X = ConvertingTools.StringToInt.ConvertStringToInt(position[0].Trim()), Y = ConvertingTools.StringToInt.ConvertStringToInt(position[1].Trim()) };
             }
             catch (System.InvalidOperationException) { }
             catch (System.ArgumentNullException) { }
