@@ -67,7 +67,7 @@ namespace Tests
             var plugin = new ExcelPlugin.ExcelPlugin();
             var module = plugin.VisualizatorModule;
             module.ShowSource(Source("xl1", "ms-excel", workbook, new[] { "start-list", "2" },
-                "size", "300x200", "xy-position", "50x60", "current-page", "1", "current-zoom", "150"), plugin.SourceCreator);
+                "size", "300x200", "xy-position", "50x60", "current-page", "1", "current-zoom", "150", "scroll-position", "0x120"), plugin.SourceCreator);
 
             // The sheet count comes back with the start sheet, which beats the saved page.
             var report = Reported(0, "xl1", "lists-count", "3");

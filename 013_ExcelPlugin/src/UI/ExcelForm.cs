@@ -255,8 +255,11 @@ namespace ExcelPlugin.UI {
                     { }
 
                     // Scroll runs after the pane is captured, because the Excel 14+ branch uses
-                    // _activePane.
-                    this.ScrollPosition = _scrollPosition;
+                    // _activePane. The workbook opens at the top left, so the saved position is
+                    // scrolled to from there.
+                    var scrollPosition = _scrollPosition;
+                    _scrollPosition = new ExcelSourceMeta.ScrollPosition { X = 0, Y = 0 };
+                    this.ScrollPosition = scrollPosition;
 
                     // Sheet numbers start at 1; a stored 0 is mapped to the first sheet.
                     if (_currentList == 0) _currentList = 1;
