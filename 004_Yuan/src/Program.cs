@@ -9,6 +9,7 @@ using Plugins.ProcessCommunication;
 using Yuan.ProcessCommunication;
 using Yuan.UI;
 using NLog;
+using NetTools;
 using QCAP.NET;
 
 namespace Yuan
@@ -48,7 +49,7 @@ namespace Yuan
     {
       // Security is off and the string quota is raised to 300000 characters for this named-pipe
       // channel.
-      var binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
+      var binding = new NetTcpBinding(SecurityMode.None)
         {
           ReaderQuotas = {MaxStringContentLength = 300000}
         };
@@ -57,7 +58,7 @@ namespace Yuan
       {
         _mainProcessPing =
           ChannelFactory<IMainProcessPing>.CreateChannel(binding,
-                                                     new EndpointAddress("net.pipe://localhost/visualizer/mainprocessping"));
+                                                     new EndpointAddress(LocalEndpoint.Address("net.pipe://localhost/visualizer/mainprocessping")));
         // An immediate ping checks that the main process is reachable; if it is not, the app is
         // marked closed.
         _mainProcessPing.Ping();

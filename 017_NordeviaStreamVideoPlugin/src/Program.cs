@@ -1,7 +1,5 @@
 using System;
 using NLog;
-using Plugins.ImplIndependent.AbstractClasses;
-using Plugins.ImplIndependent.MonitorZones;
 using NordeviaStreamVideoPlugin;
 using NordeviaStreamVideoPlugin.UI;
 using NordeviaStreamVideoPlugin.ProcessCommunication;

@@ -10,6 +10,7 @@ using Configuration;
 using Nordevia.RGBEasy;
 using Interfaces;
 using NLog;
+using NetTools;
 using Plugins.ProcessCommunication;
 
 namespace Nordevia
@@ -58,14 +59,14 @@ namespace Nordevia
         private static void CreatePingToMainProcess()
         {
             var mainProcessPingBinding =
-                new NetNamedPipeBinding(NetNamedPipeSecurityMode.None) {ReaderQuotas = {MaxStringContentLength = 300000}};
+                new NetTcpBinding(SecurityMode.None) {ReaderQuotas = {MaxStringContentLength = 300000}};
             _mainProcessPing = null;
             try
             {
                 _mainProcessPing =
                     ChannelFactory<IMainProcessPing>.CreateChannel(mainProcessPingBinding,
                                                                    new EndpointAddress(
-                                                                       "net.pipe://localhost/visualizer/mainprocessping"));
+                                                                       LocalEndpoint.Address("net.pipe://localhost/visualizer/mainprocessping")));
                 _mainProcessPing.Ping();
             }
             catch (Exception)

@@ -14,8 +14,8 @@ namespace Jupiter.JupiterSDK
     public class JupiterConnection
     {
         #region const
-        private const string JupiterHost = "127.0.0.1";
-        private const int JupiterPort = 25456;
+        private static readonly string JupiterHost = Properties.Settings.Default.JupiterHost;
+        private static readonly int JupiterPort = Properties.Settings.Default.JupiterPort;
         #endregion
 
         #region fields

@@ -12,5 +12,23 @@ namespace Jupiter.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("127.0.0.1")]
+        public string JupiterHost {
+            get {
+                return ((string)(this["JupiterHost"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("25456")]
+        public int JupiterPort {
+            get {
+                return ((int)(this["JupiterPort"]));
+            }
+        }
     }
 }

@@ -10,7 +10,7 @@ using Interfaces;
 using Jupiter.JupiterSDK;
 using Jupiter.SourceCreation;
 using Jupiter.Properties;
-using Persistence.Serialization;
+using NetTools;
 using Persistence.XSD;
 using Persistence.XSD.Command;
 using Plugins.ImplImport;
@@ -275,7 +275,7 @@ namespace Jupiter.Visualization
         /// </summary>
         private void CreateLongPollClient()
         {
-            var binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
+            var binding = new NetTcpBinding(SecurityMode.None)
                               {
                                   ReaderQuotas =
                                       {
@@ -287,7 +287,7 @@ namespace Jupiter.Visualization
             {
                 var factory = new ChannelFactory<ILongPollClient>(
                     binding,
-                    new EndpointAddress("net.pipe://localhost/visualizer/longpollclient"));
+                    new EndpointAddress(LocalEndpoint.Address("net.pipe://localhost/visualizer/longpollclient")));
                 longPollClient = factory.CreateChannel();
                 longPollClient.Ping();
             }

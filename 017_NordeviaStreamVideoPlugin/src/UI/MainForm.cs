@@ -1,4 +1,4 @@
-using Nordevia.SQXEasy;
+using ManagedSQX;
 using System;
 using System.Windows.Forms;
 
@@ -17,7 +17,9 @@ namespace NordeviaStreamVideoPlugin.UI
 
         private readonly SQXERRORFN _errorCallback;
 
-        private readonly IntPtr _libraryHandle = IntPtr.Zero;
+        private IntPtr _libraryHandle = IntPtr.Zero;
+
+        private readonly SQXEasy SQX = new SQXEasy();
 
         private string _url;
 
@@ -30,6 +32,8 @@ namespace NordeviaStreamVideoPlugin.UI
         public MainForm()
         {
             InitializeComponent();
+            // Decoding progress comes through the same callback as the errors.
+            _errorCallback = (hSQX, error, userData) => { if (error != SQXERROR.SQXERROR_DECODED_FIRST_FRAME) ThrowIfError(error, "SQX"); };
         }
 
         #endregion Constructors
@@ -73,9 +77,8 @@ namespace NordeviaStreamVideoPlugin.UI
         {
             try
             {
-                IntPtr handle = IntPtr.Zero;
-                var loadError = SQX.Load(ref handle);
-                if (loadError != SQXERROR.SQXERR_OK)
+                var loadError = SQX.Load(out _libraryHandle);
+                if (loadError != SQXERROR.SQXERROR_NO_ERROR)
                     ThrowIfError(loadError, "SQX.Load");
 
                 // Closes a stream left open by an earlier init before reopening, so the old handle
@@ -85,13 +88,14 @@ namespace NordeviaStreamVideoPlugin.UI
                     SQX.Close(_sqxOpenHandle);
                     _sqxOpenHandle = IntPtr.Zero;
                 }
-                var openError = SQX.Open(uint.MaxValue, _url, ref _sqxOpenHandle);
-                if (openError == SQXERROR.SQXERR_OK)
+                var openError = SQX.Open(_url, ref _sqxOpenHandle);
+                if (openError == SQXERROR.SQXERROR_NO_ERROR)
                 {
                     // The error callback and target window are attached only after a successful
                     // open, when the handle is valid.
                     SQX.SetErrorFn(_sqxOpenHandle, _errorCallback, IntPtr.Zero);
                     SQX.SetWindow(_sqxOpenHandle, _controlWrapper.Handle);
+                    ThrowIfError(SQX.Start(_sqxOpenHandle), "SQX.Start");
                 }
                 else
                     ThrowIfError(openError, "SQX.Open");
@@ -112,7 +116,7 @@ namespace NordeviaStreamVideoPlugin.UI
         /// </summary>
         private void ThrowIfError(SQXERROR error, string caller)
         {
-            if (error != SQXERROR.SQXERR_OK)
+            if (error != SQXERROR.SQXERROR_NO_ERROR)
                 Error("SQXEasy error", new Exception(error.ToString()));
         }
 

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using NordeviaStreamVideoPlugin;
 using NordeviaStreamVideoPlugin.ProcessCommunication;
-using Plugins.ImplIndependent;
 using Plugins.ProcessCommunication;
 using NLog;
 using Plugins.ImplImport;
