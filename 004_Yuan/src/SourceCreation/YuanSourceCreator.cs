@@ -27,6 +27,7 @@ namespace Yuan.SourceCreation
 
         // assign
         metaInfo.InputId = InputID;
+        metaInfo.Volume = source.metainfo.parameter.First(a => a.name == "volume").Value.Trim();
       }
       catch (FormatException)
       {
@@ -50,8 +51,8 @@ namespace Yuan.SourceCreation
       var metaInfo = (YuanSourceMeta)sourceMeta;
       try
       {
-        // Volume is read from the work parameters, not the meta info, before the base class
-        // assigns its own.
+        // A volume work parameter overrides the input file's one, before the base class assigns
+        // its own.
         var val = source.workparameters.First(a => a.name == "volume").Value.Trim();
         metaInfo.Volume = val;
       }

@@ -21,7 +21,8 @@ namespace Nordevia.SourceCreation
         /// <summary>
         /// Reads inputID from the descriptor's meta-info. If it is missing or not a number,
         /// meta.InputId keeps its previous value. The caught exceptions cover no match in First, a
-        /// null Value and a failed parse.
+        /// null Value and a failed parse. The input file's mute is read after it, as the default
+        /// that a work parameter overrides.
         /// </summary>
         protected override void AssignMetaInfo(sourceType source, ISourceMeta sourceMeta)
         {
@@ -31,6 +32,7 @@ namespace Nordevia.SourceCreation
             {
                 var inputId = source.metainfo.parameter.First(a => a.name == "inputID").Value.Trim();
                 meta.InputId = int.Parse(inputId);
+                meta.Mute = source.metainfo.parameter.First(a => a.name == "mute").Value.Trim() == "true";
             }
             catch (FormatException)
             {

@@ -127,7 +127,8 @@ namespace Nordevia.UI
 			_signalCheckTmr.Tick += SignalCheckTick;
 			gcHandle = System.Runtime.InteropServices.GCHandle.Alloc(this);
 
-			this.Load += (s, e) =>
+			// The inner form first loads in OnInited, after Init.
+			_innerForm.Load += (s, e) =>
 			{
 				// A second capture handle exists only when CustomPreview was set in Init. The
 				// delegate is kept in a field so the garbage collector cannot collect it while
