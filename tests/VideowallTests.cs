@@ -249,8 +249,8 @@ namespace Tests
 
             module.ShowSource(Source("y1", "videowall", input, "size", "300x200", "xy-position", "100x100", "aspect-ratio", "yes"), plugin.SourceCreator);
             WaitFor(() => module.GetSourceDescription("y1").XYPosition == new System.Drawing.Point(100, 100));
-            // No error picture: the volume and aspect of the input file were understood.
-            Assert.NotEqual("red", Screen.WaitForColor(250, 200, "red", 1000));
+            // The second input (green), and no error picture: the input file's volume was understood.
+            Assert.Equal("green", Screen.WaitForColor(250, 200, "green"));
             module.CloseSource("y1");
         }
 

@@ -1,8 +1,11 @@
 // Stand-in for the QCAP.NET capture SDK: it reports no capture device, as on a PC without one,
 // unless the environment variable QCAP_DEVICES gives a number of devices (e.g. QCAP_DEVICES=2).
-// A created device only keeps its settings; it shows no picture.
+// A running device fills its window with its input's colour (input 0 red, 1 green, 2 blue, ...)
+// in place of the picture.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
 
 namespace QCAP.NET
 {
@@ -11,7 +14,11 @@ namespace QCAP.NET
         private const uint Ok = 0;
         private const uint Error = 1;
 
-        private static readonly HashSet<uint> Devices = new HashSet<uint>();
+        private static readonly Color[] Colours = { Color.Red, Color.Lime, Color.Blue };
+        /// <summary>
+        /// Input and window of each created device.
+        /// </summary>
+        private static readonly Dictionary<uint, uint[]> Devices = new Dictionary<uint, uint[]>();
         private static uint _lastDevice;
 
         private static uint DeviceCount()
@@ -57,7 +64,7 @@ namespace QCAP.NET
             lock (Devices)
             {
                 hDevice = ++_lastDevice;
-                Devices.Add(hDevice);
+                Devices[hDevice] = new[] { input, hWnd };
             }
             return Ok;
         }
@@ -74,12 +81,12 @@ namespace QCAP.NET
 
         public static uint QCAP_RUN(uint hDevice)
         {
-            return Known(hDevice);
+            return Paint(hDevice, true);
         }
 
         public static uint QCAP_STOP(uint hDevice)
         {
-            return Known(hDevice);
+            return Paint(hDevice, false);
         }
 
         public static uint QCAP_DESTROY(uint hDevice)
@@ -96,7 +103,19 @@ namespace QCAP.NET
         private static uint Known(uint hDevice)
         {
             lock (Devices)
-                return Devices.Contains(hDevice) ? Ok : Error;
+                return Devices.ContainsKey(hDevice) ? Ok : Error;
+        }
+
+        private static uint Paint(uint hDevice, bool running)
+        {
+            uint[] device;
+            lock (Devices)
+                if (!Devices.TryGetValue(hDevice, out device))
+                    return Error;
+            var window = Control.FromHandle(new IntPtr(device[1]));
+            if (window != null)
+                window.BackColor = running ? Colours[device[0] % Colours.Length] : Color.Black;
+            return Ok;
         }
     }
 }

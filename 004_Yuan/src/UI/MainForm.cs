@@ -21,12 +21,6 @@ namespace Yuan.UI
     {
       InitializeComponent();
       FormClosed += Form1FormClosed;
-      Shown += MainFormShown;
-    }
-
-    private void MainFormShown(Object sender, EventArgs e)
-    {
-      Initialize();
     }
 
     public bool AspectRatio
@@ -61,9 +55,11 @@ namespace Yuan.UI
       }
       finally
       {
-        // Runs even when parsing fails, so the base setup always happens with whatever fields were
-        // parsed before the failure.
+        // Runs even when parsing fails, so the base setup and the device always happen with
+        // whatever fields were parsed before the failure. The form is shown before Init, so the
+        // device is created here, once the input is known.
         base.Init(source);
+        Initialize();
       }
     }
 
