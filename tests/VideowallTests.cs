@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml.Linq;
 using System.Xml.Serialization;
 using Configuration;
 using Interfaces;
@@ -17,9 +18,9 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The videowall plugins with their device stand-ins. Each test writes a Configuration.xml
-    /// beside the exes (the plugin processes read it) with its own inputs folder, and puts the
-    /// original back afterwards.
+    /// The videowall plugins with their device stand-ins. Each test gives the Configuration.xml
+    /// beside the exes (the plugin processes read it) its own videowall settings and inputs folder,
+    /// sets the same in this process's configuration, and puts both back afterwards.
     /// </summary>
     public class VideowallTests : IDisposable
     {
@@ -29,16 +30,24 @@ namespace Tests
         private readonly MainProcessHost _host = new MainProcessHost();
         private readonly List<string> _controllerLog = new List<string>();
         private Process _controller;
+        private readonly VideowallPluginType _videowall;
+        private readonly string _originalInputsPath;
+        private readonly InputsItemType[] _originalInputs;
 
         public VideowallTests()
         {
-            File.WriteAllText(ConfigPath, "<Configuration><RoomID>7</RoomID><DisplayID>3</DisplayID><Plugins><Videowall>" +
-                "<PreviewWidth>64</PreviewWidth><PreviewHeight>64</PreviewHeight><PreviewTimeOut>100</PreviewTimeOut>" +
-                "<InputsPath>" + _inputs + "</InputsPath><Inputs><Input id='2' name='Camera' /></Inputs>" +
-                "<NordeviaCustomPreview>true</NordeviaCustomPreview><YuanModel>SC0710</YuanModel></Videowall></Plugins></Configuration>");
-            var videowall = ConfigurationManager.Instance.Configuration.Plugins.Videowall;
-            videowall.InputsPath = _inputs;
-            videowall.Inputs = new[] { new InputsItemType { id = 2, name = "Camera" } };
+            var config = _originalConfig != null ? XDocument.Load(ConfigPath)
+                : XDocument.Parse("<Configuration><RoomID>7</RoomID><DisplayID>3</DisplayID><Plugins><Videowall /></Plugins></Configuration>");
+            config.Root.Element("Plugins").Element("Videowall").ReplaceNodes(XElement.Parse("<x><PreviewWidth>64</PreviewWidth>" +
+                "<PreviewHeight>64</PreviewHeight><PreviewTimeOut>100</PreviewTimeOut><InputsPath>" + _inputs + "</InputsPath>" +
+                "<Inputs><Input id='2' name='Camera' /></Inputs><NordeviaCustomPreview>true</NordeviaCustomPreview>" +
+                "<YuanModel>SC0710</YuanModel></x>").Elements());
+            config.Save(ConfigPath);
+            _videowall = ConfigurationManager.Instance.Configuration.Plugins.Videowall;
+            _originalInputsPath = _videowall.InputsPath;
+            _originalInputs = _videowall.Inputs;
+            _videowall.InputsPath = _inputs;
+            _videowall.Inputs = new[] { new InputsItemType { id = 2, name = "Camera" } };
         }
 
         private static metaInfoType ReadInputFile(string path)
@@ -301,6 +310,8 @@ namespace Tests
             if (_controller != null && !_controller.HasExited) _controller.Kill();
             if (_originalConfig != null) File.WriteAllBytes(ConfigPath, _originalConfig);
             else File.Delete(ConfigPath);
+            _videowall.InputsPath = _originalInputsPath;
+            _videowall.Inputs = _originalInputs;
         }
     }
 }
