@@ -155,7 +155,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// The replies the controller's manual gives, and what the plugin makes of them.
+        /// Controller replies in each shape the plugin reads, and what it makes of them.
         /// </summary>
         [Fact]
         public void JupiterReadsTheControllerReplies()
