@@ -22,20 +22,21 @@ namespace Tests
     /// beside the exes (the plugin processes read it) its own videowall settings and inputs folder,
     /// sets the same in this process's configuration, and puts both back afterwards.
     /// </summary>
-    public class VideowallTests : IDisposable
+    public class VideowallTests : IClassFixture<MainProcessHost>, IDisposable
     {
         private static readonly string ConfigPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configuration.xml");
         private readonly byte[] _originalConfig = File.Exists(ConfigPath) ? File.ReadAllBytes(ConfigPath) : null;
         private readonly string _inputs = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        private readonly MainProcessHost _host = new MainProcessHost();
+        private readonly MainProcessHost _host;
         private readonly List<string> _controllerLog = new List<string>();
         private Process _controller;
         private readonly VideowallPluginType _videowall;
         private readonly string _originalInputsPath;
         private readonly InputsItemType[] _originalInputs;
 
-        public VideowallTests()
+        public VideowallTests(MainProcessHost host)
         {
+            _host = host;
             var config = _originalConfig != null ? XDocument.Load(ConfigPath)
                 : XDocument.Parse("<Configuration><RoomID>7</RoomID><DisplayID>3</DisplayID><Plugins><Videowall /></Plugins></Configuration>");
             config.Root.Element("Plugins").Element("Videowall").ReplaceNodes(XElement.Parse("<x><PreviewWidth>64</PreviewWidth>" +
@@ -306,12 +307,11 @@ namespace Tests
         {
             foreach (var name in new[] { "RGBEASY_INPUTS", "QCAP_DEVICES", "SQXEASY_ON" })
                 Environment.SetEnvironmentVariable(name, null);
-            _host.Dispose();
-            if (_controller != null && !_controller.HasExited) _controller.Kill();
             if (_originalConfig != null) File.WriteAllBytes(ConfigPath, _originalConfig);
             else File.Delete(ConfigPath);
             _videowall.InputsPath = _originalInputsPath;
             _videowall.Inputs = _originalInputs;
+            if (_controller != null && !_controller.HasExited) _controller.Kill();
         }
     }
 }
