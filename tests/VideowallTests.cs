@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -20,7 +21,7 @@ namespace Tests
     /// <summary>
     /// The videowall plugins with their device stand-ins. Each test gives the Configuration.xml
     /// beside the exes (the plugin processes read it) its own videowall settings and inputs folder,
-    /// sets the same in this process's configuration, and puts both back afterwards.
+    /// makes it this process's configuration too, and puts both back afterwards.
     /// </summary>
     public class VideowallTests : IClassFixture<MainProcessHost>, IDisposable
     {
@@ -30,9 +31,9 @@ namespace Tests
         private readonly MainProcessHost _host;
         private readonly List<string> _controllerLog = new List<string>();
         private Process _controller;
-        private readonly VideowallPluginType _videowall;
-        private readonly string _originalInputsPath;
-        private readonly InputsItemType[] _originalInputs;
+        // The configuration this process loaded once, maybe before any Configuration.xml was there.
+        private static readonly FieldInfo Loaded = typeof(ConfigurationManager).GetField("_config", BindingFlags.NonPublic | BindingFlags.Instance);
+        private readonly object _originalLoaded = Loaded.GetValue(ConfigurationManager.Instance);
 
         public VideowallTests(MainProcessHost host)
         {
@@ -44,11 +45,7 @@ namespace Tests
                 "<Inputs><Input id='2' name='Camera' /></Inputs><NordeviaCustomPreview>true</NordeviaCustomPreview>" +
                 "<YuanModel>SC0710</YuanModel></x>").Elements());
             config.Save(ConfigPath);
-            _videowall = ConfigurationManager.Instance.Configuration.Plugins.Videowall;
-            _originalInputsPath = _videowall.InputsPath;
-            _originalInputs = _videowall.Inputs;
-            _videowall.InputsPath = _inputs;
-            _videowall.Inputs = new[] { new InputsItemType { id = 2, name = "Camera" } };
+            Loaded.SetValue(ConfigurationManager.Instance, new XmlSerializer(typeof(Configuration.Configuration)).Deserialize(config.CreateReader()));
         }
 
         private static metaInfoType ReadInputFile(string path)
@@ -309,8 +306,7 @@ namespace Tests
                 Environment.SetEnvironmentVariable(name, null);
             if (_originalConfig != null) File.WriteAllBytes(ConfigPath, _originalConfig);
             else File.Delete(ConfigPath);
-            _videowall.InputsPath = _originalInputsPath;
-            _videowall.Inputs = _originalInputs;
+            Loaded.SetValue(ConfigurationManager.Instance, _originalLoaded);
             if (_controller != null && !_controller.HasExited) _controller.Kill();
         }
     }
