@@ -59,7 +59,7 @@ namespace Visualizer
             // MainProcessPing is, so every caller shares this one object.
             _pingHost = new ServiceHost(_mainProcessPing);
 
-            NetNamedPipeBinding pipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
+            NetTcpBinding pipeBinding = new NetTcpBinding(SecurityMode.None);
             // Array and per-read quotas of 100,000,000 bytes cover byte arrays such as source
             // images.
             pipeBinding.ReaderQuotas.MaxArrayLength = 100000000;
@@ -71,7 +71,7 @@ namespace Visualizer
             throttleBehavior.MaxConcurrentSessions = 100;
             _pingHost.Description.Behaviors.Add(throttleBehavior);
             _pingHost.AddServiceEndpoint(typeof(IMainProcessPing), pipeBinding,
-                "net.pipe://localhost/visualizer/mainprocessping");
+                NetTools.LocalEndpoint.Address("net.pipe://localhost/visualizer/mainprocessping"));
             _pingHost.Open();
         }
 

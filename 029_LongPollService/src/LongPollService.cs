@@ -475,7 +475,7 @@ namespace LongPollService
             {
                 try
                 {
-                    Assembly aNetAssembly = Assembly.GetAssembly(typeof(HttpAccessUtils));
+                    Assembly aNetAssembly = Assembly.GetAssembly(typeof(System.Net.Configuration.SettingsSection));
                     if (aNetAssembly != null)
                     {
                         Type aSettingsType = aNetAssembly.GetType("System.Net.Configuration.SettingsSectionInternal");

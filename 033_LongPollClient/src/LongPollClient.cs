@@ -61,7 +61,7 @@ namespace LongPollClient
                             // Hosting a ready-made object needs the Single instance mode declared
                             // on the class.
                             ServiceHost serviceHost = new ServiceHost(instance);
-                            NetNamedPipeBinding binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
+                            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
                             binding.MaxConnections = 255;
                             ServiceThrottlingBehavior throttle = new ServiceThrottlingBehavior();
                             throttle.MaxConcurrentCalls = 100;
@@ -72,7 +72,7 @@ namespace LongPollClient
                             // Incoming string content over the pipe is capped at 300000
                             // characters.
                             binding.ReaderQuotas.MaxStringContentLength = 300000;
-                            serviceHost.AddServiceEndpoint(typeof(ILongPollClient), binding, address);
+                            serviceHost.AddServiceEndpoint(typeof(ILongPollClient), binding, LocalEndpoint.Address(address));
 
                             serviceHost.Open();
                             instance._serviceHost = serviceHost;
@@ -115,9 +115,8 @@ namespace LongPollClient
                 XmlSerializer xmlSer = new XmlSerializer(typeof(commandType));
                 MemoryStream ms = new MemoryStream();
                 xmlSer.Serialize(ms, command);
-                // Serializer bytes are read back as code page 1251 so the XML can be spliced into
-                // the request text.
-                string cmd = Encoding.GetEncoding(1251).GetString(ms.ToArray());
+                // The serializer writes UTF-8; the text is spliced into the request.
+                string cmd = Encoding.UTF8.GetString(ms.ToArray());
                 string arrStr = "<request name=\"Plugin\">";
                 arrStr = arrStr + "<parameter name=\"room-id\">" + ConfigurationManager.Instance.Configuration.RoomID + "</parameter>";
                 arrStr = arrStr + "<parameter name=\"display-id\">" + ConfigurationManager.Instance.Configuration.DisplayID + "</parameter>";
@@ -156,6 +155,7 @@ namespace LongPollClient
                     Stream dataStream = req1.GetRequestStream();
                     dataStream.Write(arr, 0, arr.Length);
                     dataStream.Close();
+                    req1.GetResponse().Close();
                 }
             }
             catch (Exception e2)
@@ -184,6 +184,10 @@ namespace LongPollClient
                     result += '+';
                 else if (code >= 0 && code <= 15)
                     result = result + "%0" + code.ToString("X");
+                // Other characters go as their bytes in code page 1251, as the body is sent.
+                else if (code > 255)
+                    foreach (byte b in Encoding.GetEncoding(1251).GetBytes(new[] { c }))
+                        result = result + "%" + b.ToString("X2");
                 else
                     result = result + "%" + code.ToString("X2");
             }

@@ -1,4 +1,5 @@
 using System.Threading;
+using System.Linq;
 using System.Windows.Forms;
 using System;
 using System.Net;

@@ -77,7 +77,7 @@ namespace ShowAgent.UI
             return _isVisible;
         }
         
-        public nint GetHandle()
+        public IntPtr GetHandle()
         {
             return _handle;
         }
