@@ -3,9 +3,10 @@
 //   GET  register?...        registers a display, answers its client id
 //   POST send                a display's request (form field "request"): GetSources is answered
 //                            with the sources held, SourceChange updates the source it names
-//   GET  async?client-id=    long poll: the next posted command, or empty after 20 s
-//   POST push                (tester) the body is passed to the display as it is; a command in it
-//                            also updates the sources held
+//   GET  async?client-id=    long poll: the next command posted since the display registered, or
+//                            empty after 20 s
+//   POST push                (tester) the body is passed to every registered display as it is; a
+//                            command in it also updates the sources held
 //   GET  sources, received   (tester) the sources held; the SourceChange commands displays sent
 using System;
 using System.Collections.Concurrent;
@@ -24,7 +25,7 @@ namespace ContentServer
     {
         private static readonly List<XElement> Sources = new List<XElement>();
         private static readonly List<XElement> Received = new List<XElement>();
-        private static readonly BlockingCollection<string> Commands = new BlockingCollection<string>();
+        private static readonly ConcurrentDictionary<string, BlockingCollection<string>> Clients = new ConcurrentDictionary<string, BlockingCollection<string>>();
         private static int _clients;
 
         public static void Main(string[] args)
@@ -51,13 +52,15 @@ namespace ContentServer
                 {
                     case "register":
                         answer = "client-" + Interlocked.Increment(ref _clients);
+                        Clients[answer] = new BlockingCollection<string>();
                         break;
                     case "send":
                         answer = Send(HttpUtility.ParseQueryString(body, Encoding.GetEncoding(1251))["request"]);
                         break;
                     case "async":
                         string command;
-                        if (Commands.TryTake(out command, 20000)) answer = command;
+                        var queue = Clients[context.Request.QueryString["client-id"]];
+                        if (queue.TryTake(out command, 20000)) answer = command;
                         break;
                     case "push":
                         Push(body);
@@ -107,7 +110,8 @@ namespace ContentServer
             {
                 // Not a command: the display gets it as it is.
             }
-            Commands.Add(text);
+            foreach (var queue in Clients.Values)
+                queue.Add(text);
         }
 
         /// <summary>

@@ -192,6 +192,8 @@ namespace Plugins.UI {
 				CloseAppDelegate d = CloseApp;
 				Invoke(d);
 			} else {
+				// Closed first: Mono's Application.Exit raises FormClosing but not FormClosed.
+				Close();
 				Application.Exit();
 			}
 		}
@@ -432,7 +434,7 @@ namespace Plugins.UI {
 
 			WebRequest.DefaultWebProxy = new WebProxy();
 			var webRequest = WebRequest.Create(contentUrl) as HttpWebRequest;
-			webRequest.Headers.Add("Token", Convert.ToBase64String(Encoding.UTF8.GetBytes("TOKEN_PLACEHOLDER")));
+			webRequest.Headers.Add("Token", Convert.ToBase64String(Encoding.UTF8.GetBytes("ACCESS_TOKEN_PLACEHOLDER")));
 			var webResponse = webRequest.GetResponse() as HttpWebResponse;
 
 			var stream = webResponse.GetResponseStream();
