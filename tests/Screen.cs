@@ -43,6 +43,7 @@ namespace Tests
             if (c.G > 150 && c.R < 80 && c.B < 80) return "green";
             if (c.B > 150 && c.R < 80 && c.G < 80) return "blue";
             if (c.R > 200 && c.G > 200 && c.B > 200) return "white";
+            if (c.R > 150 && c.G < 80 && c.B > 150) return "fuchsia";
             return c.ToString();
         }
 

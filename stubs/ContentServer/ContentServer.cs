@@ -30,7 +30,7 @@ namespace ContentServer
 
         public static void Main(string[] args)
         {
-            var prefix = args.Length > 0 ? args[0] : "http://127.0.0.1:8090/server/";
+            var prefix = args.Length > 0 ? args[0] : "http://127.0.0.1:8085/server/";
             var listener = new HttpListener();
             listener.Prefixes.Add(prefix);
             listener.Start();

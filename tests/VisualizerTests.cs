@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.ServiceModel;
+using System.Threading;
+using Interfaces;
+using Persistence.XSD;
+using Persistence.XSD.Command;
+using Visualizer;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+namespace Tests
+{
+    /// <summary>
+    /// Runs the jobs of one class in the order of their names.
+    /// </summary>
+    public class ByName : ITestCaseOrderer
+    {
+        public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase
+        {
+            return testCases.OrderBy(c => c.TestMethod.Method.Name);
+        }
+    }
+
+    /// <summary>
+    /// The content server stand-in, holding one picture before the Visualizer starts, and the
+    /// Visualizer's host running in this process as Program runs it.
+    /// </summary>
+    public sealed class VisualizerFixture : IDisposable
+    {
+        public readonly string Server = Configuration.ConfigurationManager.Instance.Configuration.Server;
+        public readonly VisualizerHost Host = new VisualizerHost();
+        public readonly Thread Runner;
+        private readonly Process _server;
+
+        public VisualizerFixture()
+        {
+            _server = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ContentServer.exe"), Server) { UseShellExecute = false });
+            for (var i = 0; i < 100 && Get("sources") == null; i++) Thread.Sleep(100);
+            Push(Add("SourceAdd", 1, Picture("first", 0, 0)));
+            Runner = new Thread(Host.Run) { IsBackground = true };
+            Runner.Start();
+        }
+
+        public string Get(string route)
+        {
+            try { return new WebClient().DownloadString(Server + route); } catch (WebException) { return null; }
+        }
+
+        public void Push(string command)
+        {
+            new WebClient().UploadString(Server + "push", command);
+        }
+
+        public static string Picture(string id, int x, int y, string type = "image")
+        {
+            var url = "http://localhost/C" + Screen.RedBluePicture(200, 100);
+            return "<source id=\"" + id + "\" type=\"" + type + "\"><meta-info content-url=\"" + url + "\" /><work-parameters>" +
+                "<parameter name=\"size\">200x100</parameter><parameter name=\"xy-position\">" + x + "x" + y + "</parameter></work-parameters></source>";
+        }
+
+        public static string Add(string name, int displayId, string sources)
+        {
+            return "<command name=\"" + name + "\" display-id=\"" + displayId + "\">" + sources + "</command>";
+        }
+
+        public void Dispose()
+        {
+            if (Runner.IsAlive)
+            {
+                Host.Stop();
+                Runner.Join(20000);
+            }
+            _server.Kill();
+        }
+    }
+
+    [TestCaseOrderer("Tests.ByName", "Tests")]
+    public class VisualizerTests : IClassFixture<VisualizerFixture>
+    {
+        private readonly VisualizerFixture _v;
+
+        public VisualizerTests(VisualizerFixture v)
+        {
+            _v = v;
+        }
+
+        private static void AssertPicture(int x, int y)
+        {
+            Assert.Equal("red", Screen.WaitForColor(x + 50, y + 50, "red", 30000));
+            Assert.Equal("blue", Screen.WaitForColor(x + 150, y + 50, "blue"));
+        }
+
+        /// <summary>
+        /// The ids of the running Image plugin processes.
+        /// </summary>
+        private static int[] ImageProcesses()
+        {
+            return Directory.GetDirectories("/proc").Select(d => Path.GetFileName(d)).Where(p => p.All(char.IsDigit))
+                .Where(p => { try { return File.ReadAllText("/proc/" + p + "/cmdline").Contains("Image.exe"); } catch (IOException) { return false; } })
+                .Select(int.Parse).ToArray();
+        }
+
+        [Fact]
+        public void Job01_StartRegistersAndShowsTheSourcesTheServerHolds()
+        {
+            AssertPicture(0, 0);
+        }
+
+        [Fact]
+        public void Job02_SourceAddAndSourcesAddShowSources()
+        {
+            _v.Push(VisualizerFixture.Add("SourceAdd", 1, VisualizerFixture.Picture("added", 300, 0)));
+            _v.Push(VisualizerFixture.Add("SourcesAdd", 1, "<sources>" + VisualizerFixture.Picture("many1", 600, 0) + VisualizerFixture.Picture("many2", 600, 150) + "</sources>"));
+            AssertPicture(300, 0);
+            AssertPicture(600, 0);
+            AssertPicture(600, 150);
+        }
+
+        [Fact]
+        public void Job03_SourceDeleteClosesOne()
+        {
+            AssertPicture(600, 150);
+            _v.Push(VisualizerFixture.Add("SourceDelete", 1, "<source id=\"many2\" type=\"image\" />"));
+            Assert.Equal("fuchsia", Screen.WaitForColor(600 + 50, 150 + 50, "fuchsia"));
+            Assert.DoesNotContain("many2", _v.Get("sources"));
+        }
+
+        [Fact]
+        public void Job04_SourceChangeMovesAndResizes()
+        {
+            _v.Push(VisualizerFixture.Add("SourceChange", 1, "<source id=\"added\" type=\"image\"><work-parameters><parameter name=\"size\">400x200</parameter>" +
+                "<parameter name=\"xy-position\">300x300</parameter><parameter name=\"zindex\">2</parameter></work-parameters></source>"));
+            Assert.Equal("red", Screen.WaitForColor(300 + 100, 300 + 100, "red"));
+            Assert.Equal("blue", Screen.WaitForColor(300 + 300, 300 + 100, "blue"));
+            Assert.Equal("fuchsia", Screen.WaitForColor(300 + 50, 50, "fuchsia"));
+        }
+
+        [Fact]
+        public void Job05_BackgroundSetsAndClearsThePicture()
+        {
+            var picture = File.ReadAllBytes(Screen.RedBluePicture(200, 100));
+            var port = ImageTests.FreePort();
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        context.Response.OutputStream.Write(picture, 0, picture.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (HttpListenerException) { }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                // Without base nothing happens; base with png shows the picture over the whole screen.
+                _v.Push("<command name=\"Background\" display-id=\"1\"><work-parameters><parameter name=\"png\">b.png</parameter></work-parameters></command>");
+                _v.Push("<command name=\"Background\" display-id=\"1\"><work-parameters><parameter name=\"base\">http://127.0.0.1:" + port + "/</parameter>" +
+                    "<parameter name=\"png\">b.png</parameter></work-parameters></command>");
+                Assert.Equal("blue", Screen.WaitForColor(1200, 900, "blue"));
+                Assert.Equal("red", Screen.WaitForColor(100, 900, "red"));
+                _v.Push("<command name=\"Background\" display-id=\"1\"><work-parameters><parameter name=\"base\">http://127.0.0.1:" + port + "/</parameter>" +
+                    "<parameter name=\"png\" /></work-parameters></command>");
+                Assert.Equal("fuchsia", Screen.WaitForColor(1200, 900, "fuchsia"));
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
+        [Fact]
+        public void Job06_DrawMarksErasesAndClearsTheOverlay()
+        {
+            const string points = "<point x=\"700\" y=\"800\" /><point x=\"1100\" y=\"800\" />";
+            _v.Push("<command name=\"Draw\" display-id=\"1\"><line tool=\"marker\" thickness=\"8\" color=\"#00FF00\">" + points + "</line></command>");
+            Assert.Equal("green", Screen.WaitForColor(900, 800, "green"));
+            _v.Push("<command name=\"Draw\" display-id=\"1\"><line tool=\"eraser\" thickness=\"20\">" + points + "</line></command>");
+            Assert.Equal("fuchsia", Screen.WaitForColor(900, 800, "fuchsia"));
+            _v.Push("<command name=\"Draw\" display-id=\"1\"><line tool=\"marker\" thickness=\"8\" color=\"#00FF00\"><point x=\"700\" y=\"900\" /><point x=\"1100\" y=\"900\" /></line></command>");
+            Assert.Equal("green", Screen.WaitForColor(900, 900, "green"));
+            _v.Push("<command name=\"Draw\" display-id=\"1\"><line tool=\"eraser\" thickness=\"1\" /></command>");
+            Assert.Equal("fuchsia", Screen.WaitForColor(900, 900, "fuchsia"));
+        }
+
+        [Fact]
+        public void Job07_APluginsChangeAndAHeaderReachTheServer()
+        {
+            Assert.Contains("<parameter name=\"media-size\">200x100</parameter>", _v.Get("sources").Split(new[] { "</source>" }, StringSplitOptions.None)
+                .First(s => s.Contains("id=\"first\"")));
+
+            // Characters outside ASCII reach the server as they were.
+            var source = new sourceType { id = "first", type = "image", workparameters = new List<parameterType> { new parameterType { name = "headerText", Value = "Зал & <1>" } } };
+            LongPollClient.LongPollClient.Instance.SendChangeCommand(new commandType { name = "SourceChange", source = source });
+            Assert.Contains("Зал &amp; &lt;1&gt;", _v.Get("received"));
+        }
+
+        [Fact]
+        public void Job08_MainProcessPingAnswersForAShownSource()
+        {
+            var ping = ChannelFactory<IMainProcessPing>.CreateChannel(new NetTcpBinding(SecurityMode.None),
+                new EndpointAddress(NetTools.LocalEndpoint.Address("net.pipe://localhost/visualizer/mainprocessping")));
+            var description = ping.GetSourceDescription("first");
+            Assert.Equal(new System.Drawing.Size(200, 100), description.Size);
+            Assert.Equal(new System.Drawing.Point(0, 0), description.XYPosition);
+            // Pictures make no preview of their own, so none is listed or given.
+            Assert.Empty(ping.GetSourceIDs());
+            Assert.Null(ping.GetSourceImage("first"));
+            Assert.Null(ping.GetSourceDescription("nothing"));
+        }
+
+        [Fact]
+        public void Job10_ABadReplyClosesAllSourcesAndRegistersAgain()
+        {
+            var before = ImageProcesses();
+            Assert.NotEmpty(before);
+            _v.Push("<no-command>");
+            for (var i = 0; i < 200 && ImageProcesses().Intersect(before).Any(); i++) Thread.Sleep(100);
+            Assert.Empty(ImageProcesses().Intersect(before));
+            // The sources the server holds come back.
+            AssertPicture(0, 0);
+            AssertPicture(600, 0);
+        }
+
+        [Fact]
+        public void Job11_CommandsForOtherDisplaysAndUnknownTypesAreSkipped()
+        {
+            _v.Push(VisualizerFixture.Add("SourceAdd", 2, VisualizerFixture.Picture("other", 900, 0)));
+            _v.Push(VisualizerFixture.Add("SourceAdd", 1, VisualizerFixture.Picture("unknown", 900, 150, "no-such-type")));
+            _v.Push(VisualizerFixture.Add("SourceAdd", 1, VisualizerFixture.Picture("valid", 900, 300)));
+            AssertPicture(900, 300);
+            Thread.Sleep(2000);
+            Assert.Equal("fuchsia", Screen.WaitForColor(900 + 50, 50, "fuchsia"));
+            Assert.Equal("fuchsia", Screen.WaitForColor(900 + 50, 150 + 50, "fuchsia"));
+        }
+
+        [Fact]
+        public void Job99_ExitClosesEverySourceProcessAndEndsTheProgram()
+        {
+            Assert.NotEmpty(ImageProcesses());
+            _v.Host.Stop();
+            Assert.True(_v.Runner.Join(20000));
+            for (var i = 0; i < 100 && ImageProcesses().Any(); i++) Thread.Sleep(100);
+            Assert.Empty(ImageProcesses());
+        }
+    }
+}
