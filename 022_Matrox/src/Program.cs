@@ -30,14 +30,14 @@ namespace Matrox
             _matroxProcessCommunicateControllerHost.Faulted += MatroxProcessCommunicateControllerHostFaulted;
             // All quotas are set to 100,000,000 bytes so that large messages such as preview
             // bitmaps fit.
-            var netNamedPipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
+            var netNamedPipeBinding = new NetTcpBinding(SecurityMode.None)
             {
                 ReaderQuotas = { MaxBytesPerRead = 100000000, MaxArrayLength = 100000000 },
                 MaxReceivedMessageSize = 100000000,
                 MaxBufferSize = 100000000,
                 MaxBufferPoolSize = 100000000
             };
-            _matroxProcessCommunicateControllerHost.AddServiceEndpoint(typeof(IMatroxProcessContract), netNamedPipeBinding, Address + _guid);
+            _matroxProcessCommunicateControllerHost.AddServiceEndpoint(typeof(IMatroxProcessContract), netNamedPipeBinding, NetTools.LocalEndpoint.Address(Address + _guid));
             _matroxProcessCommunicateControllerHost.Open();
         }
 
@@ -54,10 +54,10 @@ namespace Matrox
             catch
             {
             }
-            var netNamedPipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None) { ReaderQuotas = { MaxStringContentLength = 300000 } };
+            var netNamedPipeBinding = new NetTcpBinding(SecurityMode.None) { ReaderQuotas = { MaxStringContentLength = 300000 } };
             _matroxProcessCommunicateControllerHost = new ServiceHost(_controller);
             _matroxProcessCommunicateControllerHost.Faulted += MatroxProcessCommunicateControllerHostFaulted;
-            _matroxProcessCommunicateControllerHost.AddServiceEndpoint(typeof(IMatroxProcessContract), netNamedPipeBinding, Address + _guid);
+            _matroxProcessCommunicateControllerHost.AddServiceEndpoint(typeof(IMatroxProcessContract), netNamedPipeBinding, NetTools.LocalEndpoint.Address(Address + _guid));
             _matroxProcessCommunicateControllerHost.Open();
         }
 
@@ -152,13 +152,13 @@ namespace Matrox
 
         private static void CreatePingToMainProcess()
         {
-            var netNamedPipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None) { ReaderQuotas = { MaxStringContentLength = 300000 } };
+            var netNamedPipeBinding = new NetTcpBinding(SecurityMode.None) { ReaderQuotas = { MaxStringContentLength = 300000 } };
             _mainProcessPing = null;
             try
             {
                 _mainProcessPing =
                     ChannelFactory<IMainProcessPing>.CreateChannel(netNamedPipeBinding,
-                        new EndpointAddress("net.pipe://localhost/visualizer/mainprocessping"));
+                        new EndpointAddress(NetTools.LocalEndpoint.Address("net.pipe://localhost/visualizer/mainprocessping")));
                 _mainProcessPing.Ping();
             }
             catch (Exception)

@@ -175,7 +175,7 @@ namespace Plugins {
         private static bool IsMatroxNetApi() {
             System.Net.Sockets.TcpClient client = null;
             try {
-                client = new System.Net.Sockets.TcpClient("127.0.0.1", 23);
+                client = new System.Net.Sockets.TcpClient("127.0.0.1", int.Parse(Environment.GetEnvironmentVariable("MATROX_NETAPI_PORT") ?? "23"));
                 return true;
             }
             catch (System.Net.Sockets.SocketException) {

@@ -10,48 +10,6 @@ using System.Runtime.InteropServices;
 namespace Matrox.MatroxAPIInterop
 {
     /// <summary>
-    /// Interface for the Matrox API
-    /// </summary>
-    public interface IMatroxApi
-    {
-        /// <summary>
-        /// Gets a Color for Matrox
-        /// </summary>
-        Color GetMatroxColor();
-
-        /// <summary>
-        /// Conects a specified Formular to the Matrox API
-        /// </summary>
-        uint ConnectForm(uint orderInputId, int formHandle, out bool connectionSuccess);
-
-        /// <summary>
-        /// Gets a list of Inputs
-        /// </summary>
-        List<Input> GetInputs();
-
-        /// <summary>
-        ///  Calls the Matrox API
-        /// </summary>
-        void CallApiFunc();
-
-        /// <summary>
-        /// Closes the Matrox API
-        /// </summary>
-        void Close();
-        
-        /// <summary>
-        /// Gets all streaems of the Matrox API
-        /// </summary>
-        /// <param name="streamIds"> streamId</param>
-        Dictionary<uint, Bitmap> GetPreviews(uint[] streamIds);
-
-        /// <summary>
-        /// Diasables on Source of the Matrox API
-        /// </summary>
-        int OnDisable(uint orderInputId, IntPtr hWnd);
-    }
-    
-    /// <summary>
     /// Defines an area / rectangle on the screen
     /// </summary>
     public struct RECT

@@ -235,7 +235,7 @@ namespace Matrox.MatroxAPIInterop
 			_videowall_stream_config = new VIDEOWALL_STREAM_CONFIG[_streams_count];
 			for (int i = 0; i < _streams_count; i++)
 			{
-				var temp = (VIDEOWALL_STREAM_CONFIG)Marshal.PtrToStructure((IntPtr)((int)pointerToStreamConfigArray + (i * Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG)))), typeof(VIDEOWALL_STREAM_CONFIG));
+				var temp = (VIDEOWALL_STREAM_CONFIG)Marshal.PtrToStructure(IntPtr.Add(pointerToStreamConfigArray, i * Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG))), typeof(VIDEOWALL_STREAM_CONFIG));
 				_videowall_stream_config[i] = temp;
 			}
 		}
@@ -265,7 +265,7 @@ namespace Matrox.MatroxAPIInterop
 			_videowall_stream_config = new VIDEOWALL_STREAM_CONFIG[_streams_count];
 			for (int i = 0; i < _streams_count; i++)
 			{
-				var temp = (VIDEOWALL_STREAM_CONFIG)Marshal.PtrToStructure((IntPtr)((int)pointerToStreamConfigArray + (i * Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG)))), typeof(VIDEOWALL_STREAM_CONFIG));
+				var temp = (VIDEOWALL_STREAM_CONFIG)Marshal.PtrToStructure(IntPtr.Add(pointerToStreamConfigArray, i * Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG))), typeof(VIDEOWALL_STREAM_CONFIG));
 				_videowall_stream_config[i] = temp;
 			}
 			try{
@@ -393,7 +393,7 @@ namespace Matrox.MatroxAPIInterop
 						{
 							// Points at this input's slot in the config buffer: orderInputId times
 							// the structure size past its start.
-							var hr = SetStream(_videowall_stream_config.dwStreamID, (IntPtr)((int)pointerToStreamConfigArray + Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG)) * (int)orderInputId));
+							var hr = SetStream(_videowall_stream_config.dwStreamID, IntPtr.Add(pointerToStreamConfigArray, Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG)) * (int)orderInputId));
 							if (hr == 1)
 							{
 								connectionSuccess = true;

@@ -38,6 +38,19 @@ namespace Matrox.MatroxAPIInterop
         {
         }
 
+        public void GetFormat(uint orderInputID, ref uint streamFormat)
+        {
+        }
+
+        public bool StreamStatus(uint orderInputID)
+        {
+            return true;
+        }
+
+        public void InitializeInputID()
+        {
+        }
+
         public void CallApiFunc()
         {
         }

@@ -27,7 +27,7 @@ namespace Matrox.Visualization
         static extern IntPtr LoadLibrary(string lpFileName);
 
         [DllImport("kernel32.dll")]
-        static extern bool FreeLibrary(int hModule);
+        static extern bool FreeLibrary(IntPtr hModule);
 
         private static readonly string ProcessGuid;
 
@@ -53,7 +53,7 @@ namespace Matrox.Visualization
                     {
                         try
                         {
-                            FreeLibrary(videowallModulePtr.ToInt32());
+                            FreeLibrary(videowallModulePtr);
                         }
                         catch { }
                         // A fresh GUID is passed to the helper as its argument and also names the
@@ -68,7 +68,7 @@ namespace Matrox.Visualization
                         // entry point must recognise that argument.
                         Process.Start(startInfo);
                         // Sve velicine koje dopustavaju da se salju `veliki upiti` lijepo namjestimo
-                        NetNamedPipeBinding pipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
+                        NetTcpBinding pipeBinding = new NetTcpBinding(SecurityMode.None)
                         {
                             ReaderQuotas =
                             {
@@ -93,7 +93,7 @@ namespace Matrox.Visualization
                             try
                             {
                                 _communicateChannel = ChannelFactory<IMatroxProcessContract>.CreateChannel(pipeBinding,
-                                    new EndpointAddress("net.pipe://localhost/visualizer/plugin_" + ProcessGuid));
+                                    new EndpointAddress(NetTools.LocalEndpoint.Address("net.pipe://localhost/visualizer/plugin_" + ProcessGuid)));
                                 _communicateChannel.Ping();
                                 connected = true;
                             }
@@ -195,13 +195,13 @@ namespace Matrox.Visualization
         /// </summary>
         private static void RecreateCommunicateChannelToMatroxProcess(string errorMessage)
         {
-            NetNamedPipeBinding pipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None) { ReaderQuotas = { MaxStringContentLength = 300000, MaxBytesPerRead = 100000000, MaxArrayLength = 100000000 } };
+            NetTcpBinding pipeBinding = new NetTcpBinding(SecurityMode.None) { ReaderQuotas = { MaxStringContentLength = 300000, MaxBytesPerRead = 100000000, MaxArrayLength = 100000000 } };
             pipeBinding.MaxReceivedMessageSize = 100000000;
             pipeBinding.MaxBufferSize = 100000000;
             pipeBinding.MaxBufferPoolSize = 100000000;
 
             _communicateChannel =
-                ChannelFactory<IMatroxProcessContract>.CreateChannel(pipeBinding, new EndpointAddress("net.pipe://localhost/visualizer/plugin_" + ProcessGuid));
+                ChannelFactory<IMatroxProcessContract>.CreateChannel(pipeBinding, new EndpointAddress(NetTools.LocalEndpoint.Address("net.pipe://localhost/visualizer/plugin_" + ProcessGuid)));
             if (errorMessage != null)
             {
                 Logger.Error("Channel to Matrox process was recreated: " + errorMessage);

@@ -1,4 +1,4 @@
-namespace MatroxStreamVideoPlugin.MatroxNetApiSdk
+namespace MatroxNetApi.MatroxNetApiSdk
 {
     /// <summary>
     /// Command Status

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
+using MatroxNetApiSdk = MatroxNetApi.MatroxNetApiSdk;
 
 namespace MatroxStreamVideoPlugin.Visualization
 {
@@ -254,7 +255,7 @@ namespace MatroxStreamVideoPlugin.Visualization
         /// </summary>
         private void CreateLongPollClient()
         {
-            var binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
+            var binding = new NetTcpBinding(SecurityMode.None)
             {
                 ReaderQuotas = { MaxStringContentLength = 300000 }
             };
@@ -262,7 +263,7 @@ namespace MatroxStreamVideoPlugin.Visualization
             try
             {
                 var pipeFactory = new ChannelFactory<Interfaces.ILongPollClient>(binding,
-                    new EndpointAddress("net.pipe://localhost/visualizer/longpollclient"));
+                    new EndpointAddress(NetTools.LocalEndpoint.Address("net.pipe://localhost/visualizer/longpollclient")));
                 longPollClient = pipeFactory.CreateChannel();
                 longPollClient.Ping();
             }

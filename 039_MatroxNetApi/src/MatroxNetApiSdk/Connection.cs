@@ -48,9 +48,9 @@ namespace MatroxNetApi.MatroxNetApiSdk
         private const string MatroxHost = "127.0.0.1";
 
         /// <summary>
-        /// The port.
+        /// The port: the MATROX_NETAPI_PORT environment variable, else 23.
         /// </summary>
-        private const int MatroxPort = 23;
+        private static int MatroxPort => int.Parse(Environment.GetEnvironmentVariable("MATROX_NETAPI_PORT") ?? "23");
 
         /// <summary>
         /// The socket.

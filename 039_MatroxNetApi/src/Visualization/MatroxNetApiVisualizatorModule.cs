@@ -393,11 +393,11 @@ namespace MatroxNetApi.Visualization
         {
             // Named pipe with no security. The string quota is raised to 300000 characters so
             // large command payloads can be read.
-            var binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None) { ReaderQuotas = { MaxStringContentLength = 300000 } };
+            var binding = new NetTcpBinding(SecurityMode.None) { ReaderQuotas = { MaxStringContentLength = 300000 } };
             ILongPollClient client = null;
             try
             {
-                var channelFactory = new ChannelFactory<ILongPollClient>(binding, new EndpointAddress("net.pipe://localhost/visualizer/longpollclient"));
+                var channelFactory = new ChannelFactory<ILongPollClient>(binding, new EndpointAddress(NetTools.LocalEndpoint.Address("net.pipe://localhost/visualizer/longpollclient")));
                 client = channelFactory.CreateChannel();
                 // If Ping throws, the channel is still kept. _longPollClient is null only when the
                 // factory or CreateChannel fails.

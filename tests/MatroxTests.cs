@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Configuration;
+using Persistence.XSD;
+using Xunit;
+
+namespace Tests
+{
+    public class MatroxTests : IDisposable
+    {
+        private readonly MainProcessHost _host = new MainProcessHost();
+
+        /// <summary>
+        /// Writes a Configuration.xml beside the exes unless there is one, and gives its InputsPath.
+        /// </summary>
+        public static string InputsPath()
+        {
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configuration.xml");
+            if (!File.Exists(file))
+                File.WriteAllText(file, "<Configuration><RoomID>1</RoomID><DisplayID>1</DisplayID><Plugins><Videowall><PreviewEnabled>true</PreviewEnabled>" +
+                    "<PreviewWidth>40</PreviewWidth><PreviewHeight>30</PreviewHeight><PreviewTimeOut>500</PreviewTimeOut><InputsPath>" +
+                    Path.Combine(Path.GetTempPath(), "videowall-inputs") + "</InputsPath><Inputs><Input id=\"1\" name=\"Camera\" /></Inputs></Videowall></Plugins></Configuration>");
+            return ConfigurationManager.Instance.Configuration.Plugins.Videowall.InputsPath;
+        }
+
+        public static void WaitUntil(Func<bool> condition, int timeoutMs = 20000)
+        {
+            var end = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (DateTime.Now < end)
+            {
+                try
+                {
+                    if (condition()) return;
+                }
+                catch (Exception)
+                {
+                }
+                Thread.Sleep(100);
+            }
+            Assert.True(condition());
+        }
+
+        public static Color PreviewColor(Interfaces.IVisualizatorModule module, string id)
+        {
+            byte[] preview = null;
+            WaitUntil(() => (preview = module.GetCustomSourcePreview(id)) != null);
+            using (var bitmap = new Bitmap(new MemoryStream(preview)))
+                return bitmap.GetPixel(bitmap.Width / 2, bitmap.Height / 2);
+        }
+
+        public static sourceType Source(string id, string type, string metaName, string metaValue, params string[] workParameters)
+        {
+            var source = ImageTests.Source(id, type, null, null, workParameters);
+            source.metainfo.parameter.Add(new parameterType { name = metaName, Value = metaValue });
+            return source;
+        }
+
+        [Fact]
+        public void MatroxPluginShowsInputsThroughItsHelperProcess()
+        {
+            // The driver stand-in: input 1 is 200x200, input 2 400x100, input 3 has no signal.
+            var signals = Path.GetTempFileName();
+            File.WriteAllText(signals, "200x200\n400x100\n0x0\n");
+            Environment.SetEnvironmentVariable("MTXVWD_INPUTS", signals);
+            var inputs = InputsPath();
+            if (Directory.Exists(inputs)) Directory.Delete(inputs, true);
+            var plugin = new Matrox.ImagePlugin();
+            var module = plugin.VisualizatorModule;
+            var shownIds = new List<string>();
+            var closed = new ManualResetEvent(false);
+            module.SourceShownEvent += (sender, e) => shownIds.Add(e.SourceId);
+            module.SourceClosedEvent += (sender, e) => closed.Set();
+
+            // Input 1 is named by the configuration.
+            WaitUntil(() => File.Exists(Path.Combine(inputs, "Camera.vmfu")) && File.Exists(Path.Combine(inputs, "Input 2.vmfu")));
+            var file = File.ReadAllText(Path.Combine(inputs, "Input 2.vmfu"));
+            Assert.Contains("<parameter name='inputID'>2</parameter>", file);
+            Assert.Contains("<parameter name='media-size'>400x100</parameter>", file);
+            Assert.False(File.Exists(Path.Combine(inputs, "Input 3.vmfu")));
+
+            // The stream shows in the colour key (blue); the square input keeps its aspect.
+            module.ShowSource(Source("mx1", "videowall", "inputID", "1", "size", "300x200", "xy-position", "50x60", "aspect-ratio", "yes"), plugin.SourceCreator);
+            Assert.Equal(new[] { "mx1" }, shownIds);
+            Assert.Equal("blue", Screen.WaitForColor(50 + 150, 60 + 100, "blue"));
+            Assert.Equal("black", Screen.WaitForColor(50 + 20, 60 + 100, "black"));
+            Assert.Equal(Color.Red.ToArgb(), PreviewColor(module, "mx1").ToArgb());
+
+            // Input 2, moved and resized: the wide input leaves bars above and below.
+            module.SourceChange(ImageTests.Source("mx1", "videowall", null, null, "size", "400x200", "xy-position", "100x300", "inputID", "2"));
+            Assert.Equal("blue", Screen.WaitForColor(100 + 200, 300 + 100, "blue"));
+            Assert.Equal("black", Screen.WaitForColor(100 + 200, 300 + 20, "black"));
+            var description = module.GetSourceDescription("mx1");
+            Assert.Equal(new Size(400, 200), description.Size);
+            Assert.Equal(new Point(100, 300), description.XYPosition);
+            WaitUntil(() => PreviewColor(module, "mx1").ToArgb() == Color.Lime.ToArgb());
+
+            // Input 2 loses its signal: its file goes.
+            File.WriteAllText(signals, "200x200\n0x0\n0x0\n");
+            WaitUntil(() => !File.Exists(Path.Combine(inputs, "Input 2.vmfu")));
+
+            // An input that does not exist: the window opens without a stream.
+            module.ShowSource(Source("mx2", "videowall", "inputID", "9", "size", "100x100", "xy-position", "600x60"), plugin.SourceCreator);
+            Assert.Equal(new[] { "mx1", "mx2" }, shownIds);
+            Assert.NotEqual("blue", Screen.WaitForColor(650, 110, "blue", 3000));
+
+            module.CloseSource("mx1");
+            Assert.True(closed.WaitOne(10000));
+            Assert.NotEqual("blue", Screen.WaitForColor(100 + 200, 300 + 100, "black"));
+            module.CloseSource("mx2");
+        }
+
+        public void Dispose()
+        {
+            _host.Dispose();
+        }
+    }
+}
