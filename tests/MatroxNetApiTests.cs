@@ -27,11 +27,20 @@ namespace Tests
 
         public MatroxNetApiTests()
         {
+            _port = FreePort();
+        }
+
+        /// <summary>
+        /// A free port, set as MATROX_NETAPI_PORT.
+        /// </summary>
+        public static int FreePort()
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            _port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Environment.SetEnvironmentVariable("MATROX_NETAPI_PORT", _port.ToString());
+            Environment.SetEnvironmentVariable("MATROX_NETAPI_PORT", port.ToString());
+            return port;
         }
 
         [Fact]
@@ -112,12 +121,26 @@ namespace Tests
             WaitUntil(() => _server.Windows.Count == 0 && _server.Inputs.Count == 0);
         }
 
+        public void Dispose()
+        {
+            if (_module != null) _module.Dispose();
+            if (_server != null) _server.Dispose();
+            _host.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The client's rules against a scripted device (no main process host: Mono's WCF listener
+    /// fails later when a host that nothing connected to is aborted).
+    /// </summary>
+    public class MatroxNetApiCommandTests
+    {
         [Fact]
         public void CommandsReadRepliesUpToThePromptAndParseTheirStatus()
         {
             // Replies of a device that echoes the request, sends long replies in parts and numbers
             // its status words.
-            var listener = new TcpListener(IPAddress.Loopback, _port);
+            var listener = new TcpListener(IPAddress.Loopback, MatroxNetApiTests.FreePort());
             listener.Start();
             TcpClient client = null;
             new Thread(() =>
@@ -169,13 +192,6 @@ namespace Tests
                 listener.Stop();
                 client.Close();
             }
-        }
-
-        public void Dispose()
-        {
-            if (_module != null) _module.Dispose();
-            if (_server != null) _server.Dispose();
-            _host.Dispose();
         }
     }
 }

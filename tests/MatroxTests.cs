@@ -93,9 +93,7 @@ namespace Tests
             module.SourceChange(ImageTests.Source("mx1", "videowall", null, null, "size", "400x200", "xy-position", "100x300", "inputID", "2"));
             Assert.Equal("blue", Screen.WaitForColor(100 + 200, 300 + 100, "blue"));
             Assert.Equal("black", Screen.WaitForColor(100 + 200, 300 + 20, "black"));
-            var description = module.GetSourceDescription("mx1");
-            Assert.Equal(new Size(400, 200), description.Size);
-            Assert.Equal(new Point(100, 300), description.XYPosition);
+            WaitUntil(() => module.GetSourceDescription("mx1").Size == new Size(400, 200) && module.GetSourceDescription("mx1").XYPosition == new Point(100, 300));
             WaitUntil(() => PreviewColor(module, "mx1").ToArgb() == Color.Lime.ToArgb());
 
             // Input 2 loses its signal: its file goes.
