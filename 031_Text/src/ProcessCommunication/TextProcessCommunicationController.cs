@@ -3,7 +3,6 @@ using Plugins.ProcessCommunication;
 using System;
 using System.Linq;
 using System.ServiceModel;
-using Interfaces.ProcessCommunication;
 using NLog;
 using System.Windows.Forms;
 
@@ -22,14 +21,15 @@ namespace Text.ProcessCommunication
         }
 
         /// <summary>
-        /// Only the base handling has an effect here; the cast fails with an exception if the meta
-        /// is not a TextSourceMeta.
+        /// A change that carries the text rebuilds the page from it; the cast fails with an
+        /// exception if the meta is not a TextSourceMeta.
         /// </summary>
         protected override void SourceChange(Interfaces.ISourceMeta sourceMeta)
         {
             base.SourceChange(sourceMeta);
             var textSource = (TextSourceMeta)sourceMeta;
             UI.TextForm textForm = (UI.TextForm)this.form;
+            if (textSource.TextString != null) textForm.SetText(textSource);
         }
 
     }

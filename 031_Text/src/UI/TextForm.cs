@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Interfaces;
 using Plugins.SourceCreation;
 using NLog;
-using Interfaces.SourceCreation;
 using Xilium.CefGlue.WindowsForms;
 using Xilium.CefGlue;
 
@@ -63,7 +62,14 @@ namespace Text.UI
         /// </summary>
         public override void Init(Interfaces.ISourceMeta source)
         {
-            var textSource = (TextSourceMeta)source;
+            SetText((TextSourceMeta)source);
+            // Base Init runs last, so _html is already set when the base code goes on to create
+            // the browser.
+            base.Init(source);
+        }
+
+        public void SetText(TextSourceMeta textSource)
+        {
             string tickerClassName = "";
             // Only an explicit true turns on the scroll animation; null or false shows static
             // centred text.
@@ -145,9 +151,8 @@ namespace Text.UI
                 window.addEventListener('resize', ready);
             </script>";
 
-            // Base Init runs last, so _html is already set when the base code goes on to create
-            // the browser.
-            base.Init(source);
+            // A browser that already exists shows the new page at once.
+            if (cefWebBrowser.Browser != null) WebForm_BrowserCreated(this, EventArgs.Empty);
         }
         protected override void OnInited(string pathToDownloadedFile)
         {

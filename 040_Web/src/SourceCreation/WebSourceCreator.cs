@@ -79,7 +79,7 @@ namespace Web.SourceCreation
 				scrollPosition = source.workparameters.First(a => a.name == "scroll-position").Value;
 
 				// Expects exactly two parts such as "0x250"; a wrong count is logged, and fewer
-				// than two parts then fails on indexing.
+				// than two parts are skipped.
 				string[] pos = scrollPosition.Split('x');
 				if(pos.Length != 2)
 					logger.Error("Параметр scroll-position неверно сформирован. (" + scrollPosition + ")");
@@ -94,6 +94,7 @@ namespace Web.SourceCreation
 			catch (NullReferenceException) { }
 			catch (FormatException) { }
 			catch (OverflowException) { }
+			catch (IndexOutOfRangeException) { }
 		}
 
 		#endregion

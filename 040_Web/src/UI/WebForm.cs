@@ -274,6 +274,8 @@ namespace Web.UI
 			if (webSource.WebTimerFlag != null) _webTimerFlag = webSource.WebTimerFlag.Value;
 			if (webSource.WebTimerInterval != null) _webTimerInterval = webSource.WebTimerInterval.Value;
 			base.Init(source);
+			// A browser created before Init loaded nothing yet.
+			if (cefWebBrowser.Browser != null) WebForm_BrowserCreated(this, EventArgs.Empty);
 		}
 
 		protected override void OnInited(String pathToDownloadedFile)
