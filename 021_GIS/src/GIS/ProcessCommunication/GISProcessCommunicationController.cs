@@ -30,7 +30,6 @@ namespace GIS.ProcessCommunication
         /// </summary>
         protected override void SourceChange(Interfaces.ISourceMeta sourceMeta)
         {
-            Debugger.Break();
             base.SourceChange(sourceMeta);
             GISSourceMeta gisSourceMeta = (GISSourceMeta)sourceMeta;
             GisForm gisForm = (GisForm)form;
@@ -65,7 +64,7 @@ namespace GIS.ProcessCommunication
             {
                 double latitude = (double)gisSourceMeta.Latitude;
                 double longitude = (double)gisSourceMeta.Longitude;
-                gisForm.GoToPoint(latitude, longitude);
+                gisForm.GoToPoint(longitude, latitude);
             }
         }
     }

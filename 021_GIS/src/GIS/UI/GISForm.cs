@@ -49,9 +49,13 @@ namespace GIS.UI
         {
             base.Init(source);
             contentUrl = source.ContentURL;
+            // A form shown before Init sets up its map now.
+            if (isShown) GisForm_Shown(this, EventArgs.Empty);
 		}
         private void GisForm_Shown(object sender, EventArgs e)
         {
+            // The layer address comes with Init.
+            if (contentUrl == null) return;
             try
             {
                 // The key "MyLayer" must match the layer ID declared in Map.xaml, or the cast and
@@ -241,7 +245,7 @@ namespace GIS.UI
                 WebMercator wm = new WebMercator();
                 // Converts the extent centre from Web Mercator back to geographic degrees.
                 MapPoint p1 = (MapPoint)wm.ToGeographic(map.MyMap.Extent.GetCenter());
-                return p1.Y;
+                return p1.X;
             }
 
         }
@@ -252,7 +256,7 @@ namespace GIS.UI
             {
                 WebMercator wm = new WebMercator();
                 MapPoint p1 = (MapPoint)wm.ToGeographic(map.MyMap.Extent.GetCenter());
-                return p1.X;
+                return p1.Y;
             }
         }
     }
