@@ -16,7 +16,8 @@ namespace Plugins.ImplImport
     /// <summary>
     /// Shows each source by starting the module's own plugin exe again with a GUID and driving it
     /// over PluginProcessContract. Modules that show sources some other way override the
-    /// protected members.
+    /// protected members. Calls on a shown source's channel take turns (lock on its wrapper):
+    /// Mono's WCF hands concurrent replies on one channel to the wrong caller.
     /// </summary>
     public class VisualizatorModule : IVisualizatorModule
     {
@@ -47,7 +48,7 @@ namespace Plugins.ImplImport
             var wrapper = FindWrapper(id);
             try
             {
-                return wrapper != null && wrapper.communicateChannel != null ? wrapper.communicateChannel.GetPreviewImage() : null;
+                lock (wrapper) return wrapper.communicateChannel != null ? wrapper.communicateChannel.GetPreviewImage() : null;
             }
             catch (Exception)
             {
@@ -60,7 +61,7 @@ namespace Plugins.ImplImport
             var wrapper = FindWrapper(id);
             try
             {
-                return wrapper != null && wrapper.communicateChannel != null ? wrapper.communicateChannel.GetSourceDescription() : null;
+                lock (wrapper) return wrapper.communicateChannel != null ? wrapper.communicateChannel.GetSourceDescription() : null;
             }
             catch (Exception)
             {
@@ -75,7 +76,7 @@ namespace Plugins.ImplImport
             try
             {
                 if (wrapper.formHandle == 0 && wrapper.communicateChannel != null)
-                    wrapper.formHandle = wrapper.communicateChannel.GetFormHandle();
+                    lock (wrapper) wrapper.formHandle = wrapper.communicateChannel.GetFormHandle();
             }
             catch (Exception)
             {
@@ -219,7 +220,7 @@ namespace Plugins.ImplImport
 
         protected virtual void _SourceChange(sourceType source, Wrapper wrapper)
         {
-            wrapper.communicateChannel.SourceChangeAsync(source);
+            lock (wrapper) wrapper.communicateChannel.SourceChangeAsync(source);
         }
 
         /// <summary>
@@ -229,7 +230,7 @@ namespace Plugins.ImplImport
         {
             try
             {
-                if (wrapper.communicateChannel != null) wrapper.communicateChannel.CloseSourceAsync();
+                if (wrapper.communicateChannel != null) lock (wrapper) wrapper.communicateChannel.CloseSourceAsync();
             }
             catch (Exception)
             {
@@ -243,7 +244,7 @@ namespace Plugins.ImplImport
 
         protected virtual void _BringOnTop(Wrapper wrapper)
         {
-            wrapper.communicateChannel.BringSourceOnTopAsync();
+            lock (wrapper) wrapper.communicateChannel.BringSourceOnTopAsync();
         }
 
         protected void RaiseFormShownEvent(string id, IntPtr handle)
@@ -273,7 +274,7 @@ namespace Plugins.ImplImport
             {
                 while (!wrapper.process.HasExited)
                 {
-                    wrapper.communicateChannel.Ping();
+                    lock (wrapper) wrapper.communicateChannel.Ping();
                     Thread.Sleep(2000);
                 }
             }
