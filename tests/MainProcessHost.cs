@@ -54,7 +54,9 @@ namespace Tests
 
         public void Dispose()
         {
-            _host.Abort();
+            // Not Abort: Mono's net.tcp listener may then restart its accept on the stopped socket
+            // and end the process with an unhandled InvalidOperationException.
+            _host.Close();
         }
     }
 }

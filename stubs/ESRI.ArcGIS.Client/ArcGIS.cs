@@ -73,7 +73,7 @@ namespace ESRI.ArcGIS.Client
 			set
 			{
 				_url = value;
-				ThreadPool.QueueUserWorkItem(state => Initialize(value));
+				new Thread(() => Initialize(value)) { IsBackground = true }.Start();
 			}
 		}
 

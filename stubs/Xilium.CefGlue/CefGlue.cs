@@ -148,7 +148,7 @@ namespace Xilium.CefGlue
 		{
 			CefRuntime.Log("LoadRequest " + request.Url + " " + string.Join(" ", Array.ConvertAll(request.Headers.AllKeys, k => k + ": " + request.Headers[k])));
 			if (string.IsNullOrEmpty(request.Url)) return;
-			System.Threading.ThreadPool.QueueUserWorkItem(state =>
+			new System.Threading.Thread(() =>
 			{
 				string text;
 				try
@@ -164,7 +164,7 @@ namespace Xilium.CefGlue
 					text = ex.Message;
 				}
 				if (Loaded != null) Loaded(request.Url, text);
-			});
+			}) { IsBackground = true }.Start();
 		}
 
 		public void LoadString(string value, string url)

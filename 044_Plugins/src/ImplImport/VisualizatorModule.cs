@@ -237,7 +237,14 @@ namespace Plugins.ImplImport
             }
             finally
             {
-                if (wrapper.communicateChannel != null) ((ICommunicationObject)wrapper.communicateChannel).Abort();
+                // Mono's Abort throws when the plugin has already closed the connection.
+                try
+                {
+                    if (wrapper.communicateChannel != null) ((ICommunicationObject)wrapper.communicateChannel).Abort();
+                }
+                catch (Exception)
+                {
+                }
                 if (wrapper.process != null && !wrapper.process.WaitForExit(5000)) KillProcess(wrapper.process);
             }
         }
