@@ -21,8 +21,8 @@ namespace Text.UI
         public TextForm()
         {
             InitializeComponent();
-            // The page is loaded only once the browser exists, so the HTML built in Init has to be
-            // set before the browser is created, or an empty string is loaded.
+            // The page is loaded only once the browser exists; HTML built after that is loaded by
+            // SetText itself.
             cefWebBrowser.BrowserCreated += new EventHandler(WebForm_BrowserCreated);
             cefWebBrowser.LoadEnd += new EventHandler<LoadEndEventArgs>(WebForm_LoadEnd);
         }
