@@ -54,7 +54,7 @@ namespace Tests
 
         public void Dispose()
         {
-            _host.Abort();
+            _host.Close();
         }
     }
 }

@@ -5,9 +5,9 @@ using System.Windows.Forms;
 using Interfaces;
 using Persistence.XSD;
 using System.Drawing;
-using Plugins.UI.OperationListener;
 using Plugins.UI;
 using Plugins.ProcessCommunication;
+using Vlc.DotNet.Forms;
 
 
 namespace PlayList.UI
@@ -60,15 +60,23 @@ namespace PlayList.UI
             {
                 while (true)
                 {
-                    // While playing or paused after a start, the current Position is reported;
-                    // initial and stop states send nothing from this branch.
-                    if (State != PlaylistSourceMeta.StateType.initial && State != PlaylistSourceMeta.StateType.stop && Played)
-                        SendSourceChangeCommand(new PlaylistSourceMeta { CurretPlayPosition = Position });
+                    try
+                    {
+                        // While playing or paused after a start, the current Position is reported;
+                        // initial and stop states send nothing from this branch.
+                        if (State != PlaylistSourceMeta.StateType.initial && State != PlaylistSourceMeta.StateType.stop && Played)
+                            SendSourceChangeCommand(new PlaylistSourceMeta { CurretPlayPosition = Position });
 
-                    // Until Played is set, position 0 is reported on every cycle, so the host sees
-                    // zero until playback has begun.
-                    if (!Played)
-                        SendSourceChangeCommand(new PlaylistSourceMeta { CurretPlayPosition = 0 });
+                        // Until Played is set, position 0 is reported on every cycle, so the host sees
+                        // zero until playback has begun.
+                        if (!Played)
+                            SendSourceChangeCommand(new PlaylistSourceMeta { CurretPlayPosition = 0 });
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failed send, e.g. without a link to the host, is logged and the loop goes on.
+                        logger.ErrorException("Error sending video position.", ex);
+                    }
 
                     // The two-second pause sets the reporting rate; the loop runs until the thread
                     // is aborted when the form closes.
@@ -142,6 +150,7 @@ namespace PlayList.UI
         protected override void OnInited(string pathToDownloadedFile)
         {
             base.OnInited(pathToDownloadedFile);
+            videoFrame = CreateVideoFrame();
             b = true;
         }
 
@@ -175,10 +184,21 @@ namespace PlayList.UI
         }
 
 
+        /// <summary>
+        /// Shows the region from RgbPosition to the far corner RgbSize. Without aspect the region
+        /// is stretched over the frame; VLC takes that shape for the whole picture, so the frame's
+        /// shape is scaled by the picture's and the region's.
+        /// </summary>
         private void Crop()
         {
             try
             {
+                var player = videoFrame as VlcControl;
+                if (player == null) return;
+                int width = RgbSize.X - RgbPosition.X, height = RgbSize.Y - RgbPosition.Y;
+                player.SetCropGeometry(width + "x" + height + "+" + RgbPosition.X + "+" + RgbPosition.Y);
+                player.VideoProperties.AspectRatio = _aspectRatio == "no" && width > 0 && height > 0 && MediaSize.Height > 0 && ControlHeight > 0
+                    ? (int)(1000.0 * ControlWidth * height * MediaSize.Width / ((double)ControlHeight * width * MediaSize.Height)) + ":1000" : "";
             }
             catch (Exception ex)
             {

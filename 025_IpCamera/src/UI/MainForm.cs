@@ -51,13 +51,16 @@ namespace IpCamera.UI
 			catch
 			{
 			}
-			// A fresh player is built after every error, which also subscribes
-			// MainForm_FormClosing to FormClosing once more.
+			// A fresh player is built after every error in the root panel, put back behind the
+			// error picture, which also subscribes MainForm_FormClosing to FormClosing once more.
+			Controls.Add(_rootPanel);
+			played = false;
 			InitializeVlcControl();
 		}
 		
 		void InitializeVlcControl()
 		{
+			if (_vlcControl != null) _vlcControl.Dispose();
 			_vlcControl = new Vlc.DotNet.Forms.VlcControl();
 			_vlcControl.Dock = DockStyle.Fill;
 			
@@ -67,8 +70,8 @@ namespace IpCamera.UI
 
 			try
 			{
-				//setting crop geometry "WIDTHxHEIGHT+POSITION_X+POSITION_Y"
-				var cropGeometry = RgbSize.X+"x"+RgbSize.Y+"+"+RgbPosition.X+"+"+RgbPosition.Y;
+				//setting crop geometry "WIDTHxHEIGHT+POSITION_X+POSITION_Y", RgbSize being the far corner
+				var cropGeometry = (RgbSize.X-RgbPosition.X)+"x"+(RgbSize.Y-RgbPosition.Y)+"+"+RgbPosition.X+"+"+RgbPosition.Y;
 				_vlcControl.SetCropGeometry (cropGeometry);
 			}
 			catch (Exception ex)
@@ -80,7 +83,8 @@ namespace IpCamera.UI
 			_pathMedia = new Vlc.DotNet.Core.Medias.LocationMedia(_url);
 			
 			_vlcControl.Media = _pathMedia;
-			Controls.Add(_vlcControl);
+			_controlWrapper.Controls.Add(_vlcControl);
+			if (_state == IpCameraSourceMeta.StateType.start) _vlcControl.Play();
 
 			// This calls the base handler directly, so the OnInited override is not entered again
 			// and VLC is not initialised twice.
@@ -124,6 +128,7 @@ namespace IpCamera.UI
 			_url = source.ContentURL;
 			if(videoSourceMeta.AspectRatio != null)
 				_aspectRatio = videoSourceMeta.AspectRatio;
+			if (videoSourceMeta.AutoStart != false) _state = IpCameraSourceMeta.StateType.start;
 
 			base.Init(source);
 		}
@@ -159,8 +164,8 @@ namespace IpCamera.UI
 			// report to the first time.
 			if (!played)
 			{
-				// After an error rebuild, the older player is at index 0, so it is removed once
-				// the new one plays.
+				// Index 0 is the error picture, in front of the root panel (shown when the player
+				// was rebuilt after an error), so it is removed once the new player plays.
 				if (Controls.Count > 1)
 				{
 					Controls.RemoveAt(0);

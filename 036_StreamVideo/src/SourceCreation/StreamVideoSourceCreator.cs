@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Interfaces;
-using Interfaces.SetTemplateGetZone;
 using Persistence.XSD;
 using Plugins.SourceCreation;
 

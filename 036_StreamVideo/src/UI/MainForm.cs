@@ -98,8 +98,11 @@ namespace StreamVideo.UI
             }
             catch { }
 
-            // Recovery builds a fresh VLC control and starts the stream again, so each player
-            // error restarts playback.
+            // Recovery builds a fresh VLC control in place of the failed one, in the root panel put
+            // back behind the error picture, and starts the stream again, so each player error
+            // restarts playback.
+            Controls.Add(_rootPanel);
+            played = false;
             InitializeVlcControl();
         }
 
@@ -109,6 +112,7 @@ namespace StreamVideo.UI
         private void InitializeVlcControl()
         {
             //set VLC parameters
+            if (_vlcControl != null) _vlcControl.Dispose();
             _vlcControl = new VlcControl();
             _vlcControl.Dock = DockStyle.Fill;
             // The handler is subscribed on every call, so after repeated error restarts it runs
@@ -120,8 +124,8 @@ namespace StreamVideo.UI
             
             try
             {
-                //Set video crop
-                string strGeometry = RgbSize.X + "x" + RgbSize.Y + "+" + RgbPosition.X + "+" + RgbPosition.Y;
+                //Set video crop; RgbSize is the far corner of the region
+                string strGeometry = (RgbSize.X - RgbPosition.X) + "x" + (RgbSize.Y - RgbPosition.Y) + "+" + RgbPosition.X + "+" + RgbPosition.Y;
 
                 _vlcControl.SetCropGeometry(strGeometry);
             }
@@ -136,9 +140,8 @@ namespace StreamVideo.UI
             _pathMedia = new LocationMedia(_url);
             _vlcControl.Media = _pathMedia;
             
-            // The new control is added alongside any earlier one; the old control is removed only
-            // in the first Playing handler.
             _controlWrapper.Controls.Add(_vlcControl);
+            if (_state == StreamVideoSourceMeta.StateType.start) _vlcControl.Play();
 
             // The base OnInited is called directly here, so an error restart reports
             // initialization without running this class's OnInited again.
@@ -177,6 +180,8 @@ namespace StreamVideo.UI
             // A null aspect ratio in the meta keeps the value that was already set.
             if(csource.AspectRatio!=null)
                 _aspectRatio = csource.AspectRatio;
+            // A stream plays unless autostart is false.
+            if (csource.AutoStart != false) _state = StreamVideoSourceMeta.StateType.start;
             base.Init(source);
         }
 
@@ -218,8 +223,8 @@ namespace StreamVideo.UI
         {
             if (!played)
             {
-                // When more than one control is present, the one at index 0 is removed so that
-                // only the newer player remains.
+                // Index 0 is the error picture, in front of the root panel (shown when the player
+                // was rebuilt after an error), so it is removed once the new player plays.
                 if (Controls.Count > 1)
                 {
                     Controls.RemoveAt(0);

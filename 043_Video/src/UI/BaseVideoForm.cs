@@ -14,6 +14,8 @@ using NLog;
 
 using Video.SourceCreation;
 
+using Vlc.DotNet.Forms;
+
 namespace Video.UI
 {
     /// <summary>
@@ -76,7 +78,8 @@ namespace Video.UI
 
         /// <summary>
         /// Background loop that sends the current position to the host every 2 seconds while the
-        /// clip is started. Aborting the thread when the window closes ends the loop.
+        /// clip is started; a failed send is logged and the loop goes on. Aborting the thread when
+        /// the window closes ends the loop.
         /// </summary>
         private void ThreadProc()
         {
@@ -88,10 +91,17 @@ namespace Video.UI
                     if (State != VideoSourceMeta.StateType.stop &&
                         State != VideoSourceMeta.StateType.initial)
                     {
-                        SendSourceChangeCommand(new VideoSourceMeta
-                                                {
-                                                    CurretPlayPosition = Position
-                                                });
+                        try
+                        {
+                            SendSourceChangeCommand(new VideoSourceMeta
+                                                    {
+                                                        CurretPlayPosition = Position
+                                                    });
+                        }
+                        catch (Exception ex)
+                        {
+                            logger.ErrorException("Error sending video position.", ex);
+                        }
                     }
                     Thread.Sleep(2000);
                 }
@@ -162,6 +172,7 @@ namespace Video.UI
         {
             base.OnInited(pathToDownloadedFile);
 
+            videoFrame = CreateVideoFrame();
             d = true;
         }
 
@@ -195,10 +206,21 @@ namespace Video.UI
             SizeChanged += BaseVideoForm_SizeChanged;
         }
 
+        /// <summary>
+        /// Shows the region from RgbPosition to the far corner RgbSize. Without aspect the region
+        /// is stretched over the frame; VLC takes that shape for the whole picture, so the frame's
+        /// shape is scaled by the picture's and the region's.
+        /// </summary>
         private void Crop()
         {
             try
             {
+                var player = videoFrame as VlcControl;
+                if (player == null) return;
+                int width = RgbSize.X - RgbPosition.X, height = RgbSize.Y - RgbPosition.Y;
+                player.SetCropGeometry(width + "x" + height + "+" + RgbPosition.X + "+" + RgbPosition.Y);
+                player.VideoProperties.AspectRatio = _aspectRatio == "no" && width > 0 && height > 0 && MediaSize.Height > 0 && ControlHeight > 0
+                    ? (int)(1000.0 * ControlWidth * height * MediaSize.Width / ((double)ControlHeight * width * MediaSize.Height)) + ":1000" : "";
             }
             catch (Exception ex)
             {

@@ -114,8 +114,9 @@ namespace PlayList.UI.VLCImpl
 
                 try
                 {
-                    // Crop geometry in VLC's "WxH+X+Y" form, e.g. 640x480+10+20.
-                    var RgbGeom = RgbSize.X + "x" + RgbSize.Y + "+" + RgbPosition.X + "+" + RgbPosition.Y;
+                    // Crop geometry in VLC's "WxH+X+Y" form; RgbSize is the region's far corner, e.g.
+                    // far corner 640,480 at 10,20 gives 630x460+10+20.
+                    var RgbGeom = (RgbSize.X - RgbPosition.X) + "x" + (RgbSize.Y - RgbPosition.Y) + "+" + RgbPosition.X + "+" + RgbPosition.Y;
                     _vlcControl.SetCropGeometry(RgbGeom);
                 }
                 catch (Exception e)
@@ -123,6 +124,8 @@ namespace PlayList.UI.VLCImpl
                     logger.ErrorException("Error setting crop geometry in video plugin.", e);
                 }
 
+                // The placeholder covers the player whenever it is visible.
+                this._controlWrapper.Controls.Add(pictureBox1);
                 this._controlWrapper.Controls.Add(_vlcControl);
 
                 _vlcControl.Playing += new Vlc.DotNet.Core.VlcEventHandler<VlcControl, EventArgs>(_vlcControl_Playing);

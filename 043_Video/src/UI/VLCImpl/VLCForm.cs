@@ -122,9 +122,9 @@ namespace Video.UI.VLCImpl
 
                 try
                 {
-                    // Crop format is WIDTHxHEIGHT+X+Y, e.g. size 640,480 at 10,20 gives
-                    // "640x480+10+20".
-                    String cropString = RgbSize.X + "x" + RgbSize.Y + "+" + RgbPosition.X + "+" + RgbPosition.Y;
+                    // Crop format is WIDTHxHEIGHT+X+Y and RgbSize is the region's far corner, e.g.
+                    // far corner 640,480 at 10,20 gives "630x460+10+20".
+                    String cropString = (RgbSize.X - RgbPosition.X) + "x" + (RgbSize.Y - RgbPosition.Y) + "+" + RgbPosition.X + "+" + RgbPosition.Y;
                     _vlcControl.SetCropGeometry(cropString);
                 }
                 catch (Exception ex)
@@ -138,6 +138,8 @@ namespace Video.UI.VLCImpl
                     _vlcControl.PlaybackMode = PlaybackModes.Loop;
                 }
 
+                // The placeholder covers the player whenever it is visible.
+                _controlWrapper.Controls.Add(pictureBox1);
                 _controlWrapper.Controls.Add(_vlcControl);
 
 
