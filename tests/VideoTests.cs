@@ -62,6 +62,17 @@ namespace Tests
             return plugin.VisualizatorModule;
         }
 
+        /// <summary>
+        /// Waits for the colour and checks that it stays, as a first frame can come before the
+        /// region or shape is applied.
+        /// </summary>
+        private static string Steady(int x, int y, string colour)
+        {
+            Screen.WaitForColor(x, y, colour);
+            Thread.Sleep(400);
+            return Screen.WaitForColor(x, y, colour, 0);
+        }
+
         private commandType Report(string id, string name)
         {
             return _host.WaitForCommand(c => c.source.id == id && Parameter(c, name) != null);
@@ -72,20 +83,23 @@ namespace Tests
         {
             // From 40,0 to the far corner 120,120: red on the left half, blue on the right,
             // stretched over the 200x100 window at 50,60.
-            var module = Show(new Video.VideoPlugin(), Local("v1", "video", Clip("red", "blue", 4), "size", "200x100", "xy-position", "50x60",
+            var module = Show(new Video.VideoPlugin(), Local("v1", "video", Clip("red", "blue", 6), "size", "200x100", "xy-position", "50x60",
                 "rgb-xy-position", "40x0", "rgb-size", "120x120", "aspect-ratio", "no", "autostart", "true"));
             var report = Report("v1", "duration");
-            Assert.Equal("4", Parameter(report, "duration"));
+            Assert.Equal("6", Parameter(report, "duration"));
             Assert.Equal("160x120", Parameter(report, "media-size"));
-            Assert.Equal("red", Screen.WaitForColor(50 + 84, 60 + 50, "red"));
-            Assert.Equal("blue", Screen.WaitForColor(50 + 180, 60 + 50, "blue"));
+            Assert.Equal("red", Steady(50 + 84, 60 + 50, "red"));
+            Assert.Equal("blue", Steady(50 + 180, 60 + 50, "blue"));
 
-            // Keeping the aspect letterboxes the square region.
+            // Keeping the aspect letterboxes the region; then the red half alone.
             module.SourceChange(ImageTests.Source("v1", "video", null, null, "aspect-ratio", "yes"));
-            Assert.Equal("black", Screen.WaitForColor(50 + 20, 60 + 50, "black"));
-            Assert.Equal("blue", Screen.WaitForColor(50 + 116, 60 + 50, "blue"));
+            Assert.Equal("black", Steady(50 + 20, 60 + 50, "black"));
+            Assert.Equal("blue", Steady(50 + 116, 60 + 50, "blue"));
+            module.SourceChange(ImageTests.Source("v1", "video", null, null, "rgb-xy-position", "0x0", "rgb-size", "80x120"));
+            Assert.Equal("red", Steady(50 + 116, 60 + 50, "red"));
             Assert.NotNull(Report("v1", "current-play-position"));
 
+            // At the end the placeholder shows until the clip is started again.
             Assert.Equal(Grey, Screen.WaitForColor(50 + 100, 60 + 50, Grey));
             module.SourceChange(ImageTests.Source("v1", "video", null, null, "state", "start"));
             Assert.Equal("red", Screen.WaitForColor(50 + 95, 60 + 50, "red"));
@@ -104,16 +118,16 @@ namespace Tests
             var source = ImageTests.Source("p1", "playlist", null, null, "size", "200x100", "xy-position", "50x60", "aspect-ratio", "no", "autostart", "true");
             source.metainfo.playlistfilesstring = "http://localhost/C" + Clip("red", "red", 2) + "|http://localhost/C" + Clip("lime", "lime", 2);
             var module = Show(new PlayList.VideoPlugin(), source);
-            Assert.Equal("red", Screen.WaitForColor(50 + 20, 60 + 50, "red"));
+            Assert.Equal("red", Steady(50 + 20, 60 + 50, "red"));
             Assert.Equal("2", Parameter(Report("p1", "duration"), "duration"));
 
             module.SourceChange(ImageTests.Source("p1", "playlist", null, null, "go-to-next", "true"));
-            Assert.Equal("green", Screen.WaitForColor(50 + 20, 60 + 50, "green"));
+            Assert.Equal("green", Steady(50 + 20, 60 + 50, "green"));
             module.SourceChange(ImageTests.Source("p1", "playlist", null, null, "go-prev", "true"));
-            Assert.Equal("red", Screen.WaitForColor(50 + 20, 60 + 50, "red"));
+            Assert.Equal("red", Steady(50 + 20, 60 + 50, "red"));
 
             // The first file runs out into the second, and the second into the placeholder.
-            Assert.Equal("green", Screen.WaitForColor(50 + 20, 60 + 50, "green"));
+            Assert.Equal("green", Steady(50 + 20, 60 + 50, "green"));
             Assert.Equal(Grey, Screen.WaitForColor(50 + 100, 60 + 50, Grey));
         }
 
@@ -131,7 +145,8 @@ namespace Tests
 
         /// <summary>
         /// Until the stream is served the player fails and is rebuilt under the error picture; then
-        /// the right half of the clip (blue) shows, letterboxed, and its size is reported.
+        /// the region from 60,0 to the far corner 140,120 shows, a quarter red and the rest blue,
+        /// letterboxed, and the picture size is reported.
         /// </summary>
         private void PlaysALiveStreamOnceItIsServed(IPlugin plugin, string type, string id)
         {
@@ -141,7 +156,7 @@ namespace Tests
             var url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/live.ts";
             port.Stop();
             Show(plugin, ImageTests.Source(id, type, url, null, "size", "240x120", "xy-position", "50x60",
-                "rgb-xy-position", "80x0", "rgb-size", "160x120"));
+                "rgb-xy-position", "60x0", "rgb-size", "140x120"));
             Assert.Equal("red", Screen.WaitForColor(50 + 120, 60 + 60, "red"));
 
             var server = new HttpListener();
@@ -164,8 +179,9 @@ namespace Tests
             }) { IsBackground = true }.Start();
             try
             {
-                Assert.Equal("blue", Screen.WaitForColor(50 + 120, 60 + 60, "blue"));
-                Assert.Equal("black", Screen.WaitForColor(50 + 20, 60 + 60, "black"));
+                Assert.Equal("blue", Steady(50 + 120, 60 + 60, "blue"));
+                Assert.Equal("red", Steady(50 + 95, 60 + 60, "red"));
+                Assert.Equal("black", Steady(50 + 20, 60 + 60, "black"));
                 Assert.Equal("160x120", Parameter(Report(id, "media-size"), "media-size"));
             }
             finally

@@ -214,6 +214,7 @@ namespace Vlc.DotNet.Forms
         private IntPtr _player;
         private MediaBase _media;
         private bool _playingPending;
+        private string _cropGeometry;
         internal string AspectRatio;
         private readonly LibVlc.Callback _callback;
 
@@ -279,7 +280,8 @@ namespace Vlc.DotNet.Forms
             var n = new int[4];
             for (var i = 0; i < 4; i++) n[i] = int.Parse(match.Groups[i + 1].Value);
             if (n[0] == 0 || n[1] == 0) return;
-            LibVlc.libvlc_video_set_crop_geometry(Player, (n[2] + n[0]) + "x" + (n[3] + n[1]) + "+" + n[2] + "+" + n[3]);
+            _cropGeometry = (n[2] + n[0]) + "x" + (n[3] + n[1]) + "+" + n[2] + "+" + n[3];
+            LibVlc.libvlc_video_set_crop_geometry(Player, _cropGeometry);
         }
 
         public void Play()
@@ -318,7 +320,8 @@ namespace Vlc.DotNet.Forms
         private void Raise(int type)
         {
             if (IsDisposed) return;
-            // A new video output does not take a shape set before it.
+            // A new video output may miss the region and shape set just before it.
+            if (type == VoutEvent && _cropGeometry != null) LibVlc.libvlc_video_set_crop_geometry(_player, _cropGeometry);
             if (type == VoutEvent && AspectRatio != null) LibVlc.libvlc_video_set_aspect_ratio(_player, AspectRatio);
             // A stream may play before its picture size is known: Playing then waits for a time
             // change that finds it, so that handlers can read the size.
