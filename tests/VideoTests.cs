@@ -21,15 +21,17 @@ namespace Tests
         private static readonly string Grey = System.Drawing.Color.FromArgb(128, 128, 128).ToString();
         private readonly MainProcessHost _host = new MainProcessHost();
         private readonly List<Action> _close = new List<Action>();
+        private readonly string _configuration = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configuration.xml");
+        private readonly bool _ownConfiguration;
 
         /// <summary>
         /// The plugins read the Visualizer's Configuration.xml beside them, and VLC its Video part;
-        /// without the Visualizer's a plain one stands in.
+        /// without the Visualizer's a plain one stands in while the test runs.
         /// </summary>
         public VideoTests()
         {
-            var configuration = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configuration.xml");
-            if (!File.Exists(configuration)) File.WriteAllText(configuration, "<Configuration><Plugins><Video /></Plugins></Configuration>");
+            _ownConfiguration = !File.Exists(_configuration);
+            if (_ownConfiguration) File.WriteAllText(_configuration, "<Configuration><Plugins><Video /></Plugins></Configuration>");
         }
 
         /// <summary>
@@ -232,6 +234,7 @@ namespace Tests
                 }
             }
             _host.Dispose();
+            if (_ownConfiguration) File.Delete(_configuration);
         }
     }
 }
