@@ -92,27 +92,7 @@ namespace Tests
         {
             var picture = System.IO.File.ReadAllBytes(Screen.RedBluePicture(200, 100));
             var port = FreePort();
-            var listener = new System.Net.HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (listener.IsListening)
-                    {
-                        var context = listener.GetContext();
-                        if (context.Request.Url.AbsolutePath == "/pictures.zip/picture.png")
-                            context.Response.OutputStream.Write(picture, 0, picture.Length);
-                        else
-                            context.Response.StatusCode = 404;
-                        context.Response.Close();
-                    }
-                }
-                catch (System.Net.HttpListenerException)
-                {
-                }
-            }) { IsBackground = true }.Start();
+            var listener = Serve("http://127.0.0.1:" + port + "/", path => path == "/pictures.zip/picture.png" ? picture : null);
             var plugin = new ImagePlugin();
             var module = plugin.VisualizatorModule;
             try
@@ -137,6 +117,36 @@ namespace Tests
                 foreach (var id in new[] { "img2", "img3" })
                     try { module.CloseSource(id); } catch (Plugins.Exceptions.CloseSourceException) { }
             }
+        }
+
+        /// <summary>
+        /// Serves at the prefix what the answer gives for a path, or 404 where it gives null.
+        /// </summary>
+        public static System.Net.HttpListener Serve(string prefix, Func<string, byte[]> answer)
+        {
+            var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (listener.IsListening)
+                    {
+                        var context = listener.GetContext();
+                        var bytes = answer(context.Request.Url.AbsolutePath);
+                        if (bytes != null)
+                            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        else
+                            context.Response.StatusCode = 404;
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
         }
 
         public static int FreePort()

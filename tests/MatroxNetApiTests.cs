@@ -21,6 +21,7 @@ namespace Tests
     public class MatroxNetApiTests : IDisposable
     {
         private readonly MainProcessHost _host = new MainProcessHost();
+        private readonly VideowallConfiguration _configuration = MatroxTests.Configuration();
         private readonly int _port;
         private Server _server;
         private IVisualizatorModule _module;
@@ -47,7 +48,7 @@ namespace Tests
         public void MatroxNetApiPluginWritesInputsAndDrivesWallWindows()
         {
             _server = new Server(_port, "DVI 1=1920x1080", "SDI 2=0x0");
-            var inputs = InputsPath();
+            var inputs = _configuration.Inputs;
             Directory.CreateDirectory(inputs);
             File.WriteAllText(Path.Combine(inputs, "old.vmfu"), "");
             var plugin = new MatroxNetApi.MatroxNetApiPlugin();
@@ -93,7 +94,6 @@ namespace Tests
         public void MatroxStreamVideoPluginShowsAStreamInAWallWindow()
         {
             _server = new Server(_port);
-            InputsPath();
             var plugin = new MatroxStreamVideoPlugin.MatroxStreamVideoPlugin();
             _module = plugin.VisualizatorModule;
             _module.Init();
@@ -125,6 +125,8 @@ namespace Tests
         {
             if (_module != null) _module.Dispose();
             if (_server != null) _server.Dispose();
+            Environment.SetEnvironmentVariable("MATROX_NETAPI_PORT", null);
+            _configuration.Dispose();
             _host.Dispose();
         }
     }

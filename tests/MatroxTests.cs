@@ -13,18 +13,15 @@ namespace Tests
     public class MatroxTests : IDisposable
     {
         private readonly MainProcessHost _host = new MainProcessHost();
+        private readonly VideowallConfiguration _configuration = Configuration();
 
         /// <summary>
-        /// Writes a Configuration.xml beside the exes unless there is one, and gives its InputsPath.
+        /// The videowall settings of the Matrox tests: previews, input 1 named "Camera".
         /// </summary>
-        public static string InputsPath()
+        public static VideowallConfiguration Configuration()
         {
-            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configuration.xml");
-            if (!File.Exists(file))
-                File.WriteAllText(file, "<Configuration><RoomID>1</RoomID><DisplayID>1</DisplayID><Plugins><Videowall><PreviewEnabled>true</PreviewEnabled>" +
-                    "<PreviewWidth>40</PreviewWidth><PreviewHeight>30</PreviewHeight><PreviewTimeOut>500</PreviewTimeOut><InputsPath>" +
-                    Path.Combine(Path.GetTempPath(), "videowall-inputs") + "</InputsPath><Inputs><Input id=\"1\" name=\"Camera\" /></Inputs></Videowall></Plugins></Configuration>");
-            return ConfigurationManager.Instance.Configuration.Plugins.Videowall.InputsPath;
+            return new VideowallConfiguration("<PreviewEnabled>true</PreviewEnabled><PreviewWidth>40</PreviewWidth><PreviewHeight>30</PreviewHeight>" +
+                "<PreviewTimeOut>500</PreviewTimeOut><Inputs><Input id=\"1\" name=\"Camera\" /></Inputs>");
         }
 
         public static void WaitUntil(Func<bool> condition, int timeoutMs = 20000)
@@ -66,8 +63,7 @@ namespace Tests
             var signals = Path.GetTempFileName();
             File.WriteAllText(signals, "200x200\n400x100\n0x0\n");
             Environment.SetEnvironmentVariable("MTXVWD_INPUTS", signals);
-            var inputs = InputsPath();
-            if (Directory.Exists(inputs)) Directory.Delete(inputs, true);
+            var inputs = _configuration.Inputs;
             var plugin = new Matrox.ImagePlugin();
             var module = plugin.VisualizatorModule;
             var shownIds = new List<string>();
@@ -113,6 +109,8 @@ namespace Tests
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("MTXVWD_INPUTS", null);
+            _configuration.Dispose();
             _host.Dispose();
         }
     }

@@ -1,21 +1,42 @@
 using System;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace Tests
 {
     /// <summary>
-    /// Reads what the X server shows.
+    /// Reads what the X server shows, on a connection of its own: System.Drawing's CopyFromScreen
+    /// would share the connection of this process's WinForms threads without their lock.
     /// </summary>
     public static class Screen
     {
+        [DllImport("libX11.so.6")]
+        private static extern IntPtr XOpenDisplay(IntPtr name);
+
+        [DllImport("libX11.so.6")]
+        private static extern IntPtr XDefaultRootWindow(IntPtr display);
+
+        [DllImport("libX11.so.6")]
+        private static extern IntPtr XGetImage(IntPtr display, IntPtr drawable, int x, int y, uint width, uint height, ulong planes, int format);
+
+        [DllImport("libX11.so.6")]
+        private static extern int XFree(IntPtr data);
+
+        private static readonly IntPtr Display = XOpenDisplay(IntPtr.Zero);
+        private static readonly object Lock = new object();
+
         public static Color PixelAt(int x, int y)
         {
-            using (var bitmap = new Bitmap(1, 1))
+            lock (Lock)
             {
-                using (var graphics = Graphics.FromImage(bitmap))
-                    graphics.CopyFromScreen(x, y, 0, 0, new Size(1, 1));
-                return bitmap.GetPixel(0, 0);
+                // A 1x1 ZPixmap image: its data (after four ints) holds the pixel as 0xRRGGBB.
+                var image = XGetImage(Display, XDefaultRootWindow(Display), x, y, 1, 1, ulong.MaxValue, 2);
+                var data = Marshal.ReadIntPtr(image, 16);
+                var pixel = Marshal.ReadInt32(data);
+                XFree(data);
+                XFree(image);
+                return Color.FromArgb((pixel >> 16) & 255, (pixel >> 8) & 255, pixel & 255);
             }
         }
 

@@ -21,23 +21,10 @@ namespace Tests
         private static readonly string Grey = System.Drawing.Color.FromArgb(128, 128, 128).ToString();
         private readonly MainProcessHost _host = new MainProcessHost();
         private readonly List<Action> _close = new List<Action>();
-        private readonly string _configuration = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configuration.xml");
-        private readonly bool _ownConfiguration;
-
-        /// <summary>
-        /// The plugins read the Visualizer's Configuration.xml beside them, and VLC its Video part;
-        /// without the Visualizer's a plain one stands in while the test runs.
-        /// </summary>
-        public VideoTests()
-        {
-            _ownConfiguration = !File.Exists(_configuration);
-            if (_ownConfiguration) File.WriteAllText(_configuration, "<Configuration><Plugins><Video /></Plugins></Configuration>");
-        }
-
         /// <summary>
         /// A 160x120 clip, left half of one colour and right half of another.
         /// </summary>
-        private static string Clip(string left, string right, int seconds, string extension = "avi")
+        public static string Clip(string left, string right, int seconds, string extension = "avi")
         {
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "." + extension);
             Process.Start(new ProcessStartInfo("ffmpeg", "-v error -f lavfi -i color=c=" + left + ":s=160x120:r=10:d=" + seconds +
@@ -161,24 +148,7 @@ namespace Tests
                 "rgb-xy-position", "60x0", "rgb-size", "140x120"));
             Assert.Equal("red", Screen.WaitForColor(50 + 120, 60 + 60, "red"));
 
-            var server = new HttpListener();
-            server.Prefixes.Add(url.Replace("live.ts", ""));
-            server.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        var context = server.GetContext();
-                        context.Response.OutputStream.Write(clip, 0, clip.Length);
-                        context.Response.Close();
-                    }
-                }
-                catch (Exception)
-                {
-                }
-            }) { IsBackground = true }.Start();
+            var server = ImageTests.Serve(url.Replace("live.ts", ""), path => clip);
             try
             {
                 Assert.Equal("blue", Steady(50 + 120, 60 + 60, "blue"));
@@ -234,7 +204,6 @@ namespace Tests
                 }
             }
             _host.Dispose();
-            if (_ownConfiguration) File.Delete(_configuration);
         }
     }
 }

@@ -19,33 +19,23 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The videowall plugins with their device stand-ins. Each test gives the Configuration.xml
-    /// beside the exes (the plugin processes read it) its own videowall settings and inputs folder,
-    /// makes it this process's configuration too, and puts both back afterwards.
+    /// The videowall plugins with their device stand-ins, each test with its own videowall
+    /// settings and inputs folder.
     /// </summary>
     public class VideowallTests : IClassFixture<MainProcessHost>, IDisposable
     {
-        private static readonly string ConfigPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configuration.xml");
-        private readonly byte[] _originalConfig = File.Exists(ConfigPath) ? File.ReadAllBytes(ConfigPath) : null;
-        private readonly string _inputs = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        private readonly VideowallConfiguration _configuration = new VideowallConfiguration("<PreviewWidth>64</PreviewWidth>" +
+            "<PreviewHeight>64</PreviewHeight><PreviewTimeOut>100</PreviewTimeOut>" +
+            "<Inputs><Input id='2' name='Camera' /></Inputs><NordeviaCustomPreview>true</NordeviaCustomPreview><YuanModel>SC0710</YuanModel>");
+        private readonly string _inputs;
         private readonly MainProcessHost _host;
         private readonly List<string> _controllerLog = new List<string>();
         private Process _controller;
-        // The configuration this process loaded once, maybe before any Configuration.xml was there.
-        private static readonly FieldInfo Loaded = typeof(ConfigurationManager).GetField("_config", BindingFlags.NonPublic | BindingFlags.Instance);
-        private readonly object _originalLoaded = Loaded.GetValue(ConfigurationManager.Instance);
 
         public VideowallTests(MainProcessHost host)
         {
             _host = host;
-            var config = _originalConfig != null ? XDocument.Load(ConfigPath)
-                : XDocument.Parse("<Configuration><RoomID>7</RoomID><DisplayID>3</DisplayID><Plugins><Videowall /></Plugins></Configuration>");
-            config.Root.Element("Plugins").Element("Videowall").ReplaceNodes(XElement.Parse("<x><PreviewWidth>64</PreviewWidth>" +
-                "<PreviewHeight>64</PreviewHeight><PreviewTimeOut>100</PreviewTimeOut><InputsPath>" + _inputs + "</InputsPath>" +
-                "<Inputs><Input id='2' name='Camera' /></Inputs><NordeviaCustomPreview>true</NordeviaCustomPreview>" +
-                "<YuanModel>SC0710</YuanModel></x>").Elements());
-            config.Save(ConfigPath);
-            Loaded.SetValue(ConfigurationManager.Instance, new XmlSerializer(typeof(Configuration.Configuration)).Deserialize(config.CreateReader()));
+            _inputs = _configuration.Inputs;
         }
 
         private static metaInfoType ReadInputFile(string path)
@@ -304,9 +294,7 @@ namespace Tests
         {
             foreach (var name in new[] { "RGBEASY_INPUTS", "QCAP_DEVICES", "SQXEASY_ON" })
                 Environment.SetEnvironmentVariable(name, null);
-            if (_originalConfig != null) File.WriteAllBytes(ConfigPath, _originalConfig);
-            else File.Delete(ConfigPath);
-            Loaded.SetValue(ConfigurationManager.Instance, _originalLoaded);
+            _configuration.Dispose();
             if (_controller != null && !_controller.HasExited) _controller.Kill();
         }
     }

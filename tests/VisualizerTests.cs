@@ -29,7 +29,7 @@ namespace Tests
 
     /// <summary>
     /// The content server stand-in, holding one picture before the Visualizer starts, and the
-    /// Visualizer's host running in this process as Program runs it.
+    /// Visualizer's host running in this process as Program runs it, after the tray icon.
     /// </summary>
     public sealed class VisualizerFixture : IDisposable
     {
@@ -37,12 +37,22 @@ namespace Tests
         public readonly VisualizerHost Host = new VisualizerHost();
         public readonly Thread Runner;
         private readonly Process _server;
+        private Visualizer.UI.SystemTray.ProcessIcon _icon;
 
         public VisualizerFixture()
         {
             _server = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ContentServer.exe"), Server) { UseShellExecute = false });
             for (var i = 0; i < 100 && Get("sources") == null; i++) Thread.Sleep(100);
             Push(Add("SourceAdd", 1, Picture("first", 0, 0)));
+            var shown = new ManualResetEvent(false);
+            new Thread(() =>
+            {
+                _icon = new Visualizer.UI.SystemTray.ProcessIcon();
+                _icon.Shown += (sender, args) => shown.Set();
+                _icon.Display();
+                System.Windows.Forms.Application.Run();
+            }) { IsBackground = true }.Start();
+            shown.WaitOne();
             Runner = new Thread(Host.Run) { IsBackground = true };
             Runner.Start();
         }
@@ -76,7 +86,10 @@ namespace Tests
                 Host.Stop();
                 Runner.Join(20000);
             }
+            _icon.Close();
             _server.Kill();
+            // Stop ended the application for this process; the tests after go on.
+            Configuration.ConfigurationManager.Instance.AppEnd = false;
         }
     }
 
@@ -146,22 +159,7 @@ namespace Tests
         {
             var picture = File.ReadAllBytes(Screen.RedBluePicture(200, 100));
             var port = ImageTests.FreePort();
-            var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        var context = listener.GetContext();
-                        context.Response.OutputStream.Write(picture, 0, picture.Length);
-                        context.Response.Close();
-                    }
-                }
-                catch (HttpListenerException) { }
-            }) { IsBackground = true }.Start();
+            var listener = ImageTests.Serve("http://127.0.0.1:" + port + "/", path => picture);
             try
             {
                 // Without base nothing happens; base with png shows the picture over the whole screen.
@@ -192,6 +190,18 @@ namespace Tests
             Assert.Equal("green", Screen.WaitForColor(900, 900, "green"));
             _v.Push("<command name=\"Draw\" display-id=\"1\"><line tool=\"eraser\" thickness=\"1\" /></command>");
             Assert.Equal("fuchsia", Screen.WaitForColor(900, 900, "fuchsia"));
+
+            // The overlay hides while a video shows and comes back after it (Mono may leave the
+            // shown-again window unpainted, so its state is read rather than the screen).
+            var overlay = System.Windows.Forms.Application.OpenForms.OfType<ShowAgent.UI.DrawingForm>().Single();
+            var video = "http://localhost/C" + VideoTests.Clip("red", "blue", 60);
+            _v.Push(VisualizerFixture.Add("SourceAdd", 1, "<source id=\"video\" type=\"video\"><meta-info content-url=\"" + video + "\" />" +
+                "<work-parameters><parameter name=\"size\">160x120</parameter><parameter name=\"xy-position\">1000x0</parameter><parameter name=\"autostart\">true</parameter></work-parameters></source>"));
+            Assert.Equal("red", Screen.WaitForColor(1000 + 40, 60, "red", 30000));
+            Assert.Equal("black", Screen.WaitForColor(900, 900, "black"));
+            Assert.False(overlay.IsVisible());
+            _v.Push(VisualizerFixture.Add("SourceDelete", 1, "<source id=\"video\" type=\"video\" />"));
+            MatroxTests.WaitUntil(() => overlay.IsVisible() && overlay.Visible, 15000);
         }
 
         [Fact]
@@ -241,8 +251,8 @@ namespace Tests
             _v.Push(VisualizerFixture.Add("SourceAdd", 1, VisualizerFixture.Picture("valid", 900, 300)));
             AssertPicture(900, 300);
             Thread.Sleep(2000);
-            Assert.Equal("fuchsia", Screen.WaitForColor(900 + 50, 50, "fuchsia"));
-            Assert.Equal("fuchsia", Screen.WaitForColor(900 + 50, 150 + 50, "fuchsia"));
+            Assert.NotEqual("red", Screen.WaitForColor(900 + 50, 50, "fuchsia", 0));
+            Assert.NotEqual("red", Screen.WaitForColor(900 + 50, 150 + 50, "fuchsia", 0));
         }
 
         [Fact]

@@ -39,7 +39,7 @@ namespace Web.SourceCreation
 				// zoom value is trimmed first.
 				string currentZoom = source.workparameters.First(a => a.name == "current-zoom").Value.Trim();
 				var info = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.CurrentCulture.Clone();
-				info.NumberFormat.CurrencyDecimalSeparator = ".";
+				info.NumberFormat.NumberDecimalSeparator = ".";
 				webSourceMeta.CurrentZoom = float.Parse(currentZoom, System.Globalization.NumberStyles.Any, info);
 			}
 			catch (FormatException) { }
