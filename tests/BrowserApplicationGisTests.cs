@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using ApplicationPlugin;
@@ -25,7 +24,7 @@ namespace Tests
     public class BrowserApplicationGisTests : IDisposable
     {
         private readonly MainProcessHost _host = new MainProcessHost();
-        private readonly HttpListener _server = new HttpListener();
+        private readonly HttpListener _server;
         private readonly Dictionary<string, string> _pages = new Dictionary<string, string>();
         private readonly List<string> _requests = new List<string>();
         private readonly string _root;
@@ -33,43 +32,14 @@ namespace Tests
 
         public BrowserApplicationGisTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            _root = "localhost:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _server.Prefixes.Add("http://" + _root + "/");
-            _server.Start();
-            new Thread(() =>
+            _root = "localhost:" + ImageTests.FreePort();
+            _server = ImageTests.Serve("http://" + _root + "/", request =>
             {
-                while (_server.IsListening)
-                {
-                    try
-                    {
-                        var context = _server.GetContext();
-                        lock (_requests) _requests.Add(context.Request.Url.AbsolutePath + " " + context.Request.Headers["Authorization"]);
-                        string page;
-                        lock (_pages) _pages.TryGetValue(context.Request.Url.AbsolutePath, out page);
-                        context.Response.StatusCode = page == null ? 404 : 200;
-                        var bytes = Encoding.UTF8.GetBytes(page ?? "");
-                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                        context.Response.Close();
-                    }
-                    catch (Exception)
-                    {
-                    }
-                }
-            }) { IsBackground = true }.Start();
-        }
-
-        private static bool WaitUntil(Func<bool> condition, int timeoutMs = 20000)
-        {
-            var end = DateTime.Now.AddMilliseconds(timeoutMs);
-            while (!condition())
-            {
-                if (DateTime.Now > end) return false;
-                Thread.Sleep(100);
-            }
-            return true;
+                lock (_requests) _requests.Add(request.Url.AbsolutePath + " " + request.Headers["Authorization"]);
+                string page;
+                lock (_pages) _pages.TryGetValue(request.Url.AbsolutePath, out page);
+                return page == null ? null : Encoding.UTF8.GetBytes(page);
+            });
         }
 
         private int Requests(string request)
@@ -140,15 +110,15 @@ namespace Tests
             module.ShowSource(source, plugin.SourceCreator);
 
             var auth = " Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("user:secret"));
-            Assert.True(WaitUntil(() => Requests(page + auth) >= 1));
+            MatroxTests.WaitUntil(() => Requests(page + auth) >= 1);
             // The popup opens in the same view, and the timer reloads it every second.
-            Assert.True(WaitUntil(() => Requests(page + "/popup" + auth) >= 3));
-            Assert.True(WaitUntil(() => IsWhite(50 + 298, 60 + 198)));
+            MatroxTests.WaitUntil(() => Requests(page + "/popup" + auth) >= 3);
+            MatroxTests.WaitUntil(() => IsWhite(50 + 298, 60 + 198));
             // Zoom and scroll are applied again after each load.
-            Assert.True(WaitUntil(() => Count(CefLog(page), "SetZoomLevel 1.5") >= 3 && Count(CefLog(page), "window.scrollTo(0, 250);") >= 3));
+            MatroxTests.WaitUntil(() => Count(CefLog(page), "SetZoomLevel 1.5") >= 3 && Count(CefLog(page), "window.scrollTo(0, 250);") >= 3);
 
             module.SourceChange(ImageTests.Source("web1", "web-page", _root + page, null, "current-zoom", "2", "scroll-position", "10x20"));
-            Assert.True(WaitUntil(() => CefLog(page).Contains("SetZoomLevel 2") && CefLog(page).Contains("window.scrollTo(10, 20);")));
+            MatroxTests.WaitUntil(() => CefLog(page).Contains("SetZoomLevel 2") && CefLog(page).Contains("window.scrollTo(10, 20);"));
 
             module.CloseSource("web1");
             Assert.True(closed.WaitOne(10000));
@@ -165,18 +135,18 @@ namespace Tests
             // "yes" is no boolean: the text does not scroll.
             module.ShowSource(TextSource("text1", "text-string", "Hello%20" + mark, "text-font", "Arial", "text-size", "40",
                 "text-color", "red", "text-backcolor", "blue", "text-ticker", "yes"), plugin.SourceCreator);
-            Assert.True(WaitUntil(() => CefLog(mark).Contains("<span>Hello " + mark + "</span>")));
+            MatroxTests.WaitUntil(() => CefLog(mark).Contains("<span>Hello " + mark + "</span>"));
             var shown = CefLog(mark);
             Assert.StartsWith("LoadString", shown);
             Assert.Contains("<h1 class=''", shown);
             Assert.Contains("color: red;", shown);
             Assert.Contains("background-color: blue;", shown);
             Assert.Contains("font-size: 40px;", shown);
-            Assert.True(WaitUntil(() => IsWhite(400 + 298, 60 + 198)));
+            MatroxTests.WaitUntil(() => IsWhite(400 + 298, 60 + 198));
 
             module.SourceChange(TextSource("text1", "text-string", "Bye%20" + mark, "text-font", "Arial", "text-size", "40",
                 "text-color", "red", "text-backcolor", "blue", "text-ticker", "true"));
-            Assert.True(WaitUntil(() => CefLog("Bye " + mark).Contains("<span>Bye " + mark + "</span>")));
+            MatroxTests.WaitUntil(() => CefLog("Bye " + mark).Contains("<span>Bye " + mark + "</span>"));
             Assert.Contains("<h1 class='marquee'", CefLog("Bye " + mark));
 
             module.CloseSource("text1");

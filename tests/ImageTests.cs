@@ -92,7 +92,7 @@ namespace Tests
         {
             var picture = System.IO.File.ReadAllBytes(Screen.RedBluePicture(200, 100));
             var port = FreePort();
-            var listener = Serve("http://127.0.0.1:" + port + "/", path => path == "/pictures.zip/picture.png" ? picture : null);
+            var listener = Serve("http://127.0.0.1:" + port + "/", request => request.Url.AbsolutePath == "/pictures.zip/picture.png" ? picture : null);
             var plugin = new ImagePlugin();
             var module = plugin.VisualizatorModule;
             try
@@ -120,30 +120,30 @@ namespace Tests
         }
 
         /// <summary>
-        /// Serves at the prefix what the answer gives for a path, or 404 where it gives null.
+        /// Serves at the prefix what the answer gives for a request, or 404 where it gives null.
         /// </summary>
-        public static System.Net.HttpListener Serve(string prefix, Func<string, byte[]> answer)
+        public static System.Net.HttpListener Serve(string prefix, Func<System.Net.HttpListenerRequest, byte[]> answer)
         {
             var listener = new System.Net.HttpListener();
             listener.Prefixes.Add(prefix);
             listener.Start();
             new Thread(() =>
             {
-                try
+                while (listener.IsListening)
                 {
-                    while (listener.IsListening)
+                    try
                     {
                         var context = listener.GetContext();
-                        var bytes = answer(context.Request.Url.AbsolutePath);
+                        var bytes = answer(context.Request);
                         if (bytes != null)
                             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                         else
                             context.Response.StatusCode = 404;
                         context.Response.Close();
                     }
-                }
-                catch (Exception)
-                {
+                    catch (Exception)
+                    {
+                    }
                 }
             }) { IsBackground = true }.Start();
             return listener;

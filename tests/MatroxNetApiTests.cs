@@ -36,10 +36,7 @@ namespace Tests
         /// </summary>
         public static int FreePort()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = ImageTests.FreePort();
             Environment.SetEnvironmentVariable("MATROX_NETAPI_PORT", port.ToString());
             return port;
         }

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Configuration;
 using Persistence.XSD;
 using Xunit;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Interfaces;
 using Persistence.XSD;
@@ -140,15 +138,12 @@ namespace Tests
         private void PlaysALiveStreamOnceItIsServed(IPlugin plugin, string type, string id)
         {
             var clip = File.ReadAllBytes(Clip("red", "blue", 3, "ts"));
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            var url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/live.ts";
-            port.Stop();
+            var url = "http://127.0.0.1:" + ImageTests.FreePort() + "/live.ts";
             Show(plugin, ImageTests.Source(id, type, url, null, "size", "240x120", "xy-position", "50x60",
                 "rgb-xy-position", "60x0", "rgb-size", "140x120"));
             Assert.Equal("red", Screen.WaitForColor(50 + 120, 60 + 60, "red"));
 
-            var server = ImageTests.Serve(url.Replace("live.ts", ""), path => clip);
+            var server = ImageTests.Serve(url.Replace("live.ts", ""), request => clip);
             try
             {
                 Assert.Equal("blue", Steady(50 + 120, 60 + 60, "blue"));

@@ -5,13 +5,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Xml.Linq;
 using System.Xml.Serialization;
-using Configuration;
 using Interfaces;
 using Persistence.XSD;
 using Xunit;
@@ -54,12 +51,6 @@ namespace Tests
             for (var i = 0; i < 200 && !File.Exists(path); i++) Thread.Sleep(100);
             Thread.Sleep(300);
             return path;
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (var i = 0; i < 150 && !condition(); i++) Thread.Sleep(100);
-            Assert.True(condition());
         }
 
         private void StartController()
@@ -218,10 +209,10 @@ namespace Tests
 
             module.ShowSource(Source("n1", "videowall", first, "size", "400x400", "xy-position", "50x60", "aspect-ratio", "yes"), plugin.SourceCreator);
             // The 16:9 signal letterboxed in the square window.
-            WaitFor(() => module.GetSourceDescription("n1").Size == new System.Drawing.Size(400, 225));
+            MatroxTests.WaitUntil(() => module.GetSourceDescription("n1").Size == new System.Drawing.Size(400, 225), 15000);
             // The custom preview: the first input's frames (red), scaled into 64x64.
             System.Drawing.Bitmap preview = null;
-            WaitFor(() => (preview = Preview(module, "n1")) != null && preview.Width == 64 && preview.Height == 36);
+            MatroxTests.WaitUntil(() => (preview = Preview(module, "n1")) != null && preview.Width == 64 && preview.Height == 36, 15000);
             var pixel = preview.GetPixel(32, 18);
             Assert.Equal(new[] { 255, 0, 0 }, new int[] { pixel.R, pixel.G, pixel.B });
             module.CloseSource("n1");
@@ -245,7 +236,7 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(_inputs, "Yuan", "SC0710 Input 0.vmfu")));
 
             module.ShowSource(Source("y1", "videowall", input, "size", "300x200", "xy-position", "100x100", "aspect-ratio", "yes"), plugin.SourceCreator);
-            WaitFor(() => module.GetSourceDescription("y1").XYPosition == new System.Drawing.Point(100, 100));
+            MatroxTests.WaitUntil(() => module.GetSourceDescription("y1").XYPosition == new System.Drawing.Point(100, 100), 15000);
             // The second input (green), and no error picture: the input file's volume was understood.
             Assert.Equal("green", Screen.WaitForColor(250, 200, "green"));
             module.CloseSource("y1");
@@ -259,7 +250,7 @@ namespace Tests
             var module = plugin.VisualizatorModule;
             var meta = new metaInfoType { contenturl = "rtsp://127.0.0.1/wall", parameter = new List<parameterType>() };
             module.ShowSource(Source("s1", "stream-video", meta, "size", "240x120", "xy-position", "100x100", "aspect-ratio", "yes"), plugin.SourceCreator);
-            WaitFor(() => module.GetSourceDescription("s1").XYPosition == new System.Drawing.Point(100, 100));
+            MatroxTests.WaitUntil(() => module.GetSourceDescription("s1").XYPosition == new System.Drawing.Point(100, 100), 15000);
             Assert.NotEqual("red", Screen.WaitForColor(220, 160, "red", 1000));
 
             Environment.SetEnvironmentVariable("SQXEASY_ON", null);

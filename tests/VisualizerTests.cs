@@ -159,7 +159,7 @@ namespace Tests
         {
             var picture = File.ReadAllBytes(Screen.RedBluePicture(200, 100));
             var port = ImageTests.FreePort();
-            var listener = ImageTests.Serve("http://127.0.0.1:" + port + "/", path => picture);
+            var listener = ImageTests.Serve("http://127.0.0.1:" + port + "/", request => picture);
             try
             {
                 // Without base nothing happens; base with png shows the picture over the whole screen.

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -56,10 +55,7 @@ namespace Tests
             var bin = AppDomain.CurrentDomain.BaseDirectory;
             foreach (var file in new[] { "Worker.exe", "Collector.dll", "DotNetZip.dll", "NLog.dll", "NetTools.dll", "SupportedFileTypes.xml" })
                 File.Copy(Path.Combine(bin, file), Path.Combine(app, file));
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
+            var port = ImageTests.FreePort();
             File.WriteAllText(Path.Combine(app, "Worker.exe.config"), File.ReadAllText(Path.Combine(bin, "Worker.exe.config"))
                 .Replace("<value>8090</value>", "<value>" + port + "</value>")
                 .Replace("/tmp/visualizer/inputs", Path.Combine(root, "inputs")));
