@@ -8,7 +8,7 @@ using Configuration;
 namespace Tests
 {
     /// <summary>
-    /// Gives a test its own videowall settings and inputs folder, in the Configuration.xml beside
+    /// Gives a test its own videowall settings (null: the shipped ones) and inputs folder, in the Configuration.xml beside
     /// the exes (the plugin processes read it) and in this process's loaded configuration; both
     /// come back on Dispose.
     /// </summary>
@@ -23,7 +23,11 @@ namespace Tests
         public VideowallConfiguration(string settings)
         {
             var config = XDocument.Load(ConfigPath);
-            config.Root.Element("Plugins").Element("Videowall").ReplaceNodes(XElement.Parse("<x>" + settings + "<InputsPath>" + Inputs + "</InputsPath></x>").Elements());
+            var videowall = config.Root.Element("Plugins").Element("Videowall");
+            if (settings == null)
+                videowall.SetElementValue("InputsPath", Inputs);
+            else
+                videowall.ReplaceNodes(XElement.Parse("<x>" + settings + "<InputsPath>" + Inputs + "</InputsPath></x>").Elements());
             config.Save(ConfigPath);
             Loaded.SetValue(ConfigurationManager.Instance, new XmlSerializer(typeof(Configuration.Configuration)).Deserialize(config.CreateReader()));
         }

@@ -21,10 +21,10 @@ namespace Tests
     /// </summary>
     public class VideowallTests : IClassFixture<MainProcessHost>, IDisposable
     {
-        private readonly VideowallConfiguration _configuration = new VideowallConfiguration("<PreviewWidth>64</PreviewWidth>" +
+        private VideowallConfiguration _configuration = new VideowallConfiguration("<PreviewWidth>64</PreviewWidth>" +
             "<PreviewHeight>64</PreviewHeight><PreviewTimeOut>100</PreviewTimeOut>" +
             "<Inputs><Input id='2' name='Camera' /></Inputs><NordeviaCustomPreview>true</NordeviaCustomPreview><YuanModel>SC0710</YuanModel>");
-        private readonly string _inputs;
+        private string _inputs;
         private readonly MainProcessHost _host;
         private readonly List<string> _controllerLog = new List<string>();
         private Process _controller;
@@ -94,6 +94,10 @@ namespace Tests
         [Fact]
         public void JupiterListsChannelsAndShowsMovesSwitchesAndClosesWindowsOnTheController()
         {
+            // The shipped videowall settings, with only an inputs folder of this test's own.
+            _configuration.Dispose();
+            _configuration = new VideowallConfiguration(null);
+            _inputs = _configuration.Inputs;
             Directory.CreateDirectory(_inputs);
             File.WriteAllText(Path.Combine(_inputs, "old.vmfu"), "");
             StartController();
@@ -102,8 +106,8 @@ namespace Tests
             try
             {
                 module.Init();
-                Assert.Equal(new[] { "Camera.vmfu", "Input 1.vmfu", "Input 3.vmfu" }, Directory.GetFiles(_inputs).Select(Path.GetFileName).OrderBy(f => f));
-                var camera = ReadInputFile(Path.Combine(_inputs, "Camera.vmfu"));
+                Assert.Equal(new[] { "Input 1.vmfu", "Input 2.vmfu", "Input 3.vmfu" }, Directory.GetFiles(_inputs).Select(Path.GetFileName).OrderBy(f => f));
+                var camera = ReadInputFile(Path.Combine(_inputs, "Input 2.vmfu"));
                 Assert.Equal("2", Parameter(camera, "inputID"));
 
                 // Channel 2 (1920x1080) fitted into a 400x400 box at 10,20.
