@@ -146,13 +146,15 @@ namespace Tests
             var plugin = new PowerPointPlugin.PowerPointPlugin();
             var module = plugin.VisualizatorModule;
             module.ShowSource(Source("pp1", "ms-powerpoint", presentation, new[] { "start-slide", "9" },
-                "size", "300x200", "xy-position", "0x60", "current-slide", "2"), plugin.SourceCreator);
+                "size", "300x200", "xy-position", "650x260", "current-slide", "2"), plugin.SourceCreator);
 
             // The start slide beats the saved one and is clamped to the last; the count comes with it.
             var report = Reported(0, "pp1", "slides-count", "3");
             Assert.NotNull(report);
             Assert.Equal("3", Parameter(report.source.workparameters, "current-slide"));
-            Assert.Equal("white", Screen.WaitForColor(290, 60 + 190, "white"));
+            // The slide show fills the source window, corner to corner.
+            Assert.Equal("white", Screen.WaitForColor(650 + 5, 260 + 5, "white"));
+            Assert.Equal("white", Screen.WaitForColor(650 + 290, 260 + 190, "white"));
 
             // The show loops: next from the last slide is the first, and previous goes back to it.
             var count = _host.Commands.Count;

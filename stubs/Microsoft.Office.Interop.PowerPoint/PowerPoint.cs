@@ -156,30 +156,39 @@ namespace Microsoft.Office.Interop.PowerPoint
         public float Left
         {
             get { return _left; }
-            set { _left = value; Place(); }
+            set { _left = value; OnWindowThread(() => MoveOnScreen(Pixels(value), null)); }
         }
 
         public float Top
         {
             get { return _top; }
-            set { _top = value; Place(); }
+            set { _top = value; OnWindowThread(() => MoveOnScreen(null, Pixels(value))); }
         }
 
         public float Width
         {
             get { return _width; }
-            set { _width = value; Place(); }
+            set { _width = value; OnWindowThread(() => _window.Width = Pixels(value)); }
         }
 
         public float Height
         {
             get { return _height; }
-            set { _height = value; Place(); }
+            set { _height = value; OnWindowThread(() => _window.Height = Pixels(value)); }
         }
 
-        private void Place()
+        /// <summary>
+        /// As the plugin expects of PowerPoint once the window is re-parented: Left and Top are
+        /// places on the screen; a setter reads the window's place on the screen, puts its value
+        /// in and, if that changed it, moves the window there, which a child window takes as a
+        /// place in its parent. So Top = -(parent's top on the screen) then Left = 0 bring the
+        /// window to its parent's corner, and for a parent at x = 0, Top = 0 alone does.
+        /// </summary>
+        private void MoveOnScreen(int? left, int? top)
         {
-            OnWindowThread(() => _window.Bounds = new Rectangle(Pixels(_left), Pixels(_top), Pixels(_width), Pixels(_height)));
+            var onScreen = _window.PointToScreen(Point.Empty);
+            var place = new Point(left ?? onScreen.X, top ?? onScreen.Y);
+            if (place != onScreen) _window.Location = place;
         }
 
         private static int Pixels(float points)
