@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Resources;
 using ConfigurationWizard.Tools;
 using LayoutGridViewModel = ConfigurationWizard.ViewModel.LayoutGridViewModel;
 using Microsoft.Win32;
@@ -21,6 +24,19 @@ namespace Tests
             var main = new MainViewModel();
             Assert.True(main.Refresh());
             return main;
+        }
+
+        /// <summary>
+        /// The window each tool's App starts (StartupUri "MainWindow.xaml") is stored under the
+        /// name WPF looks it up by.
+        /// </summary>
+        [Theory]
+        [InlineData("ServerGUI")]
+        [InlineData("VisualizerConfigurator")]
+        public void ToolsStoreTheirStartupWindowWhereTheirAppLooksForIt(string tool)
+        {
+            using (var reader = new ResourceReader(Assembly.Load(tool).GetManifestResourceStream(tool + ".g.resources")))
+                Assert.Contains("mainwindow.baml", reader.Cast<DictionaryEntry>().Select(e => (string)e.Key));
         }
 
         [Fact]

@@ -55,6 +55,9 @@ namespace Tests
             var bin = AppDomain.CurrentDomain.BaseDirectory;
             foreach (var file in new[] { "Worker.exe", "Collector.dll", "DotNetZip.dll", "NLog.dll", "NetTools.dll", "SupportedFileTypes.xml" })
                 File.Copy(Path.Combine(bin, file), Path.Combine(app, file));
+            Directory.CreateDirectory(Path.Combine(app, "Previews"));
+            foreach (var file in Directory.GetFiles(Path.Combine(bin, "Previews")))
+                File.Copy(file, Path.Combine(app, "Previews", Path.GetFileName(file)));
             var port = ImageTests.FreePort();
             File.WriteAllText(Path.Combine(app, "Worker.exe.config"), File.ReadAllText(Path.Combine(bin, "Worker.exe.config"))
                 .Replace("<value>8090</value>", "<value>" + port + "</value>")
@@ -248,7 +251,7 @@ namespace Tests
         }
 
         [Fact]
-        public void W5_GivesAPicturePreviewWithoutToken()
+        public void W5_GivesPreviewsWithoutToken()
         {
             ListUntilIndexed();
             var preview = Http("GET", "/pic.pngqqq", token: false);
@@ -258,6 +261,13 @@ namespace Tests
                 Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, bitmap.RawFormat);
                 Assert.Equal(new System.Drawing.Size(200, 100), bitmap.Size);
             }
+
+            // A video's preview is the default one of its type.
+            File.WriteAllText(Path.Combine(_w.Dir, "sub", "clip.avi"), "");
+            Http("GET", "/sub/?dirlist=1&end=10");
+            MatroxTests.WaitUntil(() => Http("GET", "/sub/clip.aviqqq", token: false).Bytes.Length > 0);
+            using (var bitmap = new System.Drawing.Bitmap(new MemoryStream(Http("GET", "/sub/clip.aviqqq", token: false).Bytes)))
+                Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, bitmap.RawFormat);
         }
 
         [Fact]
