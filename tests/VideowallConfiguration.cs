@@ -8,9 +8,9 @@ using Configuration;
 namespace Tests
 {
     /// <summary>
-    /// Gives a test its own videowall settings (null: the shipped ones) and inputs folder, in the Configuration.xml beside
-    /// the exes (the plugin processes read it) and in this process's loaded configuration; both
-    /// come back on Dispose.
+    /// Gives a test its own videowall settings (null: the shipped ones) and inputs folder, in the
+    /// Configuration.xml beside the exes (the plugin processes read it) and in this process's
+    /// loaded configuration; both come back on Dispose.
     /// </summary>
     public sealed class VideowallConfiguration : IDisposable
     {

@@ -265,8 +265,9 @@ namespace Tests
             // A video's preview is the default one of its type.
             File.WriteAllText(Path.Combine(_w.Dir, "sub", "clip.avi"), "");
             Http("GET", "/sub/?dirlist=1&end=10");
-            MatroxTests.WaitUntil(() => Http("GET", "/sub/clip.aviqqq", token: false).Bytes.Length > 0);
-            using (var bitmap = new System.Drawing.Bitmap(new MemoryStream(Http("GET", "/sub/clip.aviqqq", token: false).Bytes)))
+            byte[] video = null;
+            MatroxTests.WaitUntil(() => (video = Http("GET", "/sub/clip.aviqqq", token: false).Bytes).Length > 0);
+            using (var bitmap = new System.Drawing.Bitmap(new MemoryStream(video)))
                 Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg, bitmap.RawFormat);
         }
 
