@@ -81,10 +81,12 @@ namespace Tests
             _module.CloseSource("w1");
             WaitUntil(() => _server.Windows.Count == 0);
 
-            // The server restarts: the plugin reconnects, and input 2 now has a signal.
+            // The server restarts: the plugin reconnects, and input 2 now has a signal. Its own
+            // waits add up to 17 s (a reply's 10 s timeout, 1 s before each connect, 5 s between
+            // refreshes); a loaded machine gets room beyond that.
             _server.Dispose();
             _server = new Server(_port, "DVI 1=1920x1080", "SDI 2=1280x720");
-            WaitUntil(() => File.ReadAllText(Path.Combine(inputs, "Input 2.vmfu")).Contains(">True<"));
+            WaitUntil(() => File.ReadAllText(Path.Combine(inputs, "Input 2.vmfu")).Contains(">True<"), 40000);
         }
 
         [Fact]

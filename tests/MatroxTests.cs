@@ -100,10 +100,15 @@ namespace Tests
             Assert.Equal(new[] { "mx1", "mx2" }, shownIds);
             Assert.NotEqual("blue", Screen.WaitForColor(650, 110, "blue", 3000));
 
+            // Without an aspect setting the preview is the frame as it is, opaque too.
+            module.ShowSource(Source("mx3", "videowall", "inputID", "1", "size", "100x100", "xy-position", "800x60"), plugin.SourceCreator);
+            Assert.Equal(Color.Red.ToArgb(), PreviewColor(module, "mx3").ToArgb());
+
             module.CloseSource("mx1");
             Assert.True(closed.WaitOne(10000));
             Assert.NotEqual("blue", Screen.WaitForColor(100 + 200, 300 + 100, "black"));
             module.CloseSource("mx2");
+            module.CloseSource("mx3");
         }
 
         public void Dispose()

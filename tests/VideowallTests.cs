@@ -214,6 +214,8 @@ namespace Tests
             module.ShowSource(Source("n1", "videowall", first, "size", "400x400", "xy-position", "50x60", "aspect-ratio", "yes"), plugin.SourceCreator);
             // The 16:9 signal letterboxed in the square window.
             MatroxTests.WaitUntil(() => module.GetSourceDescription("n1").Size == new System.Drawing.Size(400, 225), 15000);
+            // The picture's place on the screen: the window's, and below it half the letterbox.
+            Assert.Equal(new System.Drawing.Point(50, 60 + 175 / 2), module.GetSourceDescription("n1").XYPosition);
             // The custom preview: the first input's frames (red), scaled into 64x64.
             System.Drawing.Bitmap preview = null;
             MatroxTests.WaitUntil(() => (preview = Preview(module, "n1")) != null && preview.Width == 64 && preview.Height == 36, 15000);

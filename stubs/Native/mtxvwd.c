@@ -85,7 +85,7 @@ int LockPreviewSurface(unsigned int stream, unsigned int *surface)
 {
     unsigned int i;
     for (i = 0; i < previewWidth * previewHeight; i++)
-        surface[i] = Live(stream) ? 0xFF0000u >> (8 * ((stream - 1) % 3)) : 0;
+        surface[i] = 0xFF000000u | (Live(stream) ? 0xFF0000u >> (8 * ((stream - 1) % 3)) : 0);
     return 1;
 }
 

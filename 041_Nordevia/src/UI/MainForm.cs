@@ -287,7 +287,7 @@ namespace Nordevia.UI
 			var su = new global::Visualization.SourceDescription
 				{
 					Size = new Size(_innerForm.Width, _innerForm.Height),
-					XYPosition = new Point(Left + _innerForm.Left, _innerForm.Top)
+					XYPosition = new Point(Left + _innerForm.Left, Top + _innerForm.Top)
 				};
 			return su;
 		}
