@@ -33,6 +33,13 @@ namespace Matrox.Visualization
 
         private static IMatroxProcessContract _communicateChannel;
 
+        /// <summary>
+        /// Every call on _communicateChannel, with its abort, rebuild and retry, takes turns on this
+        /// lock: Mono's WCF hands concurrent replies on one channel to the wrong caller and refuses
+        /// to open a channel twice at once.
+        /// </summary>
+        private static readonly object ChannelLock = new object();
+
         private static readonly NLog.Logger Logger = LogManager.GetCurrentClassLogger();
 
         /// <summary>
@@ -130,7 +137,7 @@ namespace Matrox.Visualization
 
         public override SourceDescription GetSourceDescription(string id)
         {
-            return _communicateChannel.GetSourceDescription(id);
+            lock (ChannelLock) return _communicateChannel.GetSourceDescription(id);
         }
 
         public override byte[] GetCustomSourcePreview(string id)
@@ -142,7 +149,8 @@ namespace Matrox.Visualization
             }
             // Only ids already tracked in _wrapperList are sent to the helper; unknown ids yield
             // null.
-            return wrapper != null ? _communicateChannel.GetSourcePreview(wrapper.ID) : null;
+            if (wrapper == null) return null;
+            lock (ChannelLock) return _communicateChannel.GetSourcePreview(wrapper.ID);
         }
 
         /// <summary>
@@ -180,7 +188,7 @@ namespace Matrox.Visualization
                 {
                     if (wrapper.formHandle == 0)
                     {
-                        wrapper.formHandle = _communicateChannel.GetFormHandle(id);
+                        lock (ChannelLock) wrapper.formHandle = _communicateChannel.GetFormHandle(id);
                     }
                     return wrapper.formHandle;
                 }
@@ -227,85 +235,103 @@ namespace Matrox.Visualization
         /// </summary>
         private static void PingMatroxProcess()
         {
-            try
+            lock (ChannelLock)
             {
-                _communicateChannel.Ping();
-            }
-            catch (Exception)
-            {
-                AbortCommunicateChannelToMatroxProcess();
-                RecreateCommunicateChannelToMatroxProcess(null);
-                _communicateChannel.Ping();
+                try
+                {
+                    _communicateChannel.Ping();
+                }
+                catch (Exception)
+                {
+                    AbortCommunicateChannelToMatroxProcess();
+                    RecreateCommunicateChannelToMatroxProcess(null);
+                    _communicateChannel.Ping();
+                }
             }
         }
 
         private void CreateAndInitSource(sourceType source)
         {
-            try
+            lock (ChannelLock)
             {
-                _communicateChannel.CreateAndInitSource(source);
-            }
-            catch (Exception ex)
-            {
-                AbortCommunicateChannelToMatroxProcess();
-                RecreateCommunicateChannelToMatroxProcess(ex.Message);
-                _communicateChannel.CreateAndInitSource(source);
+                try
+                {
+                    _communicateChannel.CreateAndInitSource(source);
+                }
+                catch (Exception ex)
+                {
+                    AbortCommunicateChannelToMatroxProcess();
+                    RecreateCommunicateChannelToMatroxProcess(ex.Message);
+                    _communicateChannel.CreateAndInitSource(source);
+                }
             }
         }
 
         private bool isSourceShown(string id)
         {
-            try
+            lock (ChannelLock)
             {
-                return _communicateChannel.IsShown(id);
-            }
-            catch (Exception ex)
-            {
-                AbortCommunicateChannelToMatroxProcess();
-                RecreateCommunicateChannelToMatroxProcess(ex.Message);
-                return _communicateChannel.IsShown(id);
+                try
+                {
+                    return _communicateChannel.IsShown(id);
+                }
+                catch (Exception ex)
+                {
+                    AbortCommunicateChannelToMatroxProcess();
+                    RecreateCommunicateChannelToMatroxProcess(ex.Message);
+                    return _communicateChannel.IsShown(id);
+                }
             }
         }
 
         private void SourceChangeSync(sourceType source)
         {
-            try
+            lock (ChannelLock)
             {
-                _communicateChannel.SourceChangeSync(source);
-            }
-            catch (Exception ex)
-            {
-                AbortCommunicateChannelToMatroxProcess();
-                RecreateCommunicateChannelToMatroxProcess(ex.Message);
-                _communicateChannel.SourceChangeSync(source);
+                try
+                {
+                    _communicateChannel.SourceChangeSync(source);
+                }
+                catch (Exception ex)
+                {
+                    AbortCommunicateChannelToMatroxProcess();
+                    RecreateCommunicateChannelToMatroxProcess(ex.Message);
+                    _communicateChannel.SourceChangeSync(source);
+                }
             }
         }
 
         private void CloseSourceAsync(string id)
         {
-            try
+            lock (ChannelLock)
             {
-                _communicateChannel.CloseSourceAsync(id);
-            }
-            catch (Exception ex)
-            {
-                AbortCommunicateChannelToMatroxProcess();
-                RecreateCommunicateChannelToMatroxProcess(ex.Message);
-                _communicateChannel.CloseSourceAsync(id);
+                try
+                {
+                    _communicateChannel.CloseSourceAsync(id);
+                }
+                catch (Exception ex)
+                {
+                    AbortCommunicateChannelToMatroxProcess();
+                    RecreateCommunicateChannelToMatroxProcess(ex.Message);
+                    _communicateChannel.CloseSourceAsync(id);
+                }
             }
         }
 
         private void BringSourceOnTopSync(string id)
         {
-            try
+            lock (ChannelLock)
             {
-                _communicateChannel.BringSourceOnTopSync(id);
-            }
-            catch (Exception ex)
-            {
-                AbortCommunicateChannelToMatroxProcess();
-                RecreateCommunicateChannelToMatroxProcess(ex.Message);
-                _communicateChannel.BringSourceOnTopSync(id);
+                try
+                {
+                    _communicateChannel.BringSourceOnTopSync(id);
+                }
+                catch (Exception ex)
+                {
+                    AbortCommunicateChannelToMatroxProcess();
+                    RecreateCommunicateChannelToMatroxProcess(ex.Message);
+                    _communicateChannel.BringSourceOnTopSync(id);
+                }
             }
         }
 
@@ -334,7 +360,9 @@ namespace Matrox.Visualization
             {
                 // A failure to fetch the handle only skips the event; the source stays marked
                 // shown.
-                RaiseFormShownEvent(id, new IntPtr(_communicateChannel.GetFormHandle(id)));
+                int formHandle;
+                lock (ChannelLock) formHandle = _communicateChannel.GetFormHandle(id);
+                RaiseFormShownEvent(id, new IntPtr(formHandle));
             }
             catch (Exception) { }
         }
