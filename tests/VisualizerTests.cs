@@ -4,7 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.ServiceModel;
+using System.Text;
 using System.Threading;
 using Interfaces;
 using Persistence.XSD;
@@ -210,10 +212,15 @@ namespace Tests
             Assert.Contains("<parameter name=\"media-size\">200x100</parameter>", _v.Get("sources").Split(new[] { "</source>" }, StringSplitOptions.None)
                 .First(s => s.Contains("id=\"first\"")));
 
-            // Characters outside ASCII reach the server as they were.
-            var source = new sourceType { id = "first", type = "image", workparameters = new List<parameterType> { new parameterType { name = "headerText", Value = "Зал & <1>" } } };
-            LongPollClient.LongPollClient.Instance.SendChangeCommand(new commandType { name = "SourceChange", source = source });
-            Assert.Contains("Зал &amp; &lt;1&gt;", _v.Get("received"));
+            // Characters outside ASCII reach the server as they were; changes sent in a row all arrive.
+            for (var i = 1; i <= 3; i++)
+            {
+                var source = new sourceType { id = "first", type = "image", workparameters = new List<parameterType> { new parameterType { name = "headerText", Value = "Зал & <" + i + ">" } } };
+                LongPollClient.LongPollClient.Instance.SendChangeCommand(new commandType { name = "SourceChange", source = source });
+            }
+            var received = _v.Get("received");
+            for (var i = 1; i <= 3; i++)
+                Assert.Contains("Зал &amp; &lt;" + i + "&gt;", received);
         }
 
         [Fact]
@@ -263,6 +270,99 @@ namespace Tests
             Assert.True(_v.Runner.Join(20000));
             for (var i = 0; i < 100 && ImageProcesses().Any(); i++) Thread.Sleep(100);
             Assert.Empty(ImageProcesses());
+        }
+    }
+
+    /// <summary>
+    /// The display's long poll against a server stand-in of the test's own at the configured
+    /// address, and the poll's reader against a plain socket.
+    /// </summary>
+    public class LongPollServiceTests
+    {
+        /// <summary>
+        /// Keeps the ids of the sources it is given, as the screen would show them.
+        /// </summary>
+        private class Agent : IShowAgent
+        {
+            public readonly List<string> Shown = new List<string>();
+            public void AddSources(sourceType[] sources) { lock (Shown) Shown.AddRange(sources.Select(s => s.id)); }
+            public void CloseAllSources() { lock (Shown) Shown.Clear(); }
+            public void AddSource(sourceType source) { }
+            public void CloseSource(sourceType source) { }
+            public void SourceChange(sourceType source) { }
+            public void CloseShowAgent() { }
+            public void DrawLine(lineType[] line) { }
+            public string[] GetSourceIDs() { return null; }
+            public Visualization.SourceDescription GetSourceDescription(string id) { return null; }
+            public byte[] GetSourceImage(string id) { return null; }
+        }
+
+        [Fact]
+        public void ARetriedRegistrationShowsTheServersSourcesOnceAndWhole()
+        {
+            // Characters of three bytes, some of them split between two reads.
+            var longId = new string('\u20AC', 10000);
+            var registers = 0;
+            var server = ImageTests.Serve(Configuration.ConfigurationManager.Instance.Configuration.Server, request =>
+            {
+                switch (request.Url.Segments.Last())
+                {
+                    case "send":
+                        return Encoding.UTF8.GetBytes("<sources><source id=\"one\" type=\"image\" /><source id=\"" + longId + "\" type=\"image\" /></sources>");
+                    case "register":
+                        // The first registration fails: no client id.
+                        return Encoding.UTF8.GetBytes(Interlocked.Increment(ref registers) == 1 ? "" : "client-1");
+                    default:
+                        Thread.Sleep(1000);
+                        return new byte[0];
+                }
+            });
+            var agent = new Agent();
+            var service = new LongPollService.LongPollService(agent);
+            try
+            {
+                service.Run();
+                MatroxTests.WaitUntil(() => registers >= 2);
+            }
+            finally
+            {
+                service.Stop();
+                server.Close();
+            }
+            Assert.Equal(new[] { "one", longId }, agent.Shown);
+        }
+
+        [Fact]
+        public void APollReadsACommandWholeAndClosesItsConnection()
+        {
+            var command = "<command name=\"SourceChange\">" + new string('\u20AC', 2000) + "</command>";
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var closed = false;
+            var server = new Thread(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    stream.Read(new byte[4096], 0, 4096);
+                    var reply = Encoding.UTF8.GetBytes("HTTP/1.0 200 OK\r\n\r\n" + command);
+                    stream.Write(reply, 0, reply.Length);
+                    // This side stays open: the read ends only when the poll closes its connection.
+                    stream.ReadTimeout = 5000;
+                    try { closed = stream.Read(new byte[1], 0, 1) == 0; } catch (IOException) { }
+                }
+            });
+            server.Start();
+            try
+            {
+                Assert.Equal(command, HTTPTools.HTTPTools.SendGetData("127.0.0.1", "http://127.0.0.1:" + port + "/async", port, "</command>"));
+                Assert.True(server.Join(10000) && closed);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 }

@@ -171,7 +171,7 @@ namespace Tests
         public void W2_GetsHeadsPutsAndDeletesFiles()
         {
             Assert.Equal((200, "hello"), Take2(Http("GET", "/a.txt")));
-            Assert.Equal((200, ""), Take2(Http("GET", "/missing.txt")));
+            Assert.Equal(404, Http("GET", "/missing.txt").Status);
             Assert.Equal(200, Http("HEAD", "/a.txt").Status);
             Assert.Equal(200, Http("PUT", "/new.txt", "put data").Status);
             Assert.Equal("put data", File.ReadAllText(Path.Combine(_w.Dir, "new.txt")));
@@ -205,6 +205,22 @@ namespace Tests
             Assert.Equal(200, Http("MKCOL", "/sub/empty.zip").Status);
             using (var zip = ZipFile.Read(Path.Combine(_w.Dir, "sub", "empty.zip")))
                 Assert.Equal(0, zip.Count);
+
+            // A missing entry, a copy that fails and one from another server are errors; that server is not asked.
+            Assert.Equal(404, Http("GET", "/sub/w3.zip/none.txt").Status);
+            Assert.Equal(500, Http("SAVE", "/sub/w3.zip/none.txt", source: _w.Url + "/missing.txt").Status);
+            var asked = false;
+            var port = ImageTests.FreePort();
+            var other = ImageTests.Serve("http://127.0.0.1:" + port + "/", request => { asked = true; return Encoding.ASCII.GetBytes("other"); });
+            try
+            {
+                Assert.Equal(500, Http("SAVE", "/sub/w3.zip/other.txt", source: "http://127.0.0.1:" + port + "/other.txt").Status);
+            }
+            finally
+            {
+                other.Close();
+            }
+            Assert.False(asked);
         }
 
         [Fact]
@@ -242,6 +258,29 @@ namespace Tests
             }
             Assert.Equal("<response>ok</response>", Save("savecancel", "<request url=\"" + zipUrl + "\"/>"));
             Assert.Equal("<progress value=\"101\"></progress>", Save("scenarioprogress", "<progress url=\"" + _w.Url + "/none.zip\"/>"));
+
+            // A save cancelled while it copies a source leaves the scenario file as it was.
+            var before = File.ReadAllBytes(zipPath);
+            var asked = new ManualResetEvent(false);
+            var copied = new ManualResetEvent(false);
+            var port = ImageTests.FreePort();
+            var slow = ImageTests.Serve("http://127.0.0.1:" + port + "/", request => { asked.Set(); copied.WaitOne(); return Encoding.ASCII.GetBytes("slow"); });
+            try
+            {
+                xml = "<request><scenario-file url=\"" + zipUrl + "\"/><source-to-embed id=\"s4\" name=\"slow.txt\" url=\"http://127.0.0.1:" + port + "/slow.txt\"/>" +
+                    "<source-to-embed id=\"s5\" name=\"pic.png\" url=\"" + _w.Url + "/pic.png\"/><scenario><scene><display-data><sources>" +
+                    "<source id=\"s4\"><meta-info content-url=\"slow.txt\"/></source><source id=\"s5\"><meta-info content-url=\"pic.png\"/></source></sources></display-data></scene></scenario></request>";
+                Assert.Equal("<response>ok</response>", Save("savescenario", xml));
+                Assert.True(asked.WaitOne(10000));
+                Assert.Equal("<response>ok</response>", Save("savecancel", "<request url=\"" + zipUrl + "\"/>"));
+                copied.Set();
+                Assert.NotEqual("<progress value=\"100\"></progress>", WaitForSave(zipUrl));
+            }
+            finally
+            {
+                slow.Close();
+            }
+            Assert.Equal(before, File.ReadAllBytes(zipPath));
         }
 
         private static string ReadEntry(ZipFile zip, string name)
@@ -292,6 +331,20 @@ namespace Tests
         }
 
         [Fact]
+        public void W7_ListsAPageWithUtcTimes()
+        {
+            var dir = Path.Combine(_w.Dir, "sub", "pages");
+            Directory.CreateDirectory(dir);
+            foreach (var name in new[] { "a", "b", "c", "d" })
+                File.WriteAllText(Path.Combine(dir, name + ".png"), "");
+            File.SetLastWriteTimeUtc(Path.Combine(dir, "b.png"), new DateTime(2020, 1, 2, 15, 51, 0, DateTimeKind.Utc));
+            Http("GET", "/sub/pages/?dirlist=1&start=0&end=4");
+            var page = Entries(Http("GET", "/sub/pages/?dirlist=1&start=1&end=3").Body).Where(e => (string)e.Attribute("type") != "meta").ToArray();
+            Assert.Equal(new[] { "b.png", "c.png" }, page.Select(e => (string)e.Attribute("displayname")));
+            Assert.Equal("2020-01-02T15:51:00Z", (string)page[0].Attribute("getlastmodified"));
+        }
+
+        [Fact]
         public void ImagePluginShowsAPictureTheWorkerServesAndOneFromItsZip()
         {
             var entries = Entries(Http("GET", "/?dirlist=1").Body);
@@ -325,6 +378,17 @@ namespace Tests
             var worker = WorkerFixture.Start(_w.Root, out url);
             Assert.Equal(200, WorkerFixture.Http("OPTIONS", url + "/").Status);
             Assert.True(WorkerFixture.Stop(worker));
+        }
+
+        [Fact]
+        public void RestartServiceReportsARestartThatFails()
+        {
+            var restart = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RestartService.exe"), "\"No such service\"")
+                { UseShellExecute = false, RedirectStandardOutput = true });
+            var output = restart.StandardOutput.ReadToEnd();
+            restart.WaitForExit();
+            Assert.Contains("FAILED: ", output);
+            Assert.Equal(1, restart.ExitCode);
         }
 
         [Fact]

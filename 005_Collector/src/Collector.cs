@@ -100,13 +100,13 @@ namespace Collector
                     dirs = dirs.Where(f => ((f.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden)
                         && ((f.Attributes & FileAttributes.System) != FileAttributes.System)).ToArray();
                     var infos = files.Cast<FileSystemInfo>().Union(dirs).OrderBy(f => f, _comparer);
-                    var infoList = infos.ToList();
+                    var infoList = infos.Skip(start).ToList();
 
-                    int i = 0;
+                    int i = start;
 
                     foreach (var inf in infoList)
                     {
-                        if (i >= curDir.end && end > 0) break;
+                        if (i >= end && end > 0) break;
                         if((inf.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
                         {
                             metaInfoType metaInfo = new metaInfoType()
@@ -115,7 +115,7 @@ namespace Collector
                                 displayname = inf.Name,
                                 contenturl = protocol + "://" + _ip + ":" + _port + "/" + FilePathToUrlString(inf.FullName) + "/",
                                 resourcetype = "",
-                                creationdate = inf.CreationTime.ToString("yyyy-MM-dd") + "T" + inf.CreationTime.ToString("hh:mm:ss") + "Z",
+                                creationdate = inf.CreationTimeUtc.ToString("yyyy-MM-dd") + "T" + inf.CreationTimeUtc.ToString("HH:mm:ss") + "Z",
                                 filecontentmodifieddate = inf.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss:FF.0 K")
                             };
                             metaList.Add(metaInfo);
@@ -130,11 +130,11 @@ namespace Collector
                         if (!efile.Extension.Equals(".zip"))
                         {
                             metaInfo2.type = GetFileType(efile.Extension).GetStringValue();
-                            metaInfo2.creationdate = efile.CreationTime.ToString("yyyy-MM-dd") + "T" + efile.CreationTime.ToString("hh:mm:ss") + "Z";
+                            metaInfo2.creationdate = efile.CreationTimeUtc.ToString("yyyy-MM-dd") + "T" + efile.CreationTimeUtc.ToString("HH:mm:ss") + "Z";
                             metaInfo2.filecontentsize = (int)efile.Length;
                             metaInfo2.displayname = efile.Name;
                             metaInfo2.getcontentlength = efile.Length.ToString(CultureInfo.InvariantCulture);
-                            metaInfo2.getlastmodified = efile.LastWriteTime.ToString("yyyy-MM-dd") + "T" + efile.LastWriteTime.ToString("hh:mm:ss") + "Z";
+                            metaInfo2.getlastmodified = efile.LastWriteTimeUtc.ToString("yyyy-MM-dd") + "T" + efile.LastWriteTimeUtc.ToString("HH:mm:ss") + "Z";
                             metaInfo2.contenturl = protocol + "://" + _ip + ":" + _port + "/" + FilePathToUrlString(efile.FullName);
                             metaInfo2.filecontentmodifieddate = efile.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss:FF.0 K");
                         }
@@ -143,7 +143,7 @@ namespace Collector
                             metaInfo2.type = "dir";
                             metaInfo2.displayname = efile.Name;
                             metaInfo2.resourcetype = "";
-                            metaInfo2.creationdate = efile.CreationTime.ToString("yyyy-MM-dd") + "T" + efile.CreationTime.ToString("hh:mm:ss") + "Z";
+                            metaInfo2.creationdate = efile.CreationTimeUtc.ToString("yyyy-MM-dd") + "T" + efile.CreationTimeUtc.ToString("HH:mm:ss") + "Z";
                             metaInfo2.contenturl = protocol + "://" + _ip + ":" + _port + "/" + FilePathToUrlString(efile.FullName) + "/";
                             metaInfo2.filecontentmodifieddate = efile.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss:FF.0 K");
                         }
@@ -198,10 +198,10 @@ namespace Collector
                         var metaInfo = new metaInfoType()
                         {
                             type = "meta",
-                            creationdate = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.ToString("hh:mm:ss") + "Z",
+                            creationdate = DateTime.UtcNow.ToString("yyyy-MM-dd") + "T" + DateTime.UtcNow.ToString("HH:mm:ss") + "Z",
                             displayname = "index.vmf",
                             contenturl = protocol + "://" + _ip + ":" + _port + "/" + FilePathToUrlString(directory),
-                            getlastmodified = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.ToString("hh:mm:ss") + "Z"
+                            getlastmodified = DateTime.UtcNow.ToString("yyyy-MM-dd") + "T" + DateTime.UtcNow.ToString("HH:mm:ss") + "Z"
                         };
 
                         
@@ -243,7 +243,7 @@ namespace Collector
                         contenturl = FilePathToUrlString(f.Name),
                         filecontentsize = (int)f.Length,
                         filecontentsizeSpecified = true,
-                        filecontentmodifieddate = f.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss.0 ") + "UTC",
+                        filecontentmodifieddate = f.LastWriteTimeUtc.ToString("yyyy-MM-dd HH:mm:ss.0 ") + "UTC",
                         displayname = FilePathToUrlString(f.Name)
                     };
 

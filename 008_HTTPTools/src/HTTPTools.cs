@@ -67,47 +67,58 @@ namespace HTTPTools
         
             TcpClient c = new TcpClient(host, port);
             Stream str = c.GetStream();
-
-            if (new Uri(url).Scheme.Equals("https"))
+            try
             {
-                str = new SslStream(str, true, delegate(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors errors) { return errors == SslPolicyErrors.None; });
-                ((SslStream)str).AuthenticateAsClient(host);
-            }
+                if (new Uri(url).Scheme.Equals("https"))
+                {
+                    str = new SslStream(str, true, delegate(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors errors) { return errors == SslPolicyErrors.None; });
+                    ((SslStream)str).AuthenticateAsClient(host);
+                }
 
-            str.ReadTimeout = 120000; // 2 min
+                str.ReadTimeout = 120000; // 2 min
 
-            string req;
-            if (encoded) req = "GET " + url + " HTTP/1.0\r\nHost: " + host + "\r\nContent-Type: " + _contentType + "\r\nConnection: Close\r\n\r\n";
-            else req = "GET " + url + " HTTP/1.0\r\nHost: " + host + "\r\n\r\n";
+                string req;
+                if (encoded) req = "GET " + url + " HTTP/1.0\r\nHost: " + host + "\r\nContent-Type: " + _contentType + "\r\nConnection: Close\r\n\r\n";
+                else req = "GET " + url + " HTTP/1.0\r\nHost: " + host + "\r\n\r\n";
             
-            byte[] bytes = Encoding.UTF8.GetBytes(req);
+                byte[] bytes = Encoding.UTF8.GetBytes(req);
 
-            str.Write(bytes, 0, bytes.Length);
+                str.Write(bytes, 0, bytes.Length);
 
-            byte[] responseBytes = new byte[1024];
-            int bytesRead = 0;
+                byte[] responseBytes = new byte[1024];
+                int bytesRead = 0;
+                // One decoder for the whole reply keeps a character split between two reads whole.
+                Decoder decoder = Encoding.UTF8.GetDecoder();
+                char[] responseChars = new char[Encoding.UTF8.GetMaxCharCount(1024)];
 
-            string responseData = "";
+                string responseData = "";
 
-            do 
-            {
-                // Read returns 0 once the server closes the connection, which ends the loop even
-                // if no end marker came.
-                bytesRead = str.Read(responseBytes, 0, 1024);
-                responseData += Encoding.UTF8.GetString(responseBytes, 0, bytesRead);
+                do 
+                {
+                    // Read returns 0 once the server closes the connection, which ends the loop even
+                    // if no end marker came.
+                    bytesRead = str.Read(responseBytes, 0, 1024);
+                    responseData += new string(responseChars, 0, decoder.GetChars(responseBytes, 0, bytesRead, responseChars, 0));
+                }
+                // The markers are checked only at the end of the text received so far, so a marker
+                // followed by more bytes in the same read does not stop the loop.
+                while (!responseData.EndsWith(endsWith)
+                                  && bytesRead != 0 
+                                  && !responseData.EndsWith("</request>"));
+
+                // If no blank line follows the headers, IndexOf gives -1 and the whole reply minus its
+                // first three characters is returned.
+                if (responseData != null && !responseData.Equals(string.Empty))
+                    responseData = responseData.Substring(responseData.IndexOf("\r\n\r\n") + 4);
+
+                return responseData;
             }
-            // The markers are checked only at the end of the text received so far, so a marker
-            // followed by more bytes in the same read does not stop the loop.
-            while (!responseData.EndsWith(endsWith)
-                              && bytesRead != 0 
-                              && !responseData.EndsWith("</request>"));
-
-            // If no blank line follows the headers, IndexOf gives -1 and the whole reply minus its
-            // first three characters is returned.
-            if (responseData != null && !responseData.Equals(string.Empty))
-                responseData = responseData.Substring(responseData.IndexOf("\r\n\r\n") + 4);
-
-            return responseData;
+            finally
+            {
+                // The secure stream, if any, and the client with its socket are closed on every way out.
+                str.Close();
+                c.Close();
+            }
         }      
     }
 }

@@ -31,11 +31,15 @@ namespace RestartService {
                 timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds - (millisec2 - millisec1));
 
                 Console.Write("Starting service " + serviceName + " ");
-                // If the stop wait timed out, Start throws and the catch swallows it silently.
+                // If the stop wait timed out, Start throws and the catch reports it.
                 service.Start();
                 service.WaitForStatus(ServiceControllerStatus.Running, timeout);
                 Console.WriteLine("DONE");
-            } catch {}
+            } catch (Exception e) {
+                // The restart did not happen: say why and exit with an error code.
+                Console.WriteLine("FAILED: " + e.Message);
+                Environment.ExitCode = 1;
+            }
         }
     }
 }

@@ -49,21 +49,26 @@ namespace LongPollService
         }
 
         /// <summary>
-        /// Initialize and Register are retried as a pair every 2 seconds until both succeed. If
-        /// Register fails after Initialize succeeded, the next attempt calls AddSources again with
-        /// the whole list. If AppEnd is set during the retries, Listen is still reached, but its
-        /// loop exits at once.
+        /// Initialize and Register are retried every 2 seconds until both succeed. Once Initialize
+        /// has succeeded only Register is retried, so the sources it showed are not added again.
+        /// If AppEnd is set during the retries, Listen is still reached, but its loop exits at
+        /// once.
         /// </summary>
         private void ThreadProc()
         {
             // This runs on every start, including each reconnect. Its result is ignored, so a
             // false return only means the setting was left as it was.
             HttpAccessUtils.SetAllowUnsafeHeaderParsing20();
+            bool initialized = false;
             while (!ConfigurationManager.Instance.AppEnd)
             {
                 try
                 {
-                    Initialize();
+                    if (!initialized)
+                    {
+                        Initialize();
+                        initialized = true;
+                    }
                     Register();
                     break;
                 }
@@ -364,13 +369,16 @@ namespace LongPollService
             byte[] buffer = new byte[10000];
             int readed = 0;
             string allreaded = "";
+            // One decoder for the whole response keeps a character split between two reads whole.
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
 
             // The 10-second read timeout applies to each read, not to the whole response.
             code.GetResponseStream().ReadTimeout = 10000;
             Stream stream = code.GetResponseStream();
             while ((readed = stream.Read(buffer, 0, 10000)) > 0)
             {
-                allreaded += Encoding.UTF8.GetString(buffer, 0, readed);
+                allreaded += new string(chars, 0, decoder.GetChars(buffer, 0, readed, chars, 0));
             }
             return allreaded;
         }
@@ -386,11 +394,13 @@ namespace LongPollService
             byte[] buffer = new byte[10000];
             int readed = 0;
             string allreaded = "";
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
             
             Stream stream = resp.GetResponseStream();
             while ((readed = stream.Read(buffer, 0, 10000)) > 0)
             {
-                allreaded += Encoding.UTF8.GetString(buffer, 0, readed);
+                allreaded += new string(chars, 0, decoder.GetChars(buffer, 0, readed, chars, 0));
             }
 
             return allreaded;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -27,7 +28,7 @@ namespace Worker
         static readonly string protocol = "http" + (Properties.Settings.Default.secure ? "s" : string.Empty);
 
 
-        private readonly Dictionary<string, Object> _archiveToSyncDict = new Dictionary<string, object>();
+        private readonly ConcurrentDictionary<string, Object> _archiveToSyncDict = new ConcurrentDictionary<string, object>();
 
         public static string LastPath = "";
 
@@ -221,6 +222,10 @@ namespace Worker
                             zip.AddEntry("scenario.xml", _scenarioXml, Encoding.UTF8);
                             zip.Save();
                         }
+
+                        // Cancelled: the scenario file stays as it was.
+                        if (!_saving)
+                            return;
 
                         _saving = false;
 
@@ -561,7 +566,7 @@ namespace Worker
         private readonly HttpListener _listener;
 
         private readonly MetaDataCollector _collector = new MetaDataCollector(GetIp(), protocol, _port);
-        private readonly Dictionary<string, ScenarioSaver> _scenarioSavers = new Dictionary<string, ScenarioSaver>();
+        private readonly ConcurrentDictionary<string, ScenarioSaver> _scenarioSavers = new ConcurrentDictionary<string, ScenarioSaver>();
 
         private bool _listening;
 
@@ -584,7 +589,7 @@ namespace Worker
                 delegate(object a, System.Security.Cryptography.X509Certificates.X509Certificate d,
                          System.Security.Cryptography.X509Certificates.X509Chain e, System.Net.Security.SslPolicyErrors g)
                     {
-                        return true;
+                        return g == System.Net.Security.SslPolicyErrors.None;
                     };
         }
 
@@ -952,8 +957,7 @@ namespace Worker
                                 {
                                     string zipName = zipPath.Substring(0, zipPath.Length - fileName.Length - 1);
 
-                                    if (!_archiveToSyncDict.ContainsKey(zipName.Replace('/', '\\')))
-                                        _archiveToSyncDict.Add(zipName.Replace('/', '\\'), new Object());
+                                    _archiveToSyncDict.TryAdd(zipName.Replace('/', '\\'), new Object());
 
                                     if (File.Exists(zipName))
                                     {
@@ -1081,8 +1085,7 @@ namespace Worker
 
                                 context.Response.ContentLength64 = 0;
 
-                                if (!_archiveToSyncDict.ContainsKey(zipPath.Replace('/', '\\')))
-                                    _archiveToSyncDict.Add(zipPath.Replace('/', '\\'), new Object());
+                                _archiveToSyncDict.TryAdd(zipPath.Replace('/', '\\'), new Object());
 
                                 lock (_archiveToSyncDict[zipPath.Replace('/', '\\')])
                                 {
@@ -1124,6 +1127,9 @@ namespace Worker
                                 try
                                 {
                                     var source = new Uri(context.Request.Headers["Source"]);
+                                    // Only this Worker's own files are copied: no other address is fetched or sent the token.
+                                    if (source.Port != Int32.Parse(_port) || !NetTools.NetTools.IsLocalHost(source.Host))
+                                        throw new ArgumentException("Source is not a file of this Worker: " + source);
 
                                     path = MetaDataCollector.UrlToFilepath(context.Request.Url);
                                     string fileName =
@@ -1132,8 +1138,7 @@ namespace Worker
                                     var zipInfo = new FileInfo(zipPath);
                                     if (zipInfo.Exists && zipInfo.Extension.Equals(".zip"))
                                     {
-                                        if (!_archiveToSyncDict.ContainsKey(zipPath.Replace('/', '\\')))
-                                            _archiveToSyncDict.Add(zipPath.Replace('/', '\\'), new Object());
+                                        _archiveToSyncDict.TryAdd(zipPath.Replace('/', '\\'), new Object());
                                         lock (_archiveToSyncDict[zipPath.Replace('/', '\\')])
                                         {
                                             using (var zipFile = new ZipFile(zipPath, Encoding.UTF8))
@@ -1165,6 +1170,8 @@ namespace Worker
                                 catch (Exception exc)
                                 {
                                     Logger.ErrorException(string.Empty, exc);
+                                    context.Response.StatusCode = 500;
+                                    context.Response.Close();
                                 }
                             }
                             else
@@ -1198,6 +1205,8 @@ namespace Worker
                                     catch (Exception exc)
                                     {
                                         Logger.ErrorException("Ошибка отдачи файла " + path + " из zip архива.", exc);
+                                        context.Response.StatusCode = 404;
+                                        context.Response.Close();
                                     }
                                 }
                                 else if (path.EndsWith("qqq"))
@@ -1256,6 +1265,7 @@ namespace Worker
                                     catch (Exception exc)
                                     {
                                         Logger.ErrorException("Error reading file " + path + ".", exc);
+                                        context.Response.StatusCode = exc is FileNotFoundException || exc is DirectoryNotFoundException ? 404 : 500;
                                     }
                                     finally
                                     {
