@@ -93,11 +93,17 @@ namespace Tests
         public void WebPluginLoadsThePageWithAuthFollowsPopupsReappliesZoomAndScrollAndReloads()
         {
             var page = "/" + Guid.NewGuid().ToString("N");
+            var otherSite = "http://127.0.0.1:" + ImageTests.FreePort() + "/";
             lock (_pages)
             {
                 _pages[page] = "<p>page</p><script>window.open('" + page + "/popup')</script>";
-                _pages[page + "/popup"] = "<p>popup</p>";
+                _pages[page + "/popup"] = "<p>popup</p><script>window.open('" + otherSite + "other')</script>";
             }
+            var other = ImageTests.Serve(otherSite, request =>
+            {
+                lock (_requests) _requests.Add("other " + request.Headers["Authorization"]);
+                return Encoding.UTF8.GetBytes("<p>other</p>");
+            });
             var plugin = new WebPlugin();
             var module = plugin.VisualizatorModule;
             var closed = new ManualResetEvent(false);
@@ -111,8 +117,11 @@ namespace Tests
 
             var auth = " Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("user:secret"));
             MatroxTests.WaitUntil(() => Requests(page + auth) >= 1);
-            // The popup opens in the same view, and the timer reloads it every second.
-            MatroxTests.WaitUntil(() => Requests(page + "/popup" + auth) >= 3);
+            // The popup opens in the same view, and the timer reloads it every second. The popup of
+            // another site that it opens comes there too, without the credentials, and the timer
+            // still reloads the first popup.
+            MatroxTests.WaitUntil(() => Requests(page + "/popup" + auth) >= 3 && Requests("other ") >= 2);
+            Assert.Equal(0, Requests("other" + auth));
             MatroxTests.WaitUntil(() => IsWhite(50 + 298, 60 + 198));
             // Zoom and scroll are applied again after each load.
             MatroxTests.WaitUntil(() => Count(CefLog(page), "SetZoomLevel 1.5") >= 3 && Count(CefLog(page), "window.scrollTo(0, 250);") >= 3);
@@ -122,6 +131,7 @@ namespace Tests
 
             module.CloseSource("web1");
             Assert.True(closed.WaitOne(10000));
+            other.Close();
         }
 
         [Fact]
@@ -192,6 +202,21 @@ namespace Tests
             Assert.Equal("red", Screen.WaitForColor(100 + 120, 600 + 60, "red"));
             module.CloseSource("app2");
             Assert.True(closed.WaitOne(10000));
+
+            // A program that ends without showing a window ends the plugin's wait for it: the plugin
+            // closes its form and ends.
+            var starting = Stopwatch.StartNew();
+            try
+            {
+                module.ShowSource(ImageTests.Source("app3", "application", "true", null,
+                    "size", "240x120", "xy-position", "100x600"), plugin.SourceCreator);
+            }
+            catch (Exception)
+            {
+            }
+            Assert.InRange(starting.ElapsedMilliseconds, 0, 20000);
+            MatroxTests.WaitUntil(() => !Children(Process.GetCurrentProcess().Id)
+                .Any(child => File.ReadAllText("/proc/" + child + "/cmdline").Contains("ApplicationPlugin.exe")));
         }
 
         private static void KillTree(int pid)

@@ -60,6 +60,18 @@ namespace Tests
                 (Parameter(c.source.workparameters, name) ?? Parameter(c.source.metainfo.parameter, name)) == value);
         }
 
+        /// <summary>
+        /// How many pixels of the screen's rectangle are dark: the text a viewer stand-in paints.
+        /// </summary>
+        private static int Ink(int left, int top, int width, int height)
+        {
+            var ink = 0;
+            for (var x = left; x < left + width; x++)
+                for (var y = top; y < top + height; y++)
+                    if (Screen.PixelAt(x, y).GetBrightness() < 0.5) ink++;
+            return ink;
+        }
+
         [Fact]
         public void ExcelPluginShowsTheWorkbookOnItsStartSheetAndHandsChangesToTheViewer()
         {
@@ -95,15 +107,29 @@ namespace Tests
                 "size", "300x200", "xy-position", "50x60", "current-page", "2", "current-zoom", "50", "scroll-position", "0x40"), plugin.SourceCreator);
 
             // The page count comes back at once. Once the document is drawn, the start page, which
-            // beats the saved one, is clamped to the last page, and the page is shown from its top.
+            // beats the saved one, is clamped to the last page, shown from its top, then scrolled
+            // to the saved position.
             Assert.NotNull(Reported(0, "wd1", "pages-count", "3"));
             Assert.NotNull(Reported(0, "wd1", "current-page", "3"));
-            Assert.NotNull(Reported(0, "wd1", "scroll-position", "0x0"));
+            var top = Reported(0, "wd1", "scroll-position", "0x0");
+            Assert.NotNull(top);
+            Assert.NotNull(Reported(_host.Commands.IndexOf(top) + 1, "wd1", "scroll-position", "0x40"));
             Assert.Equal("white", Screen.WaitForColor(50 + 290, 60 + 190, "white"));
 
             var count = _host.Commands.Count;
             module.SourceChange(Source("wd1", "ms-word", document, new string[0], "current-page", "0"));
             Assert.NotNull(Reported(count, "wd1", "current-page", "1"));
+            Assert.NotNull(Reported(count, "wd1", "scroll-position", "0x0"));
+            // A page and a scroll position that come together: the page is shown scrolled, so the
+            // viewer's text changes from "Scrolled 0 lines" to "Scrolled 1 lines".
+            int unscrolled;
+            do
+            {
+                unscrolled = Ink(50, 60, 300, 100);
+                System.Threading.Thread.Sleep(500);
+            } while (Ink(50, 60, 300, 100) != unscrolled);
+            module.SourceChange(Source("wd1", "ms-word", document, new string[0], "current-page", "1", "scroll-position", "0x10"));
+            MatroxTests.WaitUntil(() => Ink(50, 60, 300, 100) != unscrolled);
             module.CloseSource("wd1");
         }
 
@@ -167,6 +193,20 @@ namespace Tests
             module.SourceChange(Source("pp1", "ms-powerpoint", presentation, new string[0], "current-slide", "0"));
             Assert.NotNull(Reported(count, "pp1", "current-slide", "1"));
             module.CloseSource("pp1");
+
+            // A file PowerPoint cannot open leaves nothing waiting for its show: once it has been
+            // tried (after its copy into the temp folder), the plugin ends as soon as it is closed,
+            // not when the Visualizer's 5 s wait for it runs out.
+            var broken = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pptx");
+            File.WriteAllText(broken, "no presentation");
+            var temp = Configuration.ConfigurationManager.Instance.GetPathToTempFolder();
+            var copies = Directory.GetFiles(temp, "*.pptx").Length;
+            module.ShowSource(Source("pp2", "ms-powerpoint", broken, new string[0], "size", "300x200", "xy-position", "650x260"), plugin.SourceCreator);
+            MatroxTests.WaitUntil(() => Directory.GetFiles(temp, "*.pptx").Length > copies);
+            System.Threading.Thread.Sleep(1000);
+            var closing = System.Diagnostics.Stopwatch.StartNew();
+            module.CloseSource("pp2");
+            Assert.InRange(closing.ElapsedMilliseconds, 0, 4000);
         }
 
         public void Dispose()

@@ -134,12 +134,19 @@ namespace Tests
             var temp = Configuration.ConfigurationManager.Instance.GetPathToTempFolder();
             Func<int> converted = () => Directory.Exists(temp) ? Directory.GetFiles(temp, "*.pdf").Length : 0;
             var before = converted();
+            // The extension's case does not matter.
+            var upperCase = Path.ChangeExtension(Docx(), ".DOCX");
+            File.Move(Path.ChangeExtension(upperCase, ".docx"), upperCase);
             plugin.VisualizatorModule.ShowSource(Source("word1", "ms-word", Docx(), null, "size", "300x200", "xy-position", "50x60"), plugin.SourceCreator);
+            plugin.VisualizatorModule.ShowSource(Source("word2", "ms-word", upperCase, null, "size", "300x200", "xy-position", "400x60"), plugin.SourceCreator);
 
             Assert.NotNull(_host.WaitForCommand(Reported("word1", "pages-count", "2"), 60000));
-            Assert.Equal(before + 1, converted());
+            Assert.NotNull(_host.WaitForCommand(Reported("word2", "pages-count", "2"), 60000));
+            Assert.Equal(before + 2, converted());
             Assert.Equal("red", Screen.WaitForColor(50 + 170, 60 + 50, "red"));
+            Assert.Equal("red", Screen.WaitForColor(400 + 170, 60 + 50, "red"));
             plugin.VisualizatorModule.CloseSource("word1");
+            plugin.VisualizatorModule.CloseSource("word2");
             Assert.Equal(before, converted());
         }
 

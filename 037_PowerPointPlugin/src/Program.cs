@@ -172,7 +172,15 @@ namespace PowerPointPlugin
         {
             if (args.Length > 0)
             {
-                FixPowerPoint();
+                // Без прав администратора ключи машины на запись не открываются; показ работает
+                // и без этих правок.
+                try
+                {
+                    FixPowerPoint();
+                }
+                catch (Exception ex)
+                {
+                }
                 DisableMacros();
                 DisableSecurity();
                 Form form = new PowerPointForm();

@@ -7,4 +7,11 @@ namespace Microsoft.Office.Core
         msoTrue = -1,
         msoFalse = 0
     }
+
+    public enum MsoAutomationSecurity
+    {
+        msoAutomationSecurityLow = 1,
+        msoAutomationSecurityByUI = 2,
+        msoAutomationSecurityForceDisable = 3
+    }
 }

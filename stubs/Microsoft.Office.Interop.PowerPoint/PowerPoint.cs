@@ -34,6 +34,11 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public Presentations Presentations { get; private set; }
 
+        /// <summary>
+        /// Kept only: the presentations here have no macros.
+        /// </summary>
+        public MsoAutomationSecurity AutomationSecurity { get; set; }
+
         public event EApplication_AfterPresentationOpenEventHandler AfterPresentationOpen;
         public event EApplication_SlideShowBeginEventHandler SlideShowBegin;
 

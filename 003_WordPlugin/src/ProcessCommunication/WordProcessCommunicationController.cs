@@ -28,7 +28,7 @@ namespace WordPlugin.ProcessCommunication
 
 
         /// <summary>
-        /// Applies received view changes to the form: scroll first, then zoom, then page.
+        /// Applies received view changes to the form: zoom first, then page, then scroll.
         /// </summary>
         protected override void SourceChange(ISourceMeta sourceMeta)
         {
@@ -42,18 +42,18 @@ namespace WordPlugin.ProcessCommunication
             // Incoming changes are skipped once the form has reported an error.
             if (!_form.WasError())
             {
-                if (_syncData.ScrollPosition1 != null)
-                {
-                    _form.ScrollPosition = _syncData.ScrollPosition1;
-                }
                 if (_syncData.CurrentZoom != null)
                 {
                     _form.CurrentZoom = _syncData.CurrentZoom.Value;
                 }
                 if (_syncData.CurrentPage != null)
                 {
-                    // Page last, because a page change resets scrolling to 0x0.
                     _form.CurrentPage = _syncData.CurrentPage.Value;
+                }
+                if (_syncData.ScrollPosition1 != null)
+                {
+                    // Scroll last, because a page change resets scrolling to 0x0.
+                    _form.ScrollPosition = _syncData.ScrollPosition1;
                 }
             }
         }

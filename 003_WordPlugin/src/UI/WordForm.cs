@@ -175,7 +175,8 @@ namespace WordPlugin.UI
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
                 timer.Tick += new EventHandler(timer_Tick);
                 timer.Interval = 2000; // в милисекундах
-                timer.Start();
+                // Without an open document there is nothing to render.
+                if (oDocument != null) timer.Start();
             }
             catch (Exception ex)
             {
@@ -203,10 +204,18 @@ namespace WordPlugin.UI
             firstZoom = oDocument.ActiveWindow.View.Zoom.Percentage;
             // Page 0 arrives when no page was given; it is treated as the first page.
             if (_currentPage==0) _currentPage=1;
-            // inited must already be true, otherwise the CurrentPage setter ignores the value.
+            // inited must already be true, otherwise the CurrentPage setter ignores the value. The
+            // page change resets scrolling to 0x0 and shares that, so the received offset is kept,
+            // scrolled to afterwards and shared again.
+            var scrollPosition = _scrollPosition;
             CurrentPage = (int)_currentPage;
             CurrentZoom = (int)_currentZoom;
-            ScrollPosition = _scrollPosition;
+            ScrollPosition = scrollPosition;
+            try
+            {
+                SendSourceChangeCommand(new WordSourceMeta { ScrollPosition1 = ScrollPosition });
+            }
+            catch { }
 
             // Resize re-fitting is attached only now, so resizes during loading do not touch a
             // document that is not yet ready.

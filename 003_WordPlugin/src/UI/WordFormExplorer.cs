@@ -113,6 +113,8 @@ namespace WordPlugin.UI
         /// </summary>
         private void WordFormExplorer_SizeChanged(object sender, EventArgs e)
         {
+            // Before navigation completes there is no document to fit.
+            if (oDocument == null) return;
             oDocument.ActiveWindow.View.Zoom.PageFit = WdPageFit.wdPageFitFullPage;
             firstZoom = oDocument.ActiveWindow.View.Zoom.Percentage;
             CurrentZoom = 1;
@@ -153,8 +155,11 @@ namespace WordPlugin.UI
             set
             {
 
-                Microsoft.Office.Interop.Word.Application app = oDocument.Application;
-                app.DisplayAlerts = WdAlertLevel.wdAlertsNone;
+                if (oDocument != null)
+                {
+                    Microsoft.Office.Interop.Word.Application app = oDocument.Application;
+                    app.DisplayAlerts = WdAlertLevel.wdAlertsNone;
+                }
 
                 DocumentClass doc = oDocument;
                 int nPage = (int)value;

@@ -35,7 +35,8 @@ namespace ApplicationPlugin.UI
                     return;
                 }
 
-                while (_applicationProc.MainWindowHandle == IntPtr.Zero)
+                // Программа, завершившаяся без окна, закрывает источник в MoveWindow.
+                while (_applicationProc.MainWindowHandle == IntPtr.Zero && !_applicationProc.HasExited)
                 {
                     Thread.Sleep(500);
                     _applicationProc.Refresh();

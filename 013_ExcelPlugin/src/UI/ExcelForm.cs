@@ -208,25 +208,34 @@ namespace ExcelPlugin.UI {
             if (!WasError())
             {
                 CurrentZoom = _currentZoom;
-                var app = axEDOffice1.GetApplication();
-                Type t1 = app.GetType();
-                var ActiveSheet = t1.InvokeMember("ActiveSheet", System.Reflection.BindingFlags.GetProperty, null,
-                                                  app, null);
+                // A sheet without cells, e.g. a chart sheet, has no A1 to select; the sheet count,
+                // the mutex release, scroll and sheet below still follow.
+                try
+                {
+                    var app = axEDOffice1.GetApplication();
+                    Type t1 = app.GetType();
+                    var ActiveSheet = t1.InvokeMember("ActiveSheet", System.Reflection.BindingFlags.GetProperty, null,
+                                                      app, null);
 
-                Type t4 = ActiveSheet.GetType();
+                    Type t4 = ActiveSheet.GetType();
 
-                string range = "A1";
+                    string range = "A1";
 
-                var oRng = t4.InvokeMember("Range", System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public, null,
-                                           ActiveSheet, new object[]
-                                                            	{
-                                                            		range,
-                                                            		System.Type.Missing
-                                                            	}
-                    );
+                    var oRng = t4.InvokeMember("Range", System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public, null,
+                                               ActiveSheet, new object[]
+                                                                	{
+                                                                		range,
+                                                                		System.Type.Missing
+                                                                	}
+                        );
 
-                t4.InvokeMember("Select", System.Reflection.BindingFlags.InvokeMethod, null,
-                                oRng, null);
+                    t4.InvokeMember("Select", System.Reflection.BindingFlags.InvokeMethod, null,
+                                    oRng, null);
+                }
+                catch (Exception ex)
+                {
+                    logger.ErrorException("Error selecting A1 in Excel.", ex);
+                }
 
                 try
                 {

@@ -199,8 +199,9 @@ namespace PDF.UI
         }
         public bool IsDocFile(string filePath)
         {
-            // Case-sensitive: ".DOC" or ".Docx" is treated as a PDF.
-            return Path.GetExtension(filePath) == ".doc" || Path.GetExtension(filePath) == ".docx";
+            // In any case: ".DOC" or ".Docx" is a Word file too.
+            return String.Equals(Path.GetExtension(filePath), ".doc", StringComparison.OrdinalIgnoreCase) ||
+                String.Equals(Path.GetExtension(filePath), ".docx", StringComparison.OrdinalIgnoreCase);
         }
         protected override void PostDownloadConversionProcess(string filePath)
         {
@@ -251,8 +252,12 @@ namespace PDF.UI
                             SetDownloadProgress(100);
                         }));
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        // E.g. Word could not start: the progress thread ends, and OnInited shows
+                        // the error when it finds no converted file.
+                        terminator.Set();
+                        Logger.ErrorException("Error converting Word document to PDF.", ex);
                     }
                 }
             }

@@ -109,6 +109,8 @@ namespace PowerPointPlugin.UI
         private void OpenPresentation(string path)
         {
             var application = new Microsoft.Office.Interop.PowerPoint.Application();
+            // Files opened from code run their macros unless told otherwise, trusted location or not.
+            application.AutomationSecurity = Microsoft.Office.Core.MsoAutomationSecurity.msoAutomationSecurityForceDisable;
             application.AfterPresentationOpen += OnPresentationSlideShowBegin;
             application.SlideShowBegin += OnPresentationSlideShowBegin;
             application.Presentations.Open(path, Microsoft.Office.Core.MsoTriState.msoTrue,
@@ -199,6 +201,9 @@ namespace PowerPointPlugin.UI
                                     }
                                     catch
                                     {
+                                        // No slide show will begin, so the wait below ends and
+                                        // the mutex is released.
+                                        _openedEvent.Set();
                                     }
                                 }));
                             _openedEvent.WaitOne();
@@ -340,6 +345,8 @@ namespace PowerPointPlugin.UI
             catch (Exception e)
             {
                 Console.WriteLine(e);
+                // The show does not begin: the opening thread stops waiting for it.
+                _openedEvent.Set();
             }
         }
 

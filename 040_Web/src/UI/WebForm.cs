@@ -167,12 +167,18 @@ namespace Web.UI
 		}
 
 		/// <summary>
-		/// Popups are loaded into this same window instead of opening a new one.
+		/// Popups are loaded into this same window instead of opening a new one. A popup of
+		/// another site gets neither the credentials nor the place of the configured URL.
 		/// </summary>
 		void WebForm_BeforePopup(object sender, BeforePopupEventArgs args)
 		{
-			_url = args.TargetUrl;
-			LoadPage();
+			if (new Uri(args.TargetUrl).GetLeftPart(UriPartial.Authority) != new Uri(_url).GetLeftPart(UriPartial.Authority))
+				cefWebBrowser.Browser.GetMainFrame().LoadUrl(args.TargetUrl);
+			else
+			{
+				_url = args.TargetUrl;
+				LoadPage();
+			}
 			args.Handled = true;//отменяет нормальное поведение загрузки страницы (открытие в новом окне и тд)
 		}
 
