@@ -73,6 +73,23 @@ namespace Tests
         }
 
         [Fact]
+        public void RoomListRemovesAnEntryThatHasNoRoom()
+        {
+            using (var server = new ServerFolder())
+            {
+                server.Write("config/roomlist/room-list.xml", ServerFolder.RoomList.Replace("</room-list>",
+                    "<room id=\"R9\" name=\"Old\" url=\"http://localhost:8080/old/\" repourl=\"http://localhost:8080/repo/\"/></room-list>"));
+                var main = LoadedServerGui();
+                ModelBase rooms = main.ServerRoomsConfig.RoomsRoot;
+                var viewModel = new RoomListViewModel(main.ServerRoomListConfig.RoomList, ref rooms);
+                viewModel.CurrentRoom = viewModel.RoomItems.Last();
+                viewModel.RemoveRoomCommand.Execute(null);
+                Assert.Equal(new[] { "R1" }, viewModel.RoomItems.Select(r => r.Id));
+                Assert.Equal(new[] { "R1" }, main.ServerRoomsConfig.RoomsRoot.RoomItems.Select(r => r.Id));
+            }
+        }
+
+        [Fact]
         public void RepositoriesAreAddedAndRemoved()
         {
             using (new ServerFolder())
@@ -150,13 +167,20 @@ namespace Tests
                 Assert.Equal("Repo", main.ServerRepositoriesConfig.Repositories.Children.Single().Name);
                 Assert.True(main.ServerRepositoriesConfig.Save());
                 Assert.Contains("Repo", server.Read("config/repositories/repositories.xml"));
+
+                // A later export writes the imported configs, and fails when a config is not saved.
+                main.ServerRepositoriesConfig.Repositories.Children.Single().Name = "Two";
+                Assert.True(viewModel.Export(package));
+                Assert.Equal("Two", ((ServerRepositoriesConfig)viewModel.Import(package).ServerRepositoriesConfig).Repositories.Children.Single().Name);
+                Assert.False(new ImportExportViewModel(new ConfigsContainer(new ServerRoomsConfig(), main.ServerRoomListConfig,
+                    main.ServerRepositoriesConfig, main.ServerSecuritysConfig)).Export(package));
             }
         }
 
         [Fact]
         public void VisualizerConfiguratorEditsInputsAndSavesOnlyAValidConfiguration()
         {
-            using (new ServerFolder())
+            using (var server = new ServerFolder())
             {
                 var config = new VisualizerConfig();
                 Assert.True(config.Initialize());
@@ -178,6 +202,11 @@ namespace Tests
                 Assert.True(reloaded.Initialize());
                 Assert.Equal(new[] { 2, 3 }, new VisualizerViewModel(reloaded.Configuration).Inputs.Select(i => i.id));
                 Assert.Equal("http://localhost:9000/torralix/", reloaded.Configuration.Server);
+
+                // Without a Web section the cache can still be cleaned.
+                server.Write("config/Configuration.xml", ServerFolder.Visualizer.Replace("<Web/>", ""));
+                Assert.True(reloaded.Initialize());
+                Assert.True(new VisualizerViewModel(reloaded.Configuration).Web.CanCleanCache());
             }
         }
 

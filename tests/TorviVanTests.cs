@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 using ServerGUI.ViewModel;
+using TorviVan;
 using TorviVan.ConfigComponents.Repositories;
 using TorviVan.ConfigComponents.RoomList;
 using TorviVan.ConfigComponents.Rooms;
@@ -86,6 +89,33 @@ namespace Tests
                 ip.Value = "10.0.0.1";
                 Assert.True(rooms.RoomsRoot.IsAllChildrenValid);
 
+                // A matrix or controller input's duplicate id or non-numeric matrix id, once its
+                // field shows an error, makes the rooms invalid.
+                var input = room.CreateMatrixInput();
+                input.Id = input.MatrixId = "1";
+                input.Name = "In2";
+                Assert.Equal("Id must be unique and not empty", input["Id"]);
+                Assert.False(rooms.RoomsRoot.IsAllChildrenValid);
+                input.Id = "2";
+                Assert.Null(input["Id"]);
+                input.MatrixId = "x";
+                Assert.NotNull(input["MatrixId"]);
+                Assert.False(rooms.RoomsRoot.IsAllChildrenValid);
+                input.MatrixId = "2";
+                display.AddControllerInput();
+                display.AddControllerInput();
+                var controllerInputs = display.ControllerInputs.Children.Cast<ControllerInput>().ToArray();
+                foreach (var controllerInput in controllerInputs)
+                    controllerInput.Id = controllerInput.MatrixId = controllerInput.MatrixOutputId = "1";
+                Assert.Equal("Id must be unique and not empty", controllerInputs[0]["Id"]);
+                Assert.False(rooms.RoomsRoot.IsAllChildrenValid);
+                controllerInputs[1].Id = "2";
+                Assert.Null(controllerInputs[1]["Id"]);
+                controllerInputs[1].MatrixId = "x";
+                Assert.Equal("Enter a positive number, e.g. 100", controllerInputs[1]["MatrixId"]);
+                controllerInputs[1].MatrixId = "1";
+                Assert.True(rooms.RoomsRoot.IsAllChildrenValid);
+
                 var item = roomList.RoomList.CreateRoomListItem();
                 item.Id = "R1";
                 item.Url = "http://localhost/r/";
@@ -127,6 +157,7 @@ namespace Tests
                 server.Write("tomcat/conf/tomcat-users.xml", "<tomcat-users>\n<!--!-->\n<!--!-->\n</tomcat-users>");
                 server.Write("tomcat/conf/server.xml", "<Server>\n<Connector port=\"8443\" sep1=\"\"\nsep2=\"\" />\n<!--!-->\n<!--!-->\n</Server>");
                 server.Write("tomcat/webapps/polywall/WEB-INF/web.xml", "<web-app>\n<!--!-->\n<!--!-->\n</web-app>");
+                server.Write("config/security/security.xml", ServerFolder.Security.Replace(">cp<", ">c&amp;p\"<"));
                 var security = new ServerSecuritysConfig();
                 Assert.True(security.Initialize());
                 security.Securitys.CreateSecurity(security.Securitys.Users, true);
@@ -139,8 +170,11 @@ namespace Tests
                 using (var hash = MD5.Create())
                     md5 = string.Concat(hash.ComputeHash(Encoding.UTF8.GetBytes("secret1")).Select(b => b.ToString("x2")));
                 Assert.Contains("username=\"anna\" password=\"" + md5 + "\"", server.Read("tomcat/conf/tomcat-users.xml"));
+                // Only the config's users are let in.
+                Assert.Single(XDocument.Parse(server.Read("tomcat/conf/tomcat-users.xml")).Descendants("user"));
                 var serverXml = server.Read("tomcat/conf/server.xml");
                 Assert.Contains("connectionURL=\"ldap://localhost:389\"", serverXml);
+                Assert.Equal("c&p\"", XDocument.Parse(serverXml).Descendants("Realm").Last().Attribute("connectionPassword").Value);
                 Assert.Contains("SSLEnabled=\"true\"", serverXml);
                 Assert.Contains("<auth-method>BASIC</auth-method>", server.Read("tomcat/webapps/polywall/WEB-INF/web.xml"));
 
@@ -149,6 +183,31 @@ namespace Tests
                 server.Write("tomcat/webapps/polywall/WEB-INF/web.xml", "<web-app/>");
                 Assert.False(security.TuneTomcat());
                 Assert.DoesNotContain("anna", server.Read("tomcat/conf/tomcat-users.xml"));
+            }
+        }
+
+        [Fact]
+        public void StoreTakesADefaultSecurityConfigForAMissingFileWhenItHoldsNone()
+        {
+            using (var server = new ServerFolder())
+            {
+                ConfigManager.RefreshConfigs(new List<AbstractConfig> { new ServerRoomsConfig() });
+                var rooms = new ServerRoomsConfig();
+                ConfigManager.RefreshConfigs(new List<AbstractConfig>
+                    { rooms, new ServerSecuritysConfig(new ConfigInfo { Path = Path.Combine(server.Root, "none.xml") }) });
+                Assert.Same(rooms, ConfigManager.GetConfig<ServerRoomsConfig>());
+                Assert.True(ConfigManager.GetConfig<ServerSecuritysConfig>().Initialize());
+            }
+        }
+
+        [Fact]
+        public void DefaultVisualizerConfigurationSavesAndLoadsAgain()
+        {
+            using (new ServerFolder())
+            {
+                var config = new VisualizerConfig();
+                Assert.True(config.GetDefaultConfig() && config.Save(config.ConfigInfo.Path));
+                Assert.True(new VisualizerConfig().Initialize());
             }
         }
 

@@ -34,7 +34,7 @@ namespace TorviVan
         public static void RefreshConfigs(List<AbstractConfig> configsList)
         {
             // A security config whose file does not exist is replaced by the instance already
-            // held, which GetConfig may have created with defaults; First throws if none is held.
+            // held, or by a default one GetConfig creates when none is held.
             ServerSecuritysConfig securityConfig = configsList.FirstOrDefault(p => p is ServerSecuritysConfig) as ServerSecuritysConfig;
             // w sytuacji gdy ie ma jeszcze pliku security.xml, tworzona jest domyślna konfiguracja dla niego
             if (securityConfig != null && !System.IO.File.Exists(securityConfig.ConfigInfo.Path))
@@ -42,7 +42,7 @@ namespace TorviVan
                 // najpierw usuwana jest inicjalizacja z pustą ścieżką
                 configsList.Remove(securityConfig);
                 // później przypisana jest domyślna konfiguracja z poprzedniego instalatora
-                configsList.Add(_configs.First(p => p is ServerSecuritysConfig));
+                configsList.Add(GetConfig<ServerSecuritysConfig>());
             }
             // The given list becomes the store itself, so later changes to it affect every caller.
             _configs = configsList;

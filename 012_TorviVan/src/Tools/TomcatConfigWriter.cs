@@ -32,7 +32,6 @@ namespace TorviVan.Tools
 			var data = new List<string>
 			{
 				"<role rolename=\"tomcatusers\"/>",
-				string.Format("<user username=\"{0}\" password=\"{1}\" roles=\"tomcatusers\"/>", "polywall", TrialInfoReader.GetMd5Hash("polywall")),
             };
 			data.AddRange(users.Select(user => string.Format("<user username=\"{0}\" password=\"{1}\" roles=\"tomcatusers\"/>", user.Key, TrialInfoReader.GetMd5Hash(user.Value))));
 			return InsertToFile(TomcatUsers, data, true);
@@ -46,10 +45,10 @@ namespace TorviVan.Tools
 				"<Realm className=\"org.apache.catalina.realm.MemoryRealm\" digest=\"MD5\" digestEncoding=\"UTF-8\"/>",
 				"<Realm className=\"org.apache.catalina.realm.JNDIRealm\"",
 				};
-			data.Add(string.Format("connectionURL=\"{0}\"", connectionUrl));
-			data.Add(string.Format("connectionName=\"{0}\"", connectionName));
-			data.Add(string.Format("connectionPassword=\"{0}\"", connectionPassword));
-			data.Add(string.Format("userBase=\"{0}\"", userBase));
+			data.Add(string.Format("connectionURL=\"{0}\"", WebUtility.HtmlEncode(connectionUrl)));
+			data.Add(string.Format("connectionName=\"{0}\"", WebUtility.HtmlEncode(connectionName)));
+			data.Add(string.Format("connectionPassword=\"{0}\"", WebUtility.HtmlEncode(connectionPassword)));
+			data.Add(string.Format("userBase=\"{0}\"", WebUtility.HtmlEncode(userBase)));
 			data.Add(string.Format("userSubtree=\"{0}\"", "true"));
 			data.Add(string.Format("userSearch=\"{0}\"", WebUtility.HtmlEncode(userSearch)));
 			data.Add(string.Format("commonRole=\"{0}\"/>", "ldapusers"));

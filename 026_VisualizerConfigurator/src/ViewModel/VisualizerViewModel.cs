@@ -24,10 +24,10 @@ namespace VisualizerConfigurator.ViewModel
             var plugins = _configuration.Children.First(c => c is Plugins);
             if (plugins != null)
             {
-                // Video and Web may be null when the plugin section lacks them. Their getters then
-                // return null.
+                // Video may be null when the plugin section lacks it; its getter then returns null.
+                // Without a Web section an unattached Web still cleans the cache.
                 _video = (Video) plugins.Children.FirstOrDefault(c => c is Video);
-                _web = (Web) plugins.Children.FirstOrDefault(c => c is Web);
+                _web = (Web) plugins.Children.FirstOrDefault(c => c is Web) ?? new Web();
                 _videowall = (Videowall) plugins.Children.FirstOrDefault(c => c is Videowall);
                 // This requires a Videowall plugin. Every member that uses _inputs depends on this
                 // lookup.

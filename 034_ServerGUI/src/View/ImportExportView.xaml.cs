@@ -28,7 +28,15 @@ namespace ServerGUI.View
             var result = _saveFileDialog.ShowDialog();
             // A cancelled or dismissed dialog does nothing.
             if (!result.GetValueOrDefault() || !result.HasValue) return;
-            var message = _viewModel.Export(_saveFileDialog.FileName) ? "Export succeded" : "Export failed";
+            var message = string.Empty;
+            try
+            {
+                message = _viewModel.Export(_saveFileDialog.FileName) ? "Export succeded" : "Export failed";
+            }
+            catch (Exception exception)
+            {
+                message = "Export failed" + Environment.NewLine + exception.Message;
+            }
             new CustomMessageBox(message, System.Windows.MessageBoxButton.OK).ShowDialog();
         }
 

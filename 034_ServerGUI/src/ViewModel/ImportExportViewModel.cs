@@ -28,7 +28,7 @@ namespace ServerGUI.ViewModel
 
         public bool Export(string filePath)
         {
-            var result = false;
+            var result = true;
             using (var zip = new ZipFile())
             {
                 Directory.CreateDirectory(_TEMP_FOLDER);
@@ -41,9 +41,8 @@ namespace ServerGUI.ViewModel
                     {
                         folder = _TEMP_FOLDER + config.DirectoryName;
                         Directory.CreateDirectory(folder);
-                        // Only the last config's save result is returned; earlier results are
-                        // overwritten.
-                        result = config.Save(folder + config.FileName);
+                        // The export succeeds only if every config is saved.
+                        result &= config.Save(folder + config.FileName);
                         zip.AddDirectory(folder, config.DirectoryName);
                     }
                     zip.Save(filePath);
@@ -104,6 +103,8 @@ namespace ServerGUI.ViewModel
                 // Must run before the temp folder is deleted in finally, since the configs read
                 // their files from it.
                 configs.InitializeConfigs();
+                // Later exports write the imported configs, which are now the live ones.
+                _configs = configs;
                 return configs;
 
             }

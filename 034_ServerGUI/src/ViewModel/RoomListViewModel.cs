@@ -47,7 +47,7 @@ namespace ServerGUI.ViewModel
                 // Steps run in this order: remove from the room collection, detach the room, drop
                 // the list entry, then refresh rooms; CurrentRoom is read until this point.
                 _rooms.Children.Remove(_rooms.Children.Where(x => x.Id == CurrentRoom.Id).FirstOrDefault());
-                CurrentRoom.Room.Remove();
+                CurrentRoom.Room?.Remove();
                 RoomList.RemoveRoom(CurrentRoom);
                 _rooms.UpdateRooms();
                 // Cleared so a second remove does nothing until another row is selected.

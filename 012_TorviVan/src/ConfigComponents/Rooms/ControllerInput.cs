@@ -68,10 +68,9 @@ namespace TorviVan.ConfigComponents.Rooms
         {
             get
             {
-                // All three identifiers must pass the non-negative number check, so a non-numeric
-                // MatrixId makes the input invalid although its own error text only asks for a
-                // non-empty value.
-                if (IsValidMethod(MatrixOutputId) && IsValidMethod(MatrixId) && IsValidMethod(Id))
+                // All three identifiers must pass the non-negative number check, as their error
+                // texts ask, and the id must not be shared with a sibling.
+                if (IsValidMethod(MatrixOutputId) && IsValidMethod(MatrixId) && IsValidMethod(Id) && !IsDoubleId)
                     return true;
                 return false;
             }
@@ -128,8 +127,8 @@ namespace TorviVan.ConfigComponents.Rooms
                 }
                 if (columnName == "MatrixId")
                 {
-                    if (!ValidationMethods.EmptyStringValidation(MatrixId))
-                        result = "This field must not be empty";
+                    if (!ValidationMethods.NotNegativeNumberValidation(MatrixId))
+                        result = "Enter a positive number, e.g. 100";
                 }
                 if (columnName == "MatrixOutputId")
                 {

@@ -79,7 +79,7 @@ namespace TorviVan.ConfigComponents.Rooms
         {
             get
             {
-                if (ValidationMethods.EmptyStringValidation(MatrixId))
+                if (ValidationMethods.NumberIDValidation(MatrixId))
                 {
                     return true;
                 }
@@ -94,7 +94,7 @@ namespace TorviVan.ConfigComponents.Rooms
         {
             get
             {
-                if (IsNameValid && IsIdValid && IsMatrixIdValid)
+                if (IsNameValid && IsIdValid && IsMatrixIdValid && !IsDoubleId)
                     return true;
                 else return false;
             }
@@ -164,8 +164,7 @@ namespace TorviVan.ConfigComponents.Rooms
 
                 if (columnName == "MatrixId")
                 {
-                    // The indexer uses NumberIDValidation here, while IsMatrixIdValid uses
-                    // EmptyStringValidation. The two can disagree.
+                    // The same rule as IsMatrixIdValid, so the text shown and the validity agree.
                     if (!ValidationMethods.NumberIDValidation(MatrixId)) error = "Enter a positive number, e.g. 100";
                 }
 

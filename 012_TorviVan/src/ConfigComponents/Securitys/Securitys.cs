@@ -116,7 +116,7 @@ namespace TorviVan.ConfigComponents.Securitys
 
         public void RemoveSecurity(User user)
         {
-            // This removes the user from the model only. The user's XML element stays in _node.
+            // Remove also takes the user's XML element out of _node.
             Remove(user);
             Users.Remove(user);
         }

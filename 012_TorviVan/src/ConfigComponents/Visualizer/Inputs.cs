@@ -55,8 +55,7 @@ namespace TorviVan.ConfigComponents.Visualizer
         {
             if (CurrentInput != null)
             {
-                // Only the model collections are updated here; the input's XML element stays under
-                // _node.
+                // Remove also takes the input's XML element out of _node.
                 _inputs.Remove(CurrentInput);
                 Remove(CurrentInput);
                 CurrentInput = null;

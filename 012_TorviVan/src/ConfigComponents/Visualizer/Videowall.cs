@@ -194,9 +194,10 @@ namespace TorviVan.ConfigComponents.Visualizer
             PreviewWidth = "500";
             PreviewHeight = "500";
             PreviewTimeOut = "500";
-            // The DMA flags are not set here, so their elements are never created and they stay
-            // false; the constructor that takes a node would then fail on bool.Parse for them.
             InputsPath = @"C:/vidd2/matrox/inputs";
+            // The DMA flags get their elements too, which the constructor that takes a node parses.
+            NordeviaDMADirect = false;
+            NordeviaDMADirectPreview = false;
 
             var inputs = new Inputs();
 
