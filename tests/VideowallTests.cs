@@ -23,7 +23,7 @@ namespace Tests
     {
         private VideowallConfiguration _configuration = new VideowallConfiguration("<PreviewWidth>64</PreviewWidth>" +
             "<PreviewHeight>64</PreviewHeight><PreviewTimeOut>100</PreviewTimeOut>" +
-            "<Inputs><Input id='2' name='Camera' /></Inputs><NordeviaCustomPreview>true</NordeviaCustomPreview><YuanModel>SC0710</YuanModel>");
+            "<Inputs><Input id='2' name='Cam &amp; Mic' /></Inputs><NordeviaCustomPreview>true</NordeviaCustomPreview><YuanModel>SC0710</YuanModel>");
         private string _inputs;
         private readonly MainProcessHost _host;
         private readonly List<string> _controllerLog = new List<string>();
@@ -137,6 +137,22 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void JupiterNamesItsInputFilesFromTheSettings()
+        {
+            StartController();
+            var module = new Jupiter.NordeviaPlugin().VisualizatorModule;
+            try
+            {
+                module.Init();
+                Assert.Equal("Cam & Mic", ReadInputFile(Path.Combine(_inputs, "Cam & Mic.vmfu")).contenturl);
+            }
+            finally
+            {
+                module.Dispose();
+            }
+        }
+
         /// <summary>
         /// Controller replies in each shape the plugin reads, and what it makes of them.
         /// </summary>
@@ -148,7 +164,8 @@ namespace Tests
             {
                 { "+RGBSys GetChannelRange", "=00000000 1 6" },
                 { "+RGBSys GetInputSize", "=00000000 { 720 1280 }" },
-                { "+RGBSys QueryAllWindows", "=00000000 { { 12 } 0 } { { 345 } 1 }" },
+                // Long enough that its CRLF falls across two of the plugin's 256-byte reads.
+                { "+RGBSys QueryAllWindows", "=00000000 { { 12 } 0 } { { 345 } 1 }".PadRight(255) },
                 { "+RGBSys NewWindowWithId", "=00000000" },
                 { "+RGBSys SetChannel", "=0000000A" },
                 { "+Window SetState", "=00000001" },
@@ -156,14 +173,20 @@ namespace Tests
             var listener = new TcpListener(IPAddress.Loopback, 25456);
             listener.Start();
             TcpClient client = null;
+            var closed = new ManualResetEvent(false);
             new Thread(() =>
             {
-                client = listener.AcceptTcpClient();
-                var reader = new StreamReader(client.GetStream());
+                StreamReader reader = null;
                 Action<string> reply = text => client.GetStream().Write(Encoding.UTF8.GetBytes(text + "\r\n"), 0, text.Length + 2);
-                reader.ReadLine();
-                reader.ReadLine();
-                reply("OK");
+                // The first login is refused: the plugin connects again.
+                foreach (var answer in new[] { "Login failed", "OK" })
+                {
+                    client = listener.AcceptTcpClient();
+                    reader = new StreamReader(client.GetStream());
+                    reader.ReadLine();
+                    reader.ReadLine();
+                    reply(answer);
+                }
                 try
                 {
                     for (var line = reader.ReadLine(); line != null; line = reader.ReadLine())
@@ -176,6 +199,7 @@ namespace Tests
                 catch (IOException)
                 {
                 }
+                closed.Set();
             }) { IsBackground = true }.Start();
             var jupiter = new Jupiter.JupiterSDK.Jupiter();
             try
@@ -188,8 +212,12 @@ namespace Tests
                 // A portrait input in a square box: full height, centred across.
                 Assert.True(jupiter.ChangeWindow(5, 0, 0, 1000, 1000, true));
                 Assert.Contains("+Window SetState { { 5 } 3 41 3105 219 0 562 1000 { -1 } }", requests);
-                // A channel the controller refuses: no window id.
-                Assert.Equal(0, jupiter.OpenWindow(9, 0, 0, 10, 10));
+                // A channel the controller refuses: no window id, though the window was placed.
+                Assert.Equal(0, jupiter.OpenWindow(9, 7, 8, 10, 10));
+                Assert.Contains(requests, r => r.EndsWith(" 3 41 3105 7 8 10 10 { -1 } }"));
+                // Disposed, the plugin closes its connection.
+                jupiter.Dispose();
+                Assert.True(closed.WaitOne(3000));
             }
             finally
             {
@@ -207,7 +235,7 @@ namespace Tests
             var module = plugin.VisualizatorModule;
             module.Init();
             var first = ReadInputFile(WaitForFile(Path.Combine(_inputs, "Input 1.vmfu")));
-            var second = ReadInputFile(WaitForFile(Path.Combine(_inputs, "Camera.vmfu")));
+            var second = ReadInputFile(WaitForFile(Path.Combine(_inputs, "Cam & Mic.vmfu")));
             Assert.Equal(new[] { "1", "320x180", "True", "true" }, new[] { "inputID", "media-size", "enabled", "mute" }.Select(n => Parameter(first, n)));
             Assert.Equal("2", Parameter(second, "inputID"));
 
@@ -222,6 +250,25 @@ namespace Tests
             var pixel = preview.GetPixel(32, 18);
             Assert.Equal(new[] { 255, 0, 0 }, new int[] { pixel.R, pixel.G, pixel.B });
             module.CloseSource("n1");
+        }
+
+        [Fact]
+        public void NordeviaFormIsCollectedOnceClosed()
+        {
+            var form = ClosedNordeviaForm();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.False(form.IsAlive);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static WeakReference ClosedNordeviaForm()
+        {
+            var form = new Nordevia.UI.MainForm(IntPtr.Zero);
+            form.Show();
+            form.Close();
+            return new WeakReference(form);
         }
 
         private static System.Drawing.Bitmap Preview(IVisualizatorModule module, string id)

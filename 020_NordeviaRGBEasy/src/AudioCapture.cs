@@ -29,6 +29,8 @@ namespace Nordevia.RGBEasy
 
         private IntPtr _audioInput = IntPtr.Zero;
 
+        private Thread _thread;
+
         public static Boolean IsAudioSupported(uint input)
         {
             int audio;
@@ -53,8 +55,8 @@ namespace Nordevia.RGBEasy
             _running = true;
             if (IsAudioSupported(_input))
             {
-                Thread thread = new Thread(new ThreadStart(ThreadProc));
-                thread.Start();
+                _thread = new Thread(new ThreadStart(ThreadProc));
+                _thread.Start();
             }
         }
 
@@ -64,12 +66,15 @@ namespace Nordevia.RGBEasy
         }
 
         /// <summary>
-        /// Releases the capture input with whatever handle the capture thread stored; if the thread
-        /// never opened it, that handle is still IntPtr.Zero.
+        /// Waits for the capture thread to end, then releases the capture input with whatever
+        /// handle that thread stored; if the thread never opened it, that handle is still
+        /// IntPtr.Zero.
         /// </summary>
         public void Dispose()
         {
             Stop();
+            if (_thread != null)
+                _thread.Join();
             RGB.AudioSetState(_audioInput, AUDIOCAPTURESTATE.STOP);
             RGB.AudioReleaseOutputBuffers(_audioInput);
             RGB.AudioCloseInput(_audioInput);

@@ -94,7 +94,7 @@ namespace Nordevia
 
         /// <summary>
         /// Writes the descriptor with inputID = OrderId + 1, so input 0 gets inputID 1. inputName
-        /// goes into XML attributes unescaped, and the modified-date attribute is a fixed literal.
+        /// goes into XML attributes escaped, and the modified-date attribute is a fixed literal.
         /// </summary>
         private static void CreateInputFile(string inputName, Input input, string pathToInputVmfuFile)
         {
@@ -113,7 +113,7 @@ namespace Nordevia
                                             <parameter name='media-size'>{4}x{5}</parameter>
                                             <parameter name='enabled'>true</parameter>
                                             </meta-info>",
-                              inputName,
+                              System.Security.SecurityElement.Escape(inputName),
                               input.OrderId + 1,
                               displayId,
                               roomId,

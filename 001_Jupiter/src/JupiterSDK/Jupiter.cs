@@ -48,13 +48,14 @@ namespace Jupiter.JupiterSDK
             return 0;
         }
         /// <summary>
-        /// Returns 0 when creating the window or binding its input fails. An inputId of 0 or below
-        /// opens the window without an input.
+        /// Returns 0 when creating the window, placing it or binding its input fails. An inputId of
+        /// 0 or below opens the window without an input.
         /// </summary>
         public int OpenWindow(int inputId, int x, int y, int width, int height)
         {
             var windowId = GenerateWindowId();
             var allOk = IsResponseOk(_jupiterConnection.SendRequest("+RGBSys NewWindowWithId { " + windowId + " }"));
+            allOk = allOk && ChangeWindow(windowId, x, y, width, height);
             if (inputId > 0)
                 allOk = allOk && SetWindowInput(windowId, inputId);
             if (allOk)
@@ -210,7 +211,7 @@ namespace Jupiter.JupiterSDK
 
         /// <summary>
         /// Ids are drawn from 1 to 9998, because Random.Next excludes its upper bound. Ids present
-        /// in _windowIds are drawn again.
+        /// in _windowIds are drawn again; a drawn id stays there until DeleteWindow releases it.
         /// </summary>
         private int GenerateWindowId()
         {
@@ -221,6 +222,7 @@ namespace Jupiter.JupiterSDK
                 {
                     nextId = _windowIdRandom.Next(1, 9999);
                 } while (_windowIds.Contains(nextId));
+                _windowIds.Add(nextId);
             }
             return nextId;
         }

@@ -47,13 +47,14 @@ namespace Jupiter.JupiterSDK
         }
 
         /// <summary>
-        /// Ends both loops. Setting _reconnect wakes the connection thread so it can exit.
+        /// Ends both loops and closes the socket. Disconnect sets _reconnect, which wakes the
+        /// connection thread so it can exit.
         /// </summary>
         public void Stop()
         {
             _ping = false;
             _keepAlive = false;
-            _reconnect.Set();
+            Disconnect();
         }
 
         public string SendRequest(string request)
@@ -140,7 +141,8 @@ namespace Jupiter.JupiterSDK
                 _socket.Connect(JupiterHost, JupiterPort);
                 Console.WriteLine("Sending auth info...");
                 // Sent with requireAuth false because _authorized is not set yet. Login succeeds
-                // only if the reply contains "OK".
+                // only if the reply contains "OK"; otherwise the socket is closed and the
+                // connection thread tries again.
                 var response = SendRequest(string.Format("{0}\r\n{1}",
                                      "admin",
                                      string.Empty), false);
@@ -148,6 +150,7 @@ namespace Jupiter.JupiterSDK
                 {
                     return true;
                 }
+                Disconnect();
             }
             catch (Exception ex)
             {
@@ -176,8 +179,8 @@ namespace Jupiter.JupiterSDK
             }
         }
         /// <summary>
-        /// Reads 256-byte chunks until a chunk contains CRLF, then removes every CRLF from the
-        /// result. Zero bytes read means the peer closed.
+        /// Reads 256-byte chunks until the text read so far contains CRLF, then removes every CRLF
+        /// from the result. Zero bytes read means the peer closed.
         /// </summary>
         private string Receive()
         {
@@ -201,7 +204,7 @@ namespace Jupiter.JupiterSDK
                             }
                             text = Encoding.UTF8.GetString(buffer, 0, bytesRec);
                             sb.Append(text);
-                            if (text.Contains("\r\n"))
+                            if (sb.ToString().Contains("\r\n"))
                                 return sb.ToString().Replace("\r\n", string.Empty);
                         }
                     }

@@ -240,7 +240,8 @@ namespace Jupiter.Visualization
                         var roomId = ConfigurationManager.Instance.Configuration.RoomID;
                         var displayId = ConfigurationManager.Instance.Configuration.DisplayID.ToString();
                         // media-size is written as a fixed 800x600. The detected size is sent
-                        // later from _ShowSource. {0} fills both content-url and displayname.
+                        // later from _ShowSource. {0} fills both content-url and displayname,
+                        // escaped for the XML attribute.
                         var content = string.Format(@"<?xml version='1.0' encoding='utf-8'?>
                                             <meta-info type='videowall' content-url='{0}' displayname='{0}' file-content-size='0' file-content-modified-date='2012-05-21 16:19:03 UTC+4'>
                                             <parameter name='comment'></parameter>
@@ -250,7 +251,7 @@ namespace Jupiter.Visualization
                                             <parameter name='icon'></parameter>
                                             <parameter name='preview'></parameter>
                                             <parameter name='media-size'>{4}x{5}</parameter>
-                                            </meta-info>", id, i, displayId, roomId, 800, 600);
+                                            </meta-info>", System.Security.SecurityElement.Escape(id), i, displayId, roomId, 800, 600);
                         // A failed write skips only this input, and the others are still written.
                         File.WriteAllBytes(fileNamePath, Encoding.UTF8.GetBytes(content));
                     }

@@ -93,11 +93,13 @@ namespace Yuan.UI
     {
       try
       {
-        // Stop comes before destroy; the handle is not reset to zero afterwards.
+        // Stop comes before destroy; the handle is then reset to zero, so the device is released
+        // once.
         if (_hCapDev != 0)
         {
           EXPORTS.QCAP_STOP(_hCapDev);
           EXPORTS.QCAP_DESTROY(_hCapDev);
+          _hCapDev = 0;
         }
       }
       catch (Exception)

@@ -150,6 +150,7 @@ namespace Nordevia.UI
 
 		private void OnFormClosing(object sender, FormClosingEventArgs formClosingEventArgs)
 		{
+			_signalCheckTmr.Stop();
 			try
 			{
 				// The callback is unregistered before capture stops and the input closes. This
@@ -163,6 +164,7 @@ namespace Nordevia.UI
 			try
 			{
 				RGB.StopCapture(_ptrCapture);
+				RGB.CloseInput(_ptrCapture);
 			}
 			catch { }
 			try
@@ -177,6 +179,10 @@ namespace Nordevia.UI
 					_audioCapture.Dispose();
 			}
 			catch { }
+
+			// Lets the form be collected; the callback that reads it is unregistered above.
+			if (gcHandle.IsAllocated)
+				gcHandle.Free();
 		}
 
 		private void SignalCheckTick(object sender, EventArgs e)
