@@ -157,6 +157,47 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The region, a quarter red and the rest blue, is letterboxed until the aspect is turned
+        /// off; then it fills the 240x120 window.
+        /// </summary>
+        [Fact]
+        public void LiveStreamsStretchTheRegionWithoutAspect()
+        {
+            var clip = File.ReadAllBytes(Clip("red", "blue", 20, "ts"));
+            var url = "http://127.0.0.1:" + ImageTests.FreePort() + "/live.ts";
+            var server = ImageTests.Serve(url.Replace("live.ts", ""), request => clip);
+            try
+            {
+                var plugins = new IPlugin[] { new IpCamera.IpCameraPlugin(), new StreamVideo.StreamVideoPlugin() };
+                var types = new[] { "ip-camera", "stream-video" };
+                for (var i = 0; i < 2; i++)
+                {
+                    var module = Show(plugins[i], ImageTests.Source("a" + i, types[i], url, null, "size", "240x120", "xy-position", "50x" + (60 + 200 * i),
+                        "rgb-xy-position", "60x0", "rgb-size", "140x120"));
+                    Assert.Equal("red", Steady(50 + 95, 60 + 200 * i + 60, "red"));
+                    Assert.Equal("black", Steady(50 + 20, 60 + 200 * i + 60, "black"));
+                    module.SourceChange(ImageTests.Source("a" + i, types[i], null, null, "aspect-ratio", "no"));
+                    Assert.Equal("red", Steady(50 + 20, 60 + 200 * i + 60, "red"));
+                    Assert.Equal("blue", Steady(50 + 120, 60 + 200 * i + 60, "blue"));
+                }
+            }
+            finally
+            {
+                server.Close();
+            }
+        }
+
+        [Fact]
+        public void PlayListAspectTellsAPictureNarrowerThanTheTarget()
+        {
+            var calculate = typeof(PlayList.VideoPlugin).Assembly.GetType("PlayList.UI.VLCImpl.VLCAspect").GetMethod("Calculate");
+            var size = (System.Drawing.Size)calculate.Invoke(null, new object[] { new System.Drawing.Size(640, 480), new System.Drawing.Size(1920, 1080) });
+            Assert.NotEqual(new System.Drawing.Size(640, 480), size);
+            Assert.Equal(4.0 / 3, (double)size.Width / size.Height, 3);
+            Assert.Equal(new System.Drawing.Size(1280, 720), calculate.Invoke(null, new object[] { new System.Drawing.Size(1280, 720), new System.Drawing.Size(1920, 1080) }));
+        }
+
         [Fact]
         public void CreatorsReadStatesFlagsAndRanges()
         {

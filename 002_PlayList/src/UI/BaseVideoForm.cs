@@ -343,8 +343,9 @@ namespace PlayList.UI
             try
             {
                 // Abort raises ThreadAbortException inside ThreadProc, which catches it so the
-                // thread ends quietly.
-                if (changePositionThread != null && (changePositionThread.ThreadState == System.Threading.ThreadState.Running || changePositionThread.ThreadState == System.Threading.ThreadState.WaitSleepJoin))
+                // thread ends quietly. The state of this background thread carries the Background
+                // flag, which is masked off.
+                if (changePositionThread != null && ((changePositionThread.ThreadState & ~System.Threading.ThreadState.Background) == System.Threading.ThreadState.Running || (changePositionThread.ThreadState & ~System.Threading.ThreadState.Background) == System.Threading.ThreadState.WaitSleepJoin))
                 {
                     changePositionThread.Abort();
                 }

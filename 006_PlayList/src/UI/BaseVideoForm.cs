@@ -48,7 +48,14 @@ namespace PlayList.UI
                     // sent before the first play or after a stop.
                     if (this.State != VideoSourceMeta.StateType.stop && this.State != VideoSourceMeta.StateType.initial)
                     {
-                        SendSourceChangeCommand(new VideoSourceMeta() { CurretPlayPosition = this.Position });
+                        try
+                        {
+                            SendSourceChangeCommand(new VideoSourceMeta() { CurretPlayPosition = this.Position });
+                        }
+                        catch (Exception ex)
+                        {
+                            logger.ErrorException("Error sending video position.", ex);
+                        }
                     }
                     // Reports are two seconds apart, so the controlling process sees position at
                     // that granularity.
@@ -260,7 +267,8 @@ namespace PlayList.UI
 
         /// <summary>
         /// Stops the timer and aborts the worker threads; only threads running or sleeping are
-        /// aborted, and errors while aborting are ignored so closing always proceeds.
+        /// aborted (the reporter's Background flag masked off), and errors while aborting are
+        /// ignored so closing always proceeds.
         /// </summary>
         private void BaseVideoForm_FormClosing(object sender, FormClosingEventArgs e)
         {
@@ -282,7 +290,7 @@ namespace PlayList.UI
             }
             try
             {
-                if (changePositionThread != null && (changePositionThread.ThreadState == ThreadState.Running || changePositionThread.ThreadState == ThreadState.WaitSleepJoin))
+                if (changePositionThread != null && ((changePositionThread.ThreadState & ~ThreadState.Background) == ThreadState.Running || (changePositionThread.ThreadState & ~ThreadState.Background) == ThreadState.WaitSleepJoin))
                 {
                     changePositionThread.Abort();
                 }

@@ -148,9 +148,8 @@ namespace IpCamera.UI
 				VLCLib.VLCInterop.Init();
 				_pathToDownloadedFile = pathToDownloadedFile;
 				
+				// InitializeVlcControl runs the base handler itself.
 				InitializeVlcControl();
-				
-				base.OnInited(pathToDownloadedFile);
 			}
 			catch (Exception e)
 			{
@@ -184,6 +183,8 @@ namespace IpCamera.UI
 					// Reading the video size may fail before it is known; then nothing is sent to
 					// the host.
 					MediaSize = _vlcControl.VideoProperties.Size;
+					// The aspect ratio needs the picture's size, known from now on.
+					AspectRatio = _aspectRatio;
 					this.SendSourceChangeCommand (new IpCameraSourceMeta { MediaSize = MediaSize });
 				}
 				catch (Exception)
@@ -203,6 +204,14 @@ namespace IpCamera.UI
 			set
 			{
 				_aspectRatio = value;
+				if (_vlcControl == null) return;
+				// "no" stretches the region (the whole picture without one) over the window: VLC takes
+				// that shape for the whole picture, so the window's shape is scaled by the picture's and
+				// the region's; otherwise the picture keeps its own shape.
+				int width = RgbSize.X - RgbPosition.X, height = RgbSize.Y - RgbPosition.Y;
+				if (width <= 0 || height <= 0) { width = MediaSize.Width; height = MediaSize.Height; }
+				_vlcControl.VideoProperties.AspectRatio = value == "no" && width > 0 && height > 0 && MediaSize.Height > 0 && ControlHeight > 0
+					? (int)(1000.0 * ControlWidth * height * MediaSize.Width / ((double)ControlHeight * width * MediaSize.Height)) + ":1000" : "";
 			}
 		}
 		

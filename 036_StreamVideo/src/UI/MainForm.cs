@@ -206,9 +206,8 @@ namespace StreamVideo.UI
                 VLCInterop.Init();
 
                 _pathToDownloadedFile = pathToDownloadedFile;
+                // InitializeVlcControl runs the base handler itself.
                 InitializeVlcControl();
-
-                base.OnInited(pathToDownloadedFile);
             }
             catch (Exception ex)
             {
@@ -241,6 +240,8 @@ namespace StreamVideo.UI
                     // The detected video size is sent to the shell once, on the first Playing
                     // event, because the played flag blocks later events.
                     MediaSize = _vlcControl.VideoProperties.Size;
+                    // The aspect ratio needs the picture's size, known from now on.
+                    AspectRatio = _aspectRatio;
                     //установка параметров, обнаруженных в процессе
                     //выполнения (_vlcControl_Playing может выполняться несколько раз)
                     SendSourceChangeCommand(new StreamVideoSourceMeta { MediaSize = MediaSize });
@@ -262,6 +263,14 @@ namespace StreamVideo.UI
             set
             {
                 _aspectRatio = value;
+                if (_vlcControl == null) return;
+                // "no" stretches the region (the whole picture without one) over the window: VLC takes
+                // that shape for the whole picture, so the window's shape is scaled by the picture's and
+                // the region's; otherwise the picture keeps its own shape.
+                int width = RgbSize.X - RgbPosition.X, height = RgbSize.Y - RgbPosition.Y;
+                if (width <= 0 || height <= 0) { width = MediaSize.Width; height = MediaSize.Height; }
+                _vlcControl.VideoProperties.AspectRatio = value == "no" && width > 0 && height > 0 && MediaSize.Height > 0 && ControlHeight > 0
+                    ? (int)(1000.0 * ControlWidth * height * MediaSize.Width / ((double)ControlHeight * width * MediaSize.Height)) + ":1000" : "";
             }
         }
 

@@ -319,8 +319,9 @@ namespace Video.UI
         #endregion
 
         /// <summary>
-        /// Abort is called only on a thread that is running or sleeping; other states are left
-        /// alone, and any failure is ignored so the window still closes.
+        /// Abort is called only on a thread that is running or sleeping (the reporter's Background
+        /// flag masked off); other states are left alone, and any failure is ignored so the window
+        /// still closes.
         /// </summary>
         private void BaseVideoForm_FormClosing(object sender, FormClosingEventArgs e)
         {
@@ -341,7 +342,7 @@ namespace Video.UI
             }
             try
             {
-                if (changePositionThread != null && (changePositionThread.ThreadState == ThreadState.Running || changePositionThread.ThreadState == ThreadState.WaitSleepJoin))
+                if (changePositionThread != null && ((changePositionThread.ThreadState & ~ThreadState.Background) == ThreadState.Running || (changePositionThread.ThreadState & ~ThreadState.Background) == ThreadState.WaitSleepJoin))
                 {
                     changePositionThread.Abort();
                 }

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using Size=System.Drawing.Size;
 
@@ -32,9 +33,9 @@ namespace PlayList.UI.VLCImpl
         {
             float difference = OriginalAspectRatio.Value - NewAspectRatio.Value;
 
-            // Only a positive difference counts as a mismatch, so an original narrower than the
-            // target is treated as matching.
-            if (difference > 0.00001)
+            // A difference either way counts as a mismatch, so an original narrower than the
+            // target does not match it.
+            if (Math.Abs(difference) > 0.00001)
             {
                 return false;
             }

@@ -165,6 +165,9 @@ namespace PlayList.UI.VLCImpl
             _position = 0;
             _pathToCurrentFile = _pathsToDownloadedFiles.First();
             _pathMedia = new PathMedia(_pathToCurrentFile.Replace('/', '\\'));
+            // The next start assigns the first file and reports it once it plays.
+            played = false;
+            started = false;
         }
 
         /// <summary>
