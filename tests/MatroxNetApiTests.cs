@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 using Interfaces;
 using MatroxNetApi.MatroxNetApiSdk;
 using MatroxNetApiServer;
@@ -44,7 +45,7 @@ namespace Tests
         [Fact]
         public void MatroxNetApiPluginWritesInputsAndDrivesWallWindows()
         {
-            _server = new Server(_port, "DVI 1=1920x1080", "SDI 2=0x0");
+            _server = new Server(_port, "DVI 1=1920x1080", "SDI 2=0x0", "R&D 3=640x480");
             var inputs = _configuration.Inputs;
             Directory.CreateDirectory(inputs);
             File.WriteAllText(Path.Combine(inputs, "old.vmfu"), "");
@@ -53,8 +54,9 @@ namespace Tests
             _module.Init();
 
             // The first pass clears the folder; input 1 is named by the configuration.
-            WaitUntil(() => File.Exists(Path.Combine(inputs, "Camera.vmfu")) && File.Exists(Path.Combine(inputs, "Input 2.vmfu")));
+            WaitUntil(() => File.Exists(Path.Combine(inputs, "Camera.vmfu")) && File.Exists(Path.Combine(inputs, "Input 2.vmfu")) && File.Exists(Path.Combine(inputs, "Input 3.vmfu")));
             Assert.False(File.Exists(Path.Combine(inputs, "old.vmfu")));
+            Assert.Equal("R&D 3", XDocument.Load(Path.Combine(inputs, "Input 3.vmfu")).Root.Elements("parameter").Last().Value);
             Assert.Contains("<parameter name='inputName'>DVI 1</parameter>", File.ReadAllText(Path.Combine(inputs, "Camera.vmfu")));
             Assert.Contains("<parameter name='enabled'>False</parameter>", File.ReadAllText(Path.Combine(inputs, "Input 2.vmfu")));
 
@@ -87,6 +89,21 @@ namespace Tests
             _server.Dispose();
             _server = new Server(_port, "DVI 1=1920x1080", "SDI 2=1280x720");
             WaitUntil(() => File.ReadAllText(Path.Combine(inputs, "Input 2.vmfu")).Contains(">True<"), 40000);
+        }
+
+        [Fact]
+        public void MatroxNetApiPluginStopsConnectingOnceDisposed()
+        {
+            // No server: the plugin keeps trying until it is disposed, and not after (a try under
+            // way ends within its 5 s wait).
+            _module = new MatroxNetApi.MatroxNetApiPlugin().VisualizatorModule;
+            _module.Init();
+            Thread.Sleep(1000);
+            _module.Dispose();
+            Thread.Sleep(6500);
+            _server = new Server(_port);
+            Thread.Sleep(3000);
+            Assert.Equal(0, _server.Connections);
         }
 
         [Fact]
@@ -144,6 +161,7 @@ namespace Tests
             var listener = new TcpListener(IPAddress.Loopback, MatroxNetApiTests.FreePort());
             listener.Start();
             TcpClient client = null;
+            var ended = new ManualResetEvent(false);
             new Thread(() =>
             {
                 try
@@ -169,6 +187,7 @@ namespace Tests
                 catch (Exception)
                 {
                 }
+                ended.Set();
             }) { IsBackground = true }.Start();
 
             // Before the connection is started every command answers Empty.
@@ -186,6 +205,10 @@ namespace Tests
                 Assert.Equal(CommandStatus.OK, command.Execute());
                 Assert.Equal("\r\n" + new string('x', 300) + "y", command.Response);
                 Assert.Equal(CommandStatus.Empty, new Command(connection, "empty").Execute());
+
+                // Stopping closes the connection.
+                connection.Stop();
+                Assert.True(ended.WaitOne(5000));
             }
             finally
             {

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Threading;
+using System.Xml.Linq;
 using Persistence.XSD;
 using Xunit;
 
@@ -15,12 +17,12 @@ namespace Tests
         private readonly VideowallConfiguration _configuration = Configuration();
 
         /// <summary>
-        /// The videowall settings of the Matrox tests: previews, input 1 named "Camera".
+        /// The videowall settings of the Matrox tests: previews, input 1 named "Camera", input 4 "R&D".
         /// </summary>
         public static VideowallConfiguration Configuration()
         {
             return new VideowallConfiguration("<PreviewEnabled>true</PreviewEnabled><PreviewWidth>40</PreviewWidth><PreviewHeight>30</PreviewHeight>" +
-                "<PreviewTimeOut>500</PreviewTimeOut><Inputs><Input id=\"1\" name=\"Camera\" /></Inputs>");
+                "<PreviewTimeOut>500</PreviewTimeOut><Inputs><Input id=\"1\" name=\"Camera\" /><Input id=\"4\" name=\"R&amp;D\" /></Inputs>");
         }
 
         public static void WaitUntil(Func<bool> condition, int timeoutMs = 20000)
@@ -58,9 +60,9 @@ namespace Tests
         [Fact]
         public void MatroxPluginShowsInputsThroughItsHelperProcess()
         {
-            // The driver stand-in: input 1 is 200x200, input 2 400x100, input 3 has no signal.
+            // The driver stand-in: input 1 is 200x200, input 2 400x100, input 3 has no signal, input 4 is 320x240.
             var signals = Path.GetTempFileName();
-            File.WriteAllText(signals, "200x200\n400x100\n0x0\n");
+            File.WriteAllText(signals, "200x200\n400x100\n0x0\n320x240\n");
             Environment.SetEnvironmentVariable("MTXVWD_INPUTS", signals);
             var inputs = _configuration.Inputs;
             var plugin = new Matrox.ImagePlugin();
@@ -70,12 +72,22 @@ namespace Tests
             module.SourceShownEvent += (sender, e) => shownIds.Add(e.SourceId);
             module.SourceClosedEvent += (sender, e) => closed.Set();
 
-            // Input 1 is named by the configuration.
-            WaitUntil(() => File.Exists(Path.Combine(inputs, "Camera.vmfu")) && File.Exists(Path.Combine(inputs, "Input 2.vmfu")));
+            // Inputs 1 and 4 are named by the configuration.
+            WaitUntil(() => File.Exists(Path.Combine(inputs, "Camera.vmfu")) && File.Exists(Path.Combine(inputs, "Input 2.vmfu")) && File.Exists(Path.Combine(inputs, "R&D.vmfu")));
             var file = File.ReadAllText(Path.Combine(inputs, "Input 2.vmfu"));
             Assert.Contains("<parameter name='inputID'>2</parameter>", file);
             Assert.Contains("<parameter name='media-size'>400x100</parameter>", file);
             Assert.False(File.Exists(Path.Combine(inputs, "Input 3.vmfu")));
+            Assert.Equal("R&D", XDocument.Load(Path.Combine(inputs, "R&D.vmfu")).Root.Attribute("displayname").Value);
+
+            // The source meta keeps both input ids through its data contract.
+            var meta = plugin.SourceCreator.CreateSource(Source("mx0", "videowall", "inputID", "2", "inputID", "1"));
+            var serializer = new DataContractSerializer(meta.GetType());
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, meta);
+            stream.Position = 0;
+            var copy = (Matrox.MatroxSourceMeta)serializer.ReadObject(stream);
+            Assert.Equal(new int?[] { 1, 0 }, new[] { copy.MetaInputId, copy.InputId });
 
             // The stream shows in the colour key (blue); the square input keeps its aspect.
             module.ShowSource(Source("mx1", "videowall", "inputID", "1", "size", "300x200", "xy-position", "50x60", "aspect-ratio", "yes"), plugin.SourceCreator);
@@ -102,6 +114,19 @@ namespace Tests
 
             // Without an aspect setting the preview is the frame as it is, opaque too.
             module.ShowSource(Source("mx3", "videowall", "inputID", "1", "size", "100x100", "xy-position", "800x60"), plugin.SourceCreator);
+            Assert.Equal(Color.Red.ToArgb(), PreviewColor(module, "mx3").ToArgb());
+
+            // Resized, the window without an aspect setting is filled by its stream.
+            module.SourceChange(ImageTests.Source("mx3", "videowall", null, null, "size", "200x100", "xy-position", "800x60"));
+            Assert.Equal("blue", Screen.WaitForColor(800 + 185, 60 + 50, "blue"));
+
+            // A second window on input 1 closes: the first one's stream stays open.
+            module.ShowSource(Source("mx4", "videowall", "inputID", "1", "size", "100x100", "xy-position", "1100x60"), plugin.SourceCreator);
+            Assert.Equal(Color.Red.ToArgb(), PreviewColor(module, "mx4").ToArgb());
+            module.CloseSource("mx4");
+            Assert.NotEqual("blue", Screen.WaitForColor(1100 + 50, 60 + 50, "black"));
+            closed.Reset();
+            Thread.Sleep(1500);
             Assert.Equal(Color.Red.ToArgb(), PreviewColor(module, "mx3").ToArgb());
 
             module.CloseSource("mx1");

@@ -18,8 +18,10 @@ namespace Matrox
         /// <summary>
         /// Both ids are nullable, so null means no value has been set.
         /// </summary>
+        [DataMember]
         public int? MetaInputId { get; set; }
 
+        [DataMember]
         public int? InputId { get; set; }
     }
 }

@@ -42,8 +42,8 @@ namespace Matrox
         }
 
         /// <summary>
-        /// Rebuilds the host on the same pipe address after a fault. The new binding sets only
-        /// MaxStringContentLength and keeps the default size quotas.
+        /// Rebuilds the host on the same pipe address after a fault, with the size quotas of
+        /// CreateConnectPoint and MaxStringContentLength raised as well.
         /// </summary>
         private static void MatroxProcessCommunicateControllerHostFaulted(object sender, EventArgs e)
         {
@@ -54,7 +54,13 @@ namespace Matrox
             catch
             {
             }
-            var netNamedPipeBinding = new NetTcpBinding(SecurityMode.None) { ReaderQuotas = { MaxStringContentLength = 300000 } };
+            var netNamedPipeBinding = new NetTcpBinding(SecurityMode.None)
+            {
+                ReaderQuotas = { MaxStringContentLength = 300000, MaxBytesPerRead = 100000000, MaxArrayLength = 100000000 },
+                MaxReceivedMessageSize = 100000000,
+                MaxBufferSize = 100000000,
+                MaxBufferPoolSize = 100000000
+            };
             _matroxProcessCommunicateControllerHost = new ServiceHost(_controller);
             _matroxProcessCommunicateControllerHost.Faulted += MatroxProcessCommunicateControllerHostFaulted;
             _matroxProcessCommunicateControllerHost.AddServiceEndpoint(typeof(IMatroxProcessContract), netNamedPipeBinding, NetTools.LocalEndpoint.Address(Address + _guid));
@@ -130,11 +136,10 @@ namespace Matrox
                     var initThread = new Thread(InitProc);
                     initThread.Start(args[0]);
 
-                    // InitProc blocks until the form is shown, so the WCF host and ping start only
-                    // after the form has a handle that CloseApp can Invoke on.
-                    _controllerForm.ShowDialog();
-
                     Application.EnableVisualStyles();
+                    // InitProc blocks until the form is shown, so the WCF host and ping start only
+                    // after the form has a handle that CloseApp can Invoke on. The form is run in
+                    // this one message loop, which ends when CloseApp closes it.
                     Application.Run(_controllerForm);
                 }
                 catch (Exception)

@@ -3,7 +3,8 @@
    for an input with a signal and "0x0" for one without. The file is read again at every query
    (the number of inputs only the first time). Without the variable the library does not load
    (DllMain answers 0), as on a PC without the board. The desktop's colour key is blue; a stream's
-   preview is one plain colour: red, green, blue for inputs 1, 2, 3 and so on. */
+   preview, from a SetStream whose configuration asks for it (the preview input flag) until
+   CloseStream, is one plain colour: red, green, blue for inputs 1, 2, 3 and so on, else black. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -13,6 +14,7 @@
 static int count = -1;
 static unsigned int widths[MAX_INPUTS], heights[MAX_INPUTS];
 static unsigned int previewWidth, previewHeight;
+static int previewing[MAX_INPUTS + 1];
 
 int DllMain(void *module, unsigned int reason, void *reserved)
 {
@@ -67,9 +69,24 @@ unsigned long GetDesktop(unsigned int *desktop)
 unsigned long SetDesktop(void *desktop) { return 1; }
 unsigned int OpenStream(unsigned int board, unsigned int input, unsigned int subInput) { return board == 0 && Live(input + 1) ? input + 1 : 0; }
 int AttachStream(unsigned int stream, void *hWnd) { return Live(stream); }
-int SetStream(unsigned int stream, void *config) { return Live(stream); }
+
+int SetStream(unsigned int stream, unsigned int *config)
+{
+    if (!Live(stream))
+        return 0;
+    previewing[stream] = (config[3] & 64) != 0;
+    return 1;
+}
+
 unsigned long DetachStream(unsigned long stream, void *hWnd) { return 1; }
-unsigned long CloseStream(unsigned long stream) { return 1; }
+
+unsigned long CloseStream(unsigned long stream)
+{
+    if (stream <= MAX_INPUTS)
+        previewing[stream] = 0;
+    return 1;
+}
+
 unsigned long FreeVWAPI(void) { return 1; }
 
 int CreatePreviewSurface(unsigned int *width, unsigned int *height)
@@ -85,7 +102,7 @@ int LockPreviewSurface(unsigned int stream, unsigned int *surface)
 {
     unsigned int i;
     for (i = 0; i < previewWidth * previewHeight; i++)
-        surface[i] = 0xFF000000u | (Live(stream) ? 0xFF0000u >> (8 * ((stream - 1) % 3)) : 0);
+        surface[i] = 0xFF000000u | (Live(stream) && previewing[stream] ? 0xFF0000u >> (8 * ((stream - 1) % 3)) : 0);
     return 1;
 }
 

@@ -229,7 +229,9 @@ namespace Matrox.MatroxAPIInterop
 		public void RefreshInputsInfo()
 		{
 			// The driver fills the buffer in place. Structures are then read back one after
-			// another, each Marshal.SizeOf(VIDEOWALL_STREAM_CONFIG) bytes apart.
+			// another, each Marshal.SizeOf(VIDEOWALL_STREAM_CONFIG) bytes apart. The previous
+			// buffer is freed first.
+			Marshal.FreeHGlobal(pointerToStreamConfigArray);
 			pointerToStreamConfigArray = (IntPtr)MarshalToPointerVideoWallStreamConfigArray(_videowall_stream_config);
 			QueryStreams(pointerToStreamConfigArray);
 			_videowall_stream_config = new VIDEOWALL_STREAM_CONFIG[_streams_count];
@@ -305,9 +307,7 @@ namespace Matrox.MatroxAPIInterop
 
 		private void WriteToVideoWallDesktop(VIDEOWALL_DESKTOP vIDEOWALL_DESKTOP)
 		{
-			var ptrInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(VIDEOWALL_DESKTOP)));
-			Marshal.StructureToPtr(vIDEOWALL_DESKTOP, ptrInfo, false);
-			Marshal.WriteIntPtr(ptrToVideoWallDesktop, ptrInfo);
+			Marshal.StructureToPtr(vIDEOWALL_DESKTOP, ptrToVideoWallDesktop, false);
 		}
 		public Color GetMatroxColor()
 		{
@@ -392,8 +392,11 @@ namespace Matrox.MatroxAPIInterop
 						if (attahStatus == 1)
 						{
 							// Points at this input's slot in the config buffer: orderInputId times
-							// the structure size past its start.
-							var hr = SetStream(_videowall_stream_config.dwStreamID, IntPtr.Add(pointerToStreamConfigArray, Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG)) * (int)orderInputId));
+							// the structure size past its start. The copy with the preview flag is
+							// written into it first.
+							var slot = IntPtr.Add(pointerToStreamConfigArray, Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG)) * (int)orderInputId);
+							Marshal.StructureToPtr(_videowall_stream_config, slot, false);
+							var hr = SetStream(_videowall_stream_config.dwStreamID, slot);
 							if (hr == 1)
 							{
 								connectionSuccess = true;
@@ -415,8 +418,8 @@ namespace Matrox.MatroxAPIInterop
 		}
         
 		/// <summary>
-		/// The stream is always detached from hWnd. The stream is closed and the mapping removed
-		/// only when some other window is still recorded for the same input. The result is always
+		/// The stream is always detached from hWnd and the mapping removed. The stream is closed
+		/// only when no other window is still recorded for the same input. The result is always
 		/// 0, and exceptions are only logged.
 		/// </summary>
 		public int OnDisable(uint orderInputId, System.IntPtr hWnd)
@@ -426,11 +429,11 @@ namespace Matrox.MatroxAPIInterop
 				var selectedStream = _videowall_stream_config[orderInputId];
 				{
 					DetachStream(selectedStream.dwStreamID, (IntPtr)hWnd);
-				    if (_formHandleToInputId.Any(f => f.Key != (int)hWnd && f.Value == selectedStream.dwInputID))
+				    if (!_formHandleToInputId.Any(f => f.Key != (int)hWnd && f.Value == selectedStream.dwInputID))
 				    {
                         CloseStream(selectedStream.dwStreamID);
-				        _formHandleToInputId.Remove((int)hWnd);
 				    }
+				    _formHandleToInputId.Remove((int)hWnd);
 				}
 			}
 			catch (Exception ex)
@@ -448,17 +451,13 @@ namespace Matrox.MatroxAPIInterop
 		/// <returns>Pointer to an array of type VIDEOWALL_STREAM_CONFIG.</returns>
 		private IntPtr MarshalToPointerVideoWallStreamConfigArray(VIDEOWALL_STREAM_CONFIG[] arr)
 		{
-			// Each slot of the block, at a stride of the structure size, receives the address of a
-			// separate copy of one element. An empty array gives a zero-length block.
-			List<IntPtr> ptrList = new List<IntPtr>();
+			// Each slot of the block, at a stride of the structure size, receives a copy of one
+			// element. An empty array gives a zero-length block.
 			int size = Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG));
 			IntPtr p = Marshal.AllocHGlobal(size * arr.Length);
-			for (int i = 0; i < arr.Length; i++) //copies structure to memory and keeps address in Pointer
+			for (int i = 0; i < arr.Length; i++) //copies structure to memory
 			{
-				IntPtr structptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG)));
-				ptrList.Add(structptr);
-				Marshal.StructureToPtr(arr[i], structptr, false); //copies structure to memory
-				Marshal.WriteIntPtr(p, i * size, structptr); //keeps address of copy in array
+				Marshal.StructureToPtr(arr[i], IntPtr.Add(p, i * size), false); //copies structure into its slot
 			}
 			return p;
 		}
@@ -511,6 +510,7 @@ namespace Matrox.MatroxAPIInterop
 						{
 							gp.DrawImage(tempImage, new Point(0, 0));
 						}
+						tempImage.Dispose();
 						Marshal.FreeHGlobal(ptr);
 						result[streamId] = bmp;
 					}

@@ -171,7 +171,7 @@ namespace Matrox.ProcessCommunication
 
                                 // The file's input id is one-based like the config id. Media size
                                 // comes from the detected signal, e.g. "1920x1080".
-                                var xml = string.Format(template, name, input.OrderID + 1, displayID, roomID, input.Width, input.Height);
+                                var xml = string.Format(template, System.Security.SecurityElement.Escape(name), input.OrderID + 1, displayID, roomID, input.Width, input.Height);
                                 File.WriteAllBytes(filename, Encoding.UTF8.GetBytes(xml));
                             }
                         }
@@ -356,6 +356,7 @@ namespace Matrox.ProcessCommunication
                                     {
                                         var ms = new MemoryStream();
                                         dest.Save(ms, ImageFormat.Png); //JPG is less time consuming, but bad quality. Png is more beautiful.
+                                        dest.Dispose();
                                         newPreviewImages[form.ID] = ms.ToArray();
                                     }
                                 }
@@ -371,6 +372,8 @@ namespace Matrox.ProcessCommunication
                             newPreviewImages[form.ID] = null;
                         }
                     }
+                    foreach (var bitmap in streamPreviews.Values.Where(a => a != null))
+                        bitmap.Dispose();
                     // The whole dictionary is swapped in one step, so readers see either the
                     // previous or the new complete set, never a mix. Forms that lost their stream
                     // drop out of it.
@@ -542,9 +545,11 @@ namespace Matrox.ProcessCommunication
             }
             try
             {
-                // Removal runs outside the lock that other readers use; it happens on the UI
-                // thread.
-                _idToFormDict.Remove(id);
+                // Removal takes the lock that the preview and creation threads use.
+                lock (_idToFormDict)
+                {
+                    _idToFormDict.Remove(id);
+                }
             }
             catch
             {

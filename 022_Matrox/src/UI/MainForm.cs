@@ -53,10 +53,9 @@ namespace Matrox.UI
                 try
                 {
                     // Crops the whole media frame to the wrapper size. Aspect ratio is kept unless
-                    // AspectRatio is exactly "no", and a null AspectRatio throws here and is
-                    // swallowed.
+                    // AspectRatio is null or exactly "no", as in the preview.
                     CropController.Crop(MediaSize, _controlWrapper.Size, new Point(0, 0), new Point(MediaSize.Width, MediaSize.Height),
-                        _viewFrame, _matroxPanel, !AspectRatio.Equals("no"));
+                        _viewFrame, _matroxPanel, AspectRatio != null && !AspectRatio.Equals("no"));
                 }
                 catch (Exception) { }
             }

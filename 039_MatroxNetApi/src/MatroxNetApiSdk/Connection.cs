@@ -96,9 +96,9 @@ namespace MatroxNetApi.MatroxNetApiSdk
         {
             this._ping = false;
             this._keepAlive = false;
-            // Wakes ProcessConnection so it sees _keepAlive is false and exits after its 1 second
-            // sleep.
-            this._reconnect.Set();
+            // Closes the socket and wakes ProcessConnection so it sees _keepAlive is false and
+            // exits after its 1 second sleep.
+            this.Disconnect();
         }
 
         /// <summary>

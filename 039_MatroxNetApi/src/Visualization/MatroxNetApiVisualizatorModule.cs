@@ -5,6 +5,7 @@ namespace MatroxNetApi.Visualization
     using System.Drawing;
     using System.IO;
     using System.Linq;
+    using System.Security;
     using System.ServiceModel;
     using System.Text;
     using System.Threading;
@@ -59,12 +60,12 @@ namespace MatroxNetApi.Visualization
         public override void Init()
         {
             // Init returns at once. This thread retries RestartApi every second until it succeeds,
-            // lists the inputs, and then polls them every 5 seconds until Dispose clears
-            // _refreshInputs.
+            // lists the inputs, and then polls them every 5 seconds; Dispose clearing
+            // _refreshInputs ends the retries as well as the polling.
             new Thread(
                 () =>
                     {
-                        while (!this._matrox.RestartApi())
+                        while (this._refreshInputs && !this._matrox.RestartApi())
                         {
                             Thread.Sleep(1000);
                         }
@@ -72,7 +73,7 @@ namespace MatroxNetApi.Visualization
                         // Only the first pass uses clean=true. It deletes every file in the inputs
                         // folder, so files left from inputs that no longer exist are dropped.
                         // Later passes only add or update files.
-                        this.RefreshInputs(true);
+                        if (this._refreshInputs) this.RefreshInputs(true);
 
                         while (this._refreshInputs)
                         {
@@ -301,7 +302,7 @@ namespace MatroxNetApi.Visualization
                                     <parameter name='media-size'>{4}x{5}</parameter>
                                     <parameter name='enabled'>{6}</parameter>
                                     <parameter name='inputName'>{7}</parameter>
-                                    </meta-info>", name, input.InputId, displayId, roomId, input.Width, input.Height, input.IsActive.ToString(), input.Name);
+                                    </meta-info>", SecurityElement.Escape(name), input.InputId, displayId, roomId, input.Width, input.Height, input.IsActive.ToString(), SecurityElement.Escape(input.Name));
                 // Overwrites any existing file. Write errors are swallowed.
                 File.WriteAllBytes(path, Encoding.UTF8.GetBytes(file));
             }
@@ -376,7 +377,7 @@ namespace MatroxNetApi.Visualization
                                     <parameter name='media-size'>{4}x{5}</parameter>
                                     <parameter name='enabled'>{6}</parameter>
                                     <parameter name='inputName'>{7}</parameter>
-                                    </meta-info>", name, input.InputId, displayId, roomId, input.Width, input.Height, input.IsActive.ToString(), input.Name);
+                                    </meta-info>", SecurityElement.Escape(name), input.InputId, displayId, roomId, input.Width, input.Height, input.IsActive.ToString(), SecurityElement.Escape(input.Name));
                         File.WriteAllBytes(path, Encoding.UTF8.GetBytes(file));
                     }
                 }
