@@ -71,6 +71,7 @@ namespace Tests
 
             Assert.Equal("s3", source.id);
             Assert.Equal(new Size(200, 100), back.MediaSize);
+            Assert.Equal(new Point(150, 80), back.RGBSize);
             Assert.Empty(source.workparameters);
             Assert.Equal("150x80", source.metainfo.parameter.Single(p => p.name == "rgb-size").Value);
         }
@@ -115,6 +116,22 @@ namespace Tests
             Assert.Equal(Point.Empty, frame.Location);
             Assert.Equal(Point.Empty, content.Location);
             Assert.Equal(new Control().Size, content.Size);
+        }
+    }
+
+    public class BasePluginFormTests
+    {
+        [Fact]
+        public void AHeaderTallerThanTheFormLeavesTheWholeFormToTheContent()
+        {
+            // The header is a tenth of the 1024 screen height, more than this form.
+            using (var form = new Plugins.UI.BasePluginForm { Size = new Size(100, 100) })
+            {
+                form.ShowHeader = true;
+                Assert.Equal(new Size(100, 100), new Size(form.ControlWidth, form.ControlHeight));
+                form.Size = new Size(300, 200);
+                Assert.Equal(new Size(300, 98), new Size(form.ControlWidth, form.ControlHeight));
+            }
         }
     }
 

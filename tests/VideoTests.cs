@@ -119,6 +119,26 @@ namespace Tests
         }
 
         [Fact]
+        public void PlayListOfMoreThan64ItemsPlaysAndOneWhoseItemsAllFailLeavesLoading()
+        {
+            // More than 64 items, each waited for.
+            var clip = Clip("red", "red", 10);
+            var copies = Enumerable.Range(0, 65).Select(i => "http://localhost/C" + clip + "." + i + ".avi").ToArray();
+            foreach (var copy in copies) File.Copy(clip, copy.Substring("http://localhost/C".Length));
+            var source = ImageTests.Source("p2", "playlist", null, null, "size", "200x100", "xy-position", "50x60", "autostart", "true");
+            source.metainfo.playlistfilesstring = string.Join("|", copies);
+            Show(new PlayList.VideoPlugin(), source);
+            Assert.Equal("red", Steady(50 + 100, 60 + 50, "red"));
+
+            // The download of the only item fails: the progress bar (white, 90 from the top) goes.
+            source = ImageTests.Source("p3", "playlist", null, null, "size", "240x240", "xy-position", "300x60", "autostart", "true");
+            source.metainfo.playlistfilesstring = "http://127.0.0.1:" + ImageTests.FreePort() + "/clips.zip/missing.avi";
+            Show(new PlayList.VideoPlugin(), source);
+            Thread.Sleep(2000);
+            Assert.Equal("black", Screen.WaitForColor(300 + 60, 60 + 105, "black", 0));
+        }
+
+        [Fact]
         public void IpCameraPlaysALiveStreamOnceItIsServed()
         {
             PlaysALiveStreamOnceItIsServed(new IpCamera.IpCameraPlugin(), "ip-camera", "c1");

@@ -383,7 +383,23 @@ namespace ShowAgent
                             if(hackVal == 0 && _drawingForm != null)
                                 _drawingForm.SetInvisible();
                         } 
-                        plugin.VisualizatorModule.ShowSource(source, plugin.SourceCreator);
+                        try
+                        {
+                            plugin.VisualizatorModule.ShowSource(source, plugin.SourceCreator);
+                        }
+                        catch
+                        {
+                            // A source that was never shown raises no closed event, so the count
+                            // taken above is given back here.
+                            if (sourceMeta.Type.ToLower().Equals("video") || sourceMeta.Type.ToLower().Equals("stream-video"))
+                            {
+                                int hackVal;
+                                lock (_videoDrawingFormHackLock) hackVal = --_videoDrawingFormHack;
+                                if(hackVal == 0 && _drawingForm != null)
+                                    _drawingForm.SetVisible();
+                            }
+                            throw;
+                        }
 						if (!isFileProtocol)
                         {
                             lock (_idToFile) _idToFile[sourceMeta.ID] = sourceMeta.PathToDownload;
@@ -702,7 +718,12 @@ namespace ShowAgent
                         // The image URL is the base value followed directly by the png value.
                         string uri = bas.Value + png.Value;
                         var request = WebRequest.Create(uri) as HttpWebRequest;
-                        image = Image.FromStream(request.GetResponse().GetResponseStream());
+                        // Read into memory, as the image needs its stream for as long as it is
+                        // shown, and the response is let go.
+                        var memory = new System.IO.MemoryStream();
+                        using (var response = request.GetResponse())
+                            response.GetResponseStream().CopyTo(memory);
+                        image = Image.FromStream(memory);
                         SetBackground(image);
                     }
                     else

@@ -194,6 +194,22 @@ namespace Plugins.SourceCreation
                 }
                 catch(OverflowException)
                 {}
+
+                try
+                {
+                    // AssignMetaInfoType writes rgb-size here; a work parameter, read later, wins.
+                    var sizes = _source.metainfo.parameter.First(item => item.name == "rgb-size").Value.Split('x');
+                    if (sizes.Length == 2)
+                        sourceMeta.RGBSize = new Point(StringToInt.ConvertStringToInt(sizes[0].Trim()), StringToInt.ConvertStringToInt(sizes[1].Trim()));
+                }
+                catch (InvalidOperationException)
+                { }
+                catch (NullReferenceException)
+                { }
+                catch (FormatException)
+                { }
+                catch (OverflowException)
+                { }
                 string tempContent = string.Empty;
                 try
                 {

@@ -382,8 +382,11 @@ namespace Plugins.UI {
 									ShowForm();
 								})));
 							}
-						} catch {
-							
+						} catch (Exception ex) {
+							// A failed download shows the error picture; the missing or partial file
+							// is not handed on.
+							Error("Error downloading " + sourceMetaTemp.ContentURL, ex);
+							return;
 						} finally {
 							try {
 								if (mutex != null)
@@ -404,7 +407,7 @@ namespace Plugins.UI {
 						// Paths are rejoined with '|' in playlist order, and the trailing
 						// separator is removed.
 						var decodedStr = decodedVideoUris.Aggregate(string.Empty, (current, decodedVideoUri) => current + (decodedVideoUri + '|'));
-						decodedStr = decodedStr.Remove(decodedStr.Length - 1);
+						if (decodedStr.Length > 0) decodedStr = decodedStr.Remove(decodedStr.Length - 1);
 						Invoke(onInitedDelegate, decodedStr);
 					} else {
 						Invoke(onInitedDelegate, pathToDownload);
@@ -428,10 +431,6 @@ namespace Plugins.UI {
 		}
 
 		private void CacheFile(string contentUrl, int fileContentSize, string pathTemp, Action<int> progressCallback) {
-			// The path is recorded before the download starts, so other processes find the entry
-			// once they get the mutex.
-			File.WriteAllText(GenerateCacheInfo(fileContentSize, contentUrl), pathTemp);
-
 			WebRequest.DefaultWebProxy = new WebProxy();
 			var webRequest = WebRequest.Create(contentUrl) as HttpWebRequest;
 			webRequest.Headers.Add("Token", Convert.ToBase64String(Encoding.UTF8.GetBytes("ACCESS_TOKEN_PLACEHOLDER")));
@@ -465,6 +464,9 @@ namespace Plugins.UI {
 				}
 			}
 			stream.Close();
+			// The path is recorded once the whole file is there, so an interrupted download leaves
+			// no entry; other processes wait for the mutex meanwhile.
+			File.WriteAllText(GenerateCacheInfo(fileContentSize, contentUrl), pathTemp);
 		}
 
 		private void InitPlayList(SourceMeta sourceMetaTemp, List<string> decodedVideoUris) {
@@ -490,10 +492,8 @@ namespace Plugins.UI {
 				var client = new WebClient();
 				client.Proxy = null;
 
-				var events = new Dictionary<string, AutoResetEvent>();
-				foreach (var uri in playListUris) {
-					events[uri] = new AutoResetEvent(false);
-				}
+				// One event per item, so the same URI twice is waited for twice.
+				var events = playListUris.Select(uri => new AutoResetEvent(false)).ToArray();
 
 				// Results are keyed by playlist index because the threads finish in any order.
 				// Items that fail leave no entry and are skipped.
@@ -533,13 +533,14 @@ namespace Plugins.UI {
 								}
 							}
 						} finally {
-							// Set in finally so WaitAll below is released even when an item fails.
-							events[uri1].Set();
+							// Set in finally so the wait below is released even when an item fails.
+							events[i1].Set();
 						}
 					}).Start();
 				}
 
-				WaitHandle.WaitAll(events.Select(e => e.Value).ToArray());
+				// One at a time: WaitAll takes no more than 64 handles.
+				foreach (var e in events) e.WaitOne();
 
 				decodedVideoUris.AddRange(orderedUriList.OrderBy(elem => elem.Key).Select(elem => elem.Value));
 
@@ -820,7 +821,7 @@ namespace Plugins.UI {
 
 			_headerLabel.Location = new System.Drawing.Point(0, (_headerRoot.Height - GetHeaderLabelHeight()) / 2);
 			_headerLabel.Size = new System.Drawing.Size(_headerRoot.Width, GetHeaderLabelHeight());
-			_controlWrapper.Size = new System.Drawing.Size(_rootPanel.Width, _rootPanel.Height - headerHeight);
+			_controlWrapper.Size = new System.Drawing.Size(_rootPanel.Width, _rootPanel.Height - wrapperTop);
 		}
 	}
 }
