@@ -353,13 +353,17 @@ namespace Tests
             {
                 service.Run();
                 MatroxTests.WaitUntil(() => registers >= 2);
+                lock (agent.Shown) Assert.Equal(new[] { "one", longId }, agent.Shown);
             }
             finally
             {
+                // Ended as the Visualizer ends it, so the aborted poll does not reconnect.
+                Configuration.ConfigurationManager.Instance.AppEnd = true;
                 service.Stop();
                 server.Close();
+                Thread.Sleep(3000);
+                Configuration.ConfigurationManager.Instance.AppEnd = false;
             }
-            Assert.Equal(new[] { "one", longId }, agent.Shown);
         }
 
         [Fact]
