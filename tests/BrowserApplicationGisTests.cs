@@ -348,6 +348,14 @@ namespace Tests
             Assert.Null(meta.Size);
             Assert.Null(meta.Color);
             Assert.Null(meta.Ticker);
+
+            // The settings go through the data contract the meta declares.
+            var serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(TextSourceMeta));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, meta);
+            stream.Position = 0;
+            var copy = (TextSourceMeta)serializer.ReadObject(stream);
+            Assert.Equal(new[] { "Hello%20world", "Arial" }, new[] { copy.TextString, copy.Font });
         }
 
         public void Dispose()

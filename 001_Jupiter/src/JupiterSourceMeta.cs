@@ -15,6 +15,7 @@ namespace Jupiter
             return false;
         }
 
+        [DataMember]
         public int InputId { get; set; }
     }
 }

@@ -20,7 +20,9 @@ namespace Yuan
     /// <summary>
     /// Both values are kept as raw text and parsed later by the form.
     /// </summary>
+    [DataMember]
     public string InputId { get { return _inputId; } set { _inputId = value ; } }
+    [DataMember]
     public string Volume { get { return _volume; } set { _volume = value; } }
   }
 }

@@ -16,11 +16,17 @@ namespace Text
         /// <summary>
         /// Stored still URL-escaped; TextForm unescapes it before display.
         /// </summary>
+        [DataMember]
         public string TextString { get; set; }
+        [DataMember]
         public string Font { get; set; }
+        [DataMember]
         public int? Size { get; set; }
+        [DataMember]
         public string Color { get; set; }
+        [DataMember]
         public string Backcolor { get; set; }
+        [DataMember]
         public bool? Ticker { get; set; }
     }
 }

@@ -38,6 +38,7 @@ namespace MatroxNetApi
         /// <value>
         /// The input id.
         /// </value>
+        [DataMember]
         public int InputId
         {
             // Stays 0 when "inputID" was missing or not numeric.
@@ -51,6 +52,7 @@ namespace MatroxNetApi
         /// <value>
         /// The input name.
         /// </value>
+        [DataMember]
         public string InputName
         {
             get => this.inputName;

@@ -17,8 +17,10 @@ namespace Nordevia
         /// <summary>
         /// Counted from 1. MainForm subtracts 1 before passing it to RGBEasy.
         /// </summary>
+        [DataMember]
         public int InputId { get; set; }
 
+        [DataMember]
         public bool Mute { get; set; }
 	}
 }
