@@ -128,6 +128,8 @@ namespace Tests
                 lock (_controllerLog) _controllerLog.Clear();
                 StartController();
                 WaitForControllerLine("login admin accepted");
+                // The controller logs the login before it answers; the plugin takes the answer in first.
+                Thread.Sleep(1000);
                 module.ShowSource(Source("j2", "videowall", Meta("inputID", "1"), "size", "100x100", "xy-position", "0x0", "aspect-ratio", "no"), plugin.SourceCreator);
                 WaitForControllerLine(@"window \d+ channel 1 at 0,0 size 100x100");
             }

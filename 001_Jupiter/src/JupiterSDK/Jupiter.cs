@@ -211,7 +211,7 @@ namespace Jupiter.JupiterSDK
 
         /// <summary>
         /// Ids are drawn from 1 to 9998, because Random.Next excludes its upper bound. Ids present
-        /// in _windowIds are drawn again; a drawn id stays there until DeleteWindow releases it.
+        /// in _windowIds are drawn again.
         /// </summary>
         private int GenerateWindowId()
         {
@@ -222,7 +222,6 @@ namespace Jupiter.JupiterSDK
                 {
                     nextId = _windowIdRandom.Next(1, 9999);
                 } while (_windowIds.Contains(nextId));
-                _windowIds.Add(nextId);
             }
             return nextId;
         }
