@@ -197,8 +197,7 @@ namespace PlayList.UI
                 if (player == null) return;
                 int width = RgbSize.X - RgbPosition.X, height = RgbSize.Y - RgbPosition.Y;
                 player.SetCropGeometry(width + "x" + height + "+" + RgbPosition.X + "+" + RgbPosition.Y);
-                player.VideoProperties.AspectRatio = _aspectRatio == "no" && width > 0 && height > 0 && MediaSize.Height > 0 && ControlHeight > 0
-                    ? (int)(1000.0 * ControlWidth * height * MediaSize.Width / ((double)ControlHeight * width * MediaSize.Height)) + ":1000" : "";
+                player.VideoProperties.AspectRatio = _aspectRatio == "no" ? StretchedAspectRatio(width, height) : "";
             }
             catch (Exception ex)
             {

@@ -264,13 +264,11 @@ namespace StreamVideo.UI
             {
                 _aspectRatio = value;
                 if (_vlcControl == null) return;
-                // "no" stretches the region (the whole picture without one) over the window: VLC takes
-                // that shape for the whole picture, so the window's shape is scaled by the picture's and
-                // the region's; otherwise the picture keeps its own shape.
+                // "no" stretches the region (the whole picture without one) over the window; otherwise
+                // the picture keeps its own shape.
                 int width = RgbSize.X - RgbPosition.X, height = RgbSize.Y - RgbPosition.Y;
                 if (width <= 0 || height <= 0) { width = MediaSize.Width; height = MediaSize.Height; }
-                _vlcControl.VideoProperties.AspectRatio = value == "no" && width > 0 && height > 0 && MediaSize.Height > 0 && ControlHeight > 0
-                    ? (int)(1000.0 * ControlWidth * height * MediaSize.Width / ((double)ControlHeight * width * MediaSize.Height)) + ":1000" : "";
+                _vlcControl.VideoProperties.AspectRatio = value == "no" ? StretchedAspectRatio(width, height) : "";
             }
         }
 

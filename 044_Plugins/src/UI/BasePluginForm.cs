@@ -128,6 +128,16 @@ namespace Plugins.UI {
 		}
 
 		/// <summary>
+		/// The VLC aspect ratio that stretches a width x height region of the picture over the
+		/// control: VLC takes that shape for the whole picture, so the control's shape is scaled by
+		/// the picture's and the region's. Empty, the picture's own shape, while a size is unknown.
+		/// </summary>
+		protected string StretchedAspectRatio(int width, int height) {
+			return width > 0 && height > 0 && MediaSize.Height > 0 && ControlHeight > 0
+				? (int)(1000.0 * ControlWidth * height * MediaSize.Width / ((double)ControlHeight * width * MediaSize.Height)) + ":1000" : "";
+		}
+
+		/// <summary>
 		/// The tool window style keeps the form out of the Alt+Tab list.
 		/// </summary>
 		protected override CreateParams CreateParams {
