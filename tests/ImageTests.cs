@@ -120,9 +120,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// Serves at the prefix what the answer gives for a request, or 404 where it gives null.
+        /// Serves at the prefix what the answer gives for a request, or 404 where it gives null;
+        /// with its length given when asked (the client's connection then stays open until its
+        /// response is let go).
         /// </summary>
-        public static System.Net.HttpListener Serve(string prefix, Func<System.Net.HttpListenerRequest, byte[]> answer)
+        public static System.Net.HttpListener Serve(string prefix, Func<System.Net.HttpListenerRequest, byte[]> answer, bool giveLength = false)
         {
             var listener = new System.Net.HttpListener();
             listener.Prefixes.Add(prefix);
@@ -136,7 +138,11 @@ namespace Tests
                         var context = listener.GetContext();
                         var bytes = answer(context.Request);
                         if (bytes != null)
+                        {
+                            if (giveLength)
+                                context.Response.ContentLength64 = bytes.Length;
                             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        }
                         else
                             context.Response.StatusCode = 404;
                         context.Response.Close();

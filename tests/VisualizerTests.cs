@@ -177,26 +177,11 @@ namespace Tests
                 // A server that gives the length keeps each connection open until its response is
                 // let go, and two are opened to one server at most: the third picture comes only
                 // if each response is let go.
-                var keeping = new HttpListener();
-                keeping.Prefixes.Add("http://127.0.0.1:" + ImageTests.FreePort() + "/");
-                keeping.Start();
-                new Thread(() =>
-                {
-                    try
-                    {
-                        while (true)
-                        {
-                            var context = keeping.GetContext();
-                            context.Response.ContentLength64 = picture.Length;
-                            context.Response.OutputStream.Write(picture, 0, picture.Length);
-                            context.Response.Close();
-                        }
-                    }
-                    catch (Exception) { }
-                }) { IsBackground = true }.Start();
+                var keepingUrl = "http://127.0.0.1:" + ImageTests.FreePort() + "/";
+                var keeping = ImageTests.Serve(keepingUrl, request => picture, true);
                 for (var i = 0; i < 3; i++)
                 {
-                    _v.Push("<command name=\"Background\" display-id=\"1\"><work-parameters><parameter name=\"base\">" + keeping.Prefixes.First() + "</parameter>" +
+                    _v.Push("<command name=\"Background\" display-id=\"1\"><work-parameters><parameter name=\"base\">" + keepingUrl + "</parameter>" +
                         "<parameter name=\"png\">" + i + ".png</parameter></work-parameters></command>");
                     Assert.Equal("blue", Screen.WaitForColor(1200, 900, "blue"));
                     _v.Push("<command name=\"Background\" display-id=\"1\"><work-parameters><parameter name=\"base\">x</parameter><parameter name=\"png\" /></work-parameters></command>");
