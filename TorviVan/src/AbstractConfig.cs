@@ -25,7 +25,7 @@ namespace TorviVan
         /// </summary>
         protected XDocument Document;
 
-        private ConfigInfo m;
+        private ConfigInfo _configInfo;
 
         /// <summary>
         /// Gets directory name.
@@ -44,9 +44,9 @@ namespace TorviVan
         /// </summary>
         public ConfigInfo ConfigInfo
         {
-            get => m;
+            get => _configInfo;
 
-            protected set => m = value;
+            protected set => _configInfo = value;
         }
 
         /// <summary>

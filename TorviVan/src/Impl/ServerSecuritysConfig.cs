@@ -10,16 +10,16 @@ namespace TorviVan.Impl
     /// </summary>
     public class ServerSecuritysConfig : AbstractConfig
     {
-        private ConfigComponents.Securitys.Securitys bb;
+        private ConfigComponents.Securitys.Securitys _securitys;
         
         /// <summary>
         /// Gets or sets<value><see cref="Securitys"/></value>Securitys.[Read Only]
         /// </summary>
         public ConfigComponents.Securitys.Securitys Securitys
         {
-            get => this.bb;
+            get => this._securitys;
             
-            private set => this.bb = value;
+            private set => this._securitys = value;
         }
 
         /// <inheritdoc />

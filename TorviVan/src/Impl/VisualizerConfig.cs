@@ -10,16 +10,16 @@ namespace TorviVan.Impl
     /// </summary>
     public class VisualizerConfig : AbstractConfig
     {
-        private VisualizerConfiguration n;
+        private VisualizerConfiguration _configuration;
 
         /// <summary>
         /// Gets or sets configs of plugins
         /// </summary>
         public VisualizerConfiguration Configuration
         {
-            get => n;
+            get => _configuration;
 
-            private set => n = value;
+            private set => _configuration = value;
         }
 
         /// <summary>
