@@ -73,8 +73,7 @@ namespace TorviVan.Impl
         public IEnumerable<Display> GetDisplays()
         {
             // Every Display below the root, at any depth.
-            var displays = RoomsRoot.GetDescendants<Display>();
-            return displays;
+            return RoomsRoot.GetDescendants<Display>();
         }
     }
 }

@@ -60,9 +60,7 @@ namespace TorviVan.Impl
             {
                 this.FilePath = this.ConfigInfo.Path;
                 this.Document = XDocument.Load(this.ConfigInfo.Path);
-                var config = new VisualizerConfiguration(this.Document.Root);
-
-                this.Configuration = config;
+                this.Configuration = new VisualizerConfiguration(this.Document.Root);
                 return true;
             }
             catch
@@ -79,9 +77,7 @@ namespace TorviVan.Impl
         {
             try
             {
-                var config = new VisualizerConfiguration();
-
-                this.Configuration = config;
+                this.Configuration = new VisualizerConfiguration();
 
                 this.Document = new XDocument(this.Configuration.Node);
                 return true;

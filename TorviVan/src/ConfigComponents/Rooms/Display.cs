@@ -220,9 +220,8 @@ namespace TorviVan.ConfigComponents.Rooms
                                 error = "Id must be unique and not empty";
                             foreach (var item in group.Items)
                             {
-                                var itemClosure = item;
-                                itemClosure.IsDoubleId = true;
-                                itemClosure.UpdateIdLayout();
+                                item.IsDoubleId = true;
+                                item.UpdateIdLayout();
                             }
 
                             continue;
@@ -230,12 +229,11 @@ namespace TorviVan.ConfigComponents.Rooms
 
                         foreach (var item in group.Items)
                         {
-                            var itemClosure = item;
                             // UpdateIdLayout is only called when the flag actually changes.
-                            if (!itemClosure.IsDoubleId)
+                            if (!item.IsDoubleId)
                                 continue;
-                            itemClosure.IsDoubleId = false;
-                            itemClosure.UpdateIdLayout();
+                            item.IsDoubleId = false;
+                            item.UpdateIdLayout();
                         }
                     }
                 }

@@ -134,19 +134,17 @@ namespace TorviVan.ConfigComponents.Rooms
 
                             foreach (var dual in el.Items)
                             {
-                                var _dual = dual as ModelBase;
-                                _dual.IsDoubleId = true;
-                                _dual.UpdateIdLayout();
+                                dual.IsDoubleId = true;
+                                dual.UpdateIdLayout();
                             }
                         }
                         else
                             foreach (var dual in el.Items)
                             {
-                                var _dual = dual as ModelBase;
-                                if (_dual.IsDoubleId)
+                                if (dual.IsDoubleId)
                                 {
-                                    _dual.IsDoubleId = false;
-                                    _dual.UpdateIdLayout();
+                                    dual.IsDoubleId = false;
+                                    dual.UpdateIdLayout();
                                 }
                             }
                     }

@@ -139,24 +139,22 @@ namespace TorviVan.ConfigComponents.Rooms
                                 }
                                 foreach (var item in itemsGroup.Items)
                                 {
-                                    ModelBase t = item;
-                                    t.IsDoubleId = true;
-                                    t.UpdateIdLayout();
+                                    item.IsDoubleId = true;
+                                    item.UpdateIdLayout();
                                 }
                             }
                             else
                             {
                                 foreach (var item in itemsGroup.Items)
                                 {
-                                    ModelBase t = item;
-                                    if (t.IsDoubleId)
+                                    if (item.IsDoubleId)
                                     {
-                                        t.IsDoubleId = false;
+                                        item.IsDoubleId = false;
                                         var count = (from itemsGroup_ in items where itemsGroup_.Count > 1 select itemsGroup_).Count();
                                         // The static flag is cleared only after no group with
                                         // duplicates is left.
                                         if (count == 0) IsDoubleValue = false;
-                                        t.UpdateIdLayout();
+                                        item.UpdateIdLayout();
                                     }
                                 }
                             }

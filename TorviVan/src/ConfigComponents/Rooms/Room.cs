@@ -32,7 +32,7 @@ namespace TorviVan.ConfigComponents.Rooms
 
 		public static XElement CreateDisplayNode()
 		{
-			var display = new XElement(new XElement("display",
+			return new XElement(new XElement("display",
 				new XAttribute("id", string.Empty),
 				new XAttribute("type", "active-display"),
 				new XElement("parameter", new XAttribute("name", "title"), "<display name>"),
@@ -47,8 +47,6 @@ namespace TorviVan.ConfigComponents.Rooms
 					new XElement("parameter", new XAttribute("name", "auto-repo"), "true"),
 					new XElement("controller-inputs")
 				));
-
-			return display;
 		}
 
 		public void RemoveDisplay(Display display)

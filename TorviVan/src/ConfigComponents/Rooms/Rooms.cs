@@ -29,13 +29,12 @@ namespace TorviVan.ConfigComponents.Rooms
 
 		public static XElement CreateRoomNode()
 		{
-			var room = new XElement("room",
+			return new XElement("room",
 				new XAttribute("name", "<new room>"),
 				new XAttribute("id", string.Empty),
 				Room.CreateDisplayNode(),
 				EquipmentController.CreateEquipmentControllerNode()
 				);
-			return room;
 		}
 
 		public void UpdateRooms()

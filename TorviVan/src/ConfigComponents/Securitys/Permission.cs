@@ -65,13 +65,11 @@ namespace TorviVan.ConfigComponents.Securitys
         /// <returns>Permission node.</returns>
         public static XElement CreatePermissionNode(string displayId, string subregionId)
         {
-            XElement permissionXElement = new XElement(
+            return new XElement(
                 new XElement(
                     "permission",
                     new XAttribute("displayId", displayId),
                     new XAttribute("subregionId", subregionId)));
-
-            return permissionXElement;
         }
 
         /// <summary>

@@ -55,12 +55,10 @@ namespace TorviVan.ConfigComponents.Securitys
 		{
 			if (subregionId == null)
 				subregionId = string.Empty;
-			var permission = new XElement(new XElement("permission",
+			return new XElement(new XElement("permission",
 				new XAttribute("displayId", displayId),
 				new XAttribute("subregionId", subregionId)
 				));
-
-			return permission;
 		}
 
 		public Permission AddNewPermission(string displayId, string subregionId)
