@@ -36,7 +36,7 @@ namespace TorviVan
 
         public ConfigsContainer(params AbstractConfig[] configs)
         {
-            foreach (var el in configs)
+            foreach (var config in configs)
             {
                 // Each property gets the first config of its type. A second config of the same
                 // type is still added to Items but is not exposed here.
@@ -46,7 +46,7 @@ namespace TorviVan
                 // This matches ServerSecuritysConfig. The property name is spelled differently.
                 ServerSecuritisConfig = configs.Where(x => x is ServerSecuritysConfig).FirstOrDefault();
 
-                Items.Add(el);
+                Items.Add(config);
             }
         }
 

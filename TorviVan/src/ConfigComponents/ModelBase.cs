@@ -133,10 +133,10 @@ namespace TorviVan.ConfigComponents
         /// <summary>
         /// Initializes a new instance of the <see cref="ModelBase"/> class.
         /// </summary>
-        /// <param name="isValid">Validation method of the node.</param>
-        protected ModelBase(ValidationMethod isValid = null)
+        /// <param name="validationMethod">Validation method of the node.</param>
+        protected ModelBase(ValidationMethod validationMethod = null)
         {
-            this.IsValidMethod = isValid;
+            this.IsValidMethod = validationMethod;
             this.Children = new ObservableCollection<ModelBase>();
         }
 
@@ -223,10 +223,10 @@ namespace TorviVan.ConfigComponents
         /// <summary>
         /// Adding items to the node child list.
         /// </summary>
-        /// <param name="item">Nodes.</param>
-        public void Add(IEnumerable<ModelBase> item)
+        /// <param name="items">Nodes.</param>
+        public void Add(IEnumerable<ModelBase> items)
         {
-            foreach (ModelBase modelBase in item)
+            foreach (ModelBase modelBase in items)
             {
                 Add(modelBase);
             }
@@ -300,26 +300,26 @@ namespace TorviVan.ConfigComponents
         {
             add
             {
-                PropertyChangedEventHandler h = this._propertyChanged;
-                PropertyChangedEventHandler oh;
+                PropertyChangedEventHandler current = this._propertyChanged;
+                PropertyChangedEventHandler original;
                 do
                 {
-                    oh = h;
-                    PropertyChangedEventHandler nh = (PropertyChangedEventHandler)System.Delegate.Combine(oh, value);
-                    h = System.Threading.Interlocked.CompareExchange(ref this._propertyChanged, nh, oh);
-                } while (h != oh);
+                    original = current;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)System.Delegate.Combine(original, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this._propertyChanged, updated, original);
+                } while (current != original);
             }
 
             remove
             {
-                PropertyChangedEventHandler h = this._propertyChanged;
-                PropertyChangedEventHandler oh;
+                PropertyChangedEventHandler current = this._propertyChanged;
+                PropertyChangedEventHandler original;
                 do
                 {
-                    oh = h;
-                    PropertyChangedEventHandler nh = (PropertyChangedEventHandler)System.Delegate.Remove(oh, value);
-                    h = System.Threading.Interlocked.CompareExchange(ref this._propertyChanged, nh, oh);
-                } while (h != oh);
+                    original = current;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)System.Delegate.Remove(original, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this._propertyChanged, updated, original);
+                } while (current != original);
             }
         }
 

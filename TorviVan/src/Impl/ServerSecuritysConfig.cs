@@ -75,17 +75,17 @@ namespace TorviVan.Impl
         {
             var success = true;
 
-            var ldapUsers = new System.Collections.Generic.Dictionary<string, string>();
+            var users = new System.Collections.Generic.Dictionary<string, string>();
 
             if (this.Securitys.SecurityEnable && !this.Securitys.LdapEnable)
             {
                 foreach (ConfigComponents.Securitys.User user in this.Securitys.Children)
                 {
-                    ldapUsers.Add(user.Name, user.Password);
+                    users.Add(user.Name, user.Password);
                 }
             }
 
-            success &= TomcatConfigWriter.WriteUsers(ldapUsers);
+            success &= TomcatConfigWriter.WriteUsers(users);
             success &= TomcatConfigWriter.WriteRealm(
                 this.Securitys.GetLdapParameterValue("connectionURL"),
                 this.Securitys.GetLdapParameterValue("connectionName"),

@@ -124,27 +124,27 @@ namespace TorviVan.ConfigComponents.Rooms
                             .GroupBy(t => t.Id)
                             .Select(g => new { Count = g.Count(), Items = g.ToList() });
 
-                    foreach (var el in groups)
+                    foreach (var group in groups)
                     {
-                        if (el.Count > 1)
+                        if (group.Count > 1)
                         {
                             // The error text is set only if this item belongs to the duplicated
                             // group. The duplicate message replaces the format message.
-                            if (el.Items.Contains(this)) error = "Id must be unique and not empty";
+                            if (group.Items.Contains(this)) error = "Id must be unique and not empty";
 
-                            foreach (var dual in el.Items)
+                            foreach (var input in group.Items)
                             {
-                                dual.IsDoubleId = true;
-                                dual.UpdateIdLayout();
+                                input.IsDoubleId = true;
+                                input.UpdateIdLayout();
                             }
                         }
                         else
-                            foreach (var dual in el.Items)
+                            foreach (var input in group.Items)
                             {
-                                if (dual.IsDoubleId)
+                                if (input.IsDoubleId)
                                 {
-                                    dual.IsDoubleId = false;
-                                    dual.UpdateIdLayout();
+                                    input.IsDoubleId = false;
+                                    input.UpdateIdLayout();
                                 }
                             }
                     }

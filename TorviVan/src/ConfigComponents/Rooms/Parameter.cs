@@ -59,10 +59,10 @@ namespace TorviVan.ConfigComponents.Rooms
             _siblings = siblings;
             Name = parameterNode.Attribute("name").Value;
             _value = parameterNode.Value;
-            ParameterProperties pp = ParameterProperties.ParametersDiactionary[Name];
-            IsValidMethod = pp.Validation;
-            _tooltip = pp.ToolTip;
-            IsHidden = pp.IsHidden;
+            ParameterProperties properties = ParameterProperties.ParametersDiactionary[Name];
+            IsValidMethod = properties.Validation;
+            _tooltip = properties.ToolTip;
+            IsHidden = properties.IsHidden;
         }
 
         public Parameter(XElement parameterNode) : base(null)
@@ -70,10 +70,10 @@ namespace TorviVan.ConfigComponents.Rooms
             _node = parameterNode;
             Name = parameterNode.Attribute("name").Value;
             _value = parameterNode.Value;
-            ParameterProperties pp = ParameterProperties.ParametersDiactionary[Name];
-            IsValidMethod = pp.Validation;
-            _tooltip = pp.ToolTip;
-            IsHidden = pp.IsHidden;
+            ParameterProperties properties = ParameterProperties.ParametersDiactionary[Name];
+            IsValidMethod = properties.Validation;
+            _tooltip = properties.ToolTip;
+            IsHidden = properties.IsHidden;
         }
 
         public override bool IsAllChildrenValid => IsValid;
@@ -150,7 +150,7 @@ namespace TorviVan.ConfigComponents.Rooms
                                     if (item.IsDoubleId)
                                     {
                                         item.IsDoubleId = false;
-                                        var count = (from itemsGroup_ in items where itemsGroup_.Count > 1 select itemsGroup_).Count();
+                                        var count = (from otherGroup in items where otherGroup.Count > 1 select otherGroup).Count();
                                         // The static flag is cleared only after no group with
                                         // duplicates is left.
                                         if (count == 0) IsDoubleValue = false;

@@ -108,9 +108,9 @@ namespace TorviVan.ConfigComponents.Securitys
             var node = new XElement("user", 
                                  new XAttribute("name", string.Empty), 
                                  new XAttribute("password", string.Empty));
-            var temp = new User(node, siblings, isSecurityEnableFlag);
-            Users.Add(temp);
-            Add(temp);
+            var user = new User(node, siblings, isSecurityEnableFlag);
+            Users.Add(user);
+            Add(user);
             _node.Add(node);
         }
 

@@ -39,9 +39,9 @@ namespace TorviVan.ConfigComponents.Securitys
 
 		public IEnumerable<Permission> Permissions => Children.OfType<Permission>();
 
-		public User(XElement securityNode, IEnumerable<ModelBase> siblings, bool isEnabled) : base(null)
+		public User(XElement userNode, IEnumerable<ModelBase> siblings, bool isEnabled) : base(null)
 		{
-			_node = securityNode;
+			_node = userNode;
 			_password = TrialInfoReader.DecodeString(_node.Attribute("password").Value);
 			Name = _node.Attribute("name").Value;
 			_siblings = siblings;

@@ -176,8 +176,8 @@ namespace TorviVan.ConfigComponents.Visualizer
 
             // Every Inputs child becomes one model; with none present the collection is empty
             // rather than null.
-            var tempInputs = new ObservableCollection<Inputs>(_node.Elements("Inputs").Select(t => new Inputs(t)));
-            Add(tempInputs);
+            var inputs = new ObservableCollection<Inputs>(_node.Elements("Inputs").Select(t => new Inputs(t)));
+            Add(inputs);
         }
 
         /// <summary>
@@ -237,25 +237,25 @@ namespace TorviVan.ConfigComponents.Visualizer
         {
             get
             {
-                string tempError = null;
+                string error = null;
 
                 if (columnName == "PreviewWidth")
                     if (!_previewWidthValid)
-                        tempError = Tooltips.POSITIVE_NUMBER_TOOLTIP;
+                        error = Tooltips.POSITIVE_NUMBER_TOOLTIP;
 
                 if (columnName == "PreviewHeight")
                     if (!_previewHeightValid)
-                        tempError = Tooltips.POSITIVE_NUMBER_TOOLTIP;
+                        error = Tooltips.POSITIVE_NUMBER_TOOLTIP;
 
                 if (columnName == "PreviewTimeOut")
                     if (!_previewTimeoutValid)
-                        tempError = Tooltips.POSITIVE_NUMBER_TOOLTIP;
+                        error = Tooltips.POSITIVE_NUMBER_TOOLTIP;
 
                 if (columnName == "InputsPath")
                     if (!_inputsPathValid)
-                        tempError = Tooltips.DIRECTORY_TOOLTIP;
+                        error = Tooltips.DIRECTORY_TOOLTIP;
 
-                return tempError;
+                return error;
             }
         }
 

@@ -270,9 +270,9 @@ namespace TorviVan.ConfigComponents.Visualizer
             _node.Add(plugins.Node);
             Add(plugins);
 
-            var captures = new ScreenCapture();
-            _node.Add(captures.Node);
-            Add(captures);
+            var capture = new ScreenCapture();
+            _node.Add(capture.Node);
+            Add(capture);
         }
 
         #endregion
