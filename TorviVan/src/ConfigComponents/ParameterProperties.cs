@@ -62,7 +62,7 @@ namespace TorviVan.ConfigComponents
         /// SizeValidation and differ only in their hint. left and top allow 0, width and height
         /// need a value above 0, and grid-spacing must be 1 to 100.
         /// </summary>
-        public static Dictionary<string, ParameterProperties> ParametersDiactionary = new Dictionary<string, ParameterProperties>
+        public static Dictionary<string, ParameterProperties> ParametersDictionary = new Dictionary<string, ParameterProperties>
         {
             {"size", 
                     new ParameterProperties

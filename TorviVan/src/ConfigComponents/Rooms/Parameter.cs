@@ -9,7 +9,7 @@ namespace TorviVan.ConfigComponents.Rooms
 {
     /// <summary>
     /// A named room parameter whose tooltip, validator and hidden flag come from
-    /// ParameterProperties.ParametersDiactionary; a name missing from that dictionary makes the
+    /// ParameterProperties.ParametersDictionary; a name missing from that dictionary makes the
     /// constructors throw.
     /// </summary>
     public sealed class Parameter : ModelBase, INotifyPropertyChanged, IDataErrorInfo
@@ -59,7 +59,7 @@ namespace TorviVan.ConfigComponents.Rooms
             _siblings = siblings;
             Name = parameterNode.Attribute("name").Value;
             _value = parameterNode.Value;
-            ParameterProperties properties = ParameterProperties.ParametersDiactionary[Name];
+            ParameterProperties properties = ParameterProperties.ParametersDictionary[Name];
             IsValidMethod = properties.Validation;
             _tooltip = properties.ToolTip;
             IsHidden = properties.IsHidden;
@@ -70,7 +70,7 @@ namespace TorviVan.ConfigComponents.Rooms
             _node = parameterNode;
             Name = parameterNode.Attribute("name").Value;
             _value = parameterNode.Value;
-            ParameterProperties properties = ParameterProperties.ParametersDiactionary[Name];
+            ParameterProperties properties = ParameterProperties.ParametersDictionary[Name];
             IsValidMethod = properties.Validation;
             _tooltip = properties.ToolTip;
             IsHidden = properties.IsHidden;
