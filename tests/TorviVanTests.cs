@@ -234,7 +234,7 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(cache, "sub"));
             File.WriteAllText(Path.Combine(cache, "page"), "x");
             Assert.True(WebCacheCleaner.CanCleanCache());
-            WebCacheCleaner.CleanCahce();
+            WebCacheCleaner.CleanCache();
             for (var i = 0; i < 50 && Directory.EnumerateFileSystemEntries(cache).Any(); i++)
                 Thread.Sleep(100);
             Assert.Empty(Directory.EnumerateFileSystemEntries(cache));

@@ -28,7 +28,7 @@ namespace TorviVan.Tools
         /// <summary>
         /// Очистка кеша movie-player'a
         /// </summary>
-        public static void CleanCahce()
+        public static void CleanCache()
         {
             // Runs on a background task, so this method returns before deletion ends. Any failure,
             // such as a missing folder or a locked file, is swallowed.

@@ -29,7 +29,7 @@ namespace TorviVan.ConfigComponents.Visualizer
         }
         public void CleanCache()
         {
-            WebCacheCleaner.CleanCahce();
+            WebCacheCleaner.CleanCache();
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
