@@ -27,7 +27,7 @@ namespace TorviVan
         /// <summary>
         /// Secutity configuration.
         /// </summary>
-        public AbstractConfig ServerSecuritisConfig { get; set; }
+        public AbstractConfig ServerSecuritysConfig { get; set; }
 
         /// <summary>
         /// Configurations items collection.
@@ -43,8 +43,7 @@ namespace TorviVan
                 ServerRoomsConfig = configs.Where(x => x is ServerRoomsConfig).FirstOrDefault();
                 ServerRoomListConfig = configs.Where(x => x is ServerRoomListConfig).FirstOrDefault();
                 ServerRepositoriesConfig = configs.Where(x => x is ServerRepositoriesConfig).FirstOrDefault();
-                // This matches ServerSecuritysConfig. The property name is spelled differently.
-                ServerSecuritisConfig = configs.Where(x => x is ServerSecuritysConfig).FirstOrDefault();
+                ServerSecuritysConfig = configs.Where(x => x is ServerSecuritysConfig).FirstOrDefault();
 
                 Items.Add(config);
             }
@@ -60,7 +59,7 @@ namespace TorviVan
             ServerRoomsConfig.Initialize();
             ServerRoomListConfig.Initialize();
             ServerRepositoriesConfig.Initialize();
-            ServerSecuritisConfig.Initialize();
+            ServerSecuritysConfig.Initialize();
         }
     }
 }

@@ -28,7 +28,7 @@ namespace ServerGUI.ViewModel
             ServerRoomsConfig = (ServerRoomsConfig)configs.ServerRoomsConfig;
             ServerRoomListConfig = (ServerRoomListConfig)configs.ServerRoomListConfig;
             ServerRepositoriesConfig = (ServerRepositoriesConfig)configs.ServerRepositoriesConfig;
-            ServerSecuritysConfig = (ServerSecuritysConfig)configs.ServerSecuritisConfig;
+            ServerSecuritysConfig = (ServerSecuritysConfig)configs.ServerSecuritysConfig;
             OnPropertyChanged("ServerRoomsConfig");
             OnPropertyChanged("ServerRoomListConfig");
             OnPropertyChanged("ServerRepositoriesConfig");
