@@ -40,7 +40,7 @@ namespace Tests
                 var repository = (Repository)repositories.Repositories.Children.Last();
                 repository.Name = "Two";
                 repository.Url = "http://localhost/two/";
-                security.Securitys.CreateSecurity(security.Securitys.Users, true);
+                security.Securitys.CreateUser(security.Securitys.Users, true);
                 security.Securitys.Users.Last().Name = "anna";
                 security.Securitys.Users.Last().Password = "secret1";
                 Assert.True(rooms.RoomsRoot.IsAllChildrenValid && roomList.RoomList.IsAllChildrenValid
@@ -123,8 +123,8 @@ namespace Tests
                 Assert.False(roomList.RoomList.IsAllChildrenValid);
 
                 var users = security.Securitys;
-                users.CreateSecurity(users.Users, true);
-                users.CreateSecurity(users.Users, true);
+                users.CreateUser(users.Users, true);
+                users.CreateUser(users.Users, true);
                 users.Users[0].Name = users.Users[1].Name = "bob";
                 users.Users[0].Password = users.Users[1].Password = "pw1";
                 Assert.Equal("Name must be unique and not empty", users.Users[0]["Name"]);
@@ -160,7 +160,7 @@ namespace Tests
                 server.Write("config/security/security.xml", ServerFolder.Security.Replace(">cp<", ">c&amp;p\"<"));
                 var security = new ServerSecuritysConfig();
                 Assert.True(security.Initialize());
-                security.Securitys.CreateSecurity(security.Securitys.Users, true);
+                security.Securitys.CreateUser(security.Securitys.Users, true);
                 security.Securitys.Users[0].Name = "anna";
                 security.Securitys.Users[0].Password = "secret1";
                 security.Securitys.Https = true;

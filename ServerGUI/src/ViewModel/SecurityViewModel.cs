@@ -89,14 +89,14 @@ namespace ServerGUI.ViewModel
             AddUserCommand = new RelayCommand(() =>
             {
                 // The second argument is true exactly when LDAP is off.
-                Securitys.CreateSecurity(Users, !Securitys.LdapEnable);
+                Securitys.CreateUser(Users, !Securitys.LdapEnable);
                 OnPropertyChanged("Users");
             });
 
             RemoveUserCommand = new RelayCommand(() =>
             {
                 if (CurrentUser == null) return;
-                Securitys.RemoveSecurity(CurrentUser);
+                Securitys.RemoveUser(CurrentUser);
                 OnPropertyChanged("Users");
             });
 

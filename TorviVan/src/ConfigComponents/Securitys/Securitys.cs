@@ -101,7 +101,7 @@ namespace TorviVan.ConfigComponents.Securitys
             Add(Users);
         }
 
-        public void CreateSecurity(ObservableCollection<User> siblings, bool isSecurityEnableFlag)
+        public void CreateUser(ObservableCollection<User> siblings, bool isSecurityEnableFlag)
         {
             // A new user starts with an empty name and password. It is added to the Users list, to
             // the children and to the XML.
@@ -114,7 +114,7 @@ namespace TorviVan.ConfigComponents.Securitys
             _node.Add(node);
         }
 
-        public void RemoveSecurity(User user)
+        public void RemoveUser(User user)
         {
             // Remove also takes the user's XML element out of _node.
             Remove(user);
