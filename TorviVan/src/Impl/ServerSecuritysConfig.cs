@@ -10,16 +10,16 @@ namespace TorviVan.Impl
     /// </summary>
     public class ServerSecuritysConfig : AbstractConfig
     {
-        private ConfigComponents.Securitys.Securitys bb;
+        private ConfigComponents.Securitys.Securitys _securitys;
         
         /// <summary>
         /// Gets or sets<value><see cref="Securitys"/></value>Securitys.[Read Only]
         /// </summary>
         public ConfigComponents.Securitys.Securitys Securitys
         {
-            get => this.bb;
+            get => this._securitys;
             
-            private set => this.bb = value;
+            private set => this._securitys = value;
         }
 
         /// <inheritdoc />
@@ -75,17 +75,17 @@ namespace TorviVan.Impl
         {
             var success = true;
 
-            var ldapUsers = new System.Collections.Generic.Dictionary<string, string>();
+            var users = new System.Collections.Generic.Dictionary<string, string>();
 
             if (this.Securitys.SecurityEnable && !this.Securitys.LdapEnable)
             {
                 foreach (ConfigComponents.Securitys.User user in this.Securitys.Children)
                 {
-                    ldapUsers.Add(user.Name, user.Password);
+                    users.Add(user.Name, user.Password);
                 }
             }
 
-            success &= TomcatConfigWriter.WriteUsers(ldapUsers);
+            success &= TomcatConfigWriter.WriteUsers(users);
             success &= TomcatConfigWriter.WriteRealm(
                 this.Securitys.GetLdapParameterValue("connectionURL"),
                 this.Securitys.GetLdapParameterValue("connectionName"),

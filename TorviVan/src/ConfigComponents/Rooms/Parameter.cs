@@ -9,7 +9,7 @@ namespace TorviVan.ConfigComponents.Rooms
 {
     /// <summary>
     /// A named room parameter whose tooltip, validator and hidden flag come from
-    /// ParameterProperties.ParametersDiactionary; a name missing from that dictionary makes the
+    /// ParameterProperties.ParametersDictionary; a name missing from that dictionary makes the
     /// constructors throw.
     /// </summary>
     public sealed class Parameter : ModelBase, INotifyPropertyChanged, IDataErrorInfo
@@ -59,10 +59,10 @@ namespace TorviVan.ConfigComponents.Rooms
             _siblings = siblings;
             Name = parameterNode.Attribute("name").Value;
             _value = parameterNode.Value;
-            ParameterProperties pp = ParameterProperties.ParametersDiactionary[Name];
-            IsValidMethod = pp.Validation;
-            _tooltip = pp.ToolTip;
-            IsHidden = pp.IsHidden;
+            ParameterProperties properties = ParameterProperties.ParametersDictionary[Name];
+            IsValidMethod = properties.Validation;
+            _tooltip = properties.ToolTip;
+            IsHidden = properties.IsHidden;
         }
 
         public Parameter(XElement parameterNode) : base(null)
@@ -70,10 +70,10 @@ namespace TorviVan.ConfigComponents.Rooms
             _node = parameterNode;
             Name = parameterNode.Attribute("name").Value;
             _value = parameterNode.Value;
-            ParameterProperties pp = ParameterProperties.ParametersDiactionary[Name];
-            IsValidMethod = pp.Validation;
-            _tooltip = pp.ToolTip;
-            IsHidden = pp.IsHidden;
+            ParameterProperties properties = ParameterProperties.ParametersDictionary[Name];
+            IsValidMethod = properties.Validation;
+            _tooltip = properties.ToolTip;
+            IsHidden = properties.IsHidden;
         }
 
         public override bool IsAllChildrenValid => IsValid;
@@ -139,24 +139,22 @@ namespace TorviVan.ConfigComponents.Rooms
                                 }
                                 foreach (var item in itemsGroup.Items)
                                 {
-                                    ModelBase t = item;
-                                    t.IsDoubleId = true;
-                                    t.UpdateIdLayout();
+                                    item.IsDoubleId = true;
+                                    item.UpdateIdLayout();
                                 }
                             }
                             else
                             {
                                 foreach (var item in itemsGroup.Items)
                                 {
-                                    ModelBase t = item;
-                                    if (t.IsDoubleId)
+                                    if (item.IsDoubleId)
                                     {
-                                        t.IsDoubleId = false;
-                                        var count = (from itemsGroup_ in items where itemsGroup_.Count > 1 select itemsGroup_).Count();
+                                        item.IsDoubleId = false;
+                                        var count = (from otherGroup in items where otherGroup.Count > 1 select otherGroup).Count();
                                         // The static flag is cleared only after no group with
                                         // duplicates is left.
                                         if (count == 0) IsDoubleValue = false;
-                                        t.UpdateIdLayout();
+                                        item.UpdateIdLayout();
                                     }
                                 }
                             }

@@ -101,20 +101,20 @@ namespace TorviVan.ConfigComponents.Securitys
             Add(Users);
         }
 
-        public void CreateSecurity(ObservableCollection<User> siblings, bool isSecurityEnableFlag)
+        public void CreateUser(ObservableCollection<User> siblings, bool isSecurityEnableFlag)
         {
             // A new user starts with an empty name and password. It is added to the Users list, to
             // the children and to the XML.
             var node = new XElement("user", 
                                  new XAttribute("name", string.Empty), 
                                  new XAttribute("password", string.Empty));
-            var temp = new User(node, siblings, isSecurityEnableFlag);
-            Users.Add(temp);
-            Add(temp);
+            var user = new User(node, siblings, isSecurityEnableFlag);
+            Users.Add(user);
+            Add(user);
             _node.Add(node);
         }
 
-        public void RemoveSecurity(User user)
+        public void RemoveUser(User user)
         {
             // Remove also takes the user's XML element out of _node.
             Remove(user);

@@ -39,9 +39,9 @@ namespace TorviVan.ConfigComponents.Securitys
 
 		public IEnumerable<Permission> Permissions => Children.OfType<Permission>();
 
-		public User(XElement securityNode, IEnumerable<ModelBase> siblings, bool isEnabled) : base(null)
+		public User(XElement userNode, IEnumerable<ModelBase> siblings, bool isEnabled) : base(null)
 		{
-			_node = securityNode;
+			_node = userNode;
 			_password = TrialInfoReader.DecodeString(_node.Attribute("password").Value);
 			Name = _node.Attribute("name").Value;
 			_siblings = siblings;
@@ -55,12 +55,10 @@ namespace TorviVan.ConfigComponents.Securitys
 		{
 			if (subregionId == null)
 				subregionId = string.Empty;
-			var permission = new XElement(new XElement("permission",
+			return new XElement(new XElement("permission",
 				new XAttribute("displayId", displayId),
 				new XAttribute("subregionId", subregionId)
 				));
-
-			return permission;
 		}
 
 		public Permission AddNewPermission(string displayId, string subregionId)
