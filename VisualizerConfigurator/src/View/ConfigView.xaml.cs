@@ -23,7 +23,7 @@ namespace VisualizerConfigurator.View
             _viewModel.AddInput();
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void DeleteInput_Click(object sender, RoutedEventArgs e)
         {
             _viewModel.DeleteCurrentInput();
         }
