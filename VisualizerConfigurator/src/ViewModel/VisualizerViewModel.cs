@@ -59,7 +59,7 @@ namespace VisualizerConfigurator.ViewModel
         {
             // A new sorted sequence is built on each read. Raising "Inputs" makes the grid requery
             // it in id order.
-            get { return _inputs.Children.OfType<Input>().OrderBy(id => id.id); }
+            get { return _inputs.Children.OfType<Input>().OrderBy(input => input.id); }
         }
 
         public Web Web
