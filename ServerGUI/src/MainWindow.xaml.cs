@@ -60,13 +60,13 @@ namespace ServerGUI
             {
                 // Each result goes into its own variable, so every Save and TuneTomcat runs even
                 // after an earlier one fails.
-                bool resultsOfSaving1 = _viewModel.ServerRoomsConfig.Save();
-                bool resultsOfSaving2 = _viewModel.ServerRoomListConfig.Save();
-                bool resultsOfSaving3 = _viewModel.ServerRepositoriesConfig.Save();
-                bool resultsOfSaving4 = _viewModel.ServerSecuritysConfig.Save();
-                bool resetTomcat = _viewModel.ServerSecuritysConfig.TuneTomcat();
+                bool roomsSaved = _viewModel.ServerRoomsConfig.Save();
+                bool roomListSaved = _viewModel.ServerRoomListConfig.Save();
+                bool repositoriesSaved = _viewModel.ServerRepositoriesConfig.Save();
+                bool securitySaved = _viewModel.ServerSecuritysConfig.Save();
+                bool tomcatTuned = _viewModel.ServerSecuritysConfig.TuneTomcat();
 
-                if (resultsOfSaving1 && resultsOfSaving2 != false && resultsOfSaving3 != false && resultsOfSaving4 != false && resetTomcat)
+                if (roomsSaved && roomListSaved != false && repositoriesSaved != false && securitySaved != false && tomcatTuned)
                 {
                     new CustomMessageBox("Configuration saved. Please, restart Server to apply it.", MessageBoxButton.OK).ShowDialog();
                     _ableToClose = true;
