@@ -66,7 +66,7 @@ namespace ServerGUI
                 bool securitySaved = _viewModel.ServerSecuritysConfig.Save();
                 bool tomcatTuned = _viewModel.ServerSecuritysConfig.TuneTomcat();
 
-                if (roomsSaved && roomListSaved != false && repositoriesSaved != false && securitySaved != false && tomcatTuned)
+                if (roomsSaved && roomListSaved && repositoriesSaved && securitySaved && tomcatTuned)
                 {
                     new CustomMessageBox("Configuration saved. Please, restart Server to apply it.", MessageBoxButton.OK).ShowDialog();
                     _ableToClose = true;
