@@ -132,9 +132,9 @@ namespace ServerGUI
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             if (_forceClose) return;
-            var result = new CustomMessageBox("Save changes?", MessageBoxButton.YesNoCancel);
-            result.ShowDialog();
-            switch(result.Result)
+            var message = new CustomMessageBox("Save changes?", MessageBoxButton.YesNoCancel);
+            message.ShowDialog();
+            switch(message.Result)
             {
                 case MessageBoxResult.Yes : 
                     Save_OnClick(null, null);
