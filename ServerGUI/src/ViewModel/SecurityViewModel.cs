@@ -134,8 +134,8 @@ namespace ServerGUI.ViewModel
 
             // Keeps user permissions consistent when a display or subregion is removed in another
             // panel.
-            Messenger.Default.Register<DisplayRemovedMessage>(this, messege => DeleteRemovedDisplay(messege.Id));
-            Messenger.Default.Register<SubregionRemovedMessage>(this, messege => DeleteRemovedSubregion(messege.Id));
+            Messenger.Default.Register<DisplayRemovedMessage>(this, message => DeleteRemovedDisplay(message.Id));
+            Messenger.Default.Register<SubregionRemovedMessage>(this, message => DeleteRemovedSubregion(message.Id));
         }
 
         #region Properties
