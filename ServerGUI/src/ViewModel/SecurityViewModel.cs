@@ -106,7 +106,7 @@ namespace ServerGUI.ViewModel
                 // Each display may appear in a user's permissions at most once. A new permission
                 // takes the first display not yet used.
                 var usedDisplays = CurrentUser.Children.OfType<Permission>().ToArray().Select(p => p.DisplayId).ToList();
-                var availableDisplays = ConfigManager.GetConfig<ServerRoomsConfig>().GetDisplays().Where(x => !usedDisplays.Contains(x.Id)).Select(p => p);
+                var availableDisplays = ConfigManager.GetConfig<ServerRoomsConfig>().GetDisplays().Where(x => !usedDisplays.Contains(x.Id));
                 var availableDisplay = availableDisplays.FirstOrDefault();
                 // Nothing is added when every display already has a permission for this user.
                 if (availableDisplay != null)
