@@ -149,7 +149,7 @@ namespace ConfigurationWizard.Tools
 		/// Returns null when neither the native nor the 32-bit uninstall key exists, and an empty
 		/// string when the key has no InstallLocation. Callers test only for null.
 		/// </summary>
-		private static string GetServerFoder()
+		private static string GetServerFolder()
 		{
 			RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + CompanyName + " " + ServerAppName);
 			if (key == null)
@@ -164,10 +164,10 @@ namespace ConfigurationWizard.Tools
 
 		private static string GetServerConfigFolder()
 		{
-			var serverFodler = GetServerFoder();
+			var serverFolder = GetServerFolder();
 			// An empty folder makes SaveConfig skip the write, and GetConfig then finds no file.
-			if (serverFodler == null) return string.Empty;
-			return Path.Combine(serverFodler, "config");
+			if (serverFolder == null) return string.Empty;
+			return Path.Combine(serverFolder, "config");
 		}
 
 		/// <summary>
@@ -176,10 +176,10 @@ namespace ConfigurationWizard.Tools
 		/// </summary>
 		public static LanguageInfo GetLanguageInfo()
 		{
-			var serverFodler = GetServerFoder();
-			if (serverFodler == null) return null;
+			var serverFolder = GetServerFolder();
+			if (serverFolder == null) return null;
 
-			var quavezoFolder = Path.Combine(serverFodler, @"tomcat\webapps\quavezo");
+			var quavezoFolder = Path.Combine(serverFolder, @"tomcat\webapps\quavezo");
 
 			var d = new DirectoryInfo(quavezoFolder);
 
@@ -420,10 +420,10 @@ namespace ConfigurationWizard.Tools
 		{
 			try
 			{
-				var serverFodler = GetServerFoder();
-				if (serverFodler == null)
+				var serverFolder = GetServerFolder();
+				if (serverFolder == null)
 					return;
-				var serverPath = Path.Combine(serverFodler, @"tomcat\bin\RestartService.exe");
+				var serverPath = Path.Combine(serverFolder, @"tomcat\bin\RestartService.exe");
 
 				if (!File.Exists(serverPath))
 				{
@@ -633,7 +633,7 @@ namespace ConfigurationWizard.Tools
 				dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
 				dynamic shortcut = shell.CreateShortcut(shortcutFile);
 				shortcut.Description = ShortcutName;
-				var server = GetServerFoder();
+				var server = GetServerFolder();
 				if (server != null)
 					shortcut.IconLocation = Path.Combine(server, "logo.ico");
 				shortcut.TargetPath = uriDesignFixed;
@@ -654,10 +654,10 @@ namespace ConfigurationWizard.Tools
 		{
 			try
 			{
-				var serverFodler = GetServerFoder();
-				if (serverFodler == null)
+				var serverFolder = GetServerFolder();
+				if (serverFolder == null)
 					return;
-				var serverPath = Path.Combine(serverFodler, @"tomcat\bin\RestartService.exe");
+				var serverPath = Path.Combine(serverFolder, @"tomcat\bin\RestartService.exe");
 
 				if (!File.Exists(serverPath))
 				{
