@@ -431,8 +431,8 @@ namespace ConfigurationWizard.Tools
 				}
 
 				// The restart tool takes the service name as its argument.
-				var process = new System.Diagnostics.ProcessStartInfo(serverPath) { Arguments = "QuaveZoServer" };
-				System.Diagnostics.Process.Start(process);
+				var startInfo = new System.Diagnostics.ProcessStartInfo(serverPath) { Arguments = "QuaveZoServer" };
+				System.Diagnostics.Process.Start(startInfo);
 			}
 			catch (Exception)
 			{
@@ -599,8 +599,8 @@ namespace ConfigurationWizard.Tools
 				if (!File.Exists(appPath))
 					return;
 
-				var process = new System.Diagnostics.ProcessStartInfo(appPath) { WorkingDirectory = visualizerPath };
-				System.Diagnostics.Process.Start(process);
+				var startInfo = new System.Diagnostics.ProcessStartInfo(appPath) { WorkingDirectory = visualizerPath };
+				System.Diagnostics.Process.Start(startInfo);
 			}
 			catch (Exception)
 			{
@@ -665,8 +665,8 @@ namespace ConfigurationWizard.Tools
 				}
 
 				// The service name contains a space, so it is quoted as one argument.
-				var process = new System.Diagnostics.ProcessStartInfo(serverPath) { Arguments = "\"Quavezo Worker\"" };
-				System.Diagnostics.Process.Start(process);
+				var startInfo = new System.Diagnostics.ProcessStartInfo(serverPath) { Arguments = "\"Quavezo Worker\"" };
+				System.Diagnostics.Process.Start(startInfo);
 			}
 			catch (Exception)
 			{
