@@ -423,15 +423,15 @@ namespace ConfigurationWizard.Tools
 				var serverFolder = GetServerFolder();
 				if (serverFolder == null)
 					return;
-				var serverPath = Path.Combine(serverFolder, @"tomcat\bin\RestartService.exe");
+				var restartServicePath = Path.Combine(serverFolder, @"tomcat\bin\RestartService.exe");
 
-				if (!File.Exists(serverPath))
+				if (!File.Exists(restartServicePath))
 				{
 					return;
 				}
 
 				// The restart tool takes the service name as its argument.
-				var startInfo = new System.Diagnostics.ProcessStartInfo(serverPath) { Arguments = "QuaveZoServer" };
+				var startInfo = new System.Diagnostics.ProcessStartInfo(restartServicePath) { Arguments = "QuaveZoServer" };
 				System.Diagnostics.Process.Start(startInfo);
 			}
 			catch (Exception)
@@ -657,15 +657,15 @@ namespace ConfigurationWizard.Tools
 				var serverFolder = GetServerFolder();
 				if (serverFolder == null)
 					return;
-				var serverPath = Path.Combine(serverFolder, @"tomcat\bin\RestartService.exe");
+				var restartServicePath = Path.Combine(serverFolder, @"tomcat\bin\RestartService.exe");
 
-				if (!File.Exists(serverPath))
+				if (!File.Exists(restartServicePath))
 				{
 					return;
 				}
 
 				// The service name contains a space, so it is quoted as one argument.
-				var startInfo = new System.Diagnostics.ProcessStartInfo(serverPath) { Arguments = "\"Quavezo Worker\"" };
+				var startInfo = new System.Diagnostics.ProcessStartInfo(restartServicePath) { Arguments = "\"Quavezo Worker\"" };
 				System.Diagnostics.Process.Start(startInfo);
 			}
 			catch (Exception)
