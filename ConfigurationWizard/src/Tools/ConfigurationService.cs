@@ -181,9 +181,9 @@ namespace ConfigurationWizard.Tools
 
 			var quavezoFolder = Path.Combine(serverFolder, @"tomcat\webapps\quavezo");
 
-			var d = new DirectoryInfo(quavezoFolder);
+			var webAppDirectory = new DirectoryInfo(quavezoFolder);
 
-			var languageFiles = d.GetFiles().Where(x => _langFileRegex.IsMatch(x.Name));
+			var languageFiles = webAppDirectory.GetFiles().Where(x => _langFileRegex.IsMatch(x.Name));
 
 			var languageInfo = new LanguageInfo
 			{
@@ -323,18 +323,18 @@ namespace ConfigurationWizard.Tools
 				var xmlDocument = GetConfig(ConfigType.RoomList);
 				if (xmlDocument == null || xmlDocument.DocumentElement == null) return;
 
-				var xmlNoteUrl = xmlDocument.DocumentElement.SelectSingleNode("//room-list/room[1]/@url");
-				var xmlNoteRepoUrl = xmlDocument.DocumentElement.SelectSingleNode("//room-list/room[1]/@repourl");
-				if (xmlNoteUrl == null)
+				var xmlNodeUrl = xmlDocument.DocumentElement.SelectSingleNode("//room-list/room[1]/@url");
+				var xmlNodeRepoUrl = xmlDocument.DocumentElement.SelectSingleNode("//room-list/room[1]/@repourl");
+				if (xmlNodeUrl == null)
 					return;
 
-				xmlNoteUrl.Value = new UriBuilder(xmlNoteUrl.Value) { Host = ip }.Uri.AbsoluteUri;
+				xmlNodeUrl.Value = new UriBuilder(xmlNodeUrl.Value) { Host = ip }.Uri.AbsoluteUri;
 				SaveConfig(xmlDocument, ConfigType.RoomList);
 
-				if (xmlNoteRepoUrl == null)
+				if (xmlNodeRepoUrl == null)
 					return;
 
-				xmlNoteRepoUrl.Value = new UriBuilder(xmlNoteRepoUrl.Value) { Host = ip }.Uri.AbsoluteUri;
+				xmlNodeRepoUrl.Value = new UriBuilder(xmlNodeRepoUrl.Value) { Host = ip }.Uri.AbsoluteUri;
 
 				SaveConfig(xmlDocument, ConfigType.RoomList);
 
@@ -624,7 +624,7 @@ namespace ConfigurationWizard.Tools
 					return;
 
 				var uri = new Uri(xmlNode.Value);
-				var uriDesignFixed = new Uri(uri, "designer").AbsoluteUri;
+				var designerUrl = new Uri(uri, "designer").AbsoluteUri;
 
 
 				// The shortcut goes on the all-users desktop, which needs administrator rights.
@@ -636,7 +636,7 @@ namespace ConfigurationWizard.Tools
 				var server = GetServerFolder();
 				if (server != null)
 					shortcut.IconLocation = Path.Combine(server, "logo.ico");
-				shortcut.TargetPath = uriDesignFixed;
+				shortcut.TargetPath = designerUrl;
 
 				shortcut.Save();
 			}
