@@ -87,13 +87,13 @@ namespace ConfigurationWizard.ViewModel
         {
             lines.Clear();
             
-            int ct = mainLinesCount*FrequencyGridCount;
-            for (int i = 0; i < ct; ++i)
+            int linesCount = mainLinesCount*FrequencyGridCount;
+            for (int i = 0; i < linesCount; ++i)
             {
                 lines.Add(new LayoutLine() {Index = i, IsMainLine = true});
-                // i is always below ct here because the loop condition was just checked, so this
+                // i is always below linesCount here because the loop condition was just checked, so this
                 // break never fires.
-                if (i >= ct) break;                
+                if (i >= linesCount) break;                
                 for (int j = 1; j < FrequencyGridCount; ++j)
                     lines.Add(new LayoutLine() { Index = ++i});
             }
