@@ -49,8 +49,8 @@ namespace ConfigurationWizard.View
         {
             try
             {
-                var hyp = (Hyperlink)sender;
-                var navigateUri = hyp.NavigateUri.ToString();
+                var hyperlink = (Hyperlink)sender;
+                var navigateUri = hyperlink.NavigateUri.ToString();
                 Process.Start(new ProcessStartInfo(navigateUri));
                 e.Handled = true;
             }
