@@ -70,19 +70,19 @@ namespace ConfigurationWizard.ViewModel
             _isRunning = true;
             AvailableIpAddresses =
                 Dns.GetHostEntry(Dns.GetHostName())
-                   .AddressList.Where(f => f.AddressFamily == AddressFamily.InterNetwork)
-                   .Select(f => f.ToString()).ToList();
+                   .AddressList.Where(address => address.AddressFamily == AddressFamily.InterNetwork)
+                   .Select(address => address.ToString()).ToList();
 			// Loopback is appended after sorting so it stays last in the list.
 			AvailableIpAddresses.Sort();
 			AvailableIpAddresses.Add("127.0.0.1");
             var savedServerIp = Tools.ConfigurationService.ReadServerIp();
-            var selected = AvailableIpAddresses.FirstOrDefault(f => f == savedServerIp);
+            var selected = AvailableIpAddresses.FirstOrDefault(address => address == savedServerIp);
             // A saved loopback address or one not on this machine is replaced, preferring an
             // address starting with "192", then "10", then the first listed.
             if (selected == null || selected.Equals("127.0.0.1"))
             {
-                selected = AvailableIpAddresses.FirstOrDefault(f => f.StartsWith("192")) ??
-                           AvailableIpAddresses.FirstOrDefault(f => f.StartsWith("10"));
+                selected = AvailableIpAddresses.FirstOrDefault(address => address.StartsWith("192")) ??
+                           AvailableIpAddresses.FirstOrDefault(address => address.StartsWith("10"));
                 selected = selected ?? AvailableIpAddresses.FirstOrDefault();
             }
             ServerIpAddress = selected;
