@@ -149,7 +149,7 @@ namespace ConfigurationWizard.Tools
 		/// Returns null when neither the native nor the 32-bit uninstall key exists, and an empty
 		/// string when the key has no InstallLocation. Callers test only for null.
 		/// </summary>
-		private static string GetServerFoder()
+		private static string GetServerFolder()
 		{
 			RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + CompanyName + " " + ServerAppName);
 			if (key == null)
@@ -164,10 +164,10 @@ namespace ConfigurationWizard.Tools
 
 		private static string GetServerConfigFolder()
 		{
-			var serverFodler = GetServerFoder();
+			var serverFolder = GetServerFolder();
 			// An empty folder makes SaveConfig skip the write, and GetConfig then finds no file.
-			if (serverFodler == null) return string.Empty;
-			return Path.Combine(serverFodler, "config");
+			if (serverFolder == null) return string.Empty;
+			return Path.Combine(serverFolder, "config");
 		}
 
 		/// <summary>
@@ -176,14 +176,14 @@ namespace ConfigurationWizard.Tools
 		/// </summary>
 		public static LanguageInfo GetLanguageInfo()
 		{
-			var serverFodler = GetServerFoder();
-			if (serverFodler == null) return null;
+			var serverFolder = GetServerFolder();
+			if (serverFolder == null) return null;
 
-			var quavezoFolder = Path.Combine(serverFodler, @"tomcat\webapps\quavezo");
+			var quavezoFolder = Path.Combine(serverFolder, @"tomcat\webapps\quavezo");
 
-			var d = new DirectoryInfo(quavezoFolder);
+			var webAppDirectory = new DirectoryInfo(quavezoFolder);
 
-			var languageFiles = d.GetFiles().Where(x => _langFileRegex.IsMatch(x.Name));
+			var languageFiles = webAppDirectory.GetFiles().Where(x => _langFileRegex.IsMatch(x.Name));
 
 			var languageInfo = new LanguageInfo
 			{
@@ -323,18 +323,18 @@ namespace ConfigurationWizard.Tools
 				var xmlDocument = GetConfig(ConfigType.RoomList);
 				if (xmlDocument == null || xmlDocument.DocumentElement == null) return;
 
-				var xmlNoteUrl = xmlDocument.DocumentElement.SelectSingleNode("//room-list/room[1]/@url");
-				var xmlNoteRepoUrl = xmlDocument.DocumentElement.SelectSingleNode("//room-list/room[1]/@repourl");
-				if (xmlNoteUrl == null)
+				var xmlNodeUrl = xmlDocument.DocumentElement.SelectSingleNode("//room-list/room[1]/@url");
+				var xmlNodeRepoUrl = xmlDocument.DocumentElement.SelectSingleNode("//room-list/room[1]/@repourl");
+				if (xmlNodeUrl == null)
 					return;
 
-				xmlNoteUrl.Value = new UriBuilder(xmlNoteUrl.Value) { Host = ip }.Uri.AbsoluteUri;
+				xmlNodeUrl.Value = new UriBuilder(xmlNodeUrl.Value) { Host = ip }.Uri.AbsoluteUri;
 				SaveConfig(xmlDocument, ConfigType.RoomList);
 
-				if (xmlNoteRepoUrl == null)
+				if (xmlNodeRepoUrl == null)
 					return;
 
-				xmlNoteRepoUrl.Value = new UriBuilder(xmlNoteRepoUrl.Value) { Host = ip }.Uri.AbsoluteUri;
+				xmlNodeRepoUrl.Value = new UriBuilder(xmlNodeRepoUrl.Value) { Host = ip }.Uri.AbsoluteUri;
 
 				SaveConfig(xmlDocument, ConfigType.RoomList);
 
@@ -420,19 +420,19 @@ namespace ConfigurationWizard.Tools
 		{
 			try
 			{
-				var serverFodler = GetServerFoder();
-				if (serverFodler == null)
+				var serverFolder = GetServerFolder();
+				if (serverFolder == null)
 					return;
-				var serverPath = Path.Combine(serverFodler, @"tomcat\bin\RestartService.exe");
+				var restartServicePath = Path.Combine(serverFolder, @"tomcat\bin\RestartService.exe");
 
-				if (!File.Exists(serverPath))
+				if (!File.Exists(restartServicePath))
 				{
 					return;
 				}
 
 				// The restart tool takes the service name as its argument.
-				var process = new System.Diagnostics.ProcessStartInfo(serverPath) { Arguments = "QuaveZoServer" };
-				System.Diagnostics.Process.Start(process);
+				var startInfo = new System.Diagnostics.ProcessStartInfo(restartServicePath) { Arguments = "QuaveZoServer" };
+				System.Diagnostics.Process.Start(startInfo);
 			}
 			catch (Exception)
 			{
@@ -599,8 +599,8 @@ namespace ConfigurationWizard.Tools
 				if (!File.Exists(appPath))
 					return;
 
-				var process = new System.Diagnostics.ProcessStartInfo(appPath) { WorkingDirectory = visualizerPath };
-				System.Diagnostics.Process.Start(process);
+				var startInfo = new System.Diagnostics.ProcessStartInfo(appPath) { WorkingDirectory = visualizerPath };
+				System.Diagnostics.Process.Start(startInfo);
 			}
 			catch (Exception)
 			{
@@ -624,7 +624,7 @@ namespace ConfigurationWizard.Tools
 					return;
 
 				var uri = new Uri(xmlNode.Value);
-				var uriDesignFixed = new Uri(uri, "designer").AbsoluteUri;
+				var designerUrl = new Uri(uri, "designer").AbsoluteUri;
 
 
 				// The shortcut goes on the all-users desktop, which needs administrator rights.
@@ -633,10 +633,10 @@ namespace ConfigurationWizard.Tools
 				dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
 				dynamic shortcut = shell.CreateShortcut(shortcutFile);
 				shortcut.Description = ShortcutName;
-				var server = GetServerFoder();
+				var server = GetServerFolder();
 				if (server != null)
 					shortcut.IconLocation = Path.Combine(server, "logo.ico");
-				shortcut.TargetPath = uriDesignFixed;
+				shortcut.TargetPath = designerUrl;
 
 				shortcut.Save();
 			}
@@ -654,19 +654,19 @@ namespace ConfigurationWizard.Tools
 		{
 			try
 			{
-				var serverFodler = GetServerFoder();
-				if (serverFodler == null)
+				var serverFolder = GetServerFolder();
+				if (serverFolder == null)
 					return;
-				var serverPath = Path.Combine(serverFodler, @"tomcat\bin\RestartService.exe");
+				var restartServicePath = Path.Combine(serverFolder, @"tomcat\bin\RestartService.exe");
 
-				if (!File.Exists(serverPath))
+				if (!File.Exists(restartServicePath))
 				{
 					return;
 				}
 
 				// The service name contains a space, so it is quoted as one argument.
-				var process = new System.Diagnostics.ProcessStartInfo(serverPath) { Arguments = "\"Quavezo Worker\"" };
-				System.Diagnostics.Process.Start(process);
+				var startInfo = new System.Diagnostics.ProcessStartInfo(restartServicePath) { Arguments = "\"Quavezo Worker\"" };
+				System.Diagnostics.Process.Start(startInfo);
 			}
 			catch (Exception)
 			{

@@ -106,7 +106,7 @@ namespace ServerGUI.ViewModel
                 // Each display may appear in a user's permissions at most once. A new permission
                 // takes the first display not yet used.
                 var usedDisplays = CurrentUser.Children.OfType<Permission>().ToArray().Select(p => p.DisplayId).ToList();
-                var availableDisplays = ConfigManager.GetConfig<ServerRoomsConfig>().GetDisplays().Where(x => !usedDisplays.Contains(x.Id)).Select(p => p);
+                var availableDisplays = ConfigManager.GetConfig<ServerRoomsConfig>().GetDisplays().Where(x => !usedDisplays.Contains(x.Id));
                 var availableDisplay = availableDisplays.FirstOrDefault();
                 // Nothing is added when every display already has a permission for this user.
                 if (availableDisplay != null)
@@ -134,8 +134,8 @@ namespace ServerGUI.ViewModel
 
             // Keeps user permissions consistent when a display or subregion is removed in another
             // panel.
-            Messenger.Default.Register<DisplayRemovedMessage>(this, messege => DeleteRemovedDisplay(messege.Id));
-            Messenger.Default.Register<SubregionRemovedMessage>(this, messege => DeleteRemovedSubregion(messege.Id));
+            Messenger.Default.Register<DisplayRemovedMessage>(this, message => DeleteRemovedDisplay(message.Id));
+            Messenger.Default.Register<SubregionRemovedMessage>(this, message => DeleteRemovedSubregion(message.Id));
         }
 
         #region Properties
