@@ -64,12 +64,12 @@ namespace Video.SourceCreation
                 // Format is STARTxSTOP, e.g. "10x60" gives Start 10 and Stop 60. When there are
                 // fewer than two parts the error is logged and the index error is caught; extra
                 // parts are ignored.
-                String[] tmpPlayRange = playRange.Split('x');
-                if (tmpPlayRange.Length != 2) logger.Error("Параметр play-range неверно сформирован. (" + playRange + ")");
+                String[] playRangeParts = playRange.Split('x');
+                if (playRangeParts.Length != 2) logger.Error("Параметр play-range неверно сформирован. (" + playRange + ")");
 
                 videoSourceMeta.PlayRange = new VideoSourceMeta.PlayRangeType();
-                videoSourceMeta.PlayRange.Start = StringToInt.ConvertStringToInt(tmpPlayRange[0].Trim());
-                videoSourceMeta.PlayRange.Stop = StringToInt.ConvertStringToInt(tmpPlayRange[1].Trim());
+                videoSourceMeta.PlayRange.Start = StringToInt.ConvertStringToInt(playRangeParts[0].Trim());
+                videoSourceMeta.PlayRange.Stop = StringToInt.ConvertStringToInt(playRangeParts[1].Trim());
             }
             catch (InvalidOperationException ex)
             {

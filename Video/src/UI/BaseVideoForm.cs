@@ -39,7 +39,7 @@ namespace Video.UI
         /// <summary>
         /// Set once the download has finished and OnInited has run.
         /// </summary>
-        protected bool d = false;
+        protected bool isDownloaded = false;
 
         private System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
         private Thread changePositionThread = null;
@@ -173,7 +173,7 @@ namespace Video.UI
             base.OnInited(pathToDownloadedFile);
 
             videoFrame = CreateVideoFrame();
-            d = true;
+            isDownloaded = true;
         }
 
         /// <summary>
