@@ -27,8 +27,8 @@ namespace PlayList.SourceCreation
             {
                 // First throws InvalidOperationException when no "duration" parameter exists; that
                 // and a bad number are swallowed, leaving Duration unset.
-                var ds = source.metainfo.parameter.First(a => a.name == "duration").Value.Trim();
-                meta.Duration = StringToInt.ConvertStringToInt(ds);
+                var duration = source.metainfo.parameter.First(a => a.name == "duration").Value.Trim();
+                meta.Duration = StringToInt.ConvertStringToInt(duration);
             }
             catch (FormatException)
             {
@@ -95,12 +95,12 @@ namespace PlayList.SourceCreation
                 // The value must match a StateType member name exactly, case included; an unknown
                 // name throws ArgumentException and State stays unset.
                 status = source.workparameters.First(a => a.name == "state").Value.Trim();
-                PlaylistSourceMeta.StateType sts;
+                PlaylistSourceMeta.StateType state;
                 // After Trim an empty value maps to initial instead of failing in Enum.Parse.
-                if (status == null || status.CompareTo(string.Empty) == 0) sts = PlaylistSourceMeta.StateType.initial;
-                else sts = (PlaylistSourceMeta.StateType)Enum.Parse(typeof(PlaylistSourceMeta.StateType), status);
+                if (status == null || status.CompareTo(string.Empty) == 0) state = PlaylistSourceMeta.StateType.initial;
+                else state = (PlaylistSourceMeta.StateType)Enum.Parse(typeof(PlaylistSourceMeta.StateType), status);
 
-                meta.State = sts;
+                meta.State = state;
             }
             catch (ArgumentException)
             {
@@ -112,11 +112,11 @@ namespace PlayList.SourceCreation
             {
             }
             // текущая позиция воспроизведения (current-play-position)(рабочий параметр)
-            string curpos = string.Empty;
+            string currentPlayPosition = string.Empty;
             try
             {
-                curpos = source.workparameters.First(a => a.name == "current-play-position").Value.Trim();
-                meta.CurretPlayPosition = StringToInt.ConvertStringToInt(curpos);
+                currentPlayPosition = source.workparameters.First(a => a.name == "current-play-position").Value.Trim();
+                meta.CurretPlayPosition = StringToInt.ConvertStringToInt(currentPlayPosition);
             }
             catch (FormatException)
             {
@@ -137,10 +137,10 @@ namespace PlayList.SourceCreation
 
             try
             {
-                var s = source.workparameters.First(a => a.name == "go-to-next").Value.Trim();
+                var goToNext = source.workparameters.First(a => a.name == "go-to-next").Value.Trim();
                 // Only "true" in any letter case gives true; any other present value gives false,
                 // and a missing parameter leaves GoNext unset.
-                meta.GoNext = s.ToLower().Equals("true");
+                meta.GoNext = goToNext.ToLower().Equals("true");
             }
             catch (FormatException)
             {
@@ -160,8 +160,8 @@ namespace PlayList.SourceCreation
 
             try
             {
-                var s = source.workparameters.First(a => a.name == "go-prev").Value.Trim();
-                meta.GoPrevious = s.ToLower().Equals("true");
+                var goPrev = source.workparameters.First(a => a.name == "go-prev").Value.Trim();
+                meta.GoPrevious = goPrev.ToLower().Equals("true");
             }
             catch (FormatException)
             {
@@ -182,10 +182,10 @@ namespace PlayList.SourceCreation
             // автостарт (autostart)(рабочий параметр)
             try
             {
-                var aut = source.workparameters.First(a => a.name == "autostart").Value.Trim();
+                var autostart = source.workparameters.First(a => a.name == "autostart").Value.Trim();
                 // A missing autostart leaves AutoStart unset, so Init then falls back to the saved
                 // State.
-                meta.AutoStart = aut.ToLower().Equals("true");
+                meta.AutoStart = autostart.ToLower().Equals("true");
             }
             catch (FormatException)
             {
@@ -206,10 +206,10 @@ namespace PlayList.SourceCreation
 
             try
             {
-                var s = source.workparameters.First(a => a.name == "loop").Value.Trim();
+                var loop = source.workparameters.First(a => a.name == "loop").Value.Trim();
                 // Same rule as the other flags: a missing loop parameter leaves Loop null and the
                 // form keeps its current loop setting.
-                meta.Loop = s.ToLower().Equals("true");
+                meta.Loop = loop.ToLower().Equals("true");
             }
             catch (FormatException)
             {

@@ -35,7 +35,7 @@ namespace PlayList.UI
         #endregion
 
         #region Declarations of Variables..
-        protected bool b = false;
+        protected bool isDownloaded = false;
         protected Thread changePositionThread = null;
         private Thread thread = null;
         #endregion
@@ -151,7 +151,7 @@ namespace PlayList.UI
         {
             base.OnInited(pathToDownloadedFile);
             videoFrame = CreateVideoFrame();
-            b = true;
+            isDownloaded = true;
         }
 
         #endregion
@@ -228,12 +228,12 @@ namespace PlayList.UI
         }
 
 
-        public virtual void GoNext(bool flag)
+        public virtual void GoNext(bool goNext)
         {
 
         }
 
-        public virtual void GoPrevious(bool flag)
+        public virtual void GoPrevious(bool goPrevious)
         {
 
         }

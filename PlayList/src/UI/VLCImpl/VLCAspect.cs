@@ -50,16 +50,16 @@ namespace PlayList.UI.VLCImpl
             // common divisor.
             int YVal = 100000;
             int XVal = (int)((float)YVal * orig);
-            int GCD = GreatCommonDenominator(XVal, YVal);
+            int GCD = GreatestCommonDivisor(XVal, YVal);
             return new Point2D(XVal / GCD, YVal / GCD);
         }
         /// <summary>
         /// A zero argument returns the other one; a zero X with Y 100000 gives divisor 100000 and
         /// the pair 0 and 1.
         /// </summary>
-        static int GreatCommonDenominator(int a, int b) // only if parameters be natural
+        static int GreatestCommonDivisor(int a, int b) // only if parameters be natural
         {
-            return b == 0 ? a : GreatCommonDenominator(b, a % b);
+            return b == 0 ? a : GreatestCommonDivisor(b, a % b);
         }
     }
 

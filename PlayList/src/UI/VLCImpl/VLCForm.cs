@@ -116,8 +116,8 @@ namespace PlayList.UI.VLCImpl
                 {
                     // Crop geometry in VLC's "WxH+X+Y" form; RgbSize is the region's far corner, e.g.
                     // far corner 640,480 at 10,20 gives 630x460+10+20.
-                    var RgbGeom = (RgbSize.X - RgbPosition.X) + "x" + (RgbSize.Y - RgbPosition.Y) + "+" + RgbPosition.X + "+" + RgbPosition.Y;
-                    _vlcControl.SetCropGeometry(RgbGeom);
+                    var cropGeometry = (RgbSize.X - RgbPosition.X) + "x" + (RgbSize.Y - RgbPosition.Y) + "+" + RgbPosition.X + "+" + RgbPosition.Y;
+                    _vlcControl.SetCropGeometry(cropGeometry);
                 }
                 catch (Exception e)
                 {
@@ -455,10 +455,10 @@ namespace PlayList.UI.VLCImpl
             }
         }
 
-        public override void GoNext(bool flag)
+        public override void GoNext(bool goNext)
         {
             // The host sends GoNext with every change; only true moves.
-            if (!flag) return;
+            if (!goNext) return;
             if (!_loop)
             {
                 if (!IsCurrentLast())
@@ -474,9 +474,9 @@ namespace PlayList.UI.VLCImpl
             }
         }
 
-        public override void GoPrevious(bool flag)
+        public override void GoPrevious(bool goPrevious)
         {
-            if (!flag) return;
+            if (!goPrevious) return;
             if (!IsCurrentFirst())
             {
                 _currentState = PlaylistSourceMeta.StateType.initial;
