@@ -30,21 +30,21 @@ namespace PlayList.ProcessCommunication
         protected override void SourceChange(ISourceMeta sourceMeta)
         {
             base.SourceChange(sourceMeta);
-            VideoSourceMeta video = (VideoSourceMeta)sourceMeta;
-            BaseVideoForm videooo = (BaseVideoForm)form;
-            if (!videooo.WasError())
+            VideoSourceMeta videoSourceMeta = (VideoSourceMeta)sourceMeta;
+            BaseVideoForm videoForm = (BaseVideoForm)form;
+            if (!videoForm.WasError())
             {
-                if (video.Loop.HasValue)
-                    videooo.IsLoop = video.Loop.Value;
+                if (videoSourceMeta.Loop.HasValue)
+                    videoForm.IsLoop = videoSourceMeta.Loop.Value;
                 else
                 {
-                    if (video.State.HasValue)
-                        videooo.State = (VideoSourceMeta.StateType)video.State;
-                    if (video.CurretPlayPosition.HasValue)
-                        videooo.Position = (int)video.CurretPlayPosition;
+                    if (videoSourceMeta.State.HasValue)
+                        videoForm.State = (VideoSourceMeta.StateType)videoSourceMeta.State;
+                    if (videoSourceMeta.CurretPlayPosition.HasValue)
+                        videoForm.Position = (int)videoSourceMeta.CurretPlayPosition;
 
-                    if (video.AspectRatio != null)
-                        videooo.AspectRatio = video.AspectRatio;
+                    if (videoSourceMeta.AspectRatio != null)
+                        videoForm.AspectRatio = videoSourceMeta.AspectRatio;
                 }
             }
         }

@@ -24,11 +24,11 @@ namespace PlayList.SourceCreation
         protected override void AssignMetaInfo(Persistence.XSD.sourceType source, ISourceMeta sourceMeta)
         {
             base.AssignMetaInfo(source, sourceMeta);
-            VideoSourceMeta pictureSource = (VideoSourceMeta)sourceMeta;
+            VideoSourceMeta videoSourceMeta = (VideoSourceMeta)sourceMeta;
             try
             {
                 string duration = source.metainfo.parameter.First(a => a.name == "duration").Value.Trim();
-                pictureSource.Duration = StringToInt.ConvertStringToInt(duration);
+                videoSourceMeta.Duration = StringToInt.ConvertStringToInt(duration);
             }
             catch (FormatException) { }
             catch (OverflowException) { }
@@ -44,7 +44,7 @@ namespace PlayList.SourceCreation
         protected override void AssignWorkParameters(Persistence.XSD.sourceType source, ISourceMeta sourceMeta)
         {
             base.AssignWorkParameters(source, sourceMeta);
-            VideoSourceMeta pictureSource = (VideoSourceMeta)sourceMeta;
+            VideoSourceMeta videoSourceMeta = (VideoSourceMeta)sourceMeta;
             string playRange = string.Empty;
             try
             {
@@ -55,9 +55,9 @@ namespace PlayList.SourceCreation
                 string[] range = playRange.Split('x');
                 if (range.Length != 2)
                     logger.Error("Параметр play-range неверно сформирован. (" + playRange + ")");
-                pictureSource.PlayRange = new VideoSourceMeta.PlayRangeType();
-                pictureSource.PlayRange.Start = StringToInt.ConvertStringToInt(range[0].Trim());
-                pictureSource.PlayRange.Stop = StringToInt.ConvertStringToInt(range[1].Trim());
+                videoSourceMeta.PlayRange = new VideoSourceMeta.PlayRangeType();
+                videoSourceMeta.PlayRange.Start = StringToInt.ConvertStringToInt(range[0].Trim());
+                videoSourceMeta.PlayRange.Stop = StringToInt.ConvertStringToInt(range[1].Trim());
             }
             catch (InvalidOperationException) { }
             catch (ArgumentNullException) { }
@@ -77,7 +77,7 @@ namespace PlayList.SourceCreation
                     value = VideoSourceMeta.StateType.initial;
                 else
                     value = (VideoSourceMeta.StateType)Enum.Parse(typeof(VideoSourceMeta.StateType), state);
-                pictureSource.State = value;
+                videoSourceMeta.State = value;
             }
             catch (ArgumentException) { }
             catch (InvalidOperationException) { }
@@ -86,7 +86,7 @@ namespace PlayList.SourceCreation
             try
             {
                 string curretPlayPos = source.workparameters.First(a => a.name == "current-play-position").Value.Trim();
-                pictureSource.CurretPlayPosition = StringToInt.ConvertStringToInt(curretPlayPos);
+                videoSourceMeta.CurretPlayPosition = StringToInt.ConvertStringToInt(curretPlayPos);
             }
             catch (FormatException) { }
             catch (OverflowException) { }
@@ -98,7 +98,7 @@ namespace PlayList.SourceCreation
             {
                 string autoStart = source.workparameters.First(a => a.name == "autostart").Value.Trim();
                 // Any value other than "true", case ignored, gives false.
-                pictureSource.AutoStart = autoStart.ToLower().Equals("true");
+                videoSourceMeta.AutoStart = autoStart.ToLower().Equals("true");
             }
             catch (FormatException) { }
             catch (OverflowException) { }
@@ -109,7 +109,7 @@ namespace PlayList.SourceCreation
             try
             {
                 string loop = source.workparameters.First(a => a.name == "loop").Value.Trim();
-                pictureSource.Loop = loop.ToLower().Equals("true");
+                videoSourceMeta.Loop = loop.ToLower().Equals("true");
             }
             catch (FormatException) { }
             catch (OverflowException) { }

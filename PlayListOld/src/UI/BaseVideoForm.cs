@@ -19,7 +19,7 @@ namespace PlayList.UI
         private System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
         private Control _viewFrame = new Control() { BackColor = Color.Black };
 
-        protected bool b = false;
+        protected bool isDownloaded = false;
         protected Thread changePositionThread = null;
         private Thread thread = null;
 
@@ -121,12 +121,12 @@ namespace PlayList.UI
         }
 
         /// <summary>
-        /// Flag b is set only after the base has finished its own handling.
+        /// Flag isDownloaded is set only after the base has finished its own handling.
         /// </summary>
         protected override void OnInited(string pathToDownloadedFile)
         {
             base.OnInited(pathToDownloadedFile);
-            b = true;
+            isDownloaded = true;
         }
 
 
