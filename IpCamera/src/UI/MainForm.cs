@@ -14,7 +14,7 @@ namespace IpCamera.UI
 	public class MainForm : BasePluginForm
 	{
 		private Vlc.DotNet.Forms.VlcControl _vlcControl;
-		private Vlc.DotNet.Core.Medias.LocationMedia _pathMedia;
+		private Vlc.DotNet.Core.Medias.LocationMedia _locationMedia;
 
 		private Mutex _videoMutex;
 		private string _pathToDownloadedFile;
@@ -80,9 +80,9 @@ namespace IpCamera.UI
 			}
 			_vlcControl.Playing += _vlcControl_Playing;
 			
-			_pathMedia = new Vlc.DotNet.Core.Medias.LocationMedia(_url);
+			_locationMedia = new Vlc.DotNet.Core.Medias.LocationMedia(_url);
 			
-			_vlcControl.Media = _pathMedia;
+			_vlcControl.Media = _locationMedia;
 			_controlWrapper.Controls.Add(_vlcControl);
 			if (_state == IpCameraSourceMeta.StateType.start) _vlcControl.Play();
 
