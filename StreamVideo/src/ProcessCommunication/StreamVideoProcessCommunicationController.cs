@@ -29,14 +29,14 @@ namespace StreamVideo.ProcessCommunication
             base.SourceChange(sourceMeta);
 
             // The cast throws when the meta is of another type.
-            StreamVideoSourceMeta smeta = (StreamVideoSourceMeta)sourceMeta;
+            StreamVideoSourceMeta videoSourceMeta = (StreamVideoSourceMeta)sourceMeta;
 
-            MainForm f = (MainForm)form;
+            MainForm videoForm = (MainForm)form;
             // The aspect ratio is applied only when the form has reported no error, and a null
             // value leaves the current one in place.
-            if (!f.WasError())
+            if (!videoForm.WasError())
             {
-                if (smeta.AspectRatio != null) f.AspectRatio = smeta.AspectRatio;
+                if (videoSourceMeta.AspectRatio != null) videoForm.AspectRatio = videoSourceMeta.AspectRatio;
             }
         }
 

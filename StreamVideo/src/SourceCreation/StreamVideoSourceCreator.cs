@@ -34,7 +34,7 @@ namespace StreamVideo.SourceCreation
             base.AssignMetaInfo(source, sourceMeta);
             // The cast throws when the meta is of another type, so callers must pass a
             // StreamVideoSourceMeta.
-            StreamVideoSourceMeta csourceMeta = (StreamVideoSourceMeta)sourceMeta;
+            StreamVideoSourceMeta videoSourceMeta = (StreamVideoSourceMeta)sourceMeta;
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace StreamVideo.SourceCreation
         protected override void AssignWorkParameters(sourceType source, ISourceMeta sourceMeta)
         {
             base.AssignWorkParameters(source, sourceMeta);
-            StreamVideoSourceMeta csourceMeta = (StreamVideoSourceMeta)sourceMeta;
+            StreamVideoSourceMeta videoSourceMeta = (StreamVideoSourceMeta)sourceMeta;
 
             try
             {
@@ -53,10 +53,10 @@ namespace StreamVideo.SourceCreation
                 // and a null list or null value throws NullReferenceException or
                 // ArgumentNullException; each of these is caught, so AutoStart is left unchanged,
                 // null by default.
-                string autostartstr = source.workparameters.First(a=>a.name == "autostart").Value.Trim();
+                string autoStartParameter = source.workparameters.First(a=>a.name == "autostart").Value.Trim();
                 // The comparison ignores case and surrounding spaces, so " True " gives true and
                 // any other text gives false.
-                csourceMeta.AutoStart = autostartstr.ToLower().Equals("true");
+                videoSourceMeta.AutoStart = autoStartParameter.ToLower().Equals("true");
             }
             catch (FormatException){}
             catch (OverflowException){}

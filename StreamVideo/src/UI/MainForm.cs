@@ -37,7 +37,7 @@ namespace StreamVideo.UI
         /// <summary>
         /// Ресурс отображаемого видео.
         /// </summary>
-        private LocationMedia _pathMedia;
+        private LocationMedia _locationMedia;
 
         /// <summary>
         /// Мьютекс синхронизации работы плагина видео изображений.
@@ -125,9 +125,9 @@ namespace StreamVideo.UI
             try
             {
                 //Set video crop; RgbSize is the far corner of the region
-                string strGeometry = (RgbSize.X - RgbPosition.X) + "x" + (RgbSize.Y - RgbPosition.Y) + "+" + RgbPosition.X + "+" + RgbPosition.Y;
+                string cropGeometry = (RgbSize.X - RgbPosition.X) + "x" + (RgbSize.Y - RgbPosition.Y) + "+" + RgbPosition.X + "+" + RgbPosition.Y;
 
-                _vlcControl.SetCropGeometry(strGeometry);
+                _vlcControl.SetCropGeometry(cropGeometry);
             }
             catch (Exception ex)
             {
@@ -137,8 +137,8 @@ namespace StreamVideo.UI
 
             //to play video from URL
             _vlcControl.Playing += _vlcControl_Playing;
-            _pathMedia = new LocationMedia(_url);
-            _vlcControl.Media = _pathMedia;
+            _locationMedia = new LocationMedia(_url);
+            _vlcControl.Media = _locationMedia;
             
             _controlWrapper.Controls.Add(_vlcControl);
             if (_state == StreamVideoSourceMeta.StateType.start) _vlcControl.Play();
@@ -175,13 +175,13 @@ namespace StreamVideo.UI
 
         public override void Init(ISourceMeta source)
         {
-            StreamVideoSourceMeta csource = (StreamVideoSourceMeta)source;
+            StreamVideoSourceMeta videoSourceMeta = (StreamVideoSourceMeta)source;
             _url = source.ContentURL;
             // A null aspect ratio in the meta keeps the value that was already set.
-            if(csource.AspectRatio!=null)
-                _aspectRatio = csource.AspectRatio;
+            if(videoSourceMeta.AspectRatio!=null)
+                _aspectRatio = videoSourceMeta.AspectRatio;
             // A stream plays unless autostart is false.
-            if (csource.AutoStart != false) _state = StreamVideoSourceMeta.StateType.start;
+            if (videoSourceMeta.AutoStart != false) _state = StreamVideoSourceMeta.StateType.start;
             base.Init(source);
         }
 
