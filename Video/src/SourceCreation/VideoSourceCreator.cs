@@ -96,8 +96,7 @@ namespace Video.SourceCreation
                 state = source.workparameters.First(a => a.name == "state").Value.Trim();
                 // An empty value means initial; any other value must match a StateType name
                 // exactly, or an ArgumentException is thrown and State stays null.
-                VideoSourceMeta.StateType tmp = (state == null || state.CompareTo(String.Empty) == 0) ? VideoSourceMeta.StateType.initial : (VideoSourceMeta.StateType)Enum.Parse(typeof(VideoSourceMeta.StateType), state);
-                videoSourceMeta.State = tmp;
+                videoSourceMeta.State = (state == null || state.CompareTo(String.Empty) == 0) ? VideoSourceMeta.StateType.initial : (VideoSourceMeta.StateType)Enum.Parse(typeof(VideoSourceMeta.StateType), state);
             }
             catch (ArgumentException ex)
             {
