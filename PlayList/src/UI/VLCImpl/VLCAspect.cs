@@ -19,8 +19,8 @@ namespace PlayList.UI.VLCImpl
                 // Example: 1920x1080 gives 1.77777..., so X is about 177777 over 100000, reduced
                 // by their common divisor.
                 var modifyParam = AspectRatioHelper.ModifyParam(new Ratio(Original.Width, Original.Height));
-                retVal.Width = (int)(modifyParam.X);
-                retVal.Height = (int)(modifyParam.Y);
+                retVal.Width = modifyParam.X;
+                retVal.Height = modifyParam.Y;
             }
 
             return retVal;
@@ -49,7 +49,7 @@ namespace PlayList.UI.VLCImpl
             // Fixed denominator gives five decimal places of precision before reducing by the
             // common divisor.
             int YVal = 100000;
-            int XVal = (int)((float)YVal * orig);
+            int XVal = (int)(YVal * orig);
             int GCD = GreatestCommonDivisor(XVal, YVal);
             return new Point2D(XVal / GCD, YVal / GCD);
         }
