@@ -23,7 +23,6 @@ namespace StreamVideo.ProcessCommunication
             return new StreamVideoSourceCreator();
         }
 
-        /// <Доки_Копия_From="Plugins/ProcessCommunication/SourceChange.cs" />
         protected override void SourceChange(ISourceMeta sourceMeta)
         {
             base.SourceChange(sourceMeta);
