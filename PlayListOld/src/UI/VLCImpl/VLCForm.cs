@@ -102,8 +102,8 @@ namespace PlayList.UI.VLCImpl
                 {
                     // Crop geometry has the form WxH+X+Y, e.g. 640x480+100+50 for a 640 by 480
                     // region at 100,50.
-                    string _crop = RgbSize.X + "x" + RgbSize.Y + "+" + RgbPosition.X + "+" + RgbPosition.Y;
-                    _vlcControl.SetCropGeometry(_crop);
+                    string cropGeometry = RgbSize.X + "x" + RgbSize.Y + "+" + RgbPosition.X + "+" + RgbPosition.Y;
+                    _vlcControl.SetCropGeometry(cropGeometry);
                 }
                 catch (Exception ex)
                 {
