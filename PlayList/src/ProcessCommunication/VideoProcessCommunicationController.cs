@@ -26,21 +26,21 @@ namespace PlayList.ProcessCommunication
         protected override void SourceChange(ISourceMeta sourceMeta)
         {
             base.SourceChange(sourceMeta);
-            PlaylistSourceMeta source = (PlaylistSourceMeta)sourceMeta;
-            BaseVideoForm target = (BaseVideoForm)form;
+            PlaylistSourceMeta playlistSourceMeta = (PlaylistSourceMeta)sourceMeta;
+            BaseVideoForm videoForm = (BaseVideoForm)form;
             // After a player error every command is dropped.
-            if (!target.WasError())
+            if (!videoForm.WasError())
             {
-                if (source.Loop != null) target.IsLoop = source.Loop.Value;
+                if (playlistSourceMeta.Loop != null) videoForm.IsLoop = playlistSourceMeta.Loop.Value;
                 else
                 {
                     // Moves come before State and Position, but the move itself runs later on the
                     // UI thread.
-                    target.GoNext(source.GoNext);
-                    target.GoPrevious(source.GoPrevious);
-                    if (source.State != null) target.State = source.State.Value;
-                    if (source.CurretPlayPosition != null) target.Position = source.CurretPlayPosition.Value;
-                    if (source.AspectRatio != null) target.AspectRatio = source.AspectRatio;
+                    videoForm.GoNext(playlistSourceMeta.GoNext);
+                    videoForm.GoPrevious(playlistSourceMeta.GoPrevious);
+                    if (playlistSourceMeta.State != null) videoForm.State = playlistSourceMeta.State.Value;
+                    if (playlistSourceMeta.CurretPlayPosition != null) videoForm.Position = playlistSourceMeta.CurretPlayPosition.Value;
+                    if (playlistSourceMeta.AspectRatio != null) videoForm.AspectRatio = playlistSourceMeta.AspectRatio;
                 }
             }
         }
