@@ -64,12 +64,12 @@ namespace Video.SourceCreation
                 // Format is STARTxSTOP, e.g. "10x60" gives Start 10 and Stop 60. When there are
                 // fewer than two parts the error is logged and the index error is caught; extra
                 // parts are ignored.
-                String[] tmpPlayRange = playRange.Split('x');
-                if (tmpPlayRange.Length != 2) logger.Error("Параметр play-range неверно сформирован. (" + playRange + ")");
+                String[] playRangeParts = playRange.Split('x');
+                if (playRangeParts.Length != 2) logger.Error("Параметр play-range неверно сформирован. (" + playRange + ")");
 
                 videoSourceMeta.PlayRange = new VideoSourceMeta.PlayRangeType();
-                videoSourceMeta.PlayRange.Start = StringToInt.ConvertStringToInt(tmpPlayRange[0].Trim());
-                videoSourceMeta.PlayRange.Stop = StringToInt.ConvertStringToInt(tmpPlayRange[1].Trim());
+                videoSourceMeta.PlayRange.Start = StringToInt.ConvertStringToInt(playRangeParts[0].Trim());
+                videoSourceMeta.PlayRange.Stop = StringToInt.ConvertStringToInt(playRangeParts[1].Trim());
             }
             catch (InvalidOperationException ex)
             {
@@ -96,8 +96,7 @@ namespace Video.SourceCreation
                 state = source.workparameters.First(a => a.name == "state").Value.Trim();
                 // An empty value means initial; any other value must match a StateType name
                 // exactly, or an ArgumentException is thrown and State stays null.
-                VideoSourceMeta.StateType tmp = (state == null || state.CompareTo(String.Empty) == 0) ? VideoSourceMeta.StateType.initial : (VideoSourceMeta.StateType)Enum.Parse(typeof(VideoSourceMeta.StateType), state);
-                videoSourceMeta.State = tmp;
+                videoSourceMeta.State = (state == null || state.CompareTo(String.Empty) == 0) ? VideoSourceMeta.StateType.initial : (VideoSourceMeta.StateType)Enum.Parse(typeof(VideoSourceMeta.StateType), state);
             }
             catch (ArgumentException ex)
             {

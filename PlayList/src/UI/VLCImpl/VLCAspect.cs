@@ -19,8 +19,8 @@ namespace PlayList.UI.VLCImpl
                 // Example: 1920x1080 gives 1.77777..., so X is about 177777 over 100000, reduced
                 // by their common divisor.
                 var modifyParam = AspectRatioHelper.ModifyParam(new Ratio(Original.Width, Original.Height));
-                retVal.Width = (int)(modifyParam.X);
-                retVal.Height = (int)(modifyParam.Y);
+                retVal.Width = modifyParam.X;
+                retVal.Height = modifyParam.Y;
             }
 
             return retVal;
@@ -49,17 +49,17 @@ namespace PlayList.UI.VLCImpl
             // Fixed denominator gives five decimal places of precision before reducing by the
             // common divisor.
             int YVal = 100000;
-            int XVal = (int)((float)YVal * orig);
-            int GCD = GreatCommonDenominator(XVal, YVal);
+            int XVal = (int)(YVal * orig);
+            int GCD = GreatestCommonDivisor(XVal, YVal);
             return new Point2D(XVal / GCD, YVal / GCD);
         }
         /// <summary>
         /// A zero argument returns the other one; a zero X with Y 100000 gives divisor 100000 and
         /// the pair 0 and 1.
         /// </summary>
-        static int GreatCommonDenominator(int a, int b) // only if parameters be natural
+        static int GreatestCommonDivisor(int a, int b) // only if parameters be natural
         {
-            return b == 0 ? a : GreatCommonDenominator(b, a % b);
+            return b == 0 ? a : GreatestCommonDivisor(b, a % b);
         }
     }
 
