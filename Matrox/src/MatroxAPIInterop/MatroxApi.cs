@@ -209,7 +209,7 @@ namespace Matrox.MatroxAPIInterop
 			// the status at call time.
 			RefreshInputsInfo();
 			var inputs = new List<Input>();
-			var name = 0;
+			var orderId = 0;
 			foreach (VIDEOWALL_STREAM_CONFIG item in _videowall_stream_config)
 			{
 				inputs.Add(
@@ -218,10 +218,10 @@ namespace Matrox.MatroxAPIInterop
 						ID = (int)item.dwInputID,
 						Width = item.dwWidth,
 						Height = item.dwHeight,
-						Available = StreamStatus((uint) name),
-						OrderID = name
+						Available = StreamStatus((uint) orderId),
+						OrderID = orderId
 					});
-				name++;
+				orderId++;
 			}
 			return inputs;
 		}
@@ -305,9 +305,9 @@ namespace Matrox.MatroxAPIInterop
 			}
 		}
 
-		private void WriteToVideoWallDesktop(VIDEOWALL_DESKTOP vIDEOWALL_DESKTOP)
+		private void WriteToVideoWallDesktop(VIDEOWALL_DESKTOP desktop)
 		{
-			Marshal.StructureToPtr(vIDEOWALL_DESKTOP, ptrToVideoWallDesktop, false);
+			Marshal.StructureToPtr(desktop, ptrToVideoWallDesktop, false);
 		}
 		public Color GetMatroxColor()
 		{
@@ -373,39 +373,38 @@ namespace Matrox.MatroxAPIInterop
 			connectionSuccess = false;
 			try
 			{
-				uint strformat = 0;
-				GetFormat(orderInputId, ref strformat);
+				uint streamFormat = 0;
+				GetFormat(orderInputId, ref streamFormat);
 
-				// Takes a copy of the cached entry; the name hides the field for the rest of this
-				// method.
-				VIDEOWALL_STREAM_CONFIG _videowall_stream_config = this._videowall_stream_config[orderInputId];
-				_videowall_stream_config.dwInputFlags |= INPUT_STREAM_PREVIEW;
+				// Takes a copy of the cached entry.
+				VIDEOWALL_STREAM_CONFIG streamConfig = _videowall_stream_config[orderInputId];
+				streamConfig.dwInputFlags |= INPUT_STREAM_PREVIEW;
 				// Only streams whose format equals one of the two combined flag values are opened.
 				// Any other format returns without touching the board.
-				if (StreamStatus(orderInputId) && (strformat == INPUT_STREAM_RGB || strformat == INPUT_STREAM_YUV))
+				if (StreamStatus(orderInputId) && (streamFormat == INPUT_STREAM_RGB || streamFormat == INPUT_STREAM_YUV))
 				{
 					
-					var streamId = OpenStream(_videowall_stream_config.dwBoardID, _videowall_stream_config.dwInputID, 0);
+					var streamId = OpenStream(streamConfig.dwBoardID, streamConfig.dwInputID, 0);
 					if (streamId != 0)
 					{
-						var attahStatus = AttachStream(_videowall_stream_config.dwStreamID, (IntPtr)formHandle);
-						if (attahStatus == 1)
+						var attachStatus = AttachStream(streamConfig.dwStreamID, (IntPtr)formHandle);
+						if (attachStatus == 1)
 						{
 							// Points at this input's slot in the config buffer: orderInputId times
 							// the structure size past its start. The copy with the preview flag is
 							// written into it first.
 							var slot = IntPtr.Add(pointerToStreamConfigArray, Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG)) * (int)orderInputId);
-							Marshal.StructureToPtr(_videowall_stream_config, slot, false);
-							var hr = SetStream(_videowall_stream_config.dwStreamID, slot);
+							Marshal.StructureToPtr(streamConfig, slot, false);
+							var hr = SetStream(streamConfig.dwStreamID, slot);
 							if (hr == 1)
 							{
 								connectionSuccess = true;
-								_formHandleToInputId[formHandle] =  _videowall_stream_config.dwInputID;
+								_formHandleToInputId[formHandle] =  streamConfig.dwInputID;
 							}
 						}
 					}
 				}
-				return _videowall_stream_config.dwStreamID;
+				return streamConfig.dwStreamID;
 			}
 			catch (Exception ex)
 			{

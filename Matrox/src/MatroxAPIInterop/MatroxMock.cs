@@ -61,14 +61,14 @@ namespace Matrox.MatroxAPIInterop
 
         public Dictionary<uint, Bitmap> GetPreviews(uint[] streamIds)
         {
-            var resilt = new Dictionary<uint, Bitmap>();
+            var result = new Dictionary<uint, Bitmap>();
             foreach (uint id in streamIds)
             {
                 // The previews are blank 800x600 bitmaps that the caller must dispose.
-                resilt[id] = new Bitmap(800, 600);
+                result[id] = new Bitmap(800, 600);
             }
 
-            return resilt;
+            return result;
         }
 
         public int OnDisable(uint orderInputId, IntPtr hWnd)

@@ -110,8 +110,8 @@ namespace Matrox.ProcessCommunication
                 // deleted by hand is only rewritten after some input changes.
                 if (InputsNotChanged(newInputs)) return;
 
-                var vw = Path.Combine(ConfigurationManager.Instance.Configuration.Plugins.Videowall.InputsPath);
-                if (!Directory.Exists(vw)) Directory.CreateDirectory(vw);
+                var inputsPath = Path.Combine(ConfigurationManager.Instance.Configuration.Plugins.Videowall.InputsPath);
+                if (!Directory.Exists(inputsPath)) Directory.CreateDirectory(inputsPath);
 
                 var inputs = ConfigurationManager.Instance.Configuration.Plugins.Videowall.Inputs;
 
@@ -130,7 +130,7 @@ namespace Matrox.ProcessCommunication
                     }
                     // The file name follows the display name, so renaming an input in the config
                     // writes a new file and leaves the old one.
-                    var filename = vw + "/" + name + ".vmfu";
+                    var filename = inputsPath + "/" + name + ".vmfu";
 
                     // Unavailable inputs lose their description file so they stop being offered;
                     // delete failures are ignored and retried on the next change.

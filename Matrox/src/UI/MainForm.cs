@@ -177,12 +177,12 @@ namespace Matrox.UI
             get { return base.MediaSize; }
             set
             {
-                int oldWith = base.MediaSize.Width;
+                int oldWidth = base.MediaSize.Width;
                 int oldHeight = base.MediaSize.Height;
                 
                 base.MediaSize = value;
                
-                if (oldHeight != value.Height || oldWith != value.Width) Crop();
+                if (oldHeight != value.Height || oldWidth != value.Width) Crop();
             }
         }
 
