@@ -232,13 +232,12 @@ namespace Matrox.MatroxAPIInterop
 			// another, each Marshal.SizeOf(VIDEOWALL_STREAM_CONFIG) bytes apart. The previous
 			// buffer is freed first.
 			Marshal.FreeHGlobal(pointerToStreamConfigArray);
-			pointerToStreamConfigArray = (IntPtr)MarshalToPointerVideoWallStreamConfigArray(_videowall_stream_config);
+			pointerToStreamConfigArray = MarshalToPointerVideoWallStreamConfigArray(_videowall_stream_config);
 			QueryStreams(pointerToStreamConfigArray);
 			_videowall_stream_config = new VIDEOWALL_STREAM_CONFIG[_streams_count];
 			for (int i = 0; i < _streams_count; i++)
 			{
-				var temp = (VIDEOWALL_STREAM_CONFIG)Marshal.PtrToStructure(IntPtr.Add(pointerToStreamConfigArray, i * Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG))), typeof(VIDEOWALL_STREAM_CONFIG));
-				_videowall_stream_config[i] = temp;
+				_videowall_stream_config[i] = (VIDEOWALL_STREAM_CONFIG)Marshal.PtrToStructure(IntPtr.Add(pointerToStreamConfigArray, i * Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG))), typeof(VIDEOWALL_STREAM_CONFIG));
 			}
 		}
 
@@ -249,7 +248,7 @@ namespace Matrox.MatroxAPIInterop
 		public void CallApiFunc()
 		{
 			ptrToVideoWallDesktop = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(VIDEOWALL_DESKTOP)));
-			GetDesktop((IntPtr)ptrToVideoWallDesktop);
+			GetDesktop(ptrToVideoWallDesktop);
 			_videowall_desktop = MarshalToStructureVideoWallDesktop(ptrToVideoWallDesktop);
 			// Desktop flags are replaced, not combined, so any other flags the driver reported are
 			// dropped before SetDesktop.
@@ -261,14 +260,13 @@ namespace Matrox.MatroxAPIInterop
 			_streams_count = QueryStreams(IntPtr.Zero);
 			_videowall_stream_config = new VIDEOWALL_STREAM_CONFIG[_streams_count];
 			//get an array of structure of video wall streams
-			pointerToStreamConfigArray = (IntPtr)MarshalToPointerVideoWallStreamConfigArray(_videowall_stream_config);
+			pointerToStreamConfigArray = MarshalToPointerVideoWallStreamConfigArray(_videowall_stream_config);
 			
 			QueryStreams(pointerToStreamConfigArray);
 			_videowall_stream_config = new VIDEOWALL_STREAM_CONFIG[_streams_count];
 			for (int i = 0; i < _streams_count; i++)
 			{
-				var temp = (VIDEOWALL_STREAM_CONFIG)Marshal.PtrToStructure(IntPtr.Add(pointerToStreamConfigArray, i * Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG))), typeof(VIDEOWALL_STREAM_CONFIG));
-				_videowall_stream_config[i] = temp;
+				_videowall_stream_config[i] = (VIDEOWALL_STREAM_CONFIG)Marshal.PtrToStructure(IntPtr.Add(pointerToStreamConfigArray, i * Marshal.SizeOf(typeof(VIDEOWALL_STREAM_CONFIG))), typeof(VIDEOWALL_STREAM_CONFIG));
 			}
 			try{
 			// The configured preview size is passed by pointer because the driver may change it.
@@ -427,7 +425,7 @@ namespace Matrox.MatroxAPIInterop
 			{
 				var selectedStream = _videowall_stream_config[orderInputId];
 				{
-					DetachStream(selectedStream.dwStreamID, (IntPtr)hWnd);
+					DetachStream(selectedStream.dwStreamID, hWnd);
 				    if (!_formHandleToInputId.Any(f => f.Key != (int)hWnd && f.Value == selectedStream.dwInputID))
 				    {
                         CloseStream(selectedStream.dwStreamID);

@@ -151,8 +151,7 @@ namespace Matrox.UI
                 // 5 seconds.
                 if(InputId.HasValue)
                 {
-                    int input = InputId.Value;
-                    ConnectAsync(input);
+                    ConnectAsync(InputId.Value);
                 }
 
                 _controlWrapper.SizeChanged += ControlWrapperSizeChanged;
