@@ -174,17 +174,17 @@ namespace MatroxNetApi.Visualization
                     {
                         // Uses this module's own creator, not the sourceCreator argument. The cast
                         // throws for any other meta type, and the catch below swallows that.
-                        var createSource = (MatroxNetApiSourceMeta)this._sourceCreator.CreateSource(source);
+                        var sourceMeta = (MatroxNetApiSourceMeta)this._sourceCreator.CreateSource(source);
                         // A window is added only when both position and size are known.
-                        if (createSource.XYPosition != null && createSource.Size != null)
+                        if (sourceMeta.XYPosition != null && sourceMeta.Size != null)
                         {
                             // Aspect is kept unless AspectRatio is exactly "no". For example,
                             // "yes" gives true, and both "no" and null give false.
-                            var keepAspectRatio = createSource.AspectRatio != null && !createSource.AspectRatio.Equals("no");
-                            this._matrox.AddWindow(createSource.ID, createSource.InputName, createSource.XYPosition.Value.X, createSource.XYPosition.Value.Y, createSource.Size.Value.Width, createSource.Size.Value.Height, keepAspectRatio, createSource.Zindex ?? 0, createSource.ShowHeader ?? false, createSource.HeaderText);
+                            var keepAspectRatio = sourceMeta.AspectRatio != null && !sourceMeta.AspectRatio.Equals("no");
+                            this._matrox.AddWindow(sourceMeta.ID, sourceMeta.InputName, sourceMeta.XYPosition.Value.X, sourceMeta.XYPosition.Value.Y, sourceMeta.Size.Value.Width, sourceMeta.Size.Value.Height, keepAspectRatio, sourceMeta.Zindex ?? 0, sourceMeta.ShowHeader ?? false, sourceMeta.HeaderText);
                             // Stored on the window so a later change that carries no AspectRatio
                             // can reuse it (see _SourceChange).
-                            this._matrox.SetWindowValue(createSource.ID, "aspect", keepAspectRatio.ToString());
+                            this._matrox.SetWindowValue(sourceMeta.ID, "aspect", keepAspectRatio.ToString());
 
                             // Restacks all windows after the add so the new window's z-index takes
                             // effect.
@@ -192,11 +192,11 @@ namespace MatroxNetApi.Visualization
 
                             // MediaSize is reported back only when the input has a positive width
                             // and height. Otherwise the host receives no SourceChange.
-                            var input = this._matrox.GetInputSource(createSource.InputName);
+                            var input = this._matrox.GetInputSource(sourceMeta.InputName);
                             if (input != null && input.Width > 0 && input.Height > 0)
                             {
-                                createSource.MediaSize = new Size(input.Width, input.Height);
-                                this.SendSourceChangeCommand(createSource);
+                                sourceMeta.MediaSize = new Size(input.Width, input.Height);
+                                this.SendSourceChangeCommand(sourceMeta);
                             }
                         }
                     }
@@ -218,32 +218,32 @@ namespace MatroxNetApi.Visualization
                     {
                         try
                         {
-                            var createSource = (MatroxNetApiSourceMeta)this._sourceCreator.CreateSource(source);
+                            var sourceMeta = (MatroxNetApiSourceMeta)this._sourceCreator.CreateSource(source);
 
-                            if (createSource.XYPosition != null && createSource.Size != null)
+                            if (sourceMeta.XYPosition != null && sourceMeta.Size != null)
                             {
                                 // With no AspectRatio in the change, the stored "aspect" value is
                                 // reused. A missing or unparsable value leaves this false.
                                 var keepAspectRatio = false;
-                                if (createSource.AspectRatio == null)
+                                if (sourceMeta.AspectRatio == null)
                                 {
-                                    var aspectRatio = this._matrox.GetWindowValue(createSource.ID, "aspect");
+                                    var aspectRatio = this._matrox.GetWindowValue(sourceMeta.ID, "aspect");
                                     bool.TryParse(aspectRatio, out keepAspectRatio);
                                 }
                                 else
                                 {
                                     // An explicit AspectRatio replaces the stored value.
-                                    keepAspectRatio = !createSource.AspectRatio.Equals("no");
-                                    this._matrox.SetWindowValue(createSource.ID, "aspect", keepAspectRatio.ToString());
+                                    keepAspectRatio = !sourceMeta.AspectRatio.Equals("no");
+                                    this._matrox.SetWindowValue(sourceMeta.ID, "aspect", keepAspectRatio.ToString());
                                 }
 
-                                this._matrox.SetWindow(createSource.ID, createSource.XYPosition.Value.X, createSource.XYPosition.Value.Y, createSource.Size.Value.Width, createSource.Size.Value.Height, keepAspectRatio);
+                                this._matrox.SetWindow(sourceMeta.ID, sourceMeta.XYPosition.Value.X, sourceMeta.XYPosition.Value.Y, sourceMeta.Size.Value.Width, sourceMeta.Size.Value.Height, keepAspectRatio);
                             }
 
                             // Runs even when position or size is missing. A null Zindex sets 0.
-                            this._matrox.SetWindowZindex(createSource.ID, createSource.Zindex ?? 0);
+                            this._matrox.SetWindowZindex(sourceMeta.ID, sourceMeta.Zindex ?? 0);
                             // The header is touched only when ShowHeader is given.
-                            if (createSource.ShowHeader != null) this._matrox.SetWindowText(createSource.ID, createSource.ShowHeader ?? false, createSource.HeaderText);
+                            if (sourceMeta.ShowHeader != null) this._matrox.SetWindowText(sourceMeta.ID, sourceMeta.ShowHeader ?? false, sourceMeta.HeaderText);
                         }
                         catch
                         {
@@ -283,8 +283,8 @@ namespace MatroxNetApi.Visualization
             string name = "Input " + input.InputId;
             if (inputsNames.Any(a => a.id == input.InputId))
             {
-                var inputName = inputsNames.FirstOrDefault(a => a.id == input.InputId);
-                if (inputName != null) name = inputName.name;
+                var inputItem = inputsNames.FirstOrDefault(a => a.id == input.InputId);
+                if (inputItem != null) name = inputItem.name;
             }
             var path = inputsPath + "/" + name + ".vmfu";
             try
@@ -342,8 +342,8 @@ namespace MatroxNetApi.Visualization
                     string name = "Input " + input.InputId;
                     if (inputsNames.Any(a => a.id == input.InputId))
                     {
-                        var inputName = inputsNames.FirstOrDefault(a => a.id == input.InputId);
-                        if (inputName != null) name = inputName.name;
+                        var inputItem = inputsNames.FirstOrDefault(a => a.id == input.InputId);
+                        if (inputItem != null) name = inputItem.name;
                     }
 
                     var path = inputsPath + "/" + name + ".vmfu";
