@@ -32,12 +32,12 @@ ConcurrencyMode = ConcurrencyMode.Single, IncludeExceptionDetailInFaults = true)
         {
             base.SourceChange(sourceMeta);
             MatroxStreamVideoSourceMeta sourceDataMeta = (MatroxStreamVideoSourceMeta)sourceMeta;
-            MainForm newForm = (MainForm)form;
+            MainForm mainForm = (MainForm)form;
             // After a form error the aspect value is not pushed to the form; a null aspect leaves
             // the form's current one.
-            if (!newForm.WasError()) 
+            if (!mainForm.WasError()) 
             {
-                if (sourceDataMeta.AspectRatio != null) newForm.AspectRatio = sourceDataMeta.AspectRatio;
+                if (sourceDataMeta.AspectRatio != null) mainForm.AspectRatio = sourceDataMeta.AspectRatio;
             }
         }
     }
