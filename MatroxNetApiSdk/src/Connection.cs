@@ -197,7 +197,7 @@ namespace MatroxNetApi.MatroxNetApiSdk
                 this._socket.Connect(MatroxHost, MatroxPort);
                 // Reads and discards the greeting up to the first '>', so the next Receive starts
                 // at a command reply.
-                var response = this.Receive();
+                this.Receive();
 
                 if (this._socket.Connected)
                     Logger.Debug("Connected");
