@@ -38,10 +38,10 @@ namespace Matrox.ProcessCommunication
         public MatroxProcessCommunicationController(Form formController)
         {
             _formController = formController;
-            _matroxController = new MatroxApi(formController);
-            _matroxController.CallApiFunc();
+            _matroxApi = new MatroxApi(formController);
+            _matroxApi.CallApiFunc();
 
-            var inputs = _matroxController.GetInputs();
+            var inputs = _matroxApi.GetInputs();
             RefreshInputs(inputs);
 
             _inputGettingThread = new Thread(GettingInputInfoProcess) { IsBackground = true };
@@ -65,7 +65,7 @@ namespace Matrox.ProcessCommunication
         #endregion
 
         private readonly Form _formController;
-        private readonly IMatroxApi _matroxController;
+        private readonly IMatroxApi _matroxApi;
 
         private List<Input> _inputs;
         private bool _disposed;
@@ -91,7 +91,7 @@ namespace Matrox.ProcessCommunication
             // open.
             CloseAllSources();
             _running = false;
-            _matroxController.Close();
+            _matroxApi.Close();
         }
 
         private bool InputsNotChanged(List<Input> newInputs)
@@ -202,7 +202,7 @@ namespace Matrox.ProcessCommunication
                     List<Input> inputs = null;
                     // The input query runs on the UI thread through the controller form. If that
                     // form is gone, Invoke throws and the poll is skipped.
-                    _formController.Invoke(new Action(() => inputs = _matroxController.GetInputs()));
+                    _formController.Invoke(new Action(() => inputs = _matroxApi.GetInputs()));
 
                     if (inputs != null)
                         RefreshInputs(inputs);
@@ -233,7 +233,7 @@ namespace Matrox.ProcessCommunication
                     }
                     // Previews are keyed by stream id, and forms without a stream (id 0) are left
                     // out of both lists.
-                    var streamPreviews = _matroxController.GetPreviews(ids);
+                    var streamPreviews = _matroxApi.GetPreviews(ids);
                     var newPreviewImages = new Dictionary<string, byte[]>();
                     foreach (var form in forms)
                     {
@@ -654,7 +654,7 @@ namespace Matrox.ProcessCommunication
                 // Each created source waits a second on its own background thread before its form
                 // is built.
                 Thread.Sleep(1000);
-                form = new MainForm(_matroxController);
+                form = new MainForm(_matroxApi);
                 // The closing handler is attached before Init so a form closed early still
                 // releases its input.
                 form.FormClosing += MainFormFormClosing;
@@ -694,7 +694,7 @@ namespace Matrox.ProcessCommunication
                 if (!form.InputId.HasValue || form.InputId.Value < 0) return;
                 // Releases the link between the input and this window handle before the handle is
                 // destroyed.
-                _matroxController.OnDisable((uint)form.InputId.Value, form.Handle);
+                _matroxApi.OnDisable((uint)form.InputId.Value, form.Handle);
             }
             catch (Exception ex)
             {
