@@ -258,7 +258,7 @@ namespace MatroxNetApi.MatroxNetApiSdk
                             // Reads in 256-byte chunks until a chunk contains '>', which marks the
                             // end of a reply. Every '>' is removed and the text is trimmed. For
                             // example, "OK\r\n>" gives "OK".
-                            var receivedBytesCount = this._socket.Receive(buffer, 0, 256, SocketFlags.None);
+                            var receivedBytesCount = this._socket.Receive(buffer, 0, buffer.Length, SocketFlags.None);
                             // Zero bytes means the peer closed the connection.
                             if (receivedBytesCount == 0)
                             {
