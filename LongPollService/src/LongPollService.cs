@@ -413,48 +413,48 @@ namespace LongPollService
         /// </summary>
         private static string URLEncode(string Url, bool SpaceAsPlus)
         {
-            string str = "";
-            char ch;
-            string str2;
+            string encoded = "";
+            char c;
+            string space;
             if (SpaceAsPlus)
             {
-                str2 = "+";
+                space = "+";
             }
             else
             {
-                str2 = "%20";
+                space = "%20";
             }
-            char[] ch3 = Url.ToCharArray();
+            char[] chars = Url.ToCharArray();
             for (int i = 0; i < Url.Length; i++)
             {
-                ch = ch3[i];
-                int num2 = ch;
-                bool flag;
-                if ((((num2 < 0x61) || (num2 > 0x7a)) && ((num2 < 0x41) || (num2 > 90))) && (((num2 < 0x30) || (num2 > 0x39)) && (((num2 != 0x2d) && (num2 != 0x2e)) && ((num2 != 0x5f) && (num2 != 0x7e)))))
+                c = chars[i];
+                int code = c;
+                bool unreserved;
+                if ((((code < 'a') || (code > 'z')) && ((code < 'A') || (code > 'Z'))) && (((code < '0') || (code > '9')) && (((code != '-') && (code != '.')) && ((code != '_') && (code != '~')))))
                 {
-                    flag = false;
+                    unreserved = false;
                 }
                 else
                 {
-                    flag = true;
+                    unreserved = true;
                 }
-                if (flag)
+                if (unreserved)
                 {
-                    str = str + ch;
+                    encoded = encoded + c;
                     continue;
                 }
-                if (num2 == 0x20)
+                if (code == ' ')
                 {
-                    str = str + str2;
+                    encoded = encoded + space;
                     continue;
                 }
                 // Codes below 16 get a leading zero so that each escape has two hex digits.
-                if ((num2 >= 0) && (num2 <= 15))
-                    str = str + "%0" + num2.ToString("X");
+                if ((code >= 0) && (code <= 15))
+                    encoded = encoded + "%0" + code.ToString("X");
                 else
-                    str = str + "%" + num2.ToString("X2");
+                    encoded = encoded + "%" + code.ToString("X2");
             }
-            return str;
+            return encoded;
         }
 
         public void Stop()
