@@ -162,19 +162,19 @@ namespace LongPollService
                     // reuses an earlier poll. _serverUri is concatenated directly with the path,
                     // so it must already end with the separator.
                     string uri = _serverUri + "async?client-id=" + ClientId + "&_=" + rand.Next(1000000000);
-                    Uri _u = new Uri(uri);
+                    Uri pollUri = new Uri(uri);
                     // An empty reply means the poll ended with no command; the loop simply polls
                     // again. An IOException from this call is swallowed below, so a dropped or
                     // timed-out poll also just starts the next one.
-                    string reqline = HTTPTools.HTTPTools.SendGetData(_u.Host, uri, _u.Port, @"</command>", true);
+                    string response = HTTPTools.HTTPTools.SendGetData(pollUri.Host, uri, pollUri.Port, @"</command>", true);
 
-                    if (reqline.CompareTo(string.Empty) != 0)
+                    if (response.CompareTo(string.Empty) != 0)
                     {
                         commandType command = null;
-                        bool check = false;
+                        bool dropped = false;
                         try
                         {
-                            Serialization.DeserializeFromString<commandType>(reqline, out command);
+                            Serialization.DeserializeFromString<commandType>(response, out command);
                         }
                         catch (Exception ee)
                         {
@@ -188,12 +188,12 @@ namespace LongPollService
                             }
                             else
                             {
-                                check = true;
-                                logger.ErrorException("Deserialization from Server failed. Request line: " + reqline, ee);
+                                dropped = true;
+                                logger.ErrorException("Deserialization from Server failed. Request line: " + response, ee);
                             }
                         }
 
-                        if (!check)
+                        if (!dropped)
                         {
                             // Commands addressed to another display id are ignored. The id is read
                             // from the live configuration on each command.
@@ -320,12 +320,12 @@ namespace LongPollService
             // UTF-8.
             byte[] postData = Encoding.GetEncoding("windows-1251").GetBytes("request=" + req);
 
-            string reqline = SendPostData(_serverUri + "send", postData);
+            string response = SendPostData(_serverUri + "send", postData);
 
-            if (reqline.CompareTo(string.Empty) != 0)
+            if (response.CompareTo(string.Empty) != 0)
             {
                 sources _sources;
-                Serialization.DeserializeFromString<sources>(reqline, out _sources);
+                Serialization.DeserializeFromString<sources>(response, out _sources);
                 // A response with no source element leaves the display unchanged rather than
                 // failing. An empty response throws, which makes ThreadProc retry.
                 if (_sources.source != null)
@@ -346,8 +346,7 @@ namespace LongPollService
                 cloneID = ConfigurationManager.Instance.Configuration.CloneID;
             }
             string uri = _serverUri + "register?client-type=visualizer&params=room-id%3D" + ConfigurationManager.Instance.Configuration.RoomID + "%3Bdisplay-id%3D" + ConfigurationManager.Instance.Configuration.DisplayID + "%3Bclone-id%3D" + cloneID + "&_=" + rand.Next(1000000000);
-            string reqline = SendGetData(uri);
-            this.ClientId = reqline;
+            this.ClientId = SendGetData(uri);
             // The whole response body is taken as the client id, so any non-empty reply counts as
             // successful registration.
             if (ClientId == null || ClientId.CompareTo(string.Empty) == 0)
@@ -364,7 +363,7 @@ namespace LongPollService
             
             req.GetRequestStream().Write(postData, 0, postData.Length);
             req.GetRequestStream().Close();
-            WebResponse code = req.GetResponse();
+            WebResponse response = req.GetResponse();
             
             byte[] buffer = new byte[10000];
             int readed = 0;
@@ -374,8 +373,8 @@ namespace LongPollService
             char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
 
             // The 10-second read timeout applies to each read, not to the whole response.
-            code.GetResponseStream().ReadTimeout = 10000;
-            Stream stream = code.GetResponseStream();
+            response.GetResponseStream().ReadTimeout = 10000;
+            Stream stream = response.GetResponseStream();
             while ((readed = stream.Read(buffer, 0, 10000)) > 0)
             {
                 allreaded += new string(chars, 0, decoder.GetChars(buffer, 0, readed, chars, 0));
