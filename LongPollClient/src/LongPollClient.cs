@@ -104,14 +104,10 @@ namespace LongPollClient
         public void SendChangeCommand(commandType command)
         {            
             command.displayid = ConfigurationManager.Instance.Configuration.DisplayID;
-            WebRequest req = WebRequest.Create(_serverUri + "send");
             HttpWebRequest req1 = (HttpWebRequest)WebRequest.Create(_serverUri + "send");
             byte[] arr = null;
             try
             {
-                req.Timeout = 1000;
-                req.Method = "POST";
-                req.ContentType = "application/x-www-form-urlencoded";
                 XmlSerializer xmlSer = new XmlSerializer(typeof(commandType));
                 MemoryStream ms = new MemoryStream();
                 xmlSer.Serialize(ms, command);
@@ -130,11 +126,9 @@ namespace LongPollClient
                 cmd = cmd.Replace("\r", "");
                 // The whole request becomes one form field named "request".
                 arrStr = "request=" + URLEncode(arrStr + cmd + "</request>", true);
-                var urlDecoded = HttpUtility.UrlDecode(arrStr);
                 // After URLEncode the text holds only ASCII, so the 1251 bytes match the
                 // characters one to one and ContentLength equals the string length.
                 arr = Encoding.GetEncoding(1251).GetBytes(arrStr);
-                req.ContentLength = arr.Length;
 
                 req1.ContentLength = arr.Length;
                 req1.Method = "POST";
@@ -175,7 +169,7 @@ namespace LongPollClient
             for (int i = 0; i < Url.Length; i++) 
             {
                 char c = array[i];
-                int code = (int)c;
+                int code = c;
                 // Letters, digits and "-._~" pass through; everything else is percent-encoded,
                 // e.g. '<' becomes "%3C" and a space becomes '+' when SpaceAsPlus is set.
                 if ((code >= 97 && code <= 122) || (code >= 65 && code <= 90) || (code >= 48 && code <= 57) || code == 45 || code == 46 || code == 95 || code == 126)
