@@ -104,8 +104,8 @@ namespace LongPollClient
         public void SendChangeCommand(commandType command)
         {            
             command.displayid = ConfigurationManager.Instance.Configuration.DisplayID;
-            HttpWebRequest req1 = (HttpWebRequest)WebRequest.Create(_serverUri + "send");
-            byte[] arr = null;
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(_serverUri + "send");
+            byte[] body = null;
             try
             {
                 XmlSerializer xmlSer = new XmlSerializer(typeof(commandType));
@@ -113,11 +113,11 @@ namespace LongPollClient
                 xmlSer.Serialize(ms, command);
                 // The serializer writes UTF-8; the text is spliced into the request.
                 string cmd = Encoding.UTF8.GetString(ms.ToArray());
-                string arrStr = "<request name=\"Plugin\">";
-                arrStr = arrStr + "<parameter name=\"room-id\">" + ConfigurationManager.Instance.Configuration.RoomID + "</parameter>";
-                arrStr = arrStr + "<parameter name=\"display-id\">" + ConfigurationManager.Instance.Configuration.DisplayID + "</parameter>";
-                arrStr = arrStr + "<parameter name=\"client-type\">visualizer</parameter>";
-                arrStr = arrStr + "<parameter name=\"plugin-type\">display</parameter>";
+                string payload = "<request name=\"Plugin\">";
+                payload = payload + "<parameter name=\"room-id\">" + ConfigurationManager.Instance.Configuration.RoomID + "</parameter>";
+                payload = payload + "<parameter name=\"display-id\">" + ConfigurationManager.Instance.Configuration.DisplayID + "</parameter>";
+                payload = payload + "<parameter name=\"client-type\">visualizer</parameter>";
+                payload = payload + "<parameter name=\"plugin-type\">display</parameter>";
 
                 // The XML declaration and line breaks are removed so the command nests inside the
                 // request element as a single line.
@@ -125,17 +125,17 @@ namespace LongPollClient
                 cmd = cmd.Replace("\n", "");
                 cmd = cmd.Replace("\r", "");
                 // The whole request becomes one form field named "request".
-                arrStr = "request=" + URLEncode(arrStr + cmd + "</request>", true);
+                payload = "request=" + URLEncode(payload + cmd + "</request>", true);
                 // After URLEncode the text holds only ASCII, so the 1251 bytes match the
                 // characters one to one and ContentLength equals the string length.
-                arr = Encoding.GetEncoding(1251).GetBytes(arrStr);
+                body = Encoding.GetEncoding(1251).GetBytes(payload);
 
-                req1.ContentLength = arr.Length;
-                req1.Method = "POST";
-                req1.ContentType = "application/x-www-form-urlencoded";
+                request.ContentLength = body.Length;
+                request.Method = "POST";
+                request.ContentType = "application/x-www-form-urlencoded";
                 // The server gets at most one second before the request times out.
-                req1.Timeout = 1000;
-                req1.KeepAlive = false;
+                request.Timeout = 1000;
+                request.KeepAlive = false;
 
             }
             catch (Exception e1)
@@ -144,12 +144,12 @@ namespace LongPollClient
             try
             {                
                 // The body is sent only if building the payload succeeded.
-                if (req1 != null && arr != null)
+                if (request != null && body != null)
                 {
-                    Stream dataStream = req1.GetRequestStream();
-                    dataStream.Write(arr, 0, arr.Length);
+                    Stream dataStream = request.GetRequestStream();
+                    dataStream.Write(body, 0, body.Length);
                     dataStream.Close();
-                    req1.GetResponse().Close();
+                    request.GetResponse().Close();
                 }
             }
             catch (Exception e2)
