@@ -172,7 +172,7 @@ namespace LongPollClient
                 int code = c;
                 // Letters, digits and "-._~" pass through; everything else is percent-encoded,
                 // e.g. '<' becomes "%3C" and a space becomes '+' when SpaceAsPlus is set.
-                if ((code >= 97 && code <= 122) || (code >= 65 && code <= 90) || (code >= 48 && code <= 57) || code == 45 || code == 46 || code == 95 || code == 126)
+                if ((code >= 'a' && code <= 'z') || (code >= 'A' && code <= 'Z') || (code >= '0' && code <= '9') || code == '-' || code == '.' || code == '_' || code == '~')
                     result += c;
                 else if (c.Equals(' ') && SpaceAsPlus)
                     result += '+';
