@@ -277,7 +277,7 @@ namespace ShowAgent
         {
             // Here true means valid: any missing field sets it to false and the source is not
             // shown.
-            var error = true;
+            var valid = true;
 
             _isDrawing = false;
             var plugin = PluginManager.Instance.GetPlugin(source.type);
@@ -315,31 +315,31 @@ namespace ShowAgent
                     if (sourceMeta.ID == null || sourceMeta.ID.Equals(string.Empty))
                     {
                         Logger.Error("Не удается создать источник. Сервер не вернул ID источника. ");
-                        error = false;
+                        valid = false;
                     }
                     if (sourceMeta.Type == null || sourceMeta.Type.Equals(string.Empty))
                     {
                         Logger.Error("Не удается создать источник. Сервер не вернул тип источника");
-                        error = false;
+                        valid = false;
                     }
                     if (!sourceMeta.Size.HasValue)
                     {
                         Logger.Error("Не удается создать источник. Сервер не вернул размер источника");
-                        error = false;
+                        valid = false;
                     }
                     if (!sourceMeta.XYPosition.HasValue)
                     {
                         Logger.Error("Не удается создать источник. Сервер не вернул позицию источника");
-                        error = false;
+                        valid = false;
                     }
                     if (sourceMeta.ContentURL == null)
                     {
                         Logger.Error("Не удается создать источник. Сервер не вернул URL контента.");
-                        error = false;
+                        valid = false;
                     }
 
                     //HACK FOR JPEG
-                    if (error)
+                    if (valid)
                     {
                         if (source.metainfo != null)
                         {
