@@ -17,12 +17,12 @@ namespace Visualizer
             bool procExist = false;
             // The name match includes this process, so more than one result means another copy is
             // running.
-            Process[] procesy = Process.GetProcessesByName("Visualizer");
-            if (procesy.Length > 1)
+            Process[] visualizers = Process.GetProcessesByName("Visualizer");
+            if (visualizers.Length > 1)
             {
                 procExist = true;
                 // kill other copies of this app
-                foreach (Process proc in procesy)
+                foreach (Process proc in visualizers)
                 {
                     // Skips the current process. Kill failures, such as a process that has already
                     // exited, are ignored.
@@ -38,10 +38,10 @@ namespace Visualizer
             }
 
             // Kill MediaEncoder SDK in case it was not properly disposed on previous App end.
-            Process[] p = Process.GetProcessesByName("Matrox");
-            if (p.Length > 0)
+            Process[] matroxProcesses = Process.GetProcessesByName("Matrox");
+            if (matroxProcesses.Length > 0)
             {
-                foreach (Process proc in p)
+                foreach (Process proc in matroxProcesses)
                 {
                     try
                     {
@@ -56,9 +56,9 @@ namespace Visualizer
                 Thread.Sleep(5000);
 
             // Kill Office applications if running
-            Process[] ps = Process.GetProcessesByName("EXCEL");
+            Process[] officeProcesses = Process.GetProcessesByName("EXCEL");
             // Every running process with these names is ended at once, without any chance to save.
-            foreach (Process proc in ps)
+            foreach (Process proc in officeProcesses)
             {
                 try
                 {
@@ -68,8 +68,8 @@ namespace Visualizer
                 {
                 }
             }
-            ps = Process.GetProcessesByName("POWERPNT");
-            foreach (Process proc in ps)
+            officeProcesses = Process.GetProcessesByName("POWERPNT");
+            foreach (Process proc in officeProcesses)
             {
                 try
                 {
@@ -79,8 +79,8 @@ namespace Visualizer
                 {
                 }
             }
-            ps = Process.GetProcessesByName("WINWORD");
-            foreach (Process proc in ps)
+            officeProcesses = Process.GetProcessesByName("WINWORD");
+            foreach (Process proc in officeProcesses)
             {
                 try
                 {
