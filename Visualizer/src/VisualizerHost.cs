@@ -114,7 +114,7 @@ namespace Visualizer
             try
             {
                 // A helper that fails to start is only logged, and the host runs without it.
-                Process captureProcess = Process.Start("ScreenCapture.exe");
+                Process.Start("ScreenCapture.exe");
             }
             catch (Exception e)
             {
@@ -124,7 +124,7 @@ namespace Visualizer
             // Start ajax screen control process.
             try
             {
-                Process ajaxProcess = Process.Start("AjaxScreenControl.exe");
+                Process.Start("AjaxScreenControl.exe");
             }
             catch (Exception e)
             {
