@@ -590,7 +590,7 @@ namespace ShowAgent
             _zindexController.Stop();
             try
             {
-                ((IDisposable)PluginManager.Instance.GetPlugin("videowall").VisualizatorModule).Dispose();
+                PluginManager.Instance.GetPlugin("videowall").VisualizatorModule.Dispose();
             }
             catch { }
         }
