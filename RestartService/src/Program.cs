@@ -14,7 +14,7 @@ namespace RestartService {
                 // Environment.TickCount is taken before the stop so the start step gets only what
                 // remains of the shared budget; subtraction of two tick values stays correct
                 // across wraparound.
-                int millisec1 = Environment.TickCount;
+                int ticksBeforeStop = Environment.TickCount;
                 TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
 
                 // A service already stopping or stopped is not told to stop again; Stop on it
@@ -26,9 +26,9 @@ namespace RestartService {
                     service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
                     Console.WriteLine("DONE");
                 }
-                int millisec2 = Environment.TickCount;
+                int ticksAfterStop = Environment.TickCount;
                 // count the rest of the timeout
-                timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds - (millisec2 - millisec1));
+                timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds - (ticksAfterStop - ticksBeforeStop));
 
                 Console.Write("Starting service " + serviceName + " ");
                 // If the stop wait timed out, Start throws and the catch reports it.
