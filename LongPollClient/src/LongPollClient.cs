@@ -104,24 +104,20 @@ namespace LongPollClient
         public void SendChangeCommand(commandType command)
         {            
             command.displayid = ConfigurationManager.Instance.Configuration.DisplayID;
-            WebRequest req = WebRequest.Create(_serverUri + "send");
-            HttpWebRequest req1 = (HttpWebRequest)WebRequest.Create(_serverUri + "send");
-            byte[] arr = null;
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(_serverUri + "send");
+            byte[] body = null;
             try
             {
-                req.Timeout = 1000;
-                req.Method = "POST";
-                req.ContentType = "application/x-www-form-urlencoded";
                 XmlSerializer xmlSer = new XmlSerializer(typeof(commandType));
                 MemoryStream ms = new MemoryStream();
                 xmlSer.Serialize(ms, command);
                 // The serializer writes UTF-8; the text is spliced into the request.
                 string cmd = Encoding.UTF8.GetString(ms.ToArray());
-                string arrStr = "<request name=\"Plugin\">";
-                arrStr = arrStr + "<parameter name=\"room-id\">" + ConfigurationManager.Instance.Configuration.RoomID + "</parameter>";
-                arrStr = arrStr + "<parameter name=\"display-id\">" + ConfigurationManager.Instance.Configuration.DisplayID + "</parameter>";
-                arrStr = arrStr + "<parameter name=\"client-type\">visualizer</parameter>";
-                arrStr = arrStr + "<parameter name=\"plugin-type\">display</parameter>";
+                string payload = "<request name=\"Plugin\">";
+                payload = payload + "<parameter name=\"room-id\">" + ConfigurationManager.Instance.Configuration.RoomID + "</parameter>";
+                payload = payload + "<parameter name=\"display-id\">" + ConfigurationManager.Instance.Configuration.DisplayID + "</parameter>";
+                payload = payload + "<parameter name=\"client-type\">visualizer</parameter>";
+                payload = payload + "<parameter name=\"plugin-type\">display</parameter>";
 
                 // The XML declaration and line breaks are removed so the command nests inside the
                 // request element as a single line.
@@ -129,19 +125,17 @@ namespace LongPollClient
                 cmd = cmd.Replace("\n", "");
                 cmd = cmd.Replace("\r", "");
                 // The whole request becomes one form field named "request".
-                arrStr = "request=" + URLEncode(arrStr + cmd + "</request>", true);
-                var urlDecoded = HttpUtility.UrlDecode(arrStr);
+                payload = "request=" + URLEncode(payload + cmd + "</request>", true);
                 // After URLEncode the text holds only ASCII, so the 1251 bytes match the
                 // characters one to one and ContentLength equals the string length.
-                arr = Encoding.GetEncoding(1251).GetBytes(arrStr);
-                req.ContentLength = arr.Length;
+                body = Encoding.GetEncoding(1251).GetBytes(payload);
 
-                req1.ContentLength = arr.Length;
-                req1.Method = "POST";
-                req1.ContentType = "application/x-www-form-urlencoded";
+                request.ContentLength = body.Length;
+                request.Method = "POST";
+                request.ContentType = "application/x-www-form-urlencoded";
                 // The server gets at most one second before the request times out.
-                req1.Timeout = 1000;
-                req1.KeepAlive = false;
+                request.Timeout = 1000;
+                request.KeepAlive = false;
 
             }
             catch (Exception e1)
@@ -150,12 +144,12 @@ namespace LongPollClient
             try
             {                
                 // The body is sent only if building the payload succeeded.
-                if (req1 != null && arr != null)
+                if (request != null && body != null)
                 {
-                    Stream dataStream = req1.GetRequestStream();
-                    dataStream.Write(arr, 0, arr.Length);
+                    Stream dataStream = request.GetRequestStream();
+                    dataStream.Write(body, 0, body.Length);
                     dataStream.Close();
-                    req1.GetResponse().Close();
+                    request.GetResponse().Close();
                 }
             }
             catch (Exception e2)
@@ -175,10 +169,10 @@ namespace LongPollClient
             for (int i = 0; i < Url.Length; i++) 
             {
                 char c = array[i];
-                int code = (int)c;
+                int code = c;
                 // Letters, digits and "-._~" pass through; everything else is percent-encoded,
                 // e.g. '<' becomes "%3C" and a space becomes '+' when SpaceAsPlus is set.
-                if ((code >= 97 && code <= 122) || (code >= 65 && code <= 90) || (code >= 48 && code <= 57) || code == 45 || code == 46 || code == 95 || code == 126)
+                if ((code >= 'a' && code <= 'z') || (code >= 'A' && code <= 'Z') || (code >= '0' && code <= '9') || code == '-' || code == '.' || code == '_' || code == '~')
                     result += c;
                 else if (c.Equals(' ') && SpaceAsPlus)
                     result += '+';
