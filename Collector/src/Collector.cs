@@ -125,35 +125,35 @@ namespace Collector
 
                         //добавляем файл в список метаинформации
 
-                        var efile = (FileInfo)inf;
-                        metaInfoType metaInfo2 = new metaInfoType();
-                        if (!efile.Extension.Equals(".zip"))
+                        var file = (FileInfo)inf;
+                        metaInfoType fileMetaInfo = new metaInfoType();
+                        if (!file.Extension.Equals(".zip"))
                         {
-                            metaInfo2.type = GetFileType(efile.Extension).GetStringValue();
-                            metaInfo2.creationdate = efile.CreationTimeUtc.ToString("yyyy-MM-dd") + "T" + efile.CreationTimeUtc.ToString("HH:mm:ss") + "Z";
-                            metaInfo2.filecontentsize = (int)efile.Length;
-                            metaInfo2.displayname = efile.Name;
-                            metaInfo2.getcontentlength = efile.Length.ToString(CultureInfo.InvariantCulture);
-                            metaInfo2.getlastmodified = efile.LastWriteTimeUtc.ToString("yyyy-MM-dd") + "T" + efile.LastWriteTimeUtc.ToString("HH:mm:ss") + "Z";
-                            metaInfo2.contenturl = protocol + "://" + _ip + ":" + _port + "/" + FilePathToUrlString(efile.FullName);
-                            metaInfo2.filecontentmodifieddate = efile.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss:FF.0 K");
+                            fileMetaInfo.type = GetFileType(file.Extension).GetStringValue();
+                            fileMetaInfo.creationdate = file.CreationTimeUtc.ToString("yyyy-MM-dd") + "T" + file.CreationTimeUtc.ToString("HH:mm:ss") + "Z";
+                            fileMetaInfo.filecontentsize = (int)file.Length;
+                            fileMetaInfo.displayname = file.Name;
+                            fileMetaInfo.getcontentlength = file.Length.ToString(CultureInfo.InvariantCulture);
+                            fileMetaInfo.getlastmodified = file.LastWriteTimeUtc.ToString("yyyy-MM-dd") + "T" + file.LastWriteTimeUtc.ToString("HH:mm:ss") + "Z";
+                            fileMetaInfo.contenturl = protocol + "://" + _ip + ":" + _port + "/" + FilePathToUrlString(file.FullName);
+                            fileMetaInfo.filecontentmodifieddate = file.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss:FF.0 K");
                         }
                         else
                         {
-                            metaInfo2.type = "dir";
-                            metaInfo2.displayname = efile.Name;
-                            metaInfo2.resourcetype = "";
-                            metaInfo2.creationdate = efile.CreationTimeUtc.ToString("yyyy-MM-dd") + "T" + efile.CreationTimeUtc.ToString("HH:mm:ss") + "Z";
-                            metaInfo2.contenturl = protocol + "://" + _ip + ":" + _port + "/" + FilePathToUrlString(efile.FullName) + "/";
-                            metaInfo2.filecontentmodifieddate = efile.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss:FF.0 K");
+                            fileMetaInfo.type = "dir";
+                            fileMetaInfo.displayname = file.Name;
+                            fileMetaInfo.resourcetype = "";
+                            fileMetaInfo.creationdate = file.CreationTimeUtc.ToString("yyyy-MM-dd") + "T" + file.CreationTimeUtc.ToString("HH:mm:ss") + "Z";
+                            fileMetaInfo.contenturl = protocol + "://" + _ip + ":" + _port + "/" + FilePathToUrlString(file.FullName) + "/";
+                            fileMetaInfo.filecontentmodifieddate = file.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss:FF.0 K");
                         }
 
                         bool needThumb = true;
                         lock (UrlToMetaBin)
                         {
-                            if(UrlToMetaBin.ContainsKey(efile.FullName))
+                            if(UrlToMetaBin.ContainsKey(file.FullName))
                             {
-                                if (DateTime.Compare(efile.LastWriteTime, UrlToMetaBin[efile.FullName].DateTime) == 0)
+                                if (DateTime.Compare(file.LastWriteTime, UrlToMetaBin[file.FullName].DateTime) == 0)
                                 {
                                     needThumb = false;
                                 }
@@ -164,20 +164,20 @@ namespace Collector
                             Thread th = null;
                             lock(curDir.threads)
                             {
-                                if (!curDir.threads.ContainsKey(efile.FullName))
+                                if (!curDir.threads.ContainsKey(file.FullName))
                                 {
                                     th = new Thread(new ParameterizedThreadStart(this.CollectFileMetaInfo))
                                     {
-                                        Name = efile.FullName
+                                        Name = file.FullName
                                     };
-                                    curDir.threads.Add(efile.FullName, th);
+                                    curDir.threads.Add(file.FullName, th);
                                 }
                             }
                             if(th != null)
-                                th.Start(efile);
+                                th.Start(file);
                         }
 
-                        metaList.Add(metaInfo2);
+                        metaList.Add(fileMetaInfo);
                         i++;
                     }
 
@@ -502,10 +502,10 @@ namespace Collector
                 result = driveLetter + result;
                 //Если запрошен корень, то сразу же его и возвращаем
                 if (result.Equals(String.Empty)) return result;
-                string filepath = url.Fragment;
-                if (!filepath.Equals(String.Empty))
+                string fragment = url.Fragment;
+                if (!fragment.Equals(String.Empty))
                 {
-                    result += HttpUtility.UrlDecode(filepath);
+                    result += HttpUtility.UrlDecode(fragment);
                 }
                 if (result.IndexOf('?') > 0)
                 {
