@@ -220,8 +220,7 @@ namespace Collector
             {
                 metainfo = metaList.ToArray()
             };
-            var result = Serialize(metaDir);
-            return result;
+            return Serialize(metaDir);
         }
 
         //------------------------------------------------------------------------------
@@ -497,9 +496,7 @@ namespace Collector
             try
             {
                 string result = url.LocalPath.Substring(1).Replace('/', '\\');
-                string driveLetter = String.Empty;
                 if (!(result.IndexOf(':') < 0)) result = result.Remove(result.IndexOf(':'), 1);
-                result = driveLetter + result;
                 //Если запрошен корень, то сразу же его и возвращаем
                 if (result.Equals(String.Empty)) return result;
                 string fragment = url.Fragment;
