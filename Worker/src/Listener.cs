@@ -445,9 +445,9 @@ namespace Worker
                         return new ScenarioSaver(path, urlPath, files, urlFiles, scenarioStr);
                     }
 
-                    var nodes1 = doc.SelectNodes("//source-to-embed");
-                    var sources1 =
-                            nodes1.Cast<XmlNode>()
+                    var embedNodes = doc.SelectNodes("//source-to-embed");
+                    var sourcesToEmbed =
+                            embedNodes.Cast<XmlNode>()
                                 .Select(n =>
                                     new Source()
                                         {
@@ -457,25 +457,25 @@ namespace Worker
                                         })
                                     .Distinct(new SourceComparer()).ToList();
 
-                    var sourcesInArchive = sources1.Where(s => ZipContainsFile(path, HttpUtility.UrlDecode(s.url))).ToList();
-                    sources1 = sources1.Except(sourcesInArchive).ToList();
-                    var localSources = sources1.Where(s => !sourcesInArchive.Any(sa => sa.id.Equals(s.id))).ToList();
+                    var sourcesInArchive = sourcesToEmbed.Where(s => ZipContainsFile(path, HttpUtility.UrlDecode(s.url))).ToList();
+                    sourcesToEmbed = sourcesToEmbed.Except(sourcesInArchive).ToList();
+                    var localSources = sourcesToEmbed.Where(s => !sourcesInArchive.Any(sa => sa.id.Equals(s.id))).ToList();
 
                     var allSources = sourcesInArchive.Concat(localSources).ToList();
 
-                    var sourcesToRename1 = GetSourcesToRename(allSources);
+                    var allSourcesToRename = GetSourcesToRename(allSources);
 
-                    files = sources1.Select(a => sourcesToRename1.ContainsKey(a.id)
-                                                     ? HttpUtility.UrlDecode(sourcesToRename1[a.id])
+                    files = sourcesToEmbed.Select(a => allSourcesToRename.ContainsKey(a.id)
+                                                     ? HttpUtility.UrlDecode(allSourcesToRename[a.id])
                                                      : HttpUtility.UrlDecode(a.name)).ToArray();
-                    urlFiles = sources1.Select(a => a.url).ToArray();
+                    urlFiles = sourcesToEmbed.Select(a => a.url).ToArray();
 
-                    var scenarioXml1 = doc.SelectNodes("//scenario")[0];
-                    XmlNode modifiedScenario1 = RenameSourcesInScenario(scenarioXml1, sourcesToRename1);
+                    var scenarioNode = doc.SelectNodes("//scenario")[0];
+                    XmlNode updatedScenario = RenameSourcesInScenario(scenarioNode, allSourcesToRename);
 
-                    string scenarioStr1 = "<?xml version=\"1.0\"?>" + modifiedScenario1.OuterXml;
+                    string updatedScenarioStr = "<?xml version=\"1.0\"?>" + updatedScenario.OuterXml;
 
-                    return new ScenarioSaver(path, urlPath, files, urlFiles, scenarioStr1);
+                    return new ScenarioSaver(path, urlPath, files, urlFiles, updatedScenarioStr);
                 }
                 catch (Exception exc)
                 {
@@ -486,21 +486,21 @@ namespace Worker
 
             private static Dictionary<string, string> GetSourcesToRename(List<Source> sources)
             {
-                var results =
+                var nameClashes =
                     sources.GroupBy(n => n.name)
                         .Where(g => g.Count() > 1 && g.Any(a => a.url != g.First().url))
                         .ToList();
 
                 var sourcesToRename = new Dictionary<string, string>();
 
-                foreach (var s1 in results)
+                foreach (var nameGroup in nameClashes)
                 {
-                    var lls = s1.GroupBy(a => a.url).ToArray();
-                    for (int i = 1; i < lls.Count(); i++)
+                    var urlGroups = nameGroup.GroupBy(a => a.url).ToArray();
+                    for (int i = 1; i < urlGroups.Count(); i++)
                     {
                         var guid = Guid.NewGuid().ToString().Substring(0, 4);
 
-                        var sourcesToRenameTemp = lls[i].ToDictionary(a => a.id, a => guid + a.name);
+                        var sourcesToRenameTemp = urlGroups[i].ToDictionary(a => a.id, a => guid + a.name);
                         sourcesToRename = sourcesToRename.Concat(sourcesToRenameTemp)
                             .ToDictionary(a => a.Key, a => a.Value);
                     }
@@ -527,8 +527,8 @@ namespace Worker
                 XElement xmlDoc = XElement.Parse(scenarioXml.OuterXml);
 
                 var sources = from scene in xmlDoc.Elements("scene")
-                    from d in scene.Elements("display-data")
-                    from source in d.Element("sources").Elements("source")
+                    from displayData in scene.Elements("display-data")
+                    from source in displayData.Element("sources").Elements("source")
                     select source;
 
                 foreach (XElement source in sources)
@@ -537,9 +537,9 @@ namespace Worker
                         source.Element("meta-info").Attribute("content-url").Value = sourcesToRename[source.Attribute("id").Value];
                 }
 
-                XmlDocument d1 = new XmlDocument();
-                d1.LoadXml(xmlDoc.ToString());
-                XmlNode modifiedNode = d1.FirstChild;
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(xmlDoc.ToString());
+                XmlNode modifiedNode = doc.FirstChild;
 
                 return modifiedNode;
             }
@@ -586,10 +586,10 @@ namespace Worker
             _listener.Prefixes.Add(String.Format("{0}://+:{1}/", protocol, _port));
 
             ServicePointManager.ServerCertificateValidationCallback +=
-                delegate(object a, System.Security.Cryptography.X509Certificates.X509Certificate d,
-                         System.Security.Cryptography.X509Certificates.X509Chain e, System.Net.Security.SslPolicyErrors g)
+                delegate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate,
+                         System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
                     {
-                        return g == System.Net.Security.SslPolicyErrors.None;
+                        return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                     };
         }
 
@@ -1367,9 +1367,9 @@ namespace Worker
 
         private static string GetIp()
         {
-            IPAddress temp;
+            IPAddress address;
 
-            if (IPAddress.TryParse(Properties.Settings.Default.ip, out temp))
+            if (IPAddress.TryParse(Properties.Settings.Default.ip, out address))
             {
                 return Properties.Settings.Default.ip;
             }
