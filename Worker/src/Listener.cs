@@ -515,7 +515,7 @@ namespace Worker
                     e.Cancel = true;
             }
 
-            internal string GetUrl()
+            internal string GetPath()
             {
                 return _path;
             }
@@ -752,8 +752,8 @@ namespace Worker
                                 if (saver != null)
                                 {
                                     saver.SaveAsScenario();
-                                    var url = saver.GetUrl();
-                                    _scenarioSavers[url] = saver;
+                                    var scenarioPath = saver.GetPath();
+                                    _scenarioSavers[scenarioPath] = saver;
 
                                     context.Response.StatusCode = 200;
                                     context.Response.AddHeader("Access-Control-Allow-Origin", "*");
@@ -808,8 +808,8 @@ namespace Worker
                                 if (saver != null)
                                 {
                                     saver.SaveScenario();
-                                    var url = saver.GetUrl();
-                                    _scenarioSavers[url] = saver;
+                                    var scenarioPath = saver.GetPath();
+                                    _scenarioSavers[scenarioPath] = saver;
 
                                     context.Response.StatusCode = 200;
                                     context.Response.AddHeader("Access-Control-Allow-Origin", "*");
@@ -858,10 +858,10 @@ namespace Worker
                                     doc.LoadXml(xml);
                                     var request = doc.SelectNodes("//request")[0] as XmlElement;
 
-                                    var url = MetaDataCollector.UrlToFilepath(new Uri(request.GetAttribute("url")));
+                                    var scenarioPath = MetaDataCollector.UrlToFilepath(new Uri(request.GetAttribute("url")));
 
-                                    if (_scenarioSavers.ContainsKey(url))
-                                        _scenarioSavers[url].CancelSaving();
+                                    if (_scenarioSavers.ContainsKey(scenarioPath))
+                                        _scenarioSavers[scenarioPath].CancelSaving();
                                 }
 
                                 context.Response.StatusCode = 200;
@@ -892,10 +892,10 @@ namespace Worker
                                     doc.LoadXml(xml);
                                     var progressElement = doc.SelectNodes("//progress")[0] as XmlElement;
 
-                                    var url = MetaDataCollector.UrlToFilepath(new Uri(progressElement.GetAttribute("url")));
+                                    var scenarioPath = MetaDataCollector.UrlToFilepath(new Uri(progressElement.GetAttribute("url")));
 
-                                    if (_scenarioSavers.ContainsKey(url))
-                                        progress = _scenarioSavers[url].Progress;
+                                    if (_scenarioSavers.ContainsKey(scenarioPath))
+                                        progress = _scenarioSavers[scenarioPath].Progress;
                                 }
 
                                 context.Response.StatusCode = 200;
@@ -949,21 +949,21 @@ namespace Worker
                             }
                             else if (context.Request.HttpMethod.Equals("PUT"))
                             {
-                                string zipPath = MetaDataCollector.UrlToFilepath(context.Request.Url);
+                                string targetPath = MetaDataCollector.UrlToFilepath(context.Request.Url);
 
-                                var fileName = zipPath.Split(Path.DirectorySeparatorChar).Last();
+                                var fileName = targetPath.Split(Path.DirectorySeparatorChar).Last();
 
-                                if (DirectoryIsArchive(zipPath))
+                                if (DirectoryIsArchive(targetPath))
                                 {
-                                    string zipName = zipPath.Substring(0, zipPath.Length - fileName.Length - 1);
+                                    string zipPath = targetPath.Substring(0, targetPath.Length - fileName.Length - 1);
 
-                                    _archiveToSyncDict.TryAdd(zipName.Replace('/', '\\'), new Object());
+                                    _archiveToSyncDict.TryAdd(zipPath.Replace('/', '\\'), new Object());
 
-                                    if (File.Exists(zipName))
+                                    if (File.Exists(zipPath))
                                     {
-                                        lock (_archiveToSyncDict[zipName.Replace('/', '\\')])
+                                        lock (_archiveToSyncDict[zipPath.Replace('/', '\\')])
                                         {
-                                            using (var zipFile = new ZipFile(zipName))
+                                            using (var zipFile = new ZipFile(zipPath))
                                             {
                                                 zipFile.CompressionLevel = CompressionLevel.Level0;
                                                 if (zipFile.EntryFileNames.Contains(fileName))
@@ -975,9 +975,9 @@ namespace Worker
                                     }
                                     else
                                     {
-                                        using (var fs = new FileStream(zipName, FileMode.Create))
+                                        using (var fs = new FileStream(zipPath, FileMode.Create))
                                         {
-                                            lock (_archiveToSyncDict[zipName.Replace('/', '\\')])
+                                            lock (_archiveToSyncDict[zipPath.Replace('/', '\\')])
                                             {
                                                 using (var zipFile = new ZipFile())
                                                 {
@@ -992,11 +992,11 @@ namespace Worker
                                 }
                                 else
                                 {
-                                    var outputFileName = new FileInfo(zipPath);
+                                    var outputFile = new FileInfo(targetPath);
 
                                     var buffer = new byte[4096];
                                     int bytesRead;
-                                    using (var outputStream = new FileStream(outputFileName.FullName, FileMode.Create))
+                                    using (var outputStream = new FileStream(outputFile.FullName, FileMode.Create))
                                     {
                                         while ((bytesRead = context.Request.InputStream.Read(buffer, 0, 4096)) > 0)
                                         {
@@ -1309,11 +1309,11 @@ namespace Worker
                 if (isZipArch)
                     return true;
 
-                var path = fullPath.Split(Path.DirectorySeparatorChar).Last();
-                var dir = fullPath.Replace(Path.DirectorySeparatorChar + path, "");
-                using (var zip = new ZipFile(dir, Encoding.UTF8))
+                var entryName = fullPath.Split(Path.DirectorySeparatorChar).Last();
+                var zipPath = fullPath.Replace(Path.DirectorySeparatorChar + entryName, "");
+                using (var zip = new ZipFile(zipPath, Encoding.UTF8))
                 {
-                    if (zip.EntryFileNames.Contains(path))
+                    if (zip.EntryFileNames.Contains(entryName))
                         return true;
                 }
             }
@@ -1351,9 +1351,9 @@ namespace Worker
         {
             try
             {
-                var path = fullPath.Split(Path.DirectorySeparatorChar).Last();
-                var dir = fullPath.Replace(Path.DirectorySeparatorChar + path, "");
-                var fileInfo = new FileInfo(dir);
+                var entryName = fullPath.Split(Path.DirectorySeparatorChar).Last();
+                var zipPath = fullPath.Replace(Path.DirectorySeparatorChar + entryName, "");
+                var fileInfo = new FileInfo(zipPath);
                 if (fileInfo.Exists && fileInfo.Extension.Equals(".zip"))
                     return true;
             }
