@@ -1178,7 +1178,7 @@ namespace Worker
                             {
                                 path = MetaDataCollector.UrlToFilepath(context.Request.Url);
 
-                                if (IsFileFromArhive(path))
+                                if (IsFileFromArchive(path))
                                 {
                                     try
                                     {
@@ -1325,7 +1325,7 @@ namespace Worker
             return false;
         }
 
-        public static bool IsFileFromArhive(string fullPath)
+        public static bool IsFileFromArchive(string fullPath)
         {
             fullPath = fullPath.TrimEnd('/').TrimEnd('\\');
             fullPath = fullPath.Replace('/', '\\');

@@ -20,7 +20,7 @@ namespace Worker.Tools
             if (uri.Port == port && NetTools.NetTools.IsLocalHost(uri.Host))
             {
                 var path = MetaDataCollector.UrlToFilepath(uri);
-                if (Listener.IsFileFromArhive(path))
+                if (Listener.IsFileFromArchive(path))
                 {
                     var fileName = path.Split(Path.DirectorySeparatorChar).Last();
                     using (var zip = ZipFile.Read(path.Substring(0, path.Length - fileName.Length - 1), new ReadOptions { Encoding = Encoding.UTF8 }))
