@@ -998,7 +998,7 @@ namespace Worker
                                     int bytesRead;
                                     using (var outputStream = new FileStream(outputFile.FullName, FileMode.Create))
                                     {
-                                        while ((bytesRead = context.Request.InputStream.Read(buffer, 0, 4096)) > 0)
+                                        while ((bytesRead = context.Request.InputStream.Read(buffer, 0, buffer.Length)) > 0)
                                         {
                                             // Write the chunk to disk
                                             outputStream.Write(buffer, 0, bytesRead);
