@@ -34,7 +34,7 @@ namespace Collector
         System.Collections.Generic.Dictionary<String, DirCollector> _collectors = new System.Collections.
         Generic.Dictionary<string,DirCollector>();
 
-        public System.Collections.Generic.Dictionary<String, BinDateSent> UrlToMetaBin = new System.Collections.Generic.Dictionary<string, BinDateSent>();
+        public System.Collections.Generic.Dictionary<String, BinDateSent> PathToMetaBin = new System.Collections.Generic.Dictionary<string, BinDateSent>();
 
         public MetaDataCollector(String ip, String protocol, String port)
         {
@@ -149,11 +149,11 @@ namespace Collector
                         }
 
                         bool needThumb = true;
-                        lock (UrlToMetaBin)
+                        lock (PathToMetaBin)
                         {
-                            if(UrlToMetaBin.ContainsKey(file.FullName))
+                            if(PathToMetaBin.ContainsKey(file.FullName))
                             {
-                                if (DateTime.Compare(file.LastWriteTime, UrlToMetaBin[file.FullName].DateTime) == 0)
+                                if (DateTime.Compare(file.LastWriteTime, PathToMetaBin[file.FullName].DateTime) == 0)
                                 {
                                     needThumb = false;
                                 }
@@ -182,11 +182,11 @@ namespace Collector
                     }
 
                     bool hasBin = false;
-                    lock(UrlToMetaBin)
+                    lock(PathToMetaBin)
                     {
                         foreach(var fl in files)
                         {
-                            if(UrlToMetaBin.ContainsKey(fl.FullName))
+                            if(PathToMetaBin.ContainsKey(fl.FullName))
                             {
                                 hasBin = true;
                                 break;
@@ -316,18 +316,18 @@ namespace Collector
                         {
                             byte[] cut_bytes = new byte[bytes.Length - 21];
                             Array.Copy(bytes, 21, cut_bytes, 0, cut_bytes.Length);
-                            lock (UrlToMetaBin)
+                            lock (PathToMetaBin)
                             {
-                                if (UrlToMetaBin.ContainsKey(f.FullName))
+                                if (PathToMetaBin.ContainsKey(f.FullName))
                                 {
-                                    if (DateTime.Compare(UrlToMetaBin[f.FullName].DateTime, f.LastWriteTime) < 0)
+                                    if (DateTime.Compare(PathToMetaBin[f.FullName].DateTime, f.LastWriteTime) < 0)
                                     {
-                                        UrlToMetaBin[f.FullName] = new BinDateSent(UrlToMetaBin[f.FullName].Guid,
+                                        PathToMetaBin[f.FullName] = new BinDateSent(PathToMetaBin[f.FullName].Guid,
                                             cut_bytes, f.LastWriteTime, false);
                                     }
                                 }
                                 else
-                                    UrlToMetaBin.Add(f.FullName, new BinDateSent(Guid.NewGuid().ToString(),
+                                    PathToMetaBin.Add(f.FullName, new BinDateSent(Guid.NewGuid().ToString(),
                                         cut_bytes, f.LastWriteTime, false));
                             }
                         }

@@ -663,18 +663,18 @@ namespace Worker
                             var folder = new DirectoryInfo(Path.GetDirectoryName(path));
                             FileInfo[] files = folder.GetFiles().Where(MetaDataCollector.IsSupportedType).ToArray();
 
-                            lock (_collector.UrlToMetaBin)
+                            lock (_collector.PathToMetaBin)
                             {
                                 foreach (FileInfo file in files)
                                 {
                                     try
                                     {
-                                        if (!_collector.UrlToMetaBin.ContainsKey(file.FullName))
+                                        if (!_collector.PathToMetaBin.ContainsKey(file.FullName))
                                             continue;
 
-                                        var currBuf = new byte[metaBin.Length + _collector.UrlToMetaBin[file.FullName].Bin.Length];
+                                        var currBuf = new byte[metaBin.Length + _collector.PathToMetaBin[file.FullName].Bin.Length];
                                         metaBin.CopyTo(currBuf, 0);
-                                        _collector.UrlToMetaBin[file.FullName].Bin.CopyTo(currBuf, metaBin.Length);
+                                        _collector.PathToMetaBin[file.FullName].Bin.CopyTo(currBuf, metaBin.Length);
                                         metaBin = currBuf;
                                     }
                                     catch (Exception exc)
@@ -1216,16 +1216,16 @@ namespace Worker
                                         path = path.Substring(0, path.Length - 3);
                                         byte[] buffer = new byte[0];
 
-                                        lock (_collector.UrlToMetaBin)
-                                            if (_collector.UrlToMetaBin.ContainsKey(path))
-                                                if (_collector.UrlToMetaBin[path].PngPreview != null)
+                                        lock (_collector.PathToMetaBin)
+                                            if (_collector.PathToMetaBin.ContainsKey(path))
+                                                if (_collector.PathToMetaBin[path].PngPreview != null)
                                                 {
-                                                    buffer = _collector.UrlToMetaBin[path].PngPreview;
+                                                    buffer = _collector.PathToMetaBin[path].PngPreview;
                                                 }
                                                 else
                                                 {
                                                     buffer = Base64.GetShellPreview(path, PreviewSize, JpegQuality);
-                                                    _collector.UrlToMetaBin[path].PngPreview = buffer;
+                                                    _collector.PathToMetaBin[path].PngPreview = buffer;
                                                 }
 
 
