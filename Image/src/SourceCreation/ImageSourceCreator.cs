@@ -52,19 +52,19 @@ namespace Image.SourceCreation
         }
 
 
-        protected override void AssignAttributeType(sourceType _source, ISourceMeta _sourceMeta)
+        protected override void AssignAttributeType(sourceType source, ISourceMeta sourceMeta)
         {
-            base.AssignAttributeType(_source, _sourceMeta);
+            base.AssignAttributeType(source, sourceMeta);
         }
 
-        protected override void AssignWorkParametersType(sourceType _source, ISourceMeta _sourceMeta)
+        protected override void AssignWorkParametersType(sourceType source, ISourceMeta sourceMeta)
         {
-            base.AssignWorkParametersType(_source, _sourceMeta);
+            base.AssignWorkParametersType(source, sourceMeta);
         }
 
-        protected override void AssignMetaInfoType(sourceType _source, ISourceMeta _sourceMeta)
+        protected override void AssignMetaInfoType(sourceType source, ISourceMeta sourceMeta)
         {
-            base.AssignMetaInfoType(_source, _sourceMeta);
+            base.AssignMetaInfoType(source, sourceMeta);
         }
     }
 }
