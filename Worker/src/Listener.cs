@@ -570,7 +570,7 @@ namespace Worker
 
         private bool _listening;
 
-        private int _currentLength;
+        private int _requestsInProgress;
 
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
@@ -1402,7 +1402,7 @@ namespace Worker
             {
                 try
                 {
-                    if (_currentLength <= 200)
+                    if (_requestsInProgress <= 200)
                     {
                         IAsyncResult result = _listener.BeginGetContext(ListenerCallback, _listener);
                         result.AsyncWaitHandle.WaitOne();
@@ -1421,7 +1421,7 @@ namespace Worker
 
         private void ListenerCallback(IAsyncResult result)
         {
-            _currentLength++;
+            _requestsInProgress++;
 
             var context = _listener.EndGetContext(result);
 
@@ -1436,7 +1436,7 @@ namespace Worker
             }
             finally
             {
-                _currentLength--;
+                _requestsInProgress--;
             }
         }
     }
