@@ -34,7 +34,7 @@ namespace Collector
         System.Collections.Generic.Dictionary<String, DirCollector> _collectors = new System.Collections.
         Generic.Dictionary<string,DirCollector>();
 
-        public System.Collections.Generic.Dictionary<String, BinDateSent> UrlToMetaBin = new System.Collections.Generic.Dictionary<string, BinDateSent>();
+        public System.Collections.Generic.Dictionary<String, BinDateSent> PathToMetaBin = new System.Collections.Generic.Dictionary<string, BinDateSent>();
 
         public MetaDataCollector(String ip, String protocol, String port)
         {
@@ -125,35 +125,35 @@ namespace Collector
 
                         //добавляем файл в список метаинформации
 
-                        var efile = (FileInfo)inf;
-                        metaInfoType metaInfo2 = new metaInfoType();
-                        if (!efile.Extension.Equals(".zip"))
+                        var file = (FileInfo)inf;
+                        metaInfoType fileMetaInfo = new metaInfoType();
+                        if (!file.Extension.Equals(".zip"))
                         {
-                            metaInfo2.type = GetFileType(efile.Extension).GetStringValue();
-                            metaInfo2.creationdate = efile.CreationTimeUtc.ToString("yyyy-MM-dd") + "T" + efile.CreationTimeUtc.ToString("HH:mm:ss") + "Z";
-                            metaInfo2.filecontentsize = (int)efile.Length;
-                            metaInfo2.displayname = efile.Name;
-                            metaInfo2.getcontentlength = efile.Length.ToString(CultureInfo.InvariantCulture);
-                            metaInfo2.getlastmodified = efile.LastWriteTimeUtc.ToString("yyyy-MM-dd") + "T" + efile.LastWriteTimeUtc.ToString("HH:mm:ss") + "Z";
-                            metaInfo2.contenturl = protocol + "://" + _ip + ":" + _port + "/" + FilePathToUrlString(efile.FullName);
-                            metaInfo2.filecontentmodifieddate = efile.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss:FF.0 K");
+                            fileMetaInfo.type = GetFileType(file.Extension).GetStringValue();
+                            fileMetaInfo.creationdate = file.CreationTimeUtc.ToString("yyyy-MM-dd") + "T" + file.CreationTimeUtc.ToString("HH:mm:ss") + "Z";
+                            fileMetaInfo.filecontentsize = (int)file.Length;
+                            fileMetaInfo.displayname = file.Name;
+                            fileMetaInfo.getcontentlength = file.Length.ToString(CultureInfo.InvariantCulture);
+                            fileMetaInfo.getlastmodified = file.LastWriteTimeUtc.ToString("yyyy-MM-dd") + "T" + file.LastWriteTimeUtc.ToString("HH:mm:ss") + "Z";
+                            fileMetaInfo.contenturl = protocol + "://" + _ip + ":" + _port + "/" + FilePathToUrlString(file.FullName);
+                            fileMetaInfo.filecontentmodifieddate = file.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss:FF.0 K");
                         }
                         else
                         {
-                            metaInfo2.type = "dir";
-                            metaInfo2.displayname = efile.Name;
-                            metaInfo2.resourcetype = "";
-                            metaInfo2.creationdate = efile.CreationTimeUtc.ToString("yyyy-MM-dd") + "T" + efile.CreationTimeUtc.ToString("HH:mm:ss") + "Z";
-                            metaInfo2.contenturl = protocol + "://" + _ip + ":" + _port + "/" + FilePathToUrlString(efile.FullName) + "/";
-                            metaInfo2.filecontentmodifieddate = efile.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss:FF.0 K");
+                            fileMetaInfo.type = "dir";
+                            fileMetaInfo.displayname = file.Name;
+                            fileMetaInfo.resourcetype = "";
+                            fileMetaInfo.creationdate = file.CreationTimeUtc.ToString("yyyy-MM-dd") + "T" + file.CreationTimeUtc.ToString("HH:mm:ss") + "Z";
+                            fileMetaInfo.contenturl = protocol + "://" + _ip + ":" + _port + "/" + FilePathToUrlString(file.FullName) + "/";
+                            fileMetaInfo.filecontentmodifieddate = file.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss:FF.0 K");
                         }
 
                         bool needThumb = true;
-                        lock (UrlToMetaBin)
+                        lock (PathToMetaBin)
                         {
-                            if(UrlToMetaBin.ContainsKey(efile.FullName))
+                            if(PathToMetaBin.ContainsKey(file.FullName))
                             {
-                                if (DateTime.Compare(efile.LastWriteTime, UrlToMetaBin[efile.FullName].DateTime) == 0)
+                                if (DateTime.Compare(file.LastWriteTime, PathToMetaBin[file.FullName].DateTime) == 0)
                                 {
                                     needThumb = false;
                                 }
@@ -164,29 +164,29 @@ namespace Collector
                             Thread th = null;
                             lock(curDir.threads)
                             {
-                                if (!curDir.threads.ContainsKey(efile.FullName))
+                                if (!curDir.threads.ContainsKey(file.FullName))
                                 {
                                     th = new Thread(new ParameterizedThreadStart(this.CollectFileMetaInfo))
                                     {
-                                        Name = efile.FullName
+                                        Name = file.FullName
                                     };
-                                    curDir.threads.Add(efile.FullName, th);
+                                    curDir.threads.Add(file.FullName, th);
                                 }
                             }
                             if(th != null)
-                                th.Start(efile);
+                                th.Start(file);
                         }
 
-                        metaList.Add(metaInfo2);
+                        metaList.Add(fileMetaInfo);
                         i++;
                     }
 
                     bool hasBin = false;
-                    lock(UrlToMetaBin)
+                    lock(PathToMetaBin)
                     {
                         foreach(var fl in files)
                         {
-                            if(UrlToMetaBin.ContainsKey(fl.FullName))
+                            if(PathToMetaBin.ContainsKey(fl.FullName))
                             {
                                 hasBin = true;
                                 break;
@@ -220,8 +220,7 @@ namespace Collector
             {
                 metainfo = metaList.ToArray()
             };
-            var result = Serialize(metaDir);
-            return result;
+            return Serialize(metaDir);
         }
 
         //------------------------------------------------------------------------------
@@ -317,18 +316,18 @@ namespace Collector
                         {
                             byte[] cut_bytes = new byte[bytes.Length - 21];
                             Array.Copy(bytes, 21, cut_bytes, 0, cut_bytes.Length);
-                            lock (UrlToMetaBin)
+                            lock (PathToMetaBin)
                             {
-                                if (UrlToMetaBin.ContainsKey(f.FullName))
+                                if (PathToMetaBin.ContainsKey(f.FullName))
                                 {
-                                    if (DateTime.Compare(UrlToMetaBin[f.FullName].DateTime, f.LastWriteTime) < 0)
+                                    if (DateTime.Compare(PathToMetaBin[f.FullName].DateTime, f.LastWriteTime) < 0)
                                     {
-                                        UrlToMetaBin[f.FullName] = new BinDateSent(UrlToMetaBin[f.FullName].Guid,
+                                        PathToMetaBin[f.FullName] = new BinDateSent(PathToMetaBin[f.FullName].Guid,
                                             cut_bytes, f.LastWriteTime, false);
                                     }
                                 }
                                 else
-                                    UrlToMetaBin.Add(f.FullName, new BinDateSent(Guid.NewGuid().ToString(),
+                                    PathToMetaBin.Add(f.FullName, new BinDateSent(Guid.NewGuid().ToString(),
                                         cut_bytes, f.LastWriteTime, false));
                             }
                         }
@@ -497,15 +496,13 @@ namespace Collector
             try
             {
                 string result = url.LocalPath.Substring(1).Replace('/', '\\');
-                string driveLetter = String.Empty;
                 if (!(result.IndexOf(':') < 0)) result = result.Remove(result.IndexOf(':'), 1);
-                result = driveLetter + result;
                 //Если запрошен корень, то сразу же его и возвращаем
                 if (result.Equals(String.Empty)) return result;
-                string filepath = url.Fragment;
-                if (!filepath.Equals(String.Empty))
+                string fragment = url.Fragment;
+                if (!fragment.Equals(String.Empty))
                 {
-                    result += HttpUtility.UrlDecode(filepath);
+                    result += HttpUtility.UrlDecode(fragment);
                 }
                 if (result.IndexOf('?') > 0)
                 {

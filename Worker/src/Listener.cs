@@ -445,9 +445,9 @@ namespace Worker
                         return new ScenarioSaver(path, urlPath, files, urlFiles, scenarioStr);
                     }
 
-                    var nodes1 = doc.SelectNodes("//source-to-embed");
-                    var sources1 =
-                            nodes1.Cast<XmlNode>()
+                    var embedNodes = doc.SelectNodes("//source-to-embed");
+                    var sourcesToEmbed =
+                            embedNodes.Cast<XmlNode>()
                                 .Select(n =>
                                     new Source()
                                         {
@@ -457,25 +457,25 @@ namespace Worker
                                         })
                                     .Distinct(new SourceComparer()).ToList();
 
-                    var sourcesInArchive = sources1.Where(s => ZipContainsFile(path, HttpUtility.UrlDecode(s.url))).ToList();
-                    sources1 = sources1.Except(sourcesInArchive).ToList();
-                    var localSources = sources1.Where(s => !sourcesInArchive.Any(sa => sa.id.Equals(s.id))).ToList();
+                    var sourcesInArchive = sourcesToEmbed.Where(s => ZipContainsFile(path, HttpUtility.UrlDecode(s.url))).ToList();
+                    sourcesToEmbed = sourcesToEmbed.Except(sourcesInArchive).ToList();
+                    var localSources = sourcesToEmbed.Where(s => !sourcesInArchive.Any(sa => sa.id.Equals(s.id))).ToList();
 
                     var allSources = sourcesInArchive.Concat(localSources).ToList();
 
-                    var sourcesToRename1 = GetSourcesToRename(allSources);
+                    var allSourcesToRename = GetSourcesToRename(allSources);
 
-                    files = sources1.Select(a => sourcesToRename1.ContainsKey(a.id)
-                                                     ? HttpUtility.UrlDecode(sourcesToRename1[a.id])
+                    files = sourcesToEmbed.Select(a => allSourcesToRename.ContainsKey(a.id)
+                                                     ? HttpUtility.UrlDecode(allSourcesToRename[a.id])
                                                      : HttpUtility.UrlDecode(a.name)).ToArray();
-                    urlFiles = sources1.Select(a => a.url).ToArray();
+                    urlFiles = sourcesToEmbed.Select(a => a.url).ToArray();
 
-                    var scenarioXml1 = doc.SelectNodes("//scenario")[0];
-                    XmlNode modifiedScenario1 = RenameSourcesInScenario(scenarioXml1, sourcesToRename1);
+                    var scenarioNode = doc.SelectNodes("//scenario")[0];
+                    XmlNode updatedScenario = RenameSourcesInScenario(scenarioNode, allSourcesToRename);
 
-                    string scenarioStr1 = "<?xml version=\"1.0\"?>" + modifiedScenario1.OuterXml;
+                    string updatedScenarioStr = "<?xml version=\"1.0\"?>" + updatedScenario.OuterXml;
 
-                    return new ScenarioSaver(path, urlPath, files, urlFiles, scenarioStr1);
+                    return new ScenarioSaver(path, urlPath, files, urlFiles, updatedScenarioStr);
                 }
                 catch (Exception exc)
                 {
@@ -486,21 +486,21 @@ namespace Worker
 
             private static Dictionary<string, string> GetSourcesToRename(List<Source> sources)
             {
-                var results =
+                var nameClashes =
                     sources.GroupBy(n => n.name)
                         .Where(g => g.Count() > 1 && g.Any(a => a.url != g.First().url))
                         .ToList();
 
                 var sourcesToRename = new Dictionary<string, string>();
 
-                foreach (var s1 in results)
+                foreach (var nameGroup in nameClashes)
                 {
-                    var lls = s1.GroupBy(a => a.url).ToArray();
-                    for (int i = 1; i < lls.Count(); i++)
+                    var urlGroups = nameGroup.GroupBy(a => a.url).ToArray();
+                    for (int i = 1; i < urlGroups.Count(); i++)
                     {
                         var guid = Guid.NewGuid().ToString().Substring(0, 4);
 
-                        var sourcesToRenameTemp = lls[i].ToDictionary(a => a.id, a => guid + a.name);
+                        var sourcesToRenameTemp = urlGroups[i].ToDictionary(a => a.id, a => guid + a.name);
                         sourcesToRename = sourcesToRename.Concat(sourcesToRenameTemp)
                             .ToDictionary(a => a.Key, a => a.Value);
                     }
@@ -515,7 +515,7 @@ namespace Worker
                     e.Cancel = true;
             }
 
-            internal string GetUrl()
+            internal string GetPath()
             {
                 return _path;
             }
@@ -527,8 +527,8 @@ namespace Worker
                 XElement xmlDoc = XElement.Parse(scenarioXml.OuterXml);
 
                 var sources = from scene in xmlDoc.Elements("scene")
-                    from d in scene.Elements("display-data")
-                    from source in d.Element("sources").Elements("source")
+                    from displayData in scene.Elements("display-data")
+                    from source in displayData.Element("sources").Elements("source")
                     select source;
 
                 foreach (XElement source in sources)
@@ -537,9 +537,9 @@ namespace Worker
                         source.Element("meta-info").Attribute("content-url").Value = sourcesToRename[source.Attribute("id").Value];
                 }
 
-                XmlDocument d1 = new XmlDocument();
-                d1.LoadXml(xmlDoc.ToString());
-                XmlNode modifiedNode = d1.FirstChild;
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(xmlDoc.ToString());
+                XmlNode modifiedNode = doc.FirstChild;
 
                 return modifiedNode;
             }
@@ -570,7 +570,7 @@ namespace Worker
 
         private bool _listening;
 
-        private int _currentLength;
+        private int _requestsInProgress;
 
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
@@ -586,10 +586,10 @@ namespace Worker
             _listener.Prefixes.Add(String.Format("{0}://+:{1}/", protocol, _port));
 
             ServicePointManager.ServerCertificateValidationCallback +=
-                delegate(object a, System.Security.Cryptography.X509Certificates.X509Certificate d,
-                         System.Security.Cryptography.X509Certificates.X509Chain e, System.Net.Security.SslPolicyErrors g)
+                delegate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate,
+                         System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
                     {
-                        return g == System.Net.Security.SslPolicyErrors.None;
+                        return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                     };
         }
 
@@ -663,18 +663,18 @@ namespace Worker
                             var folder = new DirectoryInfo(Path.GetDirectoryName(path));
                             FileInfo[] files = folder.GetFiles().Where(MetaDataCollector.IsSupportedType).ToArray();
 
-                            lock (_collector.UrlToMetaBin)
+                            lock (_collector.PathToMetaBin)
                             {
                                 foreach (FileInfo file in files)
                                 {
                                     try
                                     {
-                                        if (!_collector.UrlToMetaBin.ContainsKey(file.FullName))
+                                        if (!_collector.PathToMetaBin.ContainsKey(file.FullName))
                                             continue;
 
-                                        var currBuf = new byte[metaBin.Length + _collector.UrlToMetaBin[file.FullName].Bin.Length];
+                                        var currBuf = new byte[metaBin.Length + _collector.PathToMetaBin[file.FullName].Bin.Length];
                                         metaBin.CopyTo(currBuf, 0);
-                                        _collector.UrlToMetaBin[file.FullName].Bin.CopyTo(currBuf, metaBin.Length);
+                                        _collector.PathToMetaBin[file.FullName].Bin.CopyTo(currBuf, metaBin.Length);
                                         metaBin = currBuf;
                                     }
                                     catch (Exception exc)
@@ -752,8 +752,8 @@ namespace Worker
                                 if (saver != null)
                                 {
                                     saver.SaveAsScenario();
-                                    var url = saver.GetUrl();
-                                    _scenarioSavers[url] = saver;
+                                    var scenarioPath = saver.GetPath();
+                                    _scenarioSavers[scenarioPath] = saver;
 
                                     context.Response.StatusCode = 200;
                                     context.Response.AddHeader("Access-Control-Allow-Origin", "*");
@@ -808,8 +808,8 @@ namespace Worker
                                 if (saver != null)
                                 {
                                     saver.SaveScenario();
-                                    var url = saver.GetUrl();
-                                    _scenarioSavers[url] = saver;
+                                    var scenarioPath = saver.GetPath();
+                                    _scenarioSavers[scenarioPath] = saver;
 
                                     context.Response.StatusCode = 200;
                                     context.Response.AddHeader("Access-Control-Allow-Origin", "*");
@@ -858,10 +858,10 @@ namespace Worker
                                     doc.LoadXml(xml);
                                     var request = doc.SelectNodes("//request")[0] as XmlElement;
 
-                                    var url = MetaDataCollector.UrlToFilepath(new Uri(request.GetAttribute("url")));
+                                    var scenarioPath = MetaDataCollector.UrlToFilepath(new Uri(request.GetAttribute("url")));
 
-                                    if (_scenarioSavers.ContainsKey(url))
-                                        _scenarioSavers[url].CancelSaving();
+                                    if (_scenarioSavers.ContainsKey(scenarioPath))
+                                        _scenarioSavers[scenarioPath].CancelSaving();
                                 }
 
                                 context.Response.StatusCode = 200;
@@ -892,10 +892,10 @@ namespace Worker
                                     doc.LoadXml(xml);
                                     var progressElement = doc.SelectNodes("//progress")[0] as XmlElement;
 
-                                    var url = MetaDataCollector.UrlToFilepath(new Uri(progressElement.GetAttribute("url")));
+                                    var scenarioPath = MetaDataCollector.UrlToFilepath(new Uri(progressElement.GetAttribute("url")));
 
-                                    if (_scenarioSavers.ContainsKey(url))
-                                        progress = _scenarioSavers[url].Progress;
+                                    if (_scenarioSavers.ContainsKey(scenarioPath))
+                                        progress = _scenarioSavers[scenarioPath].Progress;
                                 }
 
                                 context.Response.StatusCode = 200;
@@ -949,21 +949,21 @@ namespace Worker
                             }
                             else if (context.Request.HttpMethod.Equals("PUT"))
                             {
-                                string zipPath = MetaDataCollector.UrlToFilepath(context.Request.Url);
+                                string targetPath = MetaDataCollector.UrlToFilepath(context.Request.Url);
 
-                                var fileName = zipPath.Split(Path.DirectorySeparatorChar).Last();
+                                var fileName = targetPath.Split(Path.DirectorySeparatorChar).Last();
 
-                                if (DirectoryIsArchive(zipPath))
+                                if (DirectoryIsArchive(targetPath))
                                 {
-                                    string zipName = zipPath.Substring(0, zipPath.Length - fileName.Length - 1);
+                                    string zipPath = targetPath.Substring(0, targetPath.Length - fileName.Length - 1);
 
-                                    _archiveToSyncDict.TryAdd(zipName.Replace('/', '\\'), new Object());
+                                    _archiveToSyncDict.TryAdd(zipPath.Replace('/', '\\'), new Object());
 
-                                    if (File.Exists(zipName))
+                                    if (File.Exists(zipPath))
                                     {
-                                        lock (_archiveToSyncDict[zipName.Replace('/', '\\')])
+                                        lock (_archiveToSyncDict[zipPath.Replace('/', '\\')])
                                         {
-                                            using (var zipFile = new ZipFile(zipName))
+                                            using (var zipFile = new ZipFile(zipPath))
                                             {
                                                 zipFile.CompressionLevel = CompressionLevel.Level0;
                                                 if (zipFile.EntryFileNames.Contains(fileName))
@@ -975,9 +975,9 @@ namespace Worker
                                     }
                                     else
                                     {
-                                        using (var fs = new FileStream(zipName, FileMode.Create))
+                                        using (var fs = new FileStream(zipPath, FileMode.Create))
                                         {
-                                            lock (_archiveToSyncDict[zipName.Replace('/', '\\')])
+                                            lock (_archiveToSyncDict[zipPath.Replace('/', '\\')])
                                             {
                                                 using (var zipFile = new ZipFile())
                                                 {
@@ -992,13 +992,13 @@ namespace Worker
                                 }
                                 else
                                 {
-                                    var outputFileName = new FileInfo(zipPath);
+                                    var outputFile = new FileInfo(targetPath);
 
                                     var buffer = new byte[4096];
                                     int bytesRead;
-                                    using (var outputStream = new FileStream(outputFileName.FullName, FileMode.Create))
+                                    using (var outputStream = new FileStream(outputFile.FullName, FileMode.Create))
                                     {
-                                        while ((bytesRead = context.Request.InputStream.Read(buffer, 0, 4096)) > 0)
+                                        while ((bytesRead = context.Request.InputStream.Read(buffer, 0, buffer.Length)) > 0)
                                         {
                                             // Write the chunk to disk
                                             outputStream.Write(buffer, 0, bytesRead);
@@ -1178,7 +1178,7 @@ namespace Worker
                             {
                                 path = MetaDataCollector.UrlToFilepath(context.Request.Url);
 
-                                if (IsFileFromArhive(path))
+                                if (IsFileFromArchive(path))
                                 {
                                     try
                                     {
@@ -1216,16 +1216,16 @@ namespace Worker
                                         path = path.Substring(0, path.Length - 3);
                                         byte[] buffer = new byte[0];
 
-                                        lock (_collector.UrlToMetaBin)
-                                            if (_collector.UrlToMetaBin.ContainsKey(path))
-                                                if (_collector.UrlToMetaBin[path].PngPreview != null)
+                                        lock (_collector.PathToMetaBin)
+                                            if (_collector.PathToMetaBin.ContainsKey(path))
+                                                if (_collector.PathToMetaBin[path].PngPreview != null)
                                                 {
-                                                    buffer = _collector.UrlToMetaBin[path].PngPreview;
+                                                    buffer = _collector.PathToMetaBin[path].PngPreview;
                                                 }
                                                 else
                                                 {
                                                     buffer = Base64.GetShellPreview(path, PreviewSize, JpegQuality);
-                                                    _collector.UrlToMetaBin[path].PngPreview = buffer;
+                                                    _collector.PathToMetaBin[path].PngPreview = buffer;
                                                 }
 
 
@@ -1309,11 +1309,11 @@ namespace Worker
                 if (isZipArch)
                     return true;
 
-                var path = fullPath.Split(Path.DirectorySeparatorChar).Last();
-                var dir = fullPath.Replace(Path.DirectorySeparatorChar + path, "");
-                using (var zip = new ZipFile(dir, Encoding.UTF8))
+                var entryName = fullPath.Split(Path.DirectorySeparatorChar).Last();
+                var zipPath = fullPath.Replace(Path.DirectorySeparatorChar + entryName, "");
+                using (var zip = new ZipFile(zipPath, Encoding.UTF8))
                 {
-                    if (zip.EntryFileNames.Contains(path))
+                    if (zip.EntryFileNames.Contains(entryName))
                         return true;
                 }
             }
@@ -1325,7 +1325,7 @@ namespace Worker
             return false;
         }
 
-        public static bool IsFileFromArhive(string fullPath)
+        public static bool IsFileFromArchive(string fullPath)
         {
             fullPath = fullPath.TrimEnd('/').TrimEnd('\\');
             fullPath = fullPath.Replace('/', '\\');
@@ -1351,9 +1351,9 @@ namespace Worker
         {
             try
             {
-                var path = fullPath.Split(Path.DirectorySeparatorChar).Last();
-                var dir = fullPath.Replace(Path.DirectorySeparatorChar + path, "");
-                var fileInfo = new FileInfo(dir);
+                var entryName = fullPath.Split(Path.DirectorySeparatorChar).Last();
+                var zipPath = fullPath.Replace(Path.DirectorySeparatorChar + entryName, "");
+                var fileInfo = new FileInfo(zipPath);
                 if (fileInfo.Exists && fileInfo.Extension.Equals(".zip"))
                     return true;
             }
@@ -1367,9 +1367,9 @@ namespace Worker
 
         private static string GetIp()
         {
-            IPAddress temp;
+            IPAddress address;
 
-            if (IPAddress.TryParse(Properties.Settings.Default.ip, out temp))
+            if (IPAddress.TryParse(Properties.Settings.Default.ip, out address))
             {
                 return Properties.Settings.Default.ip;
             }
@@ -1402,7 +1402,7 @@ namespace Worker
             {
                 try
                 {
-                    if (_currentLength <= 200)
+                    if (_requestsInProgress <= 200)
                     {
                         IAsyncResult result = _listener.BeginGetContext(ListenerCallback, _listener);
                         result.AsyncWaitHandle.WaitOne();
@@ -1421,7 +1421,7 @@ namespace Worker
 
         private void ListenerCallback(IAsyncResult result)
         {
-            _currentLength++;
+            _requestsInProgress++;
 
             var context = _listener.EndGetContext(result);
 
@@ -1436,7 +1436,7 @@ namespace Worker
             }
             finally
             {
-                _currentLength--;
+                _requestsInProgress--;
             }
         }
     }
