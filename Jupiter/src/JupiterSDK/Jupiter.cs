@@ -81,18 +81,18 @@ namespace Jupiter.JupiterSDK
             return IsResponseOk(_jupiterConnection.SendRequest("+Window SetState { { " + windowId + " } 3 41 3105 " + x + " " + y + " " + width + " " + height + " { -1 } }"));
         }
         /// <summary>
-        /// With lockAspectRation, the window is fitted inside the requested box and centred.
+        /// With lockAspectRatio, the window is fitted inside the requested box and centred.
         /// Example: a 1000x1000 box at (0,0) with a 1920x1080 input gives a media aspect of 1.78,
         /// which is above 1.0. Scale is 0.5625, height becomes 562, and y becomes (1000-562)/2 =
         /// 219.
         /// </summary>
-        public bool ChangeWindow(int windowId, int x, int y, int width, int height, bool lockAspectRation)
+        public bool ChangeWindow(int windowId, int x, int y, int width, int height, bool lockAspectRatio)
         {
             var resWidth = width;
             var resHeight = height;
             var resX = x;
             var resY = y;
-            if (lockAspectRation)
+            if (lockAspectRatio)
             {
                 int mediaWidth;
                 int mediaHeight = 0;

@@ -227,14 +227,14 @@ namespace Jupiter.Visualization
                 {
                     // The default name "Input N" is replaced by the configured name whose id
                     // equals N. The name also becomes the file name.
-                    var id = "Input " + i;
+                    var name = "Input " + i;
                     if (cfgInputs.Any(a => a.id == i))
                     {
                         var info = cfgInputs.FirstOrDefault(a => a.id == i);
                         if (info != null)
-                            id = info.name;
+                            name = info.name;
                     }
-                    var fileNamePath = inputsPath + "/" + id + ".vmfu";
+                    var fileNamePath = inputsPath + "/" + name + ".vmfu";
                     try
                     {
                         var roomId = ConfigurationManager.Instance.Configuration.RoomID;
@@ -251,7 +251,7 @@ namespace Jupiter.Visualization
                                             <parameter name='icon'></parameter>
                                             <parameter name='preview'></parameter>
                                             <parameter name='media-size'>{4}x{5}</parameter>
-                                            </meta-info>", System.Security.SecurityElement.Escape(id), i, displayId, roomId, 800, 600);
+                                            </meta-info>", System.Security.SecurityElement.Escape(name), i, displayId, roomId, 800, 600);
                         // A failed write skips only this input, and the others are still written.
                         File.WriteAllBytes(fileNamePath, Encoding.UTF8.GetBytes(content));
                     }
