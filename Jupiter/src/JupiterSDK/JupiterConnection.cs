@@ -196,7 +196,7 @@ namespace Jupiter.JupiterSDK
                     {
                         while (true)
                         {
-                            bytesRec = _socket.Receive(buffer, 0, 256, SocketFlags.None);
+                            bytesRec = _socket.Receive(buffer, 0, buffer.Length, SocketFlags.None);
                             if (bytesRec == 0)
                             {
                                 Disconnect();
