@@ -19,12 +19,12 @@ namespace Yuan.ProcessCommunication
       base.SourceChange(sourceMeta);
       
       var source = (YuanSourceMeta) sourceMeta;
-      var f = (UI.MainForm) form;
-      f.SetVolume(source.Volume);
+      var mainForm = (UI.MainForm) form;
+      mainForm.SetVolume(source.Volume);
       // A null aspect ratio leaves the current setting, so no device restart happens.
       if (source.AspectRatio != null)
       {
-        f.AspectRatio = !source.AspectRatio.Equals("no");
+        mainForm.AspectRatio = !source.AspectRatio.Equals("no");
       }
     }
   }

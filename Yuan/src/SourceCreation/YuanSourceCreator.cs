@@ -17,17 +17,17 @@ namespace Yuan.SourceCreation
     {
       base.AssignMetaInfo(source, sourceMeta);
       // Throws if the meta is not a YuanSourceMeta; this cast is outside the try block.
-      var metaInfo = (YuanSourceMeta)sourceMeta;
+      var meta = (YuanSourceMeta)sourceMeta;
       // get data from xml
       try
       {
         // A missing "inputID" parameter (First throws InvalidOperationException) or a null list is
         // swallowed, leaving InputId unchanged.
-        var InputID = source.metainfo.parameter.First(a => a.name == "inputID").Value.Trim();
+        var inputId = source.metainfo.parameter.First(a => a.name == "inputID").Value.Trim();
 
         // assign
-        metaInfo.InputId = InputID;
-        metaInfo.Volume = source.metainfo.parameter.First(a => a.name == "volume").Value.Trim();
+        meta.InputId = inputId;
+        meta.Volume = source.metainfo.parameter.First(a => a.name == "volume").Value.Trim();
       }
       catch (FormatException)
       {
@@ -48,13 +48,13 @@ namespace Yuan.SourceCreation
 
     protected override void AssignWorkParameters(sourceType source, ISourceMeta sourceMeta)
     {
-      var metaInfo = (YuanSourceMeta)sourceMeta;
+      var meta = (YuanSourceMeta)sourceMeta;
       try
       {
         // A volume work parameter overrides the input file's one, before the base class assigns
         // its own.
-        var val = source.workparameters.First(a => a.name == "volume").Value.Trim();
-        metaInfo.Volume = val;
+        var volume = source.workparameters.First(a => a.name == "volume").Value.Trim();
+        meta.Volume = volume;
       }
       catch (FormatException)
       {

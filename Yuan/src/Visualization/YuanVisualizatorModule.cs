@@ -11,7 +11,7 @@ namespace Yuan.Visualization
     protected override void _ShowSource(sourceType source, ISourceCreator sourceCreator, Wrapper wrapper)
     {
       base._ShowSource(source, sourceCreator, wrapper);
-      var val = source.metainfo.parameter.First(a => a.name == "inputID").Value.Trim();
+      var inputId = source.metainfo.parameter.First(a => a.name == "inputID").Value.Trim();
     }
 
     public override void Init()
