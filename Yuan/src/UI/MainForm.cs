@@ -20,7 +20,7 @@ namespace Yuan.UI
     public MainForm()
     {
       InitializeComponent();
-      FormClosed += Form1FormClosed;
+      FormClosed += MainFormFormClosed;
     }
 
     public bool AspectRatio
@@ -129,7 +129,7 @@ namespace Yuan.UI
       }
     }
 
-    private void Form1FormClosed(object sender, FormClosedEventArgs e)
+    private void MainFormFormClosed(object sender, FormClosedEventArgs e)
     {
       HwUnInitialize();
     }
