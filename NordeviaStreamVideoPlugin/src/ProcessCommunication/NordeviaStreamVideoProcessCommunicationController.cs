@@ -24,15 +24,15 @@ namespace NordeviaStreamVideoPlugin.ProcessCommunication
         protected override void SourceChange(ISourceMeta sourceMeta)
         {
             base.SourceChange(sourceMeta);
-            NordeviaStreamVideoSourceMeta nordeviaStreamPictureSourceMeta = (NordeviaStreamVideoSourceMeta)sourceMeta;
+            NordeviaStreamVideoSourceMeta nordeviaStreamVideoSourceMeta = (NordeviaStreamVideoSourceMeta)sourceMeta;
             // form is expected to be the MainForm that Program created.
             MainForm mainForm = (MainForm)form;
             // After the form has reported an error, source changes no longer update it. A null
             // aspect ratio is also ignored.
             if (!mainForm.WasError())
             {
-                if (nordeviaStreamPictureSourceMeta.AspectRatio != null)
-                    mainForm.AspectRatio = nordeviaStreamPictureSourceMeta.AspectRatio;
+                if (nordeviaStreamVideoSourceMeta.AspectRatio != null)
+                    mainForm.AspectRatio = nordeviaStreamVideoSourceMeta.AspectRatio;
             }
         }
     }

@@ -27,7 +27,7 @@ namespace NordeviaStreamVideoPlugin.SourceCreation
         protected override void AssignWorkParameters(sourceType source, ISourceMeta sourceMeta)
         {
             base.AssignWorkParameters(source, sourceMeta);
-            NordeviaStreamVideoSourceMeta nordeviaStreamPictureSourceMeta = (NordeviaStreamVideoSourceMeta)sourceMeta;
+            NordeviaStreamVideoSourceMeta nordeviaStreamVideoSourceMeta = (NordeviaStreamVideoSourceMeta)sourceMeta;
             try
             {
                 // First throws InvalidOperationException when there is no "autostart" entry. A
@@ -36,7 +36,7 @@ namespace NordeviaStreamVideoPlugin.SourceCreation
                 string str = source.workparameters.First((parameterType a) => a.name == "autostart").Value.Trim();
                 // After trimming, only "true" in any letter case yields true. Every other value,
                 // including "yes" or "1", yields false.
-                nordeviaStreamPictureSourceMeta.AutoStart = new bool?(str.ToLower().Equals("true"));
+                nordeviaStreamVideoSourceMeta.AutoStart = new bool?(str.ToLower().Equals("true"));
             }
             catch (FormatException)
             {

@@ -58,12 +58,12 @@ namespace NordeviaStreamVideoPlugin.UI
         public override void Init(Interfaces.ISourceMeta source)
         {
             // The cast throws InvalidCastException for any other source meta type.
-            NordeviaStreamVideoSourceMeta source1 = (NordeviaStreamVideoSourceMeta)source;
+            NordeviaStreamVideoSourceMeta streamVideoSource = (NordeviaStreamVideoSourceMeta)source;
             _url = source.ContentURL;
 
             // A null aspect ratio leaves the current value in place.
-            if (source1.AspectRatio != null)
-                AspectRatio = source1.AspectRatio;
+            if (streamVideoSource.AspectRatio != null)
+                AspectRatio = streamVideoSource.AspectRatio;
 
             base.Init(source);
         }
