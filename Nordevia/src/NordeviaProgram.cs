@@ -128,14 +128,14 @@ namespace Nordevia
         /// throw is caught by the caller. bool.ToString writes "True" or "False" with a capital
         /// letter, unlike the "true" written at creation.
         /// </summary>
-        private static void SetInputFileAvailability(string path, bool isAvaliable)
+        private static void SetInputFileAvailability(string path, bool isAvailable)
         {
             var document = XDocument.Load(path);
             var enabled =
                 document.Root.Elements("parameter")
                         .Where(t => t.Attribute("name").Value.Equals("enabled"))
                         .FirstOrDefault();
-            enabled.Value = isAvaliable.ToString();
+            enabled.Value = isAvailable.ToString();
             document.Save(path);
         }
 

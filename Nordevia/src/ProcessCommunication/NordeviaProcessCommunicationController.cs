@@ -27,11 +27,11 @@ namespace Nordevia.ProcessCommunication
         {
             base.SourceChange(sourceMeta);
             var meta = (NordeviaSourceMeta) sourceMeta;
-            var f = (MainForm) form;
+            var mainForm = (MainForm) form;
             if (meta.AspectRatio != null)
             {
-                f.AspectRatio = meta.AspectRatio;
-                f.MuteAudio = meta.Mute;
+                mainForm.AspectRatio = meta.AspectRatio;
+                mainForm.MuteAudio = meta.Mute;
             }
         }
 

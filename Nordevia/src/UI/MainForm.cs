@@ -65,7 +65,7 @@ namespace Nordevia.UI
 		private readonly bool CustomPreview;
 
 		private readonly int _previewWidth;
-		private readonly int _previewHeihgt;
+		private readonly int _previewHeight;
 		private readonly int _previewTimeout;
 
 		public bool Aspect { get; set; }
@@ -113,7 +113,7 @@ namespace Nordevia.UI
 			CustomPreview = Configuration.ConfigurationManager.Instance.Configuration.Plugins.Videowall.NordeviaCustomPreview;
 
 			_previewWidth = Configuration.ConfigurationManager.Instance.Configuration.Plugins.Videowall.PreviewWidth;
-			_previewHeihgt = Configuration.ConfigurationManager.Instance.Configuration.Plugins.Videowall.PreviewHeight;
+			_previewHeight = Configuration.ConfigurationManager.Instance.Configuration.Plugins.Videowall.PreviewHeight;
 			_previewTimeout = Configuration.ConfigurationManager.Instance.Configuration.Plugins.Videowall.PreviewTimeOut;
 
 
@@ -277,9 +277,9 @@ namespace Nordevia.UI
 		{
 			try
 			{
-				uint size;
-				RGB.GetNumberOfInputs(out size);
-				return (int) size;
+				uint numberOfInputs;
+				RGB.GetNumberOfInputs(out numberOfInputs);
+				return (int) numberOfInputs;
 			}
 			catch (Exception ex)
 			{
@@ -437,7 +437,7 @@ namespace Nordevia.UI
 		/// the last accepted frame. The work is marshalled to the UI thread with Invoke, so _bmp is
 		/// only replaced there.
 		/// </summary>
-		public void FrameCapturedFN(IntPtr window, IntPtr capture, IntPtr Info, IntPtr bitmapBits, IntPtr userData)
+		public void FrameCapturedFN(IntPtr window, IntPtr capture, IntPtr bitmapInfo, IntPtr bitmapBits, IntPtr userData)
 		{
 			if (_timeoutWatch.ElapsedMilliseconds < _previewTimeout)
 				return;
@@ -446,7 +446,7 @@ namespace Nordevia.UI
 			{
 			    var gch = GCHandle.FromIntPtr(userData);
 				var form = (MainForm) gch.Target;
-				form.Invoke(new FrameCapturedDelegate(form.FrameCaptured), capture, Info, bitmapBits);
+				form.Invoke(new FrameCapturedDelegate(form.FrameCaptured), capture, bitmapInfo, bitmapBits);
 				_timeoutWatch.Reset();
 				_timeoutWatch.Start();
 			}
@@ -477,7 +477,7 @@ namespace Nordevia.UI
 					// Scales the frame to fit inside the preview box and never enlarges it.
 					// Example: 1920x1080 into 320x240 gives a multiplier of 6 and a 320x180
 					// preview.
-					var multiplier = Math.Max(bmpPostData.Width/(double)_previewWidth, bmpPostData.Height/(double) _previewHeihgt);
+					var multiplier = Math.Max(bmpPostData.Width/(double)_previewWidth, bmpPostData.Height/(double) _previewHeight);
 					if (multiplier < 1)
 						multiplier = 1;
 					if (_bmp != null)
