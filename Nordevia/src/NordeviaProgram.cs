@@ -117,8 +117,8 @@ namespace Nordevia
                               input.OrderId + 1,
                               displayId,
                               roomId,
-                              (int) input.Width,
-                              (int) input.Height);
+                              input.Width,
+                              input.Height);
 
             File.WriteAllBytes(pathToInputVmfuFile, Encoding.UTF8.GetBytes(inputVmfuFile));
         }

@@ -109,7 +109,7 @@ namespace Nordevia.UI
 			_innerForm.Height = _controlWrapper.Height;
 
 		    DMADirect = Configuration.ConfigurationManager.Instance.Configuration.Plugins.Videowall.NordeviaDMADirect ? 1 : 0;
-			DMADirectPreview = Configuration.ConfigurationManager.Instance.Configuration.Plugins.Videowall.NordeviaDMADirectPreview == true ? 1 : 0;
+			DMADirectPreview = Configuration.ConfigurationManager.Instance.Configuration.Plugins.Videowall.NordeviaDMADirectPreview ? 1 : 0;
 			CustomPreview = Configuration.ConfigurationManager.Instance.Configuration.Plugins.Videowall.NordeviaCustomPreview;
 
 			_previewWidth = Configuration.ConfigurationManager.Instance.Configuration.Plugins.Videowall.PreviewWidth;
@@ -290,12 +290,11 @@ namespace Nordevia.UI
 
 		public global::Visualization.SourceDescription GetSourceDescription()
 		{
-			var su = new global::Visualization.SourceDescription
+			return new global::Visualization.SourceDescription
 				{
 					Size = new Size(_innerForm.Width, _innerForm.Height),
 					XYPosition = new Point(Left + _innerForm.Left, Top + _innerForm.Top)
 				};
-			return su;
 		}
 
 		public byte[] GetPreviewImage()
