@@ -33,10 +33,10 @@ namespace NordeviaStreamVideoPlugin.SourceCreation
                 // First throws InvalidOperationException when there is no "autostart" entry. A
                 // null list or Value throws NullReferenceException. Both are caught, and AutoStart
                 // keeps its previous value.
-                string str = source.workparameters.First((parameterType a) => a.name == "autostart").Value.Trim();
+                string autoStart = source.workparameters.First((parameterType a) => a.name == "autostart").Value.Trim();
                 // After trimming, only "true" in any letter case yields true. Every other value,
                 // including "yes" or "1", yields false.
-                nordeviaStreamVideoSourceMeta.AutoStart = new bool?(str.ToLower().Equals("true"));
+                nordeviaStreamVideoSourceMeta.AutoStart = new bool?(autoStart.ToLower().Equals("true"));
             }
             catch (FormatException)
             {
