@@ -33,7 +33,7 @@ namespace NordeviaStreamVideoPlugin.UI
         {
             InitializeComponent();
             // Decoding progress comes through the same callback as the errors.
-            _errorCallback = (hSQX, error, userData) => { if (error != SQXERROR.SQXERROR_DECODED_FIRST_FRAME) ThrowIfError(error, "SQX"); };
+            _errorCallback = (hSQX, error, userData) => { if (error != SQXERROR.SQXERROR_DECODED_FIRST_FRAME) ReportIfError(error, "SQX"); };
         }
 
         #endregion Constructors
@@ -79,7 +79,7 @@ namespace NordeviaStreamVideoPlugin.UI
             {
                 var loadError = SQX.Load(out _libraryHandle);
                 if (loadError != SQXERROR.SQXERROR_NO_ERROR)
-                    ThrowIfError(loadError, "SQX.Load");
+                    ReportIfError(loadError, "SQX.Load");
 
                 // Closes a stream left open by an earlier init before reopening, so the old handle
                 // is not left behind.
@@ -95,10 +95,10 @@ namespace NordeviaStreamVideoPlugin.UI
                     // open, when the handle is valid.
                     SQX.SetErrorFn(_sqxOpenHandle, _errorCallback, IntPtr.Zero);
                     SQX.SetWindow(_sqxOpenHandle, _controlWrapper.Handle);
-                    ThrowIfError(SQX.Start(_sqxOpenHandle), "SQX.Start");
+                    ReportIfError(SQX.Start(_sqxOpenHandle), "SQX.Start");
                 }
                 else
-                    ThrowIfError(openError, "SQX.Open");
+                    ReportIfError(openError, "SQX.Open");
 
                 base.OnInited(pathToDownloadedFile);
             }
@@ -111,10 +111,10 @@ namespace NordeviaStreamVideoPlugin.UI
         }
 
         /// <summary>
-        /// Reports any non-OK code to the host, using the enum name as the message. SQXERR_OK is
+        /// Reports any non-OK code to the host, using the enum name as the message. SQXERROR_NO_ERROR is
         /// ignored.
         /// </summary>
-        private void ThrowIfError(SQXERROR error, string caller)
+        private void ReportIfError(SQXERROR error, string caller)
         {
             if (error != SQXERROR.SQXERROR_NO_ERROR)
                 Error("SQXEasy error", new Exception(error.ToString()));
