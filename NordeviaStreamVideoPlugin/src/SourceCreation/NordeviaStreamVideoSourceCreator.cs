@@ -36,7 +36,7 @@ namespace NordeviaStreamVideoPlugin.SourceCreation
                 string autoStart = source.workparameters.First((parameterType a) => a.name == "autostart").Value.Trim();
                 // After trimming, only "true" in any letter case yields true. Every other value,
                 // including "yes" or "1", yields false.
-                nordeviaStreamVideoSourceMeta.AutoStart = new bool?(autoStart.ToLower().Equals("true"));
+                nordeviaStreamVideoSourceMeta.AutoStart = autoStart.ToLower().Equals("true");
             }
             catch (FormatException)
             {
