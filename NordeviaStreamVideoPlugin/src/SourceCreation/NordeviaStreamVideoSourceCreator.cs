@@ -27,16 +27,16 @@ namespace NordeviaStreamVideoPlugin.SourceCreation
         protected override void AssignWorkParameters(sourceType source, ISourceMeta sourceMeta)
         {
             base.AssignWorkParameters(source, sourceMeta);
-            NordeviaStreamVideoSourceMeta nordeviaStreamPictureSourceMeta = (NordeviaStreamVideoSourceMeta)sourceMeta;
+            NordeviaStreamVideoSourceMeta nordeviaStreamVideoSourceMeta = (NordeviaStreamVideoSourceMeta)sourceMeta;
             try
             {
                 // First throws InvalidOperationException when there is no "autostart" entry. A
                 // null list or Value throws NullReferenceException. Both are caught, and AutoStart
                 // keeps its previous value.
-                string str = source.workparameters.First((parameterType a) => a.name == "autostart").Value.Trim();
+                string autoStart = source.workparameters.First((parameterType a) => a.name == "autostart").Value.Trim();
                 // After trimming, only "true" in any letter case yields true. Every other value,
                 // including "yes" or "1", yields false.
-                nordeviaStreamPictureSourceMeta.AutoStart = new bool?(str.ToLower().Equals("true"));
+                nordeviaStreamVideoSourceMeta.AutoStart = autoStart.ToLower().Equals("true");
             }
             catch (FormatException)
             {
