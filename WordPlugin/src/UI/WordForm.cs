@@ -208,8 +208,8 @@ namespace WordPlugin.UI
             // page change resets scrolling to 0x0 and shares that, so the received offset is kept,
             // scrolled to afterwards and shared again.
             var scrollPosition = _scrollPosition;
-            CurrentPage = (int)_currentPage;
-            CurrentZoom = (int)_currentZoom;
+            CurrentPage = _currentPage;
+            CurrentZoom = _currentZoom;
             ScrollPosition = scrollPosition;
             try
             {
@@ -246,7 +246,7 @@ namespace WordPlugin.UI
                     firstZoom = oDocument.ActiveWindow.View.Zoom.Percentage;
                     
                     CurrentZoom = 100;
-                    CurrentPage = (int)_currentPage;
+                    CurrentPage = _currentPage;
                     ScrollPosition = _scrollPosition;
                 }
                 catch (Exception ex)
@@ -332,7 +332,7 @@ namespace WordPlugin.UI
             {
                 try
                 {
-                    if (oDocument != null && inited == true)
+                    if (oDocument != null && inited)
                     {
                         bool correction = (value < 1 || value > axEDOffice1.WordGetPageCount());
                         if (correction)
@@ -351,7 +351,7 @@ namespace WordPlugin.UI
                         }
                         else
                         {
-                            axEDOffice1.WordGotoItem(EDOfficeLib.WdGoToItem.wdGoToPage, EDOfficeLib.WdGoToDirection.wdGoToAbsolute,(int) value, null);
+                            axEDOffice1.WordGotoItem(EDOfficeLib.WdGoToItem.wdGoToPage, EDOfficeLib.WdGoToDirection.wdGoToAbsolute, value, null);
                             _currentPage = value;
                         }
                         // A page change always resets scrolling to 0x0 and shares that offset.
@@ -394,11 +394,11 @@ namespace WordPlugin.UI
                     int zoom = 0;
                     if (value <= 100)
                     {
-                        zoom = firstZoom * (int)value / 100;
+                        zoom = firstZoom * value / 100;
                     }
                     else
                     {
-                        zoom = firstZoom + (500 - firstZoom) * ((int)value - 100) / 300;
+                        zoom = firstZoom + (500 - firstZoom) * (value - 100) / 300;
                     }
 
                     // Results outside 10..500 are ignored, and the stored zoom keeps its old

@@ -118,7 +118,7 @@ namespace WordPlugin.UI
             oDocument.ActiveWindow.View.Zoom.PageFit = WdPageFit.wdPageFitFullPage;
             firstZoom = oDocument.ActiveWindow.View.Zoom.Percentage;
             CurrentZoom = 1;
-            CurrentPage = (int)_currentPage;
+            CurrentPage = _currentPage;
             ScrollPosition = _scrollPosition;
         }
 
@@ -162,9 +162,9 @@ namespace WordPlugin.UI
                 }
 
                 DocumentClass doc = oDocument;
-                int nPage = (int)value;
+                int nPage = value;
 
-                if (doc != null && (int)value <= doc.ActiveWindow.ActivePane.Pages.Count && nPage > 0)
+                if (doc != null && value <= doc.ActiveWindow.ActivePane.Pages.Count && nPage > 0)
                 {
                     object oPage = WdGoToItem.wdGoToPage;
                     object oNext = WdGoToDirection.wdGoToNext;
@@ -206,7 +206,7 @@ namespace WordPlugin.UI
             {
                 try
                 {
-                    oDocument.ActiveWindow.View.Zoom.Percentage = firstZoom + 400 * (int)value / 9;
+                    oDocument.ActiveWindow.View.Zoom.Percentage = firstZoom + 400 * value / 9;
                 }
                 catch (Exception ex)
                 {
