@@ -48,8 +48,8 @@ namespace WordPlugin.SourceCreation
             int startPage = -1;
             try
             {
-                string _currentPage = source.metainfo.parameter.First(a => a.name == "start-page").Value.Trim();
-                startPage = int.Parse(_currentPage);
+                string _startPage = source.metainfo.parameter.First(a => a.name == "start-page").Value.Trim();
+                startPage = int.Parse(_startPage);
             }
             catch (System.FormatException) { }
             catch (System.OverflowException) { }

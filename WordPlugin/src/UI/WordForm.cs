@@ -221,9 +221,9 @@ namespace WordPlugin.UI
             // document that is not yet ready.
             _controlWrapper.SizeChanged += new EventHandler(WordForm_SizeChanged);
 
-            Timer tmrCursor = sender as Timer;
-            tmrCursor.Stop();
-            tmrCursor = null;
+            Timer timer = sender as Timer;
+            timer.Stop();
+            timer = null;
         }
 
         #endregion
@@ -280,24 +280,24 @@ namespace WordPlugin.UI
             {
                 try
                 {
-                    object x = 0;
-                    object x0 = 0;
+                    object left = 0;
+                    object right = 0;
                     // Differences are divided by 10 before SmallScroll; moving X from 0 to 45
                     // scrolls 4 steps right. Positive deltas go to the right/down arguments,
                     // negative ones to left/up.
                     if (value.X - _scrollPosition.X > 0)
-                        x0 = (value.X - _scrollPosition.X) / 10;
+                        right = (value.X - _scrollPosition.X) / 10;
                     else if (value.X - _scrollPosition.X < 0)
-                        x = -(value.X - _scrollPosition.X) / 10;
+                        left = -(value.X - _scrollPosition.X) / 10;
 
-                    object y = 0;
-                    object y0 = 0;
+                    object up = 0;
+                    object down = 0;
                     if (value.Y - _scrollPosition.Y > 0)
-                        y0 = (value.Y - _scrollPosition.Y) / 10;
+                        down = (value.Y - _scrollPosition.Y) / 10;
                     else if (value.Y - _scrollPosition.Y < 0)
-                        y = -(value.Y - _scrollPosition.Y) / 10;
+                        up = -(value.Y - _scrollPosition.Y) / 10;
 
-                    oDocument.ActiveWindow.ActivePane.SmallScroll(ref y0, ref y, ref x0, ref x);
+                    oDocument.ActiveWindow.ActivePane.SmallScroll(ref down, ref up, ref right, ref left);
                     try
                     {
                         // Scrolling can cross a page boundary; the new page is sent to the others
