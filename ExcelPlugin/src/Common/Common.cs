@@ -26,12 +26,12 @@ namespace ExcelPlugin.Common
             // Looks in the per-user App Paths key first and falls back to the machine-wide key;
             // any registry error just leaves the path empty.
             var sPath = string.Empty;
-            var sWordRasgistryExecutable = "excel.exe";
+            var sExcelRegistryExecutable = "excel.exe";
             
             RegistryKey regCurrentUser = Registry.CurrentUser;
             try
             {
-                regCurrentUser = regCurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\App Paths\\" + sWordRasgistryExecutable, false);
+                regCurrentUser = regCurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\App Paths\\" + sExcelRegistryExecutable, false);
 
                 if (regCurrentUser != null)
                 {
@@ -49,7 +49,7 @@ namespace ExcelPlugin.Common
                 try
                 {
                     regLocalMachine = regLocalMachine.OpenSubKey(
-                            "Software\\Microsoft\\Windows\\CurrentVersion\\App Paths\\" + sWordRasgistryExecutable,
+                            "Software\\Microsoft\\Windows\\CurrentVersion\\App Paths\\" + sExcelRegistryExecutable,
                             false);
 
                     if (regLocalMachine != null)

@@ -123,11 +123,10 @@ namespace ExcelPlugin.SourceCreation
 
             try
             {
-                var currentScrollStr = source.workparameters.First(a => a.name == "current-zoom").Value.Trim();                
+                var currentZoomStr = source.workparameters.First(a => a.name == "current-zoom").Value.Trim();                
 
-                // Stored as "current-zoom" but read into a variable named for scrolling; the value
-                // is a zoom percentage, e.g. "100".
-                sm.CurrentZoom = ConvertingTools.StringToInt.ConvertStringToInt(currentScrollStr);
+                // The value is a zoom percentage, e.g. "100".
+                sm.CurrentZoom = ConvertingTools.StringToInt.ConvertStringToInt(currentZoomStr);
             }            
             catch (FormatException)
             {

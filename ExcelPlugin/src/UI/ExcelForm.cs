@@ -213,23 +213,23 @@ namespace ExcelPlugin.UI {
                 try
                 {
                     var app = axEDOffice1.GetApplication();
-                    Type t1 = app.GetType();
-                    var ActiveSheet = t1.InvokeMember("ActiveSheet", System.Reflection.BindingFlags.GetProperty, null,
+                    Type appType = app.GetType();
+                    var activeSheet = appType.InvokeMember("ActiveSheet", System.Reflection.BindingFlags.GetProperty, null,
                                                       app, null);
 
-                    Type t4 = ActiveSheet.GetType();
+                    Type sheetType = activeSheet.GetType();
 
                     string range = "A1";
 
-                    var oRng = t4.InvokeMember("Range", System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public, null,
-                                               ActiveSheet, new object[]
+                    var oRng = sheetType.InvokeMember("Range", System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public, null,
+                                               activeSheet, new object[]
                                                                 	{
                                                                 		range,
                                                                 		System.Type.Missing
                                                                 	}
                         );
 
-                    t4.InvokeMember("Select", System.Reflection.BindingFlags.InvokeMethod, null,
+                    sheetType.InvokeMember("Select", System.Reflection.BindingFlags.InvokeMethod, null,
                                     oRng, null);
                 }
                 catch (Exception ex)
@@ -320,9 +320,9 @@ namespace ExcelPlugin.UI {
                     else
                     {
                         var doc = axEDOffice1.ActiveDocument();
-                        Type t1 = doc.GetType();                        
+                        Type docType = doc.GetType();                        
 
-                        var application = (Microsoft.Office.Interop.Excel.Application)t1.InvokeMember("Application", System.Reflection.BindingFlags.GetProperty, null,
+                        var application = (Microsoft.Office.Interop.Excel.Application)docType.InvokeMember("Application", System.Reflection.BindingFlags.GetProperty, null,
                                                   doc, null);
                         application.ActiveWindow.ActivePane.SmallScroll(verticalScrollDown, verticalScroll, horizonScrollRight, horizonScroll);
                     }               
