@@ -111,7 +111,7 @@ namespace PowerPointPlugin.UI
             var application = new Microsoft.Office.Interop.PowerPoint.Application();
             // Files opened from code run their macros unless told otherwise, trusted location or not.
             application.AutomationSecurity = Microsoft.Office.Core.MsoAutomationSecurity.msoAutomationSecurityForceDisable;
-            application.AfterPresentationOpen += OnPresentationSlideShowBegin;
+            application.AfterPresentationOpen += OnPresentationOpen;
             application.SlideShowBegin += OnPresentationSlideShowBegin;
             application.Presentations.Open(path, Microsoft.Office.Core.MsoTriState.msoTrue,
                 Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse);
@@ -332,7 +332,7 @@ namespace PowerPointPlugin.UI
 
         #region EVENTS
 
-        private void OnPresentationSlideShowBegin(Presentation pres)
+        private void OnPresentationOpen(Presentation pres)
         {
             if (pres.FullName != _pathToDownloadedFile) return;
             try
@@ -350,14 +350,14 @@ namespace PowerPointPlugin.UI
             }
         }
 
-        private void OnPresentationSlideShowBegin(SlideShowWindow wn)
+        private void OnPresentationSlideShowBegin(SlideShowWindow window)
         {
-            if (wn.Presentation.FullName != _pathToDownloadedFile) return;
+            if (window.Presentation.FullName != _pathToDownloadedFile) return;
 
-            _slideShowWindow = wn;
-            var iptr = (IntPtr) _slideShowWindow.HWND;
+            _slideShowWindow = window;
+            var hwnd = (IntPtr) _slideShowWindow.HWND;
 
-            var slideShowFormWrapper = new WindowWrapper(iptr);
+            var slideShowFormWrapper = new WindowWrapper(hwnd);
             IntPtr res = WinAPI.SetParent(slideShowFormWrapper.Handle, _wrapperPanel.Handle);
             UpdatePresentationBounds();
             ThreadPool.QueueUserWorkItem(a =>
