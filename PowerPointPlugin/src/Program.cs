@@ -29,7 +29,6 @@ namespace PowerPointPlugin
             int majorVersion = wb.Version.Major;
             RegistryKey RootReg = Registry.LocalMachine.OpenSubKey("Software", true).OpenSubKey("Classes", true);
             IEnumerable<string> paths;
-            string path;
             RegistryKey rk;
             int version;
 
@@ -39,9 +38,8 @@ namespace PowerPointPlugin
                 min = 8;
                 var subKeyBeginnings = new string[4] { "PowerPoint.Show.", "PowerPoint.SlideShow.", "PowerPoint.SlideShowMacroEnabled.", "PowerPoint.ShowMacroEnabled." };
                 paths = RootReg.GetSubKeyNames().Where(subKeyName => subKeyBeginnings.Any(beginning => subKeyName.StartsWith(beginning)));
-                foreach (var myPath in paths)
+                foreach (var path in paths)
                 {
-                    path = myPath;
                     rk = RootReg.OpenSubKey(path, true);
                     version = int.Parse(path.Split('.').Last());
                     if (!(version < min))
@@ -63,9 +61,8 @@ namespace PowerPointPlugin
 
                 buffer[2] = 0x01;
 
-                foreach (var myPath in paths)
+                foreach (var path in paths)
                 {
-                    path = myPath;
                     rk = RootReg.OpenSubKey(path, true);
                     version = int.Parse(path.Split('.').Last());
                     if (!(version < min))

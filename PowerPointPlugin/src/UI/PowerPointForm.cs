@@ -358,7 +358,7 @@ namespace PowerPointPlugin.UI
             var hwnd = (IntPtr) _slideShowWindow.HWND;
 
             var slideShowFormWrapper = new WindowWrapper(hwnd);
-            IntPtr res = WinAPI.SetParent(slideShowFormWrapper.Handle, _wrapperPanel.Handle);
+            WinAPI.SetParent(slideShowFormWrapper.Handle, _wrapperPanel.Handle);
             UpdatePresentationBounds();
             ThreadPool.QueueUserWorkItem(a =>
                 {
