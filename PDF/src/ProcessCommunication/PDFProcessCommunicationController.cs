@@ -23,31 +23,31 @@ namespace PDF.ProcessCommunication
         {
            
             base.SourceChange(sourceMeta);
-            PDFSourceMeta pdfSM = (PDFSourceMeta)sourceMeta;
-            PDFFormVisagesoft pdfF = (PDFFormVisagesoft)form;
+            PDFSourceMeta pdfSourceMeta = (PDFSourceMeta)sourceMeta;
+            PDFFormVisagesoft pdfForm = (PDFFormVisagesoft)form;
 
-            if (pdfF.WasError()) return;
+            if (pdfForm.WasError()) return;
             // A page change takes priority; the scroll position is applied only when no page is
             // given.
-            if (pdfSM.CurrentPage.HasValue)
+            if (pdfSourceMeta.CurrentPage.HasValue)
             {
-                    pdfF.CurrentPage = pdfSM.CurrentPage.Value;
+                    pdfForm.CurrentPage = pdfSourceMeta.CurrentPage.Value;
             }
             else
             {
-                if (pdfSM.ScrollPosition1 != null)
-                    pdfF.ScrollPosition = pdfSM.ScrollPosition1;
+                if (pdfSourceMeta.ScrollPosition1 != null)
+                    pdfForm.ScrollPosition = pdfSourceMeta.ScrollPosition1;
             }
 
-            if (pdfSM.CurrentZoom.HasValue)
+            if (pdfSourceMeta.CurrentZoom.HasValue)
             {
-                    pdfF.CurrentZoom = pdfSM.CurrentZoom.Value;
+                    pdfForm.CurrentZoom = pdfSourceMeta.CurrentZoom.Value;
             }
             // The page is set again after zoom, since changing the zoom can move the viewer to
             // another page.
-            if (pdfSM.CurrentPage.HasValue)
+            if (pdfSourceMeta.CurrentPage.HasValue)
             {
-                    pdfF.CurrentPage = pdfSM.CurrentPage.Value;
+                    pdfForm.CurrentPage = pdfSourceMeta.CurrentPage.Value;
              }
         }
     }

@@ -51,12 +51,12 @@ namespace PDF.SourceCreation
 
             // -1 marks "no start page"; any value that is not positive falls back to the saved
             // current page.
-            int tempPageValue = -1;
-            string strTempPageValue;
+            int startPage = -1;
+            string startPageStr;
             try
             {
-                strTempPageValue = source.metainfo.parameter.First(a => a.name == "start-page").Value.Trim();
-                tempPageValue = int.Parse(strTempPageValue);
+                startPageStr = source.metainfo.parameter.First(a => a.name == "start-page").Value.Trim();
+                startPage = int.Parse(startPageStr);
             }
             catch (FormatException) { }
             catch (OverflowException) { }
@@ -67,14 +67,14 @@ namespace PDF.SourceCreation
             {
                 // A positive "start-page" in metainfo wins over the saved "current-page", so a
                 // fixed start page overrides the last viewed position on every load.
-                if (tempPageValue <= 0)
+                if (startPage <= 0)
                 {
                     string currentPage = source.workparameters.First(a => a.name == "current-page").Value.Trim();
                     pdfSourceMeta.CurrentPage = int.Parse(currentPage);
                 }
                 else
                 {
-                    pdfSourceMeta.CurrentPage = tempPageValue;
+                    pdfSourceMeta.CurrentPage = startPage;
                 }
             }
             catch (FormatException) { }

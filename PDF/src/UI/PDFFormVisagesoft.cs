@@ -22,7 +22,7 @@ namespace PDF.UI
         private System.ComponentModel.IContainer components = null;
         private AxVSPDFViewerX.AxVSPDFViewer axVSPDFViewer1;
         private string _password = string.Empty;
-        private string _convertedFilPath = string.Empty;
+        private string _convertedFilePath = string.Empty;
         /// <summary>
         /// Pages are 1-based; 0 from saved settings is raised to 1 in OnInited.
         /// </summary>
@@ -158,7 +158,7 @@ namespace PDF.UI
                         ref missing);
                     // Requires GenerateConvertedFilePath to have run in Init; otherwise the target
                     // is empty.
-                    object fileName = _convertedFilPath;
+                    object fileName = _convertedFilePath;
                     object fileFormat = WdSaveFormat.wdFormatPDF;
                     doc.SaveAs(ref fileName,
                          ref fileFormat, ref missing, ref missing ,ref missing ,ref missing, ref missing, ref missing,
@@ -166,8 +166,8 @@ namespace PDF.UI
                 }
                 catch (Exception ex)
                 {
-                    string mess = ex.Message.ToLower();
-                    if(mess.Contains("пароль")||mess.Contains("password"))
+                    string message = ex.Message.ToLower();
+                    if(message.Contains("пароль")||message.Contains("password"))
                     { }
                     // Conversion errors are reported through Error rather than rethrown, so the
                     // caller still stops the progress thread.
@@ -271,7 +271,7 @@ namespace PDF.UI
             }
             // A unique name per form, so several viewers do not overwrite each other's converted
             // file.
-            _convertedFilPath = Configuration.ConfigurationManager.Instance.GetPathToTempFolder() + Guid.NewGuid() + ".pdf";
+            _convertedFilePath = Configuration.ConfigurationManager.Instance.GetPathToTempFolder() + Guid.NewGuid() + ".pdf";
         }
 
         public override void Init(ISourceMeta source)
@@ -311,7 +311,7 @@ namespace PDF.UI
             if (IsDocFile(pathToDownloadedFile) && File.Exists(pathToDownloadedFile))
             {
                     // From here on the viewer opens the converted PDF, not the Word file.
-                    pathToDownloadedFile = _convertedFilPath;
+                    pathToDownloadedFile = _convertedFilePath;
             }
 
             try
@@ -504,8 +504,8 @@ namespace PDF.UI
             try
             {
                 axVSPDFViewer1.Clear();
-                if (_convertedFilPath != string.Empty)
-                    File.Delete(_convertedFilPath);
+                if (_convertedFilePath != string.Empty)
+                    File.Delete(_convertedFilePath);
             }
             catch (Exception)
             { }
