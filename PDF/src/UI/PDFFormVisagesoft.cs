@@ -137,14 +137,13 @@ namespace PDF.UI
                     object path = documentPath;
                     // The password arguments are filled so that a protected document fails to open
                     // instead of showing a password prompt from Word.
-                    object passwordDocument = readOnly;
-                    object passwordTemplate = "wrongpassword";
+                    object passwordDocument = "wrongpassword";
                     object missing = System.Type.Missing;
                     doc = docs.OpenNoRepairDialog(ref path, 
                         ref missing, 
-                        ref passwordDocument, 
+                        ref readOnly, 
                         ref missing,
-                        ref passwordTemplate, 
+                        ref passwordDocument, 
                         ref missing, 
                         ref missing, 
                         ref missing, 
