@@ -296,27 +296,27 @@ namespace ExcelPlugin.UI {
             {
                 try
                 {
-                    object horizonScroll = 0;
+                    object horizonScrollLeft = 0;
                     object horizonScrollRight = 0;
                     if (value.X - _scrollPosition.X > 0)
                         horizonScrollRight = (value.X - _scrollPosition.X)/10;
                     else
                         if (value.X - _scrollPosition.X < 0)
-                            horizonScroll = (_scrollPosition.X - value.X)/10;
+                            horizonScrollLeft = (_scrollPosition.X - value.X)/10;
 
-                    object verticalScroll = 0;
+                    object verticalScrollUp = 0;
                     object verticalScrollDown = 0;
                     if (value.Y - _scrollPosition.Y > 0)
                         verticalScrollDown = (value.Y - _scrollPosition.Y)/10;
                     else
                         if (value.Y - _scrollPosition.Y < 0)
-                            verticalScroll = (_scrollPosition.Y - value.Y)/10;
+                            verticalScrollUp = (_scrollPosition.Y - value.Y)/10;
 
                     // Below version 14 the pane is fetched fresh through the active document,
                     // since _activePane is only used for 14 and above.
                     var ver = Common.GetExcelVersion();
                     if (ver >= 14)
-                        _activePane.SmallScroll(verticalScrollDown, verticalScroll, horizonScrollRight, horizonScroll);
+                        _activePane.SmallScroll(verticalScrollDown, verticalScrollUp, horizonScrollRight, horizonScrollLeft);
                     else
                     {
                         var doc = axEDOffice1.ActiveDocument();
@@ -324,7 +324,7 @@ namespace ExcelPlugin.UI {
 
                         var application = (Microsoft.Office.Interop.Excel.Application)docType.InvokeMember("Application", System.Reflection.BindingFlags.GetProperty, null,
                                                   doc, null);
-                        application.ActiveWindow.ActivePane.SmallScroll(verticalScrollDown, verticalScroll, horizonScrollRight, horizonScroll);
+                        application.ActiveWindow.ActivePane.SmallScroll(verticalScrollDown, verticalScrollUp, horizonScrollRight, horizonScrollLeft);
                     }               
 
                     _scrollPosition = value;
