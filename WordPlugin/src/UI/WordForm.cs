@@ -208,8 +208,8 @@ namespace WordPlugin.UI
             // page change resets scrolling to 0x0 and shares that, so the received offset is kept,
             // scrolled to afterwards and shared again.
             var scrollPosition = _scrollPosition;
-            CurrentPage = (int)_currentPage;
-            CurrentZoom = (int)_currentZoom;
+            CurrentPage = _currentPage;
+            CurrentZoom = _currentZoom;
             ScrollPosition = scrollPosition;
             try
             {
@@ -221,9 +221,9 @@ namespace WordPlugin.UI
             // document that is not yet ready.
             _controlWrapper.SizeChanged += new EventHandler(WordForm_SizeChanged);
 
-            Timer tmrCursor = sender as Timer;
-            tmrCursor.Stop();
-            tmrCursor = null;
+            Timer timer = sender as Timer;
+            timer.Stop();
+            timer = null;
         }
 
         #endregion
@@ -246,7 +246,7 @@ namespace WordPlugin.UI
                     firstZoom = oDocument.ActiveWindow.View.Zoom.Percentage;
                     
                     CurrentZoom = 100;
-                    CurrentPage = (int)_currentPage;
+                    CurrentPage = _currentPage;
                     ScrollPosition = _scrollPosition;
                 }
                 catch (Exception ex)
@@ -280,24 +280,24 @@ namespace WordPlugin.UI
             {
                 try
                 {
-                    object x = 0;
-                    object x0 = 0;
+                    object left = 0;
+                    object right = 0;
                     // Differences are divided by 10 before SmallScroll; moving X from 0 to 45
                     // scrolls 4 steps right. Positive deltas go to the right/down arguments,
                     // negative ones to left/up.
                     if (value.X - _scrollPosition.X > 0)
-                        x0 = (value.X - _scrollPosition.X) / 10;
+                        right = (value.X - _scrollPosition.X) / 10;
                     else if (value.X - _scrollPosition.X < 0)
-                        x = -(value.X - _scrollPosition.X) / 10;
+                        left = -(value.X - _scrollPosition.X) / 10;
 
-                    object y = 0;
-                    object y0 = 0;
+                    object up = 0;
+                    object down = 0;
                     if (value.Y - _scrollPosition.Y > 0)
-                        y0 = (value.Y - _scrollPosition.Y) / 10;
+                        down = (value.Y - _scrollPosition.Y) / 10;
                     else if (value.Y - _scrollPosition.Y < 0)
-                        y = -(value.Y - _scrollPosition.Y) / 10;
+                        up = -(value.Y - _scrollPosition.Y) / 10;
 
-                    oDocument.ActiveWindow.ActivePane.SmallScroll(ref y0, ref y, ref x0, ref x);
+                    oDocument.ActiveWindow.ActivePane.SmallScroll(ref down, ref up, ref right, ref left);
                     try
                     {
                         // Scrolling can cross a page boundary; the new page is sent to the others
@@ -332,7 +332,7 @@ namespace WordPlugin.UI
             {
                 try
                 {
-                    if (oDocument != null && inited == true)
+                    if (oDocument != null && inited)
                     {
                         bool correction = (value < 1 || value > axEDOffice1.WordGetPageCount());
                         if (correction)
@@ -351,7 +351,7 @@ namespace WordPlugin.UI
                         }
                         else
                         {
-                            axEDOffice1.WordGotoItem(EDOfficeLib.WdGoToItem.wdGoToPage, EDOfficeLib.WdGoToDirection.wdGoToAbsolute,(int) value, null);
+                            axEDOffice1.WordGotoItem(EDOfficeLib.WdGoToItem.wdGoToPage, EDOfficeLib.WdGoToDirection.wdGoToAbsolute, value, null);
                             _currentPage = value;
                         }
                         // A page change always resets scrolling to 0x0 and shares that offset.
@@ -394,11 +394,11 @@ namespace WordPlugin.UI
                     int zoom = 0;
                     if (value <= 100)
                     {
-                        zoom = firstZoom * (int)value / 100;
+                        zoom = firstZoom * value / 100;
                     }
                     else
                     {
-                        zoom = firstZoom + (500 - firstZoom) * ((int)value - 100) / 300;
+                        zoom = firstZoom + (500 - firstZoom) * (value - 100) / 300;
                     }
 
                     // Results outside 10..500 are ignored, and the stored zoom keeps its old
