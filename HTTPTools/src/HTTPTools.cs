@@ -21,36 +21,36 @@ namespace HTTPTools
         {
             // LocalPath starts with '/', dropped here; for "/C/Program%20Files" this gives
             // "C\Program Files", already unescaped.
-            string tmp = url.LocalPath.Substring(1).Replace('/', '\\');
+            string filePath = url.LocalPath.Substring(1).Replace('/', '\\');
 
             // A bare root address has no drive part, so the empty string is returned before the
             // drive split below.
-            if (tmp.Equals(string.Empty)) return tmp;
+            if (filePath.Equals(string.Empty)) return filePath;
 
             string anchor = url.Fragment;
             
             if (anchor != null && !anchor.Equals(string.Empty))
             {
-                tmp += HttpUtility.UrlDecode(anchor);
+                filePath += HttpUtility.UrlDecode(anchor);
             }
 
             // Only a '?' after the first character is cut; anything from it onward is dropped.
-            if (tmp.IndexOf('?') > 0)
+            if (filePath.IndexOf('?') > 0)
             {
-                tmp = tmp.Substring(0, tmp.IndexOf('?'));
+                filePath = filePath.Substring(0, filePath.IndexOf('?'));
             }
 
             // On Linux the first part names no drive: "C\tmp\a.png" -> "/tmp/a.png".
             if (Path.DirectorySeparatorChar == '/')
-                return tmp.Substring(tmp.IndexOf('\\')).Replace('\\', '/');
+                return filePath.Substring(filePath.IndexOf('\\')).Replace('\\', '/');
 
             // The text before the first backslash becomes the drive, "C\Program Files" ->
             // "C:\Program Files"; a path with no backslash makes IndexOf return -1 and Substring
             // throw.
-            string gmt = tmp.Substring(0, tmp.IndexOf('\\'));
-            tmp = gmt + ":" + tmp.Substring(tmp.IndexOf('\\'));            
+            string drive = filePath.Substring(0, filePath.IndexOf('\\'));
+            filePath = drive + ":" + filePath.Substring(filePath.IndexOf('\\'));            
             
-            return tmp;
+            return filePath;
         }
 
         /// <summary>
