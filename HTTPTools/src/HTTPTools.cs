@@ -65,17 +65,17 @@ namespace HTTPTools
         {     
             string _contentType = "application/x-www-form-urlencoded";
         
-            TcpClient c = new TcpClient(host, port);
-            Stream str = c.GetStream();
+            TcpClient client = new TcpClient(host, port);
+            Stream stream = client.GetStream();
             try
             {
                 if (new Uri(url).Scheme.Equals("https"))
                 {
-                    str = new SslStream(str, true, delegate(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors errors) { return errors == SslPolicyErrors.None; });
-                    ((SslStream)str).AuthenticateAsClient(host);
+                    stream = new SslStream(stream, true, delegate(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors errors) { return errors == SslPolicyErrors.None; });
+                    ((SslStream)stream).AuthenticateAsClient(host);
                 }
 
-                str.ReadTimeout = 120000; // 2 min
+                stream.ReadTimeout = 120000; // 2 min
 
                 string req;
                 if (encoded) req = "GET " + url + " HTTP/1.0\r\nHost: " + host + "\r\nContent-Type: " + _contentType + "\r\nConnection: Close\r\n\r\n";
@@ -83,7 +83,7 @@ namespace HTTPTools
             
                 byte[] bytes = Encoding.UTF8.GetBytes(req);
 
-                str.Write(bytes, 0, bytes.Length);
+                stream.Write(bytes, 0, bytes.Length);
 
                 byte[] responseBytes = new byte[1024];
                 int bytesRead = 0;
@@ -97,7 +97,7 @@ namespace HTTPTools
                 {
                     // Read returns 0 once the server closes the connection, which ends the loop even
                     // if no end marker came.
-                    bytesRead = str.Read(responseBytes, 0, 1024);
+                    bytesRead = stream.Read(responseBytes, 0, 1024);
                     responseData += new string(responseChars, 0, decoder.GetChars(responseBytes, 0, bytesRead, responseChars, 0));
                 }
                 // The markers are checked only at the end of the text received so far, so a marker
@@ -116,8 +116,8 @@ namespace HTTPTools
             finally
             {
                 // The secure stream, if any, and the client with its socket are closed on every way out.
-                str.Close();
-                c.Close();
+                stream.Close();
+                client.Close();
             }
         }      
     }
