@@ -89,7 +89,7 @@ namespace HTTPTools
                 int bytesRead = 0;
                 // One decoder for the whole reply keeps a character split between two reads whole.
                 Decoder decoder = Encoding.UTF8.GetDecoder();
-                char[] responseChars = new char[Encoding.UTF8.GetMaxCharCount(1024)];
+                char[] responseChars = new char[Encoding.UTF8.GetMaxCharCount(responseBytes.Length)];
 
                 string responseData = "";
 
@@ -97,7 +97,7 @@ namespace HTTPTools
                 {
                     // Read returns 0 once the server closes the connection, which ends the loop even
                     // if no end marker came.
-                    bytesRead = stream.Read(responseBytes, 0, 1024);
+                    bytesRead = stream.Read(responseBytes, 0, responseBytes.Length);
                     responseData += new string(responseChars, 0, decoder.GetChars(responseBytes, 0, bytesRead, responseChars, 0));
                 }
                 // The markers are checked only at the end of the text received so far, so a marker
