@@ -9,13 +9,13 @@ namespace XMLTools
         /// <summary>
         /// The file stream is closed even when deserialization throws.
         /// </summary>
-        public static void Deserialize<T>(string path, out T obj)
+        public static void Deserialize<T>(string path, out T result)
         {
             XmlSerializer ser = new XmlSerializer(typeof(T));
             using (FileStream fs = File.OpenRead(path))
-                obj = (T)ser.Deserialize(fs);
+                result = (T)ser.Deserialize(fs);
         }
-        public static void DeserializeFromString<T>(string xmlData, out T obj)
+        public static void DeserializeFromString<T>(string xmlData, out T result)
         {
             // The check is ordinal-sensitive and exact, so leading whitespace or a byte-order mark
             // before "<?xml" still gets a second declaration prepended, which the parser rejects.
@@ -23,16 +23,16 @@ namespace XMLTools
                 xmlData = "<?xml version=\"1.0\"?>\n" + xmlData;
             StringReader sr = new StringReader(xmlData);
             XmlSerializer ser = new XmlSerializer(typeof(T));
-            obj = (T)ser.Deserialize(sr);
+            result = (T)ser.Deserialize(sr);
         }
-        public static string SerializeToString<T>(T obj, bool omitXmlDeclaration)
+        public static string SerializeToString<T>(T value, bool omitXmlDeclaration)
         {
             XmlSerializer ser = new XmlSerializer(typeof(T));
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.OmitXmlDeclaration = omitXmlDeclaration;
             StringWriter sw = new StringWriter();
-            XmlWriter w = XmlWriter.Create(sw, settings);
-            ser.Serialize(w, obj);
+            XmlWriter writer = XmlWriter.Create(sw, settings);
+            ser.Serialize(writer, value);
             // Returns text written by XmlWriter.Create; with the declaration kept, StringWriter
             // reports UTF-16 as the encoding.
             return sw.ToString();
