@@ -3,7 +3,7 @@ using Vlc.DotNet.Core;
 namespace VLCLib {
     public static class VLCInterop {
         public static void Init() {
-            var cfgController = Configuration.ConfigurationManager.Instance.Configuration;
+            var config = Configuration.ConfigurationManager.Instance.Configuration;
             // PROCESSOR_ARCHITEW6432 is set only for a 32-bit process under WOW64 on 64-bit
             // Windows. A native 64-bit process or 32-bit Windows leaves it empty and takes the
             // first branch.
@@ -18,17 +18,17 @@ namespace VLCLib {
                 VlcContext.LibVlcDllsPath = @"C:\Program Files (x86)\VideoLAN\VLC\";
                 VlcContext.LibVlcPluginsPath = @"C:\Program Files (x86)\VideoLAN\VLC\plugins\";
             }
-            if (cfgController.Plugins.Video.KeepVLCSettings) {
+            if (config.Plugins.Video.KeepVLCSettings) {
                 VlcContext.StartupOptions.IgnoreConfig = false;
             } else {
                 // Ignoring the saved config keeps the options below from being overridden by the
                 // user's engine settings.
                 VlcContext.StartupOptions.IgnoreConfig = true;
-                if (cfgController.Plugins.Video.GDIMode) {
+                if (config.Plugins.Video.GDIMode) {
                     VlcContext.StartupOptions.AddOption("--vout=wingdi");
                 }
 
-                VlcContext.StartupOptions.AddOption(cfgController.Plugins.Video.Overlay ? "--overlay" : "--no-overlay");
+                VlcContext.StartupOptions.AddOption(config.Plugins.Video.Overlay ? "--overlay" : "--no-overlay");
                 VlcContext.StartupOptions.AddOption("--ffmpeg-skiploopfilter=4");
                 VlcContext.StartupOptions.AddOption("--ffmpeg-hurry-up");
                 VlcContext.StartupOptions.AddOption("--ffmpeg-fast");
