@@ -7,9 +7,9 @@ namespace VLCLib {
             // PROCESSOR_ARCHITEW6432 is set only for a 32-bit process under WOW64 on 64-bit
             // Windows. A native 64-bit process or 32-bit Windows leaves it empty and takes the
             // first branch.
-            var is64bit = !String.IsNullOrEmpty(
+            var isWow64 = !String.IsNullOrEmpty(
                 Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432"));
-            if (!is64bit) {
+            if (!isWow64) {
                 VlcContext.LibVlcDllsPath = @"C:\Program Files\VideoLAN\VLC\";
                 VlcContext.LibVlcPluginsPath = @"C:\Program Files\VideoLAN\VLC\plugins\";
             } else {
