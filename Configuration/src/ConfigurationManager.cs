@@ -75,13 +75,13 @@ namespace Configuration
             var appPath = AppDomain.CurrentDomain.BaseDirectory;
             var configPath = Path.Combine(appPath, "Configuration.xml");
             
-            XmlSerializer s = new XmlSerializer(typeof(Configuration));
+            XmlSerializer serializer = new XmlSerializer(typeof(Configuration));
             Configuration config = null;
             try
             {
                 using (FileStream stream = File.OpenRead(configPath))
                 {
-                    config = (Configuration)s.Deserialize(stream);
+                    config = (Configuration)serializer.Deserialize(stream);
                     stream.Close();
                 }
             }
