@@ -172,14 +172,14 @@ namespace Plugins.UI {
 			if (errorPictureBox == null || errorPictureBox.Image == null || errorPictureBox.Image.Size.Width <= 0 || errorPictureBox.Image.Size.Height <= 0)
 				return;
 
-      var height = Size.Width / 12;
-      var width = (Size.Width * errorPictureBox.Image.Size.Height / errorPictureBox.Image.Size.Width) / 12;
-			if (height > Width || width > Height) {
-				height = Width;
-				width = Height;
+      var width = Size.Width / 12;
+      var height = (Size.Width * errorPictureBox.Image.Size.Height / errorPictureBox.Image.Size.Width) / 12;
+			if (width > Width || height > Height) {
+				width = Width;
+				height = Height;
 			}
-			errorPictureBox.Size = new Size(height, width);
-			errorPictureBox.Location = new Point((Width - height) / 2, (Height - width) / 2);
+			errorPictureBox.Size = new Size(width, height);
+			errorPictureBox.Location = new Point((Width - width) / 2, (Height - height) / 2);
 		}
 
 		private void BasePluginForm_SizeChanged(object sender, EventArgs e) {
