@@ -373,10 +373,10 @@ namespace Plugins.UI {
 					var fromLocalPath = IsFromLocalPath(sourceMetaTemp.ContentURL);
 
 					if (sourceMetaTemp.PluginNeedDownload() && !fromLocalPath) {
-            string dummy;
-						var needToDownload = NeedToDownload(sourceMetaTemp.PluginNeedDownload(), sourceMetaTemp.FileContentSize, sourceMetaTemp.ContentURL, out dummy);
+            string cachedFilePath;
+						var needToDownload = NeedToDownload(sourceMetaTemp.PluginNeedDownload(), sourceMetaTemp.FileContentSize, sourceMetaTemp.ContentURL, out cachedFilePath);
 						Mutex mutex = null;
-						if (!needToDownload) pathToDownload = dummy;
+						if (!needToDownload) pathToDownload = cachedFilePath;
 						try {
 							// The mutex is held for the whole download, so another process
 							// checking the same id in NeedToDownload waits until the file is
@@ -519,10 +519,10 @@ namespace Plugins.UI {
 							}
 							if (sourceMetaTemp.PluginNeedDownload() && !IsFromLocalPath(uri1)) {
 								var pathDownloaded = string.Empty;
-                string dummy;
-								var needToDownload = NeedToDownload(sourceMetaTemp.PluginNeedDownload(), 0, uri1, out dummy);
+                string cachedFilePath;
+								var needToDownload = NeedToDownload(sourceMetaTemp.PluginNeedDownload(), 0, uri1, out cachedFilePath);
 								Mutex mutex = null;
-								if (!needToDownload) pathDownloaded = dummy;
+								if (!needToDownload) pathDownloaded = cachedFilePath;
 								try {
 									mutex = LockFile(GenerateCacheId(0, uri1));
 
