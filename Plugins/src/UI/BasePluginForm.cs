@@ -453,7 +453,7 @@ namespace Plugins.UI {
 				int count;
 				var bytes = 0;
 				var lastProgress = 0;
-				while ((count = stream.Read(buffer, 0, 250000)) > 0) {
+				while ((count = stream.Read(buffer, 0, buffer.Length)) > 0) {
 					fs.Write(buffer, 0, count);
 					bytes += count;
 					
