@@ -750,8 +750,6 @@ namespace Plugins.UI {
 
 		protected void InitRootPanel()
     {
-			var screenSize = GetScreenSize();
-
 			var headerHeight = ShowHeader ? GetHeaderHeight() : 0;
 
 			_headerRoot = new Control
@@ -818,8 +816,6 @@ namespace Plugins.UI {
 		/// </summary>
 		protected void ProcessHeaderSize()
 		{
-      var screenSize = GetScreenSize();
-      var fontSize = GetHeaderFontSize();
       var headerHeight = ShowHeader ? GetHeaderHeight() : 0;
 
 			_rootPanel.Size = new System.Drawing.Size(this.Width, this.Height);
