@@ -789,14 +789,14 @@ namespace Plugins.UI {
 			Controls.Add(_rootPanel);
 		}
 
-    private int GetScreenSize()
+    private int GetScreenHeight()
     {
 			return SystemInformation.VirtualScreen.Size.Height;
     }
 
 		private int GetHeaderFontSize()
     {
-      return GetScreenSize() / 15;
+      return GetScreenHeight() / 15;
     }
 
     private int GetHeaderLabelHeight()
@@ -806,7 +806,7 @@ namespace Plugins.UI {
 
 		private int GetHeaderHeight()
 		{
-			return GetScreenSize() / 10;
+			return GetScreenHeight() / 10;
 		}
 
 		/// <summary>
