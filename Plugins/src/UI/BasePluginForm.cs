@@ -509,30 +509,30 @@ namespace Plugins.UI {
 				// Items that fail leave no entry and are skipped.
 				var orderedUriList = new Dictionary<int, string>();
 				for (var i = 0; i < playListUris.Length; ++i) {
-					var uri1 = playListUris[i];
-					var i1 = i;
+					var itemUri = playListUris[i];
+					var itemIndex = i;
 					new Thread(() => {
 						try {
-							if (IsFromLocalPath(uri1)) {
+							if (IsFromLocalPath(itemUri)) {
 								lock (orderedUriList)
-									orderedUriList[i1] = HTTPTools.HTTPTools.UrlToFilepath(new Uri(uri1));
+									orderedUriList[itemIndex] = HTTPTools.HTTPTools.UrlToFilepath(new Uri(itemUri));
 							}
-							if (sourceMetaTemp.PluginNeedDownload() && !IsFromLocalPath(uri1)) {
+							if (sourceMetaTemp.PluginNeedDownload() && !IsFromLocalPath(itemUri)) {
 								var pathDownloaded = string.Empty;
                 string cachedFilePath;
-								var needToDownload = NeedToDownload(sourceMetaTemp.PluginNeedDownload(), 0, uri1, out cachedFilePath);
+								var needToDownload = NeedToDownload(sourceMetaTemp.PluginNeedDownload(), 0, itemUri, out cachedFilePath);
 								Mutex mutex = null;
 								if (!needToDownload) pathDownloaded = cachedFilePath;
 								try {
-									mutex = LockFile(GenerateCacheId(0, uri1));
+									mutex = LockFile(GenerateCacheId(0, itemUri));
 
 									if (needToDownload) {
-										pathDownloaded = ConfigurationManager.Instance.GeneratePathToTempFile(uri1);
-										CacheFile(uri1, 0, pathDownloaded, null);
+										pathDownloaded = ConfigurationManager.Instance.GeneratePathToTempFile(itemUri);
+										CacheFile(itemUri, 0, pathDownloaded, null);
 									}
 
 									lock (orderedUriList)
-										orderedUriList[i1] = pathDownloaded;
+										orderedUriList[itemIndex] = pathDownloaded;
 								} catch {
 								} finally {
 									try {
@@ -544,7 +544,7 @@ namespace Plugins.UI {
 							}
 						} finally {
 							// Set in finally so the wait below is released even when an item fails.
-							events[i1].Set();
+							events[itemIndex].Set();
 						}
 					}).Start();
 				}
