@@ -62,8 +62,8 @@ namespace Plugins.UI.Crop
 
                     // The selection's top-left corner scaled to window units; using it as a
                     // negative offset moves that corner to the origin.
-                    double displayX = (double)x1 * percentageWidth;
-                    double displayY = (double)y1 * percentageHeight;
+                    double displayX = x1 * percentageWidth;
+                    double displayY = y1 * percentageHeight;
 
                     //Новая позиция пользовательского плагина
                     cropControl.Width = (int)displayWidth;
@@ -73,8 +73,8 @@ namespace Plugins.UI.Crop
 
                     //Новые параметры отображения видео
                     control.Width = (int)controlWidth;
-                    control.Height = aspect ? (int)((double)controlWidth * cropHeight / cropWidth) : (int)controlHeight;
-                    control.Top = (int)(((double)controlHeight - (double)control.Height) / 2);
+                    control.Height = aspect ? (int)(controlWidth * cropHeight / cropWidth) : (int)controlHeight;
+                    control.Top = (int)((controlHeight - control.Height) / 2);
                 }
                 else
                 {
@@ -83,8 +83,8 @@ namespace Plugins.UI.Crop
                     double displayWidth = percentageWidth * videoWidth;
                     double displayHeight = percentageHeight * videoHeight;
 
-                    double displayX = (double)x1 * percentageWidth;
-                    double displayY = (double)y1 * percentageHeight;
+                    double displayX = x1 * percentageWidth;
+                    double displayY = y1 * percentageHeight;
                     int width = (int)displayWidth;
                     cropControl.Width = width;
                     cropControl.Height = (int)displayHeight;
@@ -92,9 +92,9 @@ namespace Plugins.UI.Crop
                     cropControl.Top = -(int)(displayY);
                     // Here the height is filled, and the remaining width is split evenly to the
                     // left and right.
-                    control.Width = aspect ? (int)((double)controlHeight * cropWidth / cropHeight) : (int)controlWidth;
+                    control.Width = aspect ? (int)(controlHeight * cropWidth / cropHeight) : (int)controlWidth;
                     control.Height = (int)controlHeight;
-                    control.Left = (int)(((double)controlWidth - (double)control.Width) / 2);
+                    control.Left = (int)((controlWidth - control.Width) / 2);
                 }
             }
         }
