@@ -85,8 +85,7 @@ namespace Plugins.UI.Crop
 
                     double displayX = x1 * percentageWidth;
                     double displayY = y1 * percentageHeight;
-                    int width = (int)displayWidth;
-                    cropControl.Width = width;
+                    cropControl.Width = (int)displayWidth;
                     cropControl.Height = (int)displayHeight;
                     cropControl.Left = -(int)(displayX);
                     cropControl.Top = -(int)(displayY);
