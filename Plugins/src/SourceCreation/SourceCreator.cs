@@ -363,16 +363,16 @@ namespace Plugins.SourceCreation
             }
 
 
-            string temp1 = string.Empty;
+            string parameterValue = string.Empty;
             try
             {
                 // Same "WIDTHxHEIGHT" format as media-size, e.g. "800x600".
-                temp1 = _source.workparameters.First(item => item.name == "size").Value;
+                parameterValue = _source.workparameters.First(item => item.name == "size").Value;
                 
-                var sizes = temp1.Split('x');
+                var sizes = parameterValue.Split('x');
 
                 if (sizes.Length != 2)
-                    logger.Error(@"Параметр size неверно сформирован. (" + temp1 + @")");
+                    logger.Error(@"Параметр size неверно сформирован. (" + parameterValue + @")");
                 else
                     sourceMeta.Size = new Size( StringToInt.ConvertStringToInt (sizes[0].Trim()), StringToInt.ConvertStringToInt(sizes[1].Trim())) ;
             }
@@ -391,16 +391,16 @@ namespace Plugins.SourceCreation
             {
             }
 
-            temp1 = string.Empty;
+            parameterValue = string.Empty;
             try
             {
                 // Position uses the same "x" separator, e.g. "100x50" gives Point(100, 50).
-                temp1 = _source.workparameters.First(item => item.name == "xy-position").Value;
+                parameterValue = _source.workparameters.First(item => item.name == "xy-position").Value;
 
-                var sizes = temp1.Split('x');
+                var sizes = parameterValue.Split('x');
 
                 if (sizes.Length != 2)
-                    logger.Error(@"Параметр xy-position неверно сформирован. (" + temp1 + @")");
+                    logger.Error(@"Параметр xy-position неверно сформирован. (" + parameterValue + @")");
                 else
                     sourceMeta.XYPosition = new Point(StringToInt.ConvertStringToInt(sizes[0].Trim()), StringToInt.ConvertStringToInt(sizes[1].Trim()));
             }
@@ -422,8 +422,8 @@ namespace Plugins.SourceCreation
             try
             {
                 // Kept as the raw string, e.g. "4:3"; no validation is done here.
-                temp1 = _source.workparameters.First(item => item.name == "aspect-ratio").Value;
-                sourceMeta.AspectRatio = temp1;
+                parameterValue = _source.workparameters.First(item => item.name == "aspect-ratio").Value;
+                sourceMeta.AspectRatio = parameterValue;
             }
             catch (InvalidOperationException)
             { }
@@ -434,17 +434,17 @@ namespace Plugins.SourceCreation
             {
             }
 
-            temp1 = string.Empty;
+            parameterValue = string.Empty;
 
             try
             {
                 // Stored as a Point although it describes a size, and written back from X and Y.
-                temp1 = _source.workparameters.First(item => item.name == "rgb-size").Value;
+                parameterValue = _source.workparameters.First(item => item.name == "rgb-size").Value;
 
-                var sizes = temp1.Split('x');
+                var sizes = parameterValue.Split('x');
 
                 if (sizes.Length != 2)
-                    logger.Error(@"Параметр rgb-size неверно сформирован. (" + temp1 + @")");
+                    logger.Error(@"Параметр rgb-size неверно сформирован. (" + parameterValue + @")");
                 else
                     sourceMeta.RGBSize = new Point(StringToInt.ConvertStringToInt(sizes[0].Trim()), StringToInt.ConvertStringToInt(sizes[1].Trim()));
             }
@@ -463,16 +463,16 @@ namespace Plugins.SourceCreation
             {
             }
 
-            temp1 = string.Empty;
+            parameterValue = string.Empty;
 
             try
             {
-                temp1 = _source.workparameters.First(item => item.name == "rgb-xy-position").Value;
+                parameterValue = _source.workparameters.First(item => item.name == "rgb-xy-position").Value;
 
-                var sizes = temp1.Split('x');
+                var sizes = parameterValue.Split('x');
 
                 if (sizes.Length != 2)
-                    logger.Error(@"Параметр rgb-xy-position неверно сформирован. (" + temp1 + @")");
+                    logger.Error(@"Параметр rgb-xy-position неверно сформирован. (" + parameterValue + @")");
                 else
                     sourceMeta.RGBXYPosition = new Point(StringToInt.ConvertStringToInt(sizes[0].Trim()), StringToInt.ConvertStringToInt(sizes[1].Trim()));
             }
