@@ -21,36 +21,36 @@ namespace HTTPTools
         {
             // LocalPath starts with '/', dropped here; for "/C/Program%20Files" this gives
             // "C\Program Files", already unescaped.
-            string tmp = url.LocalPath.Substring(1).Replace('/', '\\');
+            string filePath = url.LocalPath.Substring(1).Replace('/', '\\');
 
             // A bare root address has no drive part, so the empty string is returned before the
             // drive split below.
-            if (tmp.Equals(string.Empty)) return tmp;
+            if (filePath.Equals(string.Empty)) return filePath;
 
             string anchor = url.Fragment;
             
             if (anchor != null && !anchor.Equals(string.Empty))
             {
-                tmp += HttpUtility.UrlDecode(anchor);
+                filePath += HttpUtility.UrlDecode(anchor);
             }
 
             // Only a '?' after the first character is cut; anything from it onward is dropped.
-            if (tmp.IndexOf('?') > 0)
+            if (filePath.IndexOf('?') > 0)
             {
-                tmp = tmp.Substring(0, tmp.IndexOf('?'));
+                filePath = filePath.Substring(0, filePath.IndexOf('?'));
             }
 
             // On Linux the first part names no drive: "C\tmp\a.png" -> "/tmp/a.png".
             if (Path.DirectorySeparatorChar == '/')
-                return tmp.Substring(tmp.IndexOf('\\')).Replace('\\', '/');
+                return filePath.Substring(filePath.IndexOf('\\')).Replace('\\', '/');
 
             // The text before the first backslash becomes the drive, "C\Program Files" ->
             // "C:\Program Files"; a path with no backslash makes IndexOf return -1 and Substring
             // throw.
-            string gmt = tmp.Substring(0, tmp.IndexOf('\\'));
-            tmp = gmt + ":" + tmp.Substring(tmp.IndexOf('\\'));            
+            string drive = filePath.Substring(0, filePath.IndexOf('\\'));
+            filePath = drive + ":" + filePath.Substring(filePath.IndexOf('\\'));            
             
-            return tmp;
+            return filePath;
         }
 
         /// <summary>
@@ -65,17 +65,17 @@ namespace HTTPTools
         {     
             string _contentType = "application/x-www-form-urlencoded";
         
-            TcpClient c = new TcpClient(host, port);
-            Stream str = c.GetStream();
+            TcpClient client = new TcpClient(host, port);
+            Stream stream = client.GetStream();
             try
             {
                 if (new Uri(url).Scheme.Equals("https"))
                 {
-                    str = new SslStream(str, true, delegate(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors errors) { return errors == SslPolicyErrors.None; });
-                    ((SslStream)str).AuthenticateAsClient(host);
+                    stream = new SslStream(stream, true, delegate(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors errors) { return errors == SslPolicyErrors.None; });
+                    ((SslStream)stream).AuthenticateAsClient(host);
                 }
 
-                str.ReadTimeout = 120000; // 2 min
+                stream.ReadTimeout = 120000; // 2 min
 
                 string req;
                 if (encoded) req = "GET " + url + " HTTP/1.0\r\nHost: " + host + "\r\nContent-Type: " + _contentType + "\r\nConnection: Close\r\n\r\n";
@@ -83,13 +83,13 @@ namespace HTTPTools
             
                 byte[] bytes = Encoding.UTF8.GetBytes(req);
 
-                str.Write(bytes, 0, bytes.Length);
+                stream.Write(bytes, 0, bytes.Length);
 
                 byte[] responseBytes = new byte[1024];
                 int bytesRead = 0;
                 // One decoder for the whole reply keeps a character split between two reads whole.
                 Decoder decoder = Encoding.UTF8.GetDecoder();
-                char[] responseChars = new char[Encoding.UTF8.GetMaxCharCount(1024)];
+                char[] responseChars = new char[Encoding.UTF8.GetMaxCharCount(responseBytes.Length)];
 
                 string responseData = "";
 
@@ -97,7 +97,7 @@ namespace HTTPTools
                 {
                     // Read returns 0 once the server closes the connection, which ends the loop even
                     // if no end marker came.
-                    bytesRead = str.Read(responseBytes, 0, 1024);
+                    bytesRead = stream.Read(responseBytes, 0, responseBytes.Length);
                     responseData += new string(responseChars, 0, decoder.GetChars(responseBytes, 0, bytesRead, responseChars, 0));
                 }
                 // The markers are checked only at the end of the text received so far, so a marker
@@ -116,8 +116,8 @@ namespace HTTPTools
             finally
             {
                 // The secure stream, if any, and the client with its socket are closed on every way out.
-                str.Close();
-                c.Close();
+                stream.Close();
+                client.Close();
             }
         }      
     }

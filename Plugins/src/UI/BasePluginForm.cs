@@ -172,14 +172,14 @@ namespace Plugins.UI {
 			if (errorPictureBox == null || errorPictureBox.Image == null || errorPictureBox.Image.Size.Width <= 0 || errorPictureBox.Image.Size.Height <= 0)
 				return;
 
-      var height = Size.Width / 12;
-      var width = (Size.Width * errorPictureBox.Image.Size.Height / errorPictureBox.Image.Size.Width) / 12;
-			if (height > Width || width > Height) {
-				height = Width;
-				width = Height;
+      var width = Size.Width / 12;
+      var height = (Size.Width * errorPictureBox.Image.Size.Height / errorPictureBox.Image.Size.Width) / 12;
+			if (width > Width || height > Height) {
+				width = Width;
+				height = Height;
 			}
-			errorPictureBox.Size = new Size(height, width);
-			errorPictureBox.Location = new Point((Width - height) / 2, (Height - width) / 2);
+			errorPictureBox.Size = new Size(width, height);
+			errorPictureBox.Location = new Point((Width - width) / 2, (Height - height) / 2);
 		}
 
 		private void BasePluginForm_SizeChanged(object sender, EventArgs e) {
@@ -373,10 +373,10 @@ namespace Plugins.UI {
 					var fromLocalPath = IsFromLocalPath(sourceMetaTemp.ContentURL);
 
 					if (sourceMetaTemp.PluginNeedDownload() && !fromLocalPath) {
-            string dummy;
-						var needToDownload = NeedToDownload(sourceMetaTemp.PluginNeedDownload(), sourceMetaTemp.FileContentSize, sourceMetaTemp.ContentURL, out dummy);
+            string cachedFilePath;
+						var needToDownload = NeedToDownload(sourceMetaTemp.PluginNeedDownload(), sourceMetaTemp.FileContentSize, sourceMetaTemp.ContentURL, out cachedFilePath);
 						Mutex mutex = null;
-						if (!needToDownload) pathToDownload = dummy;
+						if (!needToDownload) pathToDownload = cachedFilePath;
 						try {
 							// The mutex is held for the whole download, so another process
 							// checking the same id in NeedToDownload waits until the file is
@@ -453,7 +453,7 @@ namespace Plugins.UI {
 				int count;
 				var bytes = 0;
 				var lastProgress = 0;
-				while ((count = stream.Read(buffer, 0, 250000)) > 0) {
+				while ((count = stream.Read(buffer, 0, buffer.Length)) > 0) {
 					fs.Write(buffer, 0, count);
 					bytes += count;
 					
@@ -509,30 +509,30 @@ namespace Plugins.UI {
 				// Items that fail leave no entry and are skipped.
 				var orderedUriList = new Dictionary<int, string>();
 				for (var i = 0; i < playListUris.Length; ++i) {
-					var uri1 = playListUris[i];
-					var i1 = i;
+					var itemUri = playListUris[i];
+					var itemIndex = i;
 					new Thread(() => {
 						try {
-							if (IsFromLocalPath(uri1)) {
+							if (IsFromLocalPath(itemUri)) {
 								lock (orderedUriList)
-									orderedUriList[i1] = HTTPTools.HTTPTools.UrlToFilepath(new Uri(uri1));
+									orderedUriList[itemIndex] = HTTPTools.HTTPTools.UrlToFilepath(new Uri(itemUri));
 							}
-							if (sourceMetaTemp.PluginNeedDownload() && !IsFromLocalPath(uri1)) {
+							if (sourceMetaTemp.PluginNeedDownload() && !IsFromLocalPath(itemUri)) {
 								var pathDownloaded = string.Empty;
-                string dummy;
-								var needToDownload = NeedToDownload(sourceMetaTemp.PluginNeedDownload(), 0, uri1, out dummy);
+                string cachedFilePath;
+								var needToDownload = NeedToDownload(sourceMetaTemp.PluginNeedDownload(), 0, itemUri, out cachedFilePath);
 								Mutex mutex = null;
-								if (!needToDownload) pathDownloaded = dummy;
+								if (!needToDownload) pathDownloaded = cachedFilePath;
 								try {
-									mutex = LockFile(GenerateCacheId(0, uri1));
+									mutex = LockFile(GenerateCacheId(0, itemUri));
 
 									if (needToDownload) {
-										pathDownloaded = ConfigurationManager.Instance.GeneratePathToTempFile(uri1);
-										CacheFile(uri1, 0, pathDownloaded, null);
+										pathDownloaded = ConfigurationManager.Instance.GeneratePathToTempFile(itemUri);
+										CacheFile(itemUri, 0, pathDownloaded, null);
 									}
 
 									lock (orderedUriList)
-										orderedUriList[i1] = pathDownloaded;
+										orderedUriList[itemIndex] = pathDownloaded;
 								} catch {
 								} finally {
 									try {
@@ -544,7 +544,7 @@ namespace Plugins.UI {
 							}
 						} finally {
 							// Set in finally so the wait below is released even when an item fails.
-							events[i1].Set();
+							events[itemIndex].Set();
 						}
 					}).Start();
 				}
@@ -750,8 +750,6 @@ namespace Plugins.UI {
 
 		protected void InitRootPanel()
     {
-			var screenSize = GetScreenSize();
-
 			var headerHeight = ShowHeader ? GetHeaderHeight() : 0;
 
 			_headerRoot = new Control
@@ -791,14 +789,14 @@ namespace Plugins.UI {
 			Controls.Add(_rootPanel);
 		}
 
-    private int GetScreenSize()
+    private int GetScreenHeight()
     {
 			return SystemInformation.VirtualScreen.Size.Height;
     }
 
 		private int GetHeaderFontSize()
     {
-      return GetScreenSize() / 15;
+      return GetScreenHeight() / 15;
     }
 
     private int GetHeaderLabelHeight()
@@ -808,7 +806,7 @@ namespace Plugins.UI {
 
 		private int GetHeaderHeight()
 		{
-			return GetScreenSize() / 10;
+			return GetScreenHeight() / 10;
 		}
 
 		/// <summary>
@@ -818,8 +816,6 @@ namespace Plugins.UI {
 		/// </summary>
 		protected void ProcessHeaderSize()
 		{
-      var screenSize = GetScreenSize();
-      var fontSize = GetHeaderFontSize();
       var headerHeight = ShowHeader ? GetHeaderHeight() : 0;
 
 			_rootPanel.Size = new System.Drawing.Size(this.Width, this.Height);
