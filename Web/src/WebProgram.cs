@@ -73,13 +73,13 @@ namespace Web
 					int exitCode = CefRuntime.ExecuteProcess(mainArgs, app, IntPtr.Zero);
 					if (exitCode != -1) return;
 					string cefPath = Path.Combine(assemblyPath, "cef");
-					var path1 = Path.Combine(cefPath, "cef.log");
+					var logFile = Path.Combine(cefPath, "cef.log");
 					var settings = new CefSettings
 									{
 										SingleProcess = ConfigurationManager.Instance.Configuration.Plugins.Web.SingleProcess,
 										MultiThreadedMessageLoop = true,
 										LogSeverity = CefLogSeverity.Default,
-										LogFile = path1,
+										LogFile = logFile,
 										ResourcesDirPath = cefPath,
 										NoSandbox = true,
 										CachePath = Path.Combine(cefPath, "cache"),
