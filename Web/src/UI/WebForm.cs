@@ -290,8 +290,8 @@ namespace Web.UI
 			// The browser is resized by hand to keep filling the wrapper whenever it changes size.
 			this._controlWrapper.SizeChanged += (sender, args) =>
 												{
-													((System.Windows.Forms.Control)cefWebBrowser).Size = _controlWrapper.Size; //change the size of embedded control
-													((System.Windows.Forms.Control)cefWebBrowser).Location = new System.Drawing.Point(0,0);
+													cefWebBrowser.Size = _controlWrapper.Size; //change the size of embedded control
+													cefWebBrowser.Location = new System.Drawing.Point(0,0);
 												};
 		}
 	}
