@@ -23,10 +23,10 @@ namespace Text.UI
             InitializeComponent();
             // The page is loaded only once the browser exists; HTML built after that is loaded by
             // SetText itself.
-            cefWebBrowser.BrowserCreated += new EventHandler(WebForm_BrowserCreated);
-            cefWebBrowser.LoadEnd += new EventHandler<LoadEndEventArgs>(WebForm_LoadEnd);
+            cefWebBrowser.BrowserCreated += new EventHandler(TextForm_BrowserCreated);
+            cefWebBrowser.LoadEnd += new EventHandler<LoadEndEventArgs>(TextForm_LoadEnd);
         }
-        private void WebForm_BrowserCreated(object sender, EventArgs e)
+        private void TextForm_BrowserCreated(object sender, EventArgs e)
         {
             try
             {
@@ -39,7 +39,7 @@ namespace Text.UI
                 logger.ErrorException("Error navigate web page.", ex);
             }
         }
-        private void WebForm_LoadEnd(object sender, LoadEndEventArgs e)
+        private void TextForm_LoadEnd(object sender, LoadEndEventArgs e)
         {
             try
             {
@@ -152,7 +152,7 @@ namespace Text.UI
             </script>";
 
             // A browser that already exists shows the new page at once.
-            if (cefWebBrowser.Browser != null) WebForm_BrowserCreated(this, EventArgs.Empty);
+            if (cefWebBrowser.Browser != null) TextForm_BrowserCreated(this, EventArgs.Empty);
         }
         protected override void OnInited(string pathToDownloadedFile)
         {
