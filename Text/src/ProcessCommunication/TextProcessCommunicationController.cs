@@ -17,7 +17,7 @@ namespace Text.ProcessCommunication
     {
         protected override ISourceCreator CreateSourceCreator()
         {
-            return new Text.SourceCreation.TextSourceCreator() as ISourceCreator;
+            return new Text.SourceCreation.TextSourceCreator();
         }
 
         /// <summary>
