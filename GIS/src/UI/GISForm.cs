@@ -60,10 +60,10 @@ namespace GIS.UI
             {
                 // The key "MyLayer" must match the layer ID declared in Map.xaml, or the cast and
                 // the lookup fail and only the log records it.
-                ArcGISDynamicMapServiceLayer l = (ArcGISDynamicMapServiceLayer)map.MyMap.Layers["MyLayer"];
-                l.Url = contentUrl;
-                l.DisableClientCaching = false;
-                l.ImageFormat = ArcGISDynamicMapServiceLayer.RestImageFormat.JPG;
+                ArcGISDynamicMapServiceLayer layer = (ArcGISDynamicMapServiceLayer)map.MyMap.Layers["MyLayer"];
+                layer.Url = contentUrl;
+                layer.DisableClientCaching = false;
+                layer.ImageFormat = ArcGISDynamicMapServiceLayer.RestImageFormat.JPG;
                 // The control is attached only after the layer is configured.
                 elementHost1.Child = map;
                 map.MyMap.IsLogoVisible = false;
@@ -195,8 +195,8 @@ namespace GIS.UI
             // Every name is followed by "|", so "Roads" and "Rivers" give "Roads|Rivers|". An
             // empty layer list gives an empty string.
             string layers = string.Empty;
-            ArcGISDynamicMapServiceLayer l = (ArcGISDynamicMapServiceLayer)map.MyMap.Layers["MyLayer"];
-            foreach (LayerInfo name in l.Layers)
+            ArcGISDynamicMapServiceLayer layer = (ArcGISDynamicMapServiceLayer)map.MyMap.Layers["MyLayer"];
+            foreach (LayerInfo name in layer.Layers)
             {
                 layers += name.Name + "|";
             }
@@ -211,8 +211,8 @@ namespace GIS.UI
                 // is exact and case-sensitive.
                 string[] names = layers.Split(new char[] { '|' });
                 string text = string.Empty;
-                ArcGISDynamicMapServiceLayer l = (ArcGISDynamicMapServiceLayer)map.MyMap.Layers["MyLayer"];
-                LayerInfo[] infos = l.Layers;
+                ArcGISDynamicMapServiceLayer layer = (ArcGISDynamicMapServiceLayer)map.MyMap.Layers["MyLayer"];
+                LayerInfo[] infos = layer.Layers;
                 List<int> list = new List<int>();
                 foreach (LayerInfo info in infos)
                 {
@@ -220,7 +220,7 @@ namespace GIS.UI
                         list.Add(info.ID);
                 }
                 // Any layer not named becomes hidden. An empty string therefore hides every layer.
-                l.VisibleLayers = list.ToArray();
+                layer.VisibleLayers = list.ToArray();
             }
             catch (Exception ex)
             {
