@@ -196,9 +196,9 @@ namespace GIS.UI
             // empty layer list gives an empty string.
             string layers = string.Empty;
             ArcGISDynamicMapServiceLayer layer = (ArcGISDynamicMapServiceLayer)map.MyMap.Layers["MyLayer"];
-            foreach (LayerInfo name in layer.Layers)
+            foreach (LayerInfo info in layer.Layers)
             {
-                layers += name.Name + "|";
+                layers += info.Name + "|";
             }
             return layers;
         }
