@@ -132,32 +132,32 @@ namespace GIS.UI
         {
             Envelope extent = this.map.MyMap.Extent;
             if (extent == null) return;
-            MapPoint p1 = extent.GetCenter();
-            this.map.MyMap.PanTo(new MapPoint(extent.XMin, p1.Y));
+            MapPoint center = extent.GetCenter();
+            this.map.MyMap.PanTo(new MapPoint(extent.XMin, center.Y));
         }
 
         public void ScrollRight()
         {
             Envelope extent = this.map.MyMap.Extent;
             if (extent == null) return;
-            MapPoint p1 = extent.GetCenter();
-            this.map.MyMap.PanTo(new MapPoint(extent.XMax, p1.Y));
+            MapPoint center = extent.GetCenter();
+            this.map.MyMap.PanTo(new MapPoint(extent.XMax, center.Y));
         }
 
         public void ScrollUp()
         {
             Envelope extent = this.map.MyMap.Extent;
             if (extent == null) return;
-            MapPoint p1 = extent.GetCenter();
-            this.map.MyMap.PanTo(new MapPoint(p1.X, extent.YMax));
+            MapPoint center = extent.GetCenter();
+            this.map.MyMap.PanTo(new MapPoint(center.X, extent.YMax));
         }
 
         public void ScrollDown()
         {
             Envelope extent = this.map.MyMap.Extent;
             if (extent == null) return;
-            MapPoint p1 = extent.GetCenter();
-            this.map.MyMap.PanTo(new MapPoint(p1.X, extent.YMin));
+            MapPoint center = extent.GetCenter();
+            this.map.MyMap.PanTo(new MapPoint(center.X, extent.YMin));
         }
 
         public void ZoomIn()
@@ -182,8 +182,8 @@ namespace GIS.UI
                 // The map works in Web Mercator, so geographic degrees are projected before
                 // panning.
                 WebMercator wm = new WebMercator();
-                MapPoint p1 = (MapPoint)wm.FromGeographic(new MapPoint(x, y));
-                map.MyMap.PanTo(p1);
+                MapPoint point = (MapPoint)wm.FromGeographic(new MapPoint(x, y));
+                map.MyMap.PanTo(point);
             }
             catch (Exception ex) {
                 logger.ErrorException("Error setting GIS coordinates.", ex);
@@ -244,8 +244,8 @@ namespace GIS.UI
             {
                 WebMercator wm = new WebMercator();
                 // Converts the extent centre from Web Mercator back to geographic degrees.
-                MapPoint p1 = (MapPoint)wm.ToGeographic(map.MyMap.Extent.GetCenter());
-                return p1.X;
+                MapPoint center = (MapPoint)wm.ToGeographic(map.MyMap.Extent.GetCenter());
+                return center.X;
             }
 
         }
@@ -255,8 +255,8 @@ namespace GIS.UI
             get
             {
                 WebMercator wm = new WebMercator();
-                MapPoint p1 = (MapPoint)wm.ToGeographic(map.MyMap.Extent.GetCenter());
-                return p1.Y;
+                MapPoint center = (MapPoint)wm.ToGeographic(map.MyMap.Extent.GetCenter());
+                return center.Y;
             }
         }
     }
