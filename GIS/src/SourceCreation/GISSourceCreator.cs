@@ -130,7 +130,7 @@ namespace GIS.SourceCreation
                 _source.workparameters.Add(new parameterType()
                 {
                     name = "layers",
-                    Value = sourceMeta.Layers.ToString()
+                    Value = sourceMeta.Layers
                 });
             }
         }

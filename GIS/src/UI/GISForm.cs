@@ -210,7 +210,6 @@ namespace GIS.UI
                 // The trailing "|" produces an empty entry, which matches no layer. Name matching
                 // is exact and case-sensitive.
                 string[] names = layers.Split(new char[] { '|' });
-                string text = string.Empty;
                 ArcGISDynamicMapServiceLayer layer = (ArcGISDynamicMapServiceLayer)map.MyMap.Layers["MyLayer"];
                 LayerInfo[] infos = layer.Layers;
                 List<int> list = new List<int>();
