@@ -76,7 +76,7 @@ namespace Web
 
 		private ScrollPosition _scrollPosition;
 
-		public WebSourceMeta.ScrollPosition @ScrollPosition1
+		public WebSourceMeta.ScrollPosition ScrollPosition1
 		{
 			get { return _scrollPosition; }
 			set { _scrollPosition = value; }

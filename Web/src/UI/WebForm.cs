@@ -32,7 +32,7 @@ namespace Web.UI
 		/// Setting scrolls the page via JavaScript; on failure the last applied position is
 		/// reported back to the host so its stored value matches what is shown.
 		/// </summary>
-		public WebSourceMeta.ScrollPosition @ScrollPosition
+		public WebSourceMeta.ScrollPosition ScrollPosition
 		{
 			get
 			{
