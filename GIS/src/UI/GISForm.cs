@@ -60,10 +60,10 @@ namespace GIS.UI
             {
                 // The key "MyLayer" must match the layer ID declared in Map.xaml, or the cast and
                 // the lookup fail and only the log records it.
-                ArcGISDynamicMapServiceLayer l = (ArcGISDynamicMapServiceLayer)map.MyMap.Layers["MyLayer"];
-                l.Url = contentUrl;
-                l.DisableClientCaching = false;
-                l.ImageFormat = ArcGISDynamicMapServiceLayer.RestImageFormat.JPG;
+                ArcGISDynamicMapServiceLayer layer = (ArcGISDynamicMapServiceLayer)map.MyMap.Layers["MyLayer"];
+                layer.Url = contentUrl;
+                layer.DisableClientCaching = false;
+                layer.ImageFormat = ArcGISDynamicMapServiceLayer.RestImageFormat.JPG;
                 // The control is attached only after the layer is configured.
                 elementHost1.Child = map;
                 map.MyMap.IsLogoVisible = false;
@@ -132,32 +132,32 @@ namespace GIS.UI
         {
             Envelope extent = this.map.MyMap.Extent;
             if (extent == null) return;
-            MapPoint p1 = extent.GetCenter();
-            this.map.MyMap.PanTo(new MapPoint(extent.XMin, p1.Y));
+            MapPoint center = extent.GetCenter();
+            this.map.MyMap.PanTo(new MapPoint(extent.XMin, center.Y));
         }
 
         public void ScrollRight()
         {
             Envelope extent = this.map.MyMap.Extent;
             if (extent == null) return;
-            MapPoint p1 = extent.GetCenter();
-            this.map.MyMap.PanTo(new MapPoint(extent.XMax, p1.Y));
+            MapPoint center = extent.GetCenter();
+            this.map.MyMap.PanTo(new MapPoint(extent.XMax, center.Y));
         }
 
         public void ScrollUp()
         {
             Envelope extent = this.map.MyMap.Extent;
             if (extent == null) return;
-            MapPoint p1 = extent.GetCenter();
-            this.map.MyMap.PanTo(new MapPoint(p1.X, extent.YMax));
+            MapPoint center = extent.GetCenter();
+            this.map.MyMap.PanTo(new MapPoint(center.X, extent.YMax));
         }
 
         public void ScrollDown()
         {
             Envelope extent = this.map.MyMap.Extent;
             if (extent == null) return;
-            MapPoint p1 = extent.GetCenter();
-            this.map.MyMap.PanTo(new MapPoint(p1.X, extent.YMin));
+            MapPoint center = extent.GetCenter();
+            this.map.MyMap.PanTo(new MapPoint(center.X, extent.YMin));
         }
 
         public void ZoomIn()
@@ -182,8 +182,8 @@ namespace GIS.UI
                 // The map works in Web Mercator, so geographic degrees are projected before
                 // panning.
                 WebMercator wm = new WebMercator();
-                MapPoint p1 = (MapPoint)wm.FromGeographic(new MapPoint(x, y));
-                map.MyMap.PanTo(p1);
+                MapPoint point = (MapPoint)wm.FromGeographic(new MapPoint(x, y));
+                map.MyMap.PanTo(point);
             }
             catch (Exception ex) {
                 logger.ErrorException("Error setting GIS coordinates.", ex);
@@ -195,10 +195,10 @@ namespace GIS.UI
             // Every name is followed by "|", so "Roads" and "Rivers" give "Roads|Rivers|". An
             // empty layer list gives an empty string.
             string layers = string.Empty;
-            ArcGISDynamicMapServiceLayer l = (ArcGISDynamicMapServiceLayer)map.MyMap.Layers["MyLayer"];
-            foreach (LayerInfo name in l.Layers)
+            ArcGISDynamicMapServiceLayer layer = (ArcGISDynamicMapServiceLayer)map.MyMap.Layers["MyLayer"];
+            foreach (LayerInfo info in layer.Layers)
             {
-                layers += name.Name + "|";
+                layers += info.Name + "|";
             }
             return layers;
         }
@@ -210,9 +210,8 @@ namespace GIS.UI
                 // The trailing "|" produces an empty entry, which matches no layer. Name matching
                 // is exact and case-sensitive.
                 string[] names = layers.Split(new char[] { '|' });
-                string text = string.Empty;
-                ArcGISDynamicMapServiceLayer l = (ArcGISDynamicMapServiceLayer)map.MyMap.Layers["MyLayer"];
-                LayerInfo[] infos = l.Layers;
+                ArcGISDynamicMapServiceLayer layer = (ArcGISDynamicMapServiceLayer)map.MyMap.Layers["MyLayer"];
+                LayerInfo[] infos = layer.Layers;
                 List<int> list = new List<int>();
                 foreach (LayerInfo info in infos)
                 {
@@ -220,7 +219,7 @@ namespace GIS.UI
                         list.Add(info.ID);
                 }
                 // Any layer not named becomes hidden. An empty string therefore hides every layer.
-                l.VisibleLayers = list.ToArray();
+                layer.VisibleLayers = list.ToArray();
             }
             catch (Exception ex)
             {
@@ -244,8 +243,8 @@ namespace GIS.UI
             {
                 WebMercator wm = new WebMercator();
                 // Converts the extent centre from Web Mercator back to geographic degrees.
-                MapPoint p1 = (MapPoint)wm.ToGeographic(map.MyMap.Extent.GetCenter());
-                return p1.X;
+                MapPoint center = (MapPoint)wm.ToGeographic(map.MyMap.Extent.GetCenter());
+                return center.X;
             }
 
         }
@@ -255,8 +254,8 @@ namespace GIS.UI
             get
             {
                 WebMercator wm = new WebMercator();
-                MapPoint p1 = (MapPoint)wm.ToGeographic(map.MyMap.Extent.GetCenter());
-                return p1.Y;
+                MapPoint center = (MapPoint)wm.ToGeographic(map.MyMap.Extent.GetCenter());
+                return center.Y;
             }
         }
     }

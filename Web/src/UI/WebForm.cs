@@ -32,7 +32,7 @@ namespace Web.UI
 		/// Setting scrolls the page via JavaScript; on failure the last applied position is
 		/// reported back to the host so its stored value matches what is shown.
 		/// </summary>
-		public WebSourceMeta.ScrollPosition @ScrollPosition
+		public WebSourceMeta.ScrollPosition ScrollPosition
 		{
 			get
 			{
@@ -290,8 +290,8 @@ namespace Web.UI
 			// The browser is resized by hand to keep filling the wrapper whenever it changes size.
 			this._controlWrapper.SizeChanged += (sender, args) =>
 												{
-													((System.Windows.Forms.Control)cefWebBrowser).Size = _controlWrapper.Size; //change the size of embedded control
-													((System.Windows.Forms.Control)cefWebBrowser).Location = new System.Drawing.Point(0,0);
+													cefWebBrowser.Size = _controlWrapper.Size; //change the size of embedded control
+													cefWebBrowser.Location = new System.Drawing.Point(0,0);
 												};
 		}
 	}
