@@ -23,6 +23,15 @@ namespace Tests
         [DllImport("libX11.so.6")]
         private static extern int XFree(IntPtr data);
 
+        [DllImport("libX11.so.6")]
+        private static extern bool XTranslateCoordinates(IntPtr display, IntPtr source, IntPtr destination, int x, int y, out int destinationX, out int destinationY, out IntPtr child);
+
+        [DllImport("libX11.so.6")]
+        private static extern int XClearArea(IntPtr display, IntPtr window, int x, int y, uint width, uint height, bool exposures);
+
+        [DllImport("libX11.so.6")]
+        private static extern int XFlush(IntPtr display);
+
         private static readonly IntPtr Display = XOpenDisplay(IntPtr.Zero);
         private static readonly object Lock = new object();
 
@@ -41,19 +50,42 @@ namespace Tests
         }
 
         /// <summary>
+        /// Asks every window at the point to paint itself again, as uncovering it would.
+        /// </summary>
+        private static void Expose(int x, int y)
+        {
+            lock (Lock)
+            {
+                var root = XDefaultRootWindow(Display);
+                var window = root;
+                int windowX, windowY;
+                IntPtr child;
+                while (XTranslateCoordinates(Display, root, window, x, y, out windowX, out windowY, out child) && child != IntPtr.Zero)
+                {
+                    window = child;
+                    XClearArea(Display, window, 0, 0, 0, 0, true);
+                }
+                XFlush(Display);
+            }
+        }
+
+        /// <summary>
         /// Waits until the pixel is mostly red, green, blue, black or white, as named, and returns
-        /// the name seen last.
+        /// the name seen last. Mono now and then loses a repaint under Xvfb, where no window
+        /// manager exposes windows again, so while the colour is not there the windows at the
+        /// point are exposed every two seconds.
         /// </summary>
         public static string WaitForColor(int x, int y, string expected, int timeoutMs = 15000)
         {
             var end = DateTime.Now.AddMilliseconds(timeoutMs);
             string seen;
-            do
+            for (var i = 1; ; i++)
             {
                 seen = Name(PixelAt(x, y));
-                if (seen == expected) break;
+                if (seen == expected || DateTime.Now >= end) break;
+                if (i % 20 == 0) Expose(x, y);
                 Thread.Sleep(100);
-            } while (DateTime.Now < end);
+            }
             return seen;
         }
 
