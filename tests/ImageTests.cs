@@ -133,9 +133,18 @@ namespace Tests
             {
                 while (listener.IsListening)
                 {
+                    System.Net.HttpListenerContext context;
                     try
                     {
-                        var context = listener.GetContext();
+                        context = listener.GetContext();
+                    }
+                    catch (Exception)
+                    {
+                        // Closed: Mono's Close leaves IsListening true.
+                        return;
+                    }
+                    try
+                    {
                         var bytes = answer(context.Request);
                         if (bytes != null)
                         {
