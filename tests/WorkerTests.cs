@@ -73,7 +73,9 @@ namespace Tests
         {
             // The shell's own kill: no procps needed.
             Process.Start("sh", "-c \"kill -TERM " + worker.Id + "\"").WaitForExit();
-            return worker.WaitForExit(10000);
+            // Mono 6.8's exit now and then waits for a thread pool thread that parked as the
+            // runtime shut down: it wakes at its park timeout, at most 60 s.
+            return worker.WaitForExit(65000);
         }
 
         public static (int Status, string Body, byte[] Bytes) Http(string method, string url, string body = null, bool token = true, string source = null)
