@@ -51,13 +51,21 @@ namespace Tests
 
         /// <summary>
         /// Waits for the colour and checks that it stays, as a first frame can come before the
-        /// region or shape is applied.
+        /// region or shape is applied, and the picture can go black for a moment while it is
+        /// applied: a colour that goes within 400 ms is waited for again, for up to 15 seconds.
         /// </summary>
         private static string Steady(int x, int y, string colour)
         {
-            Screen.WaitForColor(x, y, colour);
-            Thread.Sleep(400);
-            return Screen.WaitForColor(x, y, colour, 0);
+            var end = DateTime.Now.AddSeconds(15);
+            string seen;
+            do
+            {
+                Screen.WaitForColor(x, y, colour);
+                Thread.Sleep(400);
+                seen = Screen.WaitForColor(x, y, colour, 0);
+            }
+            while (seen != colour && DateTime.Now < end);
+            return seen;
         }
 
         private commandType Report(string id, string name)
